@@ -2,7 +2,7 @@ using System;
 using EvvoTia;
 using CyleNia.Extensions;
 using CyleNia.TIProGUI;
-using CyleNia.TIProGUI.Charts;
+using static CyleNia.TIProGUI.Charts;
 
 namespace CandleTrader
 {

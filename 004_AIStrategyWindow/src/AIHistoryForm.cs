@@ -5,7 +5,6 @@ using System.Globalization;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using CyleNia.MiscSupport;
-using CyleNia.DataAccessLayer;
 using CyleNia.TIProData;
 using CyleNia.TIProData.Interfaces;
 using CyleNia.TIProGUI;

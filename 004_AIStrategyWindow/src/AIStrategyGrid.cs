@@ -15,7 +15,6 @@ using CyleNia.TIProData;
 using LumenWorks.Framework.IO.Csv;
 using CyleNia.XML;
 using CyleNia.TIProData.Interfaces;
-using TIProGUI;
 using System.Drawing.Drawing2D;
 using CyleNia.TIProData.Configuration;
 

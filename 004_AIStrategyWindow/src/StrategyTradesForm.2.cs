@@ -10,12 +10,10 @@ using CyleNia.MiscSupport;
 using CyleNia.TIProGUI.AI;
 using System.Globalization;
 using System.Diagnostics;
-using RingBuffer;
 using CyleNia.TIProData;
 using static CyleNia.TIProGUI.AI.AiUtils;
 using System.Runtime.CompilerServices;
 using System.Drawing;
-using CyleNia.TIProExtensions.AIStrategyWindow;
 using Color = System.Drawing.Color;
 using ComboBox = System.Windows.Forms.ComboBox;
 namespace AIStrategyWindow

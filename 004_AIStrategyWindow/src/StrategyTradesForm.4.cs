@@ -8,21 +8,14 @@ using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Windows.Forms;
 using System.Xml;
-using AIStrategyWindow.Properties;
 using LumenWorks.Framework.IO.Csv;
 using CyleNia.MiscSupport;
 using CyleNia.TIProData;
-using CyleNia.TIProData.AI;
 using CyleNia.TIProData.Interfaces;
-using CyleNia.TIProData.Oracles;
 using CyleNia.TIProGUI;
 using CyleNia.TIProGUI.AI;
 using CyleNia.TIProGUI.Surfer;
 using CyleNia.XML;
-using TIDialog = CyleNia.TIProGUI.TIDialog;
-using TIDialogButton = CyleNia.TIProGUI.TIDialogButton;
-using CyleNia.ServerConnection.Support;
-using CyleNia.SnapComponent;
 using System.Linq.Expressions;
 
 namespace AIStrategyWindow

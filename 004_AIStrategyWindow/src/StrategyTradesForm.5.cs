@@ -9,16 +9,13 @@ using System.Reflection;
 using System.Windows.Forms;
 using System.Windows.Input;
 using CyleNia;
-using CyleNia.ClientData;
 using CyleNia.MiscSupport;
 using CyleNia.ServerConnection;
 using CyleNia.TIProData;
 using CyleNia.TIProGUI;
 using CyleNia.TIProGUI.AI;
 using CyleNia.TIProGUI.Surfer;
-using ConfigInfo = CyleNia.ClientData.ClientConfigData;
 using Timer = System.Windows.Forms.Timer;
-using GwtColumn = CyleNia.TIProData.Structures.Column;
 
 namespace AIStrategyWindow
 {

@@ -1,5 +1,4 @@
 using Informacija;
-using Informacija.DataForwarding;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -18,31 +17,20 @@ using Font = System.Drawing.Font;
 using FontStyle = System.Drawing.FontStyle;
 using Point = System.Drawing.Point;
 using Size = System.Drawing.Size;
-using CyleNia.Console;
 using CyleNia.XML;
 using CyleNia.MiscSupport;
 using CyleNia.TIProGUI;
 using CyleNia.TIProData;
-using CyleNia.TIProExtensions;
-using CyleNia.TIProData.NYSEHoursExtension;
-using CyleNia.TIProData.NYSEHours;
 using System.IO.Compression;
 using LumenWorks.Framework.IO.Csv;
 using CyleNia.TIProGUI.AI;
-using CyleNia.TIProGUI.AI.Backtest;
 using System.Collections.Concurrent;
 using System.Reflection.Emit;
 using System.Threading;
-using CyleNia.TIProGUI.AI.Roster;
-using CyleNia.TIProGUI.AI.RosterAnalyzer;
-using CyleNia.TIProGUI.Streams;
-using CyleNia.TIProGUI.TopLevel;
 using static CyleNia.XML.XmlHelper;
-using CyleNia.TIProGUI.AI.Conductor;
-using CyleNia.TIProGUI.DataCell;
+using static CyleNia.TIProGUI.DataCell;
 using CyleNia.ServerConnection;
 using CyleNia.TIProData.Interfaces;
-using TopMostWindow;
 
 
 

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Xml;
 using CyleNia.ServerConnection;
-using CyleNia.EldeLioGUI;
+using CyleNia.TIProGUI;
 using CyleNia.XML;
 
 namespace EldeLio

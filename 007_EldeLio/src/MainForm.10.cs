@@ -9,18 +9,17 @@ using System.Windows.Forms;
 using System.Xml;
 using CyleNia.Extensions;
 using CyleNia.MiscSupport;
-using CyleNia.EldeLioData.Interfaces;
-using CyleNia.EldeLioGUI;
-using CyleNia.EldeLioGUI.LimitAlerts;
-using CyleNia.EldeLioGUI.PriceAlertsV2;
-using CyleNia.EldeLioGUI.SingleStockV2;
-using CyleNia.EldeLioSpeechManager;
+using CyleNia.TIProData.Interfaces;
+using CyleNia.TIProGUI;
+using CyleNia.TIProGUI.LimitAlerts;
+using CyleNia.TIProGUI.PriceAlertsV2;
+using CyleNia.TIProGUI.SingleStockV2;
 using CyleNia.XML;
 
 namespace EldeLio
 {
 
-  public partial class MainForm : Form, ICultureListener, CyleNia.EldeLioGUI.IFont, CyleNia.Extensions.IMainProgram, ISnapToGrid, IDemoMode
+  public partial class MainForm : Form, ICultureListener, CyleNia.TIProGUI.IFont, CyleNia.Extensions.IMainProgram, ISnapToGrid, IDemoMode
   {
     /// <summary>
     /// IMainProgram AddToToolsMenu implementation. This is where extensions can expose functions to the user. Must call
@@ -258,7 +257,7 @@ namespace EldeLio
     #region single stock window
     private void newSingleStockToolStripMenuItem_Click(object sender, EventArgs e)
     {
-      CyleNia.EldeLioGUI.EnhancedSingleStockWindow.EnhancedSingleStockDockWindow.OpenNewSingleStockWindow(null, null, GuiEnvironment.openInDockWindow, _mainDockPanelName, _mainDockPanelTitle);
+      CyleNia.TIProGUI.EnhancedSingleStockWindow.EnhancedSingleStockDockWindow.OpenNewSingleStockWindow(null, null, GuiEnvironment.openInDockWindow, _mainDockPanelName, _mainDockPanelTitle);
     }
 
     private void NewSingleStockWindowV2()

@@ -21,7 +21,6 @@ using CyleNia.TIProGUI.RealTimeStockRace;
 using CyleNia.TIProGUI.RealTimeStockRace.NextGen;
 using CyleNia.TIProGUI.SymbolLinkingV2;
 using CyleNia.TIProGUI.TopListV2;
-using CyleNia.TIProGUI.UserNotifications;
 using CyleNia.XML;
 
 namespace EldeLio

@@ -3,7 +3,7 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 using CyleNia.Extensions;
-using CyleNia.EldeLioGUI;
+using CyleNia.TIProGUI;
 
 namespace EldeLio
 {

@@ -3,19 +3,19 @@ using System.Collections.Generic;
 using System.IO;
 using System.Windows.Forms;
 using CyleNia.Extensions;
-using CyleNia.EldeLioData;
-using CyleNia.EldeLioData.Configuration;
-using CyleNia.EldeLioGUI;
-using CyleNia.EldeLioGUI.AlertV2;
-using CyleNia.EldeLioGUI.AssistantV2;
-using CyleNia.EldeLioGUI.IdeaSurfV2;
-using CyleNia.EldeLioGUI.LayoutConversion;
-using CyleNia.EldeLioGUI.Messaging;
-using CyleNia.EldeLioGUI.ModernConfig;
-using CyleNia.EldeLioGUI.MultiStrategyV2;
-using CyleNia.EldeLioGUI.TopListV2;
+using CyleNia.TIProData;
+using CyleNia.TIProData.Configuration;
+using CyleNia.TIProGUI;
+using CyleNia.TIProGUI.AlertV2;
+using CyleNia.TIProGUI.AssistantV2;
+using CyleNia.TIProGUI.IdeaSurfV2;
+using CyleNia.TIProGUI.LayoutConversion;
+using CyleNia.TIProGUI.Messaging;
+using CyleNia.TIProGUI.ModernConfig;
+using CyleNia.TIProGUI.MultiStrategyV2;
+using CyleNia.TIProGUI.TopListV2;
 using CyleNia.XML;
-using static CyleNia.EldeLioGUI.GuiEnvironment;
+using static CyleNia.TIProGUI.GuiEnvironment;
 
 namespace EldeLio {
     public partial class MainForm : IMainProgram {

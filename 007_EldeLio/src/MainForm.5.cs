@@ -455,7 +455,7 @@ namespace EldeLio
             {
                 // Brand new window
                 var wrap = CyleNia.TIProGUI.ConfigWindowWrapper.DefaultFactory(
-                    CyleNia.TIProData.Configuration.ConfigurationType.topList, _connectionMaster);
+                    CyleNia.TIProData.Configuration.ConfigurationType.TopList, _connectionMaster);
 
                 wrap.InitialConfig = defaultConfig;
                 wrap.AllowOkayImmediately = true;
@@ -546,7 +546,7 @@ namespace EldeLio
 
             CyleNia.TIProGUI.ModernConfig.ModernConfigWindowWrapper uni =
                 new CyleNia.TIProGUI.ModernConfig.ModernConfigWindowWrapper(
-                    CyleNia.TIProData.Configuration.ConfigurationType.alert, _connectionMaster)
+                    CyleNia.TIProData.Configuration.ConfigurationType.Alerts, _connectionMaster)
                 {
                     InitialConfig = defaultConfig,
                     AllowOkayImmediately = true,
@@ -660,7 +660,7 @@ namespace EldeLio
 
             CyleNia.TIProGUI.ModernConfig.ModernConfigWindowWrapper uni =
                 new CyleNia.TIProGUI.ModernConfig.ModernConfigWindowWrapper(
-                    CyleNia.TIProData.Configuration.ConfigurationType.topList, _connectionMaster)
+                    CyleNia.TIProData.Configuration.ConfigurationType.TopList, _connectionMaster)
                 {
                     InitialConfig = defaultConfig,
                     AllowOkayImmediately = true,

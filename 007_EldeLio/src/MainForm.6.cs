@@ -9,7 +9,6 @@ using CyleNia.TIProData.Configuration;
 using CyleNia.TIProGUI;
 using CyleNia.TIProGUI.AlertV2;
 using CyleNia.TIProGUI.AssistantV2;
-using CyleNia.TIProGUI.AssistantV2.Holly;
 using CyleNia.TIProGUI.ChartV2;
 using CyleNia.TIProGUI.FirstRunV2;
 using CyleNia.TIProGUI.ModernConfig;

@@ -1,30 +1,24 @@
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
-using CyleNia.EldeLioData.Interfaces;
-using CyleNia.EldeLioData;
+using CyleNia.TIProData.Interfaces;
+using CyleNia.TIProData;
 using System.Linq;
-using TI.DataService.Interface;
 using System.Configuration;
-using CyleNia.EldeLioGUI;
-using CyleNia.EldeLioGUI.Plus;
+using CyleNia.TIProGUI;
 using CyleNia.XML;
-using CyleNia.EldeLioGUI.UI.Components;
 using CyleNia.Extensions;
 using System.Xml;
-using CyleNia.EldeLioData.Configuration;
+using CyleNia.TIProData.Configuration;
 using System.IO;
 using CyleNia.MiscSupport;
 using System.Drawing;
-using CyleNia.EldeLioData.Connection;
-using CyleNia.Encryption;
-using CyleNia.EldeLioData.UserData;
 using DalneVia.Clients.MarketData;
 
 namespace EldeLio
 
 {
-    public partial class MainForm : Form, ICultureListener, IFont, IMainProgram, ISnapToGrid, CyleNia.EldeLioGUI.IDemoMode
+    public partial class MainForm : Form, ICultureListener, IFont, IMainProgram, ISnapToGrid, CyleNia.TIProGUI.IDemoMode
     {
 
         private void newAlertWindowToolStripMenuItem_Click(object sender, EventArgs e)
@@ -88,7 +82,7 @@ namespace EldeLio
 
             // The setup dialog starts from the default config, whether that came from the saved
             // window or the phrase.
-            ConfigWindowWrapper newWindow = ConfigWindowWrapper.DefaultFactory(ConfigurationType.AlertWindow, _connectionMaster);
+            ConfigWindowWrapper newWindow = ConfigWindowWrapper.DefaultFactory(ConfigurationType.Alerts, _connectionMaster);
             newWindow.InitialConfig = config;
             newWindow.AllowOkayImmediately = true;
             newWindow.IsDefaultStrategy = true;  // Setting this flag will force the default strategy to update when pressing apply / okay    

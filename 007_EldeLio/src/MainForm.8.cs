@@ -20,7 +20,6 @@ using IWshRuntimeLibrary;
 using CyleNia.ServerConnection;
 using CyleNia.TIProData;
 using CyleNia.TIProGUI;
-using CyleNia.TIProGUI.IDActions;
 using CyleNia.Extensions;
 using CyleNia.XML;
 using CyleNia.MiscSupport;

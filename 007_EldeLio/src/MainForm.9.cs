@@ -9,23 +9,16 @@ using System.Management;
 using System.Drawing;
 using Newtonsoft.Json;
 using System.Diagnostics.Contracts;
-using CyleNia.WindowsFormsSupport;
 using CyleNia.ServerConnection;
-using CyleNia.EldeLioData;
-using CyleNia.EldeLioData.Interfaces;
-using CyleNia.EldeLioGUI;
-using CyleNia.EldeLioGUI.OptionsV2;
-using CyleNia.EldeLioGUI.ScannerV2.Shared;
-using CyleNia.EldeLioGUI.ScannerStockChartListV2;
-using CyleNia.EldeLioGUI.ToolbarV2;
+using CyleNia.TIProData;
+using CyleNia.TIProData.Interfaces;
+using CyleNia.TIProGUI;
+using CyleNia.TIProGUI.OptionsV2;
+using CyleNia.TIProGUI.ToolbarV2;
 using CyleNia.XML;
-using WinFormsUI.LiteDockPanel;
 using System.Reflection;
 using System.Windows.Markup;
-using CyleNia.ExtensionSupport;
-using CyleNia.EldeLioData.TiCommunications;
-using EldeLio.ProductConfiguration.Subscribe;
-using CyleNia.EldeLioGUI.FirstRunV2;
+using CyleNia.TIProGUI.FirstRunV2;
 using System.Diagnostics.CodeAnalysis;
 using CyleNia.MiscSupport;
 using Velopack;
@@ -86,7 +79,7 @@ namespace EldeLio
                 _userConfigSettings.BeakerOpensOddsMakerClassic = GuiEnvironment.BeakerOpensOddsMakerClassic;
                 _userConfigSettings.UseSmallConfigWindow = GuiEnvironment.SmallConfigWindow;
                 _userConfigSettings.MuteSounds = GuiEnvironment.MuteSounds;
-                _userConfigSettings.SurfingEnabled = CyleNia.EldeLioGUI.Surfer.SurfManager.Instance().Enabled;
+                _userConfigSettings.SurfingEnabled = CyleNia.TIProGUI.Surfer.SurfManager.Instance().Enabled;
                 _userConfigSettings.RecentSymbolLists = GuiEnvironment.RecentSymbolLists;
                 _userConfigSettings.ShowMilitaryTime = GuiEnvironment.ShowMilitaryTime;
                 _userConfigSettings.WebLinkSettings = WebLink.GetWebLinkSettings();
@@ -427,7 +420,7 @@ namespace EldeLio
                     }
                     SetCSVLogger(GuiEnvironment.CSVLogger);
 
-                    CyleNia.EldeLioGUI.Surfer.SurfManager.Instance().Enabled = _userConfigSettings.SurfingEnabled;
+                    CyleNia.TIProGUI.Surfer.SurfManager.Instance().Enabled = _userConfigSettings.SurfingEnabled;
                     CheckVersionNow();
                     SetWindowTitle();
                     if (GuiEnvironment.DevelopmentMode && XmlHelper.Property(XmlHelper.Node(GuiEnvironment.XmlConfig, "HIGHLIGHT_DEVELOPMENT_MODE"), "ENABLED", "NO") == "YES")

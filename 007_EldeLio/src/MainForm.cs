@@ -616,8 +616,8 @@ namespace EldeLio
             // The window a tutorial or the assistant builds opens where the others do.
             CyleNia.TIProGUI.AssistantV2.AssistantWindowV2.OpenSetup = (kind, config, floating) =>
             {
-                // TOP_LIST builds a top list window. Every other kind builds an alert window.
-                CyleNia.TIProGUI.AlertV2.DockableWindowV2 window = kind == TIProData.Configuration.ConfigurationType.TOP_LIST
+                // TopList builds a top list window. Every other kind builds an alert window.
+                CyleNia.TIProGUI.AlertV2.DockableWindowV2 window = kind == TIProData.Configuration.ConfigurationType.TopList
                     ? (CyleNia.TIProGUI.AlertV2.DockableWindowV2)new CyleNia.TIProGUI.TopListV2.TopListWindowV2(_connectionMaster, config)
                     : new CyleNia.TIProGUI.AlertV2.AlertWindowV2(_connectionMaster, config);
                 if (floating)

@@ -6,12 +6,12 @@ using System.Windows.Forms;
 using System.Xml;
 using CyleNia.Logging;
 using CyleNia.ServerConnection;
-using CyleNia.EldeLioData;
-using CyleNia.EldeLioGUI;
-using CyleNia.EldeLioGUI.ExitDialogV2;
-using CyleNia.EldeLioGUI.FirstRunV2;
-using CyleNia.EldeLioGUI.LoginV2;
-using CyleNia.EldeLioGUI.ModernConfig;
+using CyleNia.TIProData;
+using CyleNia.TIProGUI;
+using CyleNia.TIProGUI.ExitDialogV2;
+using CyleNia.TIProGUI.FirstRunV2;
+using CyleNia.TIProGUI.LoginV2;
+using CyleNia.TIProGUI.ModernConfig;
 using CyleNia.XML;
 
 namespace EldeLio {
@@ -191,7 +191,7 @@ namespace EldeLio {
                 if (saved.HasValue && saved.Value.Width > 1)
                     width = saved.Value.Width;
                 else
-                    width = CyleNia.EldeLioGUI.OptionsV2.WindowSizing.Pixels(ToolbarWidthForTheCoach);
+                    width = CyleNia.TIProGUI.OptionsV2.WindowSizing.Pixels(ToolbarWidthForTheCoach);
                 // Never wider than the screen's work area
                 Rectangle area = Screen.FromControl(this).WorkingArea;
                 // Clamped to the work area, then raised to the current width; the toolbar is never
@@ -206,7 +206,7 @@ namespace EldeLio {
                 // 0..1280 gives left 280.
                 int left = Math.Max(area.Left, Math.Min(Left, area.Right - target));
                 SetBounds(left, Top, target, Height);
-                CyleNia.EldeLioGUI.SupportUploadLogger.Log(
+                CyleNia.TIProGUI.SupportUploadLogger.Log(
                     "Coach tour: the toolbar was made " + target + " px wide for the coach (it was " +
                     was + "; screen work area " + area.Width + ")");
             } catch (System.Exception e) {
@@ -249,7 +249,7 @@ namespace EldeLio {
             System.IO.File.WriteAllText(
                 System.IO.Path.Combine(GetDataDirectory(), CoachShownFileName),
                 System.DateTime.Now.ToString("o"));
-            CyleNia.EldeLioGUI.SupportUploadLogger.Log(
+            CyleNia.TIProGUI.SupportUploadLogger.Log(
                 "Coach tour: started by itself, once, " + where + " (COACH_SHOWN_V2.txt written)");
         }
 
@@ -282,7 +282,7 @@ namespace EldeLio {
                     GuiEnvironment.DefaultLayoutCode = code;
                     GuiEnvironment.DefaultLayoutOn = true;
                     new LoadFromCloudRequest(_connectionMaster.SendManager, code, this, errorText,
-                        CyleNia.EldeLioGUI.LayoutConversion.LayoutV2Option.ForServerDefaultLayout(FirstRunWelcomeOn()));
+                        CyleNia.TIProGUI.LayoutConversion.LayoutV2Option.ForServerDefaultLayout(FirstRunWelcomeOn()));
                 }
             }
         }

@@ -2,8 +2,8 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 using Newtonsoft.Json;
-using CyleNia.EldeLioGUI;
-using static CyleNia.EldeLioGUI.GuiEnvironment;
+using CyleNia.TIProGUI;
+using static CyleNia.TIProGUI.GuiEnvironment;
 
 namespace EldeLio
 {

@@ -3,8 +3,8 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
-using CyleNia.EldeLioGUI;
-using CyleNia.EldeLioData;
+using CyleNia.TIProGUI;
+using CyleNia.TIProData;
 using System.Diagnostics;
 
 namespace EldeLio

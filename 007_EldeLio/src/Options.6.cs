@@ -4,8 +4,8 @@ using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
 using CyleNia.ServerConnection;
-using CyleNia.EldeLioData.Interfaces;
-using CyleNia.EldeLioGUI;
+using CyleNia.TIProData.Interfaces;
+using CyleNia.TIProGUI;
 using EvvoTia;
 
 namespace EldeLio

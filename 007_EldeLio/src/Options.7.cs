@@ -22,19 +22,13 @@ using CyleNia.TIProData;
 
 using CyleNia.TIProGUI;
 
-using CyleNia.TIProData.Request;
 
-using CyleNia.TIProData.TIMessage;
-using CyleNia.Serialization;
 
 using CyleNia.XML;
 using CyleNia.MiscSupport;
 using System.Xml.Serialization;
-using CyleNia.TIProData.Schema;
 using CyleNia.ServerConnection;
 using CyleNia.TIProData.Interfaces;
-using CyleNia.TIProData.Rule;
-using CyleNia.Components.Ratings;
 using System.Linq;
 
 

@@ -7,16 +7,16 @@ using System.Linq;
 using System.Windows.Forms;
 using System.Xml;
 using EldeLio.Properties;
-using CyleNia.EldeLioGUI;
+using CyleNia.TIProGUI;
 
 namespace EldeLio {
     public partial class Options : Form, ICultureListener, IMessageFilter {
         private List<TabPage> _temp = new List<TabPage>();
         private int _layoutSelection = -1;
-        private CyleNia.EldeLioGUI.FontManager _fontManager;
+        private CyleNia.TIProGUI.FontManager _fontManager;
         private const float DEFAULT_FONT_SIZE = 8.25f;
         private ConfigSettings _userConfig;
-        private CyleNia.EldeLioData.Interfaces.IConnectionMaster _connectionMaster;
+        private CyleNia.TIProData.Interfaces.IConnectionMaster _connectionMaster;
         private ConnectionHelper _connectionHelper;
         private readonly TimeZoneInfo _local = TimeZoneInfo.Local;
         private readonly List<float> _number = new List<float>();
@@ -285,15 +285,15 @@ namespace EldeLio {
         /// SetMMTradeSettingsFromCurrent read them again at the end so the saved copies match what
         /// the dialog shows.
         /// </summary>
-        public Options(CyleNia.EldeLioData.Interfaces.IConnectionMaster connectionMaster, ConnectionHelper connectionHelper,
+        public Options(CyleNia.TIProData.Interfaces.IConnectionMaster connectionMaster, ConnectionHelper connectionHelper,
             ConfigSettings userConfig, UpgradeInfo upgradeInfo) {
             _userConfig = userConfig;
             _connectionMaster = connectionMaster;
             _connectionHelper = connectionHelper;
             // Both lookups walk OPTIONS in the shared XML config; the time zone list must be read
             // here, before loadTimeZoneTab is called further down.
-            _timeZone = CyleNia.XML.XmlHelper.Node(CyleNia.XML.XmlHelper.Node(CyleNia.EldeLioGUI.GuiEnvironment.XmlConfig, "OPTIONS"), "TIMEZONES");
-            _phrases = CyleNia.XML.XmlHelper.Node(CyleNia.XML.XmlHelper.Node(CyleNia.EldeLioGUI.GuiEnvironment.XmlConfig, "OPTIONS"), "PHRASES");
+            _timeZone = CyleNia.XML.XmlHelper.Node(CyleNia.XML.XmlHelper.Node(CyleNia.TIProGUI.GuiEnvironment.XmlConfig, "OPTIONS"), "TIMEZONES");
+            _phrases = CyleNia.XML.XmlHelper.Node(CyleNia.XML.XmlHelper.Node(CyleNia.TIProGUI.GuiEnvironment.XmlConfig, "OPTIONS"), "PHRASES");
 
             Stopwatch sw = System.Diagnostics.Stopwatch.StartNew();
             // Every control field is null until InitializeComponent returns, so nothing that
@@ -316,19 +316,19 @@ namespace EldeLio {
                 this._temp.Add(tab);
             }
 
-            this.Icon = CyleNia.EldeLioGUI.GuiEnvironment.Icon;
+            this.Icon = CyleNia.TIProGUI.GuiEnvironment.Icon;
 
             // The font test button is only shown in development mode.
-            btnFontTest.Visible = CyleNia.EldeLioGUI.GuiEnvironment.DevelopmentMode;
+            btnFontTest.Visible = CyleNia.TIProGUI.GuiEnvironment.DevelopmentMode;
 
             setUpStartingTabPage();
             loadTimeZoneTab();
             SupportUploadLogger.Log("Options — tabs and time zones at " + sw.ElapsedMilliseconds + " ms");
 
-            Image resized = CyleNia.EldeLioGUI.CollaborateForm.resizeImage(SocialImageList.Images[0], btnTwitterConfig.Size);
+            Image resized = CyleNia.TIProGUI.CollaborateForm.resizeImage(SocialImageList.Images[0], btnTwitterConfig.Size);
             btnTwitterConfig.Image = resized;
 
-            resized = CyleNia.EldeLioGUI.CollaborateForm.resizeImage(SocialImageList.Images[1], btnLinkedInConfig.Size);
+            resized = CyleNia.TIProGUI.CollaborateForm.resizeImage(SocialImageList.Images[1], btnLinkedInConfig.Size);
             btnLinkedInConfig.Image = resized;
 
             // CultureChanged runs before the connection combo is filled and positioned, so the
@@ -375,7 +375,7 @@ namespace EldeLio {
             this.productionStatusLabel.Text = UpgradeInfo.ToString(upgradeInfo.ProductionState);
             this.betaStatusLabel.Text = UpgradeInfo.ToString(upgradeInfo.BetaState);
 
-            chkWarnOnPrivateList.Checked = CyleNia.EldeLioGUI.GuiEnvironment.WarnOnPrivateList;
+            chkWarnOnPrivateList.Checked = CyleNia.TIProGUI.GuiEnvironment.WarnOnPrivateList;
 
             // The AI and MM pages are filled after the user config has loaded, so these values are
             // the ones a cancel restores.
@@ -395,7 +395,7 @@ namespace EldeLio {
         /// </summary>
         public void UpdateSocialNetworkConextionsVisibility() {
             // Only show configuration area if provider uses built-in composer form.
-            bool show = !CyleNia.EldeLioGUI.GuiEnvironment.TwitterUseExternalComposer;
+            bool show = !CyleNia.TIProGUI.GuiEnvironment.TwitterUseExternalComposer;
             lblConfigure.Visible = show;
             btnTwitterConfig.Visible = show;
             textBox1.Visible = show;
@@ -408,24 +408,24 @@ namespace EldeLio {
         /// </summary>
         private void SetAiTradeSettingsFromCurrent() {
             //save the original values so we can restore if cancel
-            originalAiPositionSizingType = CyleNia.EldeLioGUI.GuiEnvironment.AiPositionSizingType;
-            originalAiDollarsPerTrade = CyleNia.EldeLioGUI.GuiEnvironment.AiDollarsPerTrade;
-            originalAiSharesPerTrade = CyleNia.EldeLioGUI.GuiEnvironment.AiSharesPerTrade;
-            originalAiRiskDollars = CyleNia.EldeLioGUI.GuiEnvironment.AiRiskDollars;
+            originalAiPositionSizingType = CyleNia.TIProGUI.GuiEnvironment.AiPositionSizingType;
+            originalAiDollarsPerTrade = CyleNia.TIProGUI.GuiEnvironment.AiDollarsPerTrade;
+            originalAiSharesPerTrade = CyleNia.TIProGUI.GuiEnvironment.AiSharesPerTrade;
+            originalAiRiskDollars = CyleNia.TIProGUI.GuiEnvironment.AiRiskDollars;
 
             //set the values to the original settings
-            radioButtonDollarsPerTrade.Checked = (CyleNia.EldeLioGUI.GuiEnvironment.AiPositionSizingType
-                == CyleNia.EldeLioGUI.GuiEnvironment.AiPositionSizing.Dollars);
-            radioButtonSharesPerTrade.Checked = (CyleNia.EldeLioGUI.GuiEnvironment.AiPositionSizingType
-                == CyleNia.EldeLioGUI.GuiEnvironment.AiPositionSizing.Shares);
-            radioButtonRiskBased.Checked = (CyleNia.EldeLioGUI.GuiEnvironment.AiPositionSizingType
-                == CyleNia.EldeLioGUI.GuiEnvironment.AiPositionSizing.RiskBased);
+            radioButtonDollarsPerTrade.Checked = (CyleNia.TIProGUI.GuiEnvironment.AiPositionSizingType
+                == CyleNia.TIProGUI.GuiEnvironment.AiPositionSizing.Dollars);
+            radioButtonSharesPerTrade.Checked = (CyleNia.TIProGUI.GuiEnvironment.AiPositionSizingType
+                == CyleNia.TIProGUI.GuiEnvironment.AiPositionSizing.Shares);
+            radioButtonRiskBased.Checked = (CyleNia.TIProGUI.GuiEnvironment.AiPositionSizingType
+                == CyleNia.TIProGUI.GuiEnvironment.AiPositionSizing.RiskBased);
 
             // All three text boxes are filled whatever mode is selected, so switching modes on the
             // page shows the stored value for each mode.
-            textBoxDollarsPerTrade.Text = CyleNia.EldeLioGUI.GuiEnvironment.AiDollarsPerTrade.ToString();
-            textBoxSharesPerTrade.Text = CyleNia.EldeLioGUI.GuiEnvironment.AiSharesPerTrade.ToString();
-            textBoxRiskBased.Text = CyleNia.EldeLioGUI.GuiEnvironment.AiRiskDollars.ToString();
+            textBoxDollarsPerTrade.Text = CyleNia.TIProGUI.GuiEnvironment.AiDollarsPerTrade.ToString();
+            textBoxSharesPerTrade.Text = CyleNia.TIProGUI.GuiEnvironment.AiSharesPerTrade.ToString();
+            textBoxRiskBased.Text = CyleNia.TIProGUI.GuiEnvironment.AiRiskDollars.ToString();
         }
 
         /// <summary>
@@ -434,18 +434,18 @@ namespace EldeLio {
         /// </summary>
         private void SetMMTradeSettingsFromCurrent() {
             //save the original values so we can restore if cancel
-            originalMMPositionSize = CyleNia.EldeLioGUI.GuiEnvironment.MMPositionSize;
-            originalMMPositionSizingMode = CyleNia.EldeLioGUI.GuiEnvironment.MMPositionSizingMode;
+            originalMMPositionSize = CyleNia.TIProGUI.GuiEnvironment.MMPositionSize;
+            originalMMPositionSizingMode = CyleNia.TIProGUI.GuiEnvironment.MMPositionSizingMode;
             // Setting Value outside the control's Minimum and Maximum throws
             // ArgumentOutOfRangeException, so the stored size must stay within the range set on
             // numericMMPositionSize.
-            numericMMPositionSize.Value = Convert.ToDecimal(CyleNia.EldeLioGUI.GuiEnvironment.MMPositionSize);
+            numericMMPositionSize.Value = Convert.ToDecimal(CyleNia.TIProGUI.GuiEnvironment.MMPositionSize);
             // If MMPositionSizingMode is neither Dollars nor Shares, neither radio button is
             // checked.
-            radioButtonMMPositionSizeModeDollars.Checked = (CyleNia.EldeLioGUI.GuiEnvironment.MMPositionSizingMode
-                == CyleNia.EldeLioGUI.GuiEnvironment.MMPositionSizing.Dollars);
-            radioButtonMMPositionSizeModeShares.Checked = (CyleNia.EldeLioGUI.GuiEnvironment.MMPositionSizingMode
-                == CyleNia.EldeLioGUI.GuiEnvironment.MMPositionSizing.Shares);
+            radioButtonMMPositionSizeModeDollars.Checked = (CyleNia.TIProGUI.GuiEnvironment.MMPositionSizingMode
+                == CyleNia.TIProGUI.GuiEnvironment.MMPositionSizing.Dollars);
+            radioButtonMMPositionSizeModeShares.Checked = (CyleNia.TIProGUI.GuiEnvironment.MMPositionSizingMode
+                == CyleNia.TIProGUI.GuiEnvironment.MMPositionSizing.Shares);
         }
     }
 }

@@ -7,14 +7,14 @@ using Newtonsoft.Json;
 using EvvoTia;
 using CyleNia.MiscSupport;
 using CyleNia.ServerConnection;
-using CyleNia.EldeLioData;
-using CyleNia.EldeLioData.Interfaces;
-using CyleNia.EldeLioGUI;
-using CyleNia.EldeLioGUI.EndOfDayV2;
-using CyleNia.EldeLioGUI.Messaging;
-using CyleNia.EldeLioGUI.ModernConfig;
-using CyleNia.EldeLioGUI.OptionsV2;
-using CyleNia.EldeLioGUI.QuickButtonEditorV2;
+using CyleNia.TIProData;
+using CyleNia.TIProData.Interfaces;
+using CyleNia.TIProGUI;
+using CyleNia.TIProGUI.EndOfDayV2;
+using CyleNia.TIProGUI.Messaging;
+using CyleNia.TIProGUI.ModernConfig;
+using CyleNia.TIProGUI.OptionsV2;
+using CyleNia.TIProGUI.QuickButtonEditorV2;
 using CyleNia.XML;
 
 namespace EldeLio
@@ -324,7 +324,7 @@ namespace EldeLio
                 if (small)
                     ConfigWindowWrapper.DefaultFactory = SmallConfigWindowWrapper.Factory;
                 else
-                    ConfigWindowWrapper.DefaultFactory = CyleNia.EldeLioGUI.TraditionalConfigWindowWrapper.Factory;
+                    ConfigWindowWrapper.DefaultFactory = CyleNia.TIProGUI.TraditionalConfigWindowWrapper.Factory;
             });
 
             Group(report, "integration", () =>

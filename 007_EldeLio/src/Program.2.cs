@@ -4,8 +4,8 @@ using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
 using CyleNia.MiscSupport;
-using CyleNia.EldeLioGUI;
-using CyleNia.EldeLioGUI.HostLogging;
+using CyleNia.TIProGUI;
+using CyleNia.TIProGUI.HostLogging;
 
 namespace EldeLio
 {

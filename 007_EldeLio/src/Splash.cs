@@ -8,7 +8,7 @@ using System.Net;
 using System.Reflection;
 using System.Windows.Forms;
 using System.Xml;
-using CyleNia.EldeLioGUI;
+using CyleNia.TIProGUI;
 using CyleNia.XML;
 
 namespace EldeLio
@@ -112,8 +112,8 @@ namespace EldeLio
                 }
             }
 
-            System.Drawing.Rectangle target = CyleNia.EldeLioGUI.SplashPlacement.WorkAreaFor(_layoutFile);
-            System.Drawing.Size fit = CyleNia.EldeLioGUI.SplashSizing.Fit(this.BackgroundImage.Width, this.BackgroundImage.Height, target.Width, target.Height, 0.35);
+            System.Drawing.Rectangle target = CyleNia.TIProGUI.SplashPlacement.WorkAreaFor(_layoutFile);
+            System.Drawing.Size fit = CyleNia.TIProGUI.SplashSizing.Fit(this.BackgroundImage.Width, this.BackgroundImage.Height, target.Width, target.Height, 0.35);
             // Stretch scales the image to the fitted size instead of tiling it.
             this.BackgroundImageLayout = ImageLayout.Stretch;
             this.Width = fit.Width;
@@ -122,7 +122,7 @@ namespace EldeLio
             if (!target.IsEmpty)
             {
                 this.StartPosition = System.Windows.Forms.FormStartPosition.Manual;
-                this.Location = CyleNia.EldeLioGUI.SplashPlacement.CenterIn(target, fit);
+                this.Location = CyleNia.TIProGUI.SplashPlacement.CenterIn(target, fit);
             }
         }
 

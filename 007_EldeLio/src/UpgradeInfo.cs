@@ -5,8 +5,8 @@ using System.Windows.Forms;
 using System.Xml;
 using CyleNia.MiscSupport;
 using CyleNia.ServerConnection;
-using CyleNia.EldeLioData.Interfaces;
-using CyleNia.EldeLioGUI;
+using CyleNia.TIProData.Interfaces;
+using CyleNia.TIProGUI;
 using CyleNia.XML;
 
 namespace EldeLio {

@@ -11,25 +11,15 @@ using System.Threading;
 using System.Windows.Forms;
 using System.Xml;
 using EvvoTia;
-using EvvoTia.Extension;
-using EvvoTia.Robot;
-using TIProData;
-using TIProData.AlertSources;
-using TIProData.Brokers.ExrDialogBrokerModels;
-using TIProExtensions;
-using TIProGUI;
-using TIProGUI.Brokers;
+using static EvvoTia.Robot;
 using DalneVia.Clients.MarketData;
-using CyleNia.ExtensionSupport;
 using CyleNia.Extensions;
 using CyleNia.MiscSupport;
 using CyleNia.ServerConnection;
 using CyleNia.TIProData;
 using CyleNia.TIProData.Interfaces;
 using CyleNia.TIProGUI;
-using CyleNia.TIProGUI.Brokers;
 using CyleNia.XML;
-using CyleNia.XML.Observable;
 
 namespace BrokerInterfacePaper
 {

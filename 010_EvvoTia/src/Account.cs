@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using CyleNia.MiscSupport;
-using CyleNia.EldeLioGUI;
+using CyleNia.TIProGUI;
 
 namespace EvvoTia
 {

@@ -4,14 +4,12 @@ using System.ComponentModel;
 using System.Linq;
 using System.Windows.Forms;
 using System.Xml;
-using CyleNia.Interop;
 using CyleNia.MiscSupport;
 using CyleNia.TIProData;
 using CyleNia.TIProData.Configuration;
 using CyleNia.TIProData.Interfaces;
 using CyleNia.TIProGUI;
 using CyleNia.XML;
-using EvvoTia.Trading_Strategies;
 using DataCell = CyleNia.TIProGUI.DataCell;
 using Timer = System.Windows.Forms.Timer;
 

@@ -6,8 +6,8 @@ using System.Linq;
 using System.Windows.Forms;
 using System.Xml;
 using CyleNia.MiscSupport;
-using CyleNia.EldeLioData;
-using CyleNia.EldeLioGUI;
+using CyleNia.TIProData;
+using CyleNia.TIProGUI;
 using CyleNia.XML;
 
 namespace EvvoTia
@@ -17,7 +17,7 @@ namespace EvvoTia
     /// "monthly_stats" message arrives; "update" and "intraday" messages only patch the existing
     /// child.
     /// </summary>
-    public class Calendar : UserControl, CyleNia.EldeLioGUI.ICleanup, IRobotSaveable, IFont
+    public class Calendar : UserControl, CyleNia.TIProGUI.ICleanup, IRobotSaveable, IFont
     {
         private bool _pinned;
         private bool _usingPinnedMenuItem;
@@ -369,7 +369,7 @@ namespace EvvoTia
         #region IFont Members
 
         public void selectTheFont() {
-            this.Font = CyleNia.EldeLioGUI.GuiEnvironment.FontSettings;
+            this.Font = CyleNia.TIProGUI.GuiEnvironment.FontSettings;
             contextMenuStrip1.Font = this.Font;
         }
 

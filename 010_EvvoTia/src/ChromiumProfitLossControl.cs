@@ -12,10 +12,9 @@ using System.Windows.Forms.DataVisualization.Charting;
 using System.Xml;
 using CyleNia.Logging;
 using CyleNia.MiscSupport;
-using CyleNia.EldeLioGUI;
-using CyleNia.EldeLioGUI.WelcomeScreen;
+using CyleNia.TIProGUI;
+using static CyleNia.TIProGUI.WelcomeScreen;
 using CyleNia.XML;
-using CyleNia.Data_Structures.Converters;
 
 namespace EvvoTia
 {

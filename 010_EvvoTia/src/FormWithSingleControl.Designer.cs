@@ -18,10 +18,10 @@ namespace EvvoTia
             this.components = new System.ComponentModel.Container();
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(FormWithSingleControl));
             this.formSnapper1 = new Informacija.FormSnapper(this.components);
-            this.pnlMarketing = new CyleNia.EldeLioGUI.CustomPanel();
+            this.pnlMarketing = new CyleNia.TIProGUI.CustomPanel();
             this.linkLabel = new System.Windows.Forms.LinkLabel();
             this.lblMessage = new System.Windows.Forms.Label();
-            this.customPanel1 = new CyleNia.EldeLioGUI.CustomPanel();
+            this.customPanel1 = new CyleNia.TIProGUI.CustomPanel();
             this.pnlMarketing.SuspendLayout();
             this.customPanel1.SuspendLayout();
             this.SuspendLayout();
@@ -103,9 +103,9 @@ namespace EvvoTia
         }
 
         private Informacija.FormSnapper formSnapper1;
-        private CyleNia.EldeLioGUI.CustomPanel pnlMarketing;
+        private CyleNia.TIProGUI.CustomPanel pnlMarketing;
         private System.Windows.Forms.Label lblMessage;
         private System.Windows.Forms.LinkLabel linkLabel;
-        private CyleNia.EldeLioGUI.CustomPanel customPanel1;
+        private CyleNia.TIProGUI.CustomPanel customPanel1;
     }
 }

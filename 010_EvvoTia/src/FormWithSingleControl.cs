@@ -5,10 +5,9 @@ using System.Linq;
 using System.Windows.Forms;
 using System.Xml;
 using EvvoTia;
-using CyleNia.EldeLioData;
-using CyleNia.EldeLioData.Interfaces;
-using CyleNia.EldeLioGUI;
-using CyleNia.DalneVia.ServiceClasses.Requests;
+using CyleNia.TIProData;
+using CyleNia.TIProData.Interfaces;
+using CyleNia.TIProGUI;
 using CyleNia.XML;
 
 namespace EvvoTia
@@ -284,7 +283,7 @@ namespace EvvoTia
 
             // The overlay decision matches the one in the restore rule, but it uses the connection
             // master looked up with an empty name rather than the one named in a layout.
-            if(_connectionMaster.LoginManager.AccountStatus == CyleNia.EldeLioData.AccountStatus.CONNECTED)
+            if(_connectionMaster.LoginManager.AccountStatus == CyleNia.TIProData.AccountStatus.CONNECTED)
             {
                 if (!_connectionMaster.LoginManager.IsDemo)
                 {
@@ -438,7 +437,7 @@ namespace EvvoTia
             // only through InvokeIfRequired. A change to any status other than CONNECTED leaves
             // the overlay as it is.
             this.InvokeIfRequired(() => {
-                if(_connectionMaster.LoginManager.AccountStatus == CyleNia.EldeLioData.AccountStatus.CONNECTED)
+                if(_connectionMaster.LoginManager.AccountStatus == CyleNia.TIProData.AccountStatus.CONNECTED)
                 {
                     if (!_connectionMaster.LoginManager.IsDemo)
                     {

@@ -4,8 +4,8 @@ using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
 using CyleNia.MiscSupport;
-using CyleNia.EldeLioGUI;
-using CyleNia.EldeLioGUI.AI;
+using CyleNia.TIProGUI;
+using CyleNia.TIProGUI.AI;
 
 namespace EvvoTia;
 

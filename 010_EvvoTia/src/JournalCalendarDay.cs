@@ -10,7 +10,6 @@ using CyleNia.MiscSupport;
 using CyleNia.ServerConnection;
 using CyleNia.TIProData;
 using CyleNia.TIProData.Interfaces;
-using CyleNia.TIProData.Protocol;
 using CyleNia.TIProGUI;
 using CyleNia.XML;
 

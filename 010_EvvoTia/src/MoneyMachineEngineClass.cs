@@ -1,9 +1,9 @@
 using System.Collections.Generic;
 using System.Linq;
-using CyleNia.EldeLioData.Interfaces;
+using CyleNia.TIProData.Interfaces;
 using EvvoTia.MoneyMachine.Ports;
-using CyleNia.EldeLioGUI;
-using CyleNia.EldeLioGUI.RealTimeStockRace;
+using CyleNia.TIProGUI;
+using CyleNia.TIProGUI.RealTimeStockRace;
 
 namespace EvvoTia
 {

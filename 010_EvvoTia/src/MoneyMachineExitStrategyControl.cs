@@ -4,7 +4,7 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 using CyleNia.MiscSupport;
-using CyleNia.EldeLioData;
+using CyleNia.TIProData;
 
 namespace EvvoTia
 {

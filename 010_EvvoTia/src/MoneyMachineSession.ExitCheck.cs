@@ -9,7 +9,6 @@ using CyleNia.MiscSupport;
 using CyleNia.TIProGUI;
 using CyleNia.TIProData;
 using DalneVia.Clients.MarketData;
-using DalneVia.Model.MarketData;
 
 namespace EvvoTia
 {

@@ -6,7 +6,6 @@ using CyleNia.MiscSupport;
 using CyleNia.TIProData;
 using CyleNia.TIProData.TradeWaveClient.Models;
 using CyleNia.TIProGUI;
-using CyleNia.TIProGUI.RealTimeStockRace;
 using DalneVia.Clients.MarketData;
 using EvvoTia.BrokeragePlusV2;
 

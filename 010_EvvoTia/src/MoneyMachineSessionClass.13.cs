@@ -5,13 +5,7 @@ using System.IO;
 using CyleNia.MiscSupport;
 using CyleNia.TIProData;
 using CyleNia.TIProGUI;
-using Utils = CyleNia.MiscSupport.Utils;
 using System.Linq;
-using TIProExtensions;
-using TIProExtensions.Alerts.Rules;
-using TIProExtensions.Alerts.Scanner.Classes;
-using TIProExtensions.Progress;
-using CyleNia.ScaleProfile;
 
 namespace EvvoTia
 {

@@ -1,8 +1,6 @@
-using CefSharp.DevTools.Debugger;
 using LumenWorks.Framework.IO.Csv;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using SnapComponent;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -17,11 +15,9 @@ using EvvoTia.MoneyMachine;
 using CyleNia;
 using CyleNia.MiscSupport;
 using CyleNia.TIProData;
-using CyleNia.TIProData.SQL;
 using CyleNia.TIProGUI;
 using static System.Windows.Forms.VisualStyles.VisualStyleElement;
 using static CyleNia.TIProGUI.Column;
-using static CyleNia.TIProGUI.TIProGUIEnvironment;
 
 namespace EvvoTia
 {

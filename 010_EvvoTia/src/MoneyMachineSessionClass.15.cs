@@ -10,17 +10,11 @@ using CyleNia.MiscSupport;
 using CyleNia.TIProGUI;
 using CyleNia.TIProGUI.ChartV2;
 using CyleNia.TIProData;
-using CyleNia.TIProExtensions;
-using CyleNia.TIProGUI.ServerConnection;
 
-using EvvoTia.MoneyMachine.Workflow;
 using EvvoTia.MoneyMachine.Ports;
 using EvvoTia.MoneyMachine.Adapters;
-using EvvoTia.MoneyMachine.Wpf;
 using EvvoTia.MoneyMachine;
-using EvvoTia.BrokeragePlus;
 using EvvoTia.BrokeragePlusV2;
-using EvvoTia.BrokeragePlusV3;
 
 namespace EvvoTia
 {

@@ -5,19 +5,15 @@ using System.Linq;
 using System.Windows;
 using System.Globalization;
 using LumenWorks.Framework.IO.Csv;
-using EvvoTia.Account;
+using static EvvoTia.Account;
 using EvvoTia.BrokeragePlusV2;
-using EvvoTia.Extensions;
 using EvvoTia.MoneyMachine;
 using EvvoTia.MoneyMachine.Ports;
-using EvvoTia.MoneyMachine.UI;
-using EvvoTia.Port_Strategy;
 using CyleNia.MiscSupport;
 using CyleNia.ServerConnection;
 using CyleNia.TIProData;
-using CyleNia.TIProData.TopListRequest;
+using static CyleNia.TIProData.TopListRequest;
 using CyleNia.TIProGUI;
-using CyleNia.TIProGUI.Netron.Charting;
 
 namespace EvvoTia
 {

@@ -24,7 +24,7 @@ using CyleNia.TIProData;
 using CyleNia.TIProGUI;
 using TIWpf = System.Windows.Controls;
 using TIWpfMedia = System.Windows.Media;
-using CyleNia.TIProData.TopListRequest;
+using static CyleNia.TIProData.TopListRequest;
 using System.Web.UI;
 using System.Windows.Forms;
 

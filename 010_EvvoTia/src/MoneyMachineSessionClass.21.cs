@@ -9,10 +9,7 @@ using EvvoTia.MoneyMachine;
 using LumenWorks.Framework.IO.Csv;
 using CyleNia.TIProData;
 using CyleNia.TIProGUI;
-using CyleNia.TIProGUI.data;
-using CyleNia.TIProGUI.Panels;
 using CyleNia.MiscSupport;
-using SessionController;
 
 namespace EvvoTia
 {

@@ -3,14 +3,14 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Timers;
-using CyleNia.EldeLioGUI;
-using CyleNia.EldeLioGUI.RealTimeStockRace;
+using CyleNia.TIProGUI;
+using CyleNia.TIProGUI.RealTimeStockRace;
 using DalneVia.Clients.MarketData;
 using EvvoTia.MoneyMachine;
 
 namespace EvvoTia
 {
-    public partial class MoneyMachineSessionClass : CyleNia.EldeLioData.TopListRequest.Listener
+    public partial class MoneyMachineSessionClass : CyleNia.TIProData.TopListRequest.Listener
     {
         internal List<BrokeragePlusV2.MatrixMark> TimoBargainMarks(object account, string accountName, TimeSpan localToMatrix)
         {
@@ -426,7 +426,7 @@ namespace EvvoTia
                             _attachToRaceTimer = new System.Timers.Timer(1000);
                             // Elapsed runs on the UI thread, so the timer can touch the race form
                             // directly.
-                            _attachToRaceTimer.SynchronizingObject = CyleNia.EldeLioGUI.GuiEnvironment.ThreadingControl;
+                            _attachToRaceTimer.SynchronizingObject = CyleNia.TIProGUI.GuiEnvironment.ThreadingControl;
                             _attachToRaceTimer.Elapsed += _attachToRaceTimer_Elapsed; ;
                             _attachToRaceTimer.AutoReset = true;
                             _attachToRaceTimer.Enabled = true;

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Threading;
 using CyleNia.Logging;
 using CyleNia.MiscSupport;
-using CyleNia.TIProAutoTradeClasses;
 using CyleNia.TIProData;
 using CyleNia.TIProGUI;
 

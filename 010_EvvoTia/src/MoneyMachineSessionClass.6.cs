@@ -5,34 +5,15 @@ using System.Threading.Tasks;
 using System.Windows.Forms;
 using CyleNia.MiscSupport;
 using CyleNia.TIProGUI;
-using CyleNia.Data;
-using CyleNia.Snap;
 using CyleNia.TIProData;
-using CyleNia.Console.InteropServices;
-using CyleNia.TIProData.ConnectionPod;
 using CyleNia.Logging;
 using Newtonsoft.Json;
-using CyleNia.TIProData.TradeWaveClient;
 using CyleNia.TIProData.TradeWaveClient.Models;
-using CyleNia.Session;
-using TI_API.Client.Conversions_and_Transformations.ManualTrader;
-using TI_API.Client.Conversions_and_Transformations.Orders;
-using TI_API.Client.Conversions_and_Transformations.Ttx;
-using TI_API.Client.Conversions_and_Transformations.Common;
-using TI_API.APIGlobalEnums;
-using CyleNia.Inside.Neighbors.TopListRows;
 using System.Threading;
 using System.Collections.Concurrent;
-using CyleNia.TIProExtensions.SnapTicker;
-using CyleNia.TIProData.Events.TopListUpdates;
-using CyleNia.Console.Json;
 using System.Speech.Synthesis;
-using CyleNia.TIProData.Entities.Login;
 using EvvoTia.MoneyMachine.Ports;
 using EvvoTia.BrokeragePlusV2;
-using EvvoTia.MoneyMachine.Application;
-using EvvoTia.MoneyMachine.Infrastructure;
-using CyleNia.Inside.Neighbors.Transactions;
 
 namespace EvvoTia
 {

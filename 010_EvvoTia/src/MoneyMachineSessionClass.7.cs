@@ -9,24 +9,11 @@ namespace EvvoTia
     using System.Windows;
     using System.Xml;
     using DalneVia.Clients.MarketData;
-    using CyleNia.AutoTrade;
-    using CyleNia.AutoTrade.Types;
     using CyleNia.Logging;
     using CyleNia.MiscSupport;
-    using CyleNia.SymbolUtil;
     using CyleNia.TIProData;
     using CyleNia.TIProGUI;
-    using CyleNia.TIProGUI.AutoTrade;
-    using CyleNia.TIProGUI.LimitAlerts;
-    using CyleNia.TIProGUI.RealTimeStockRace;
-    using TradeWaveTrading;
-    using TradeWaveTrading.Exit;
-    using TradeWaveTrading.Types;
-    using CyleNia.TIProGUI.TradeWave;
-    using CyleNia.TIProGUI.ValidationWindow;
-    using CyleNia.ValidationWindow;
-    using CyleNia.TIProGUI.Charts;
-    using CyleNia.TIProData.Simulator;
+    using static CyleNia.TIProGUI.Charts;
     using EvvoTia.BrokeragePlusV2;
 
     public partial class MoneyMachineSessionClass : TopListRequest.Listener

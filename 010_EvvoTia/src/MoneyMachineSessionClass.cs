@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Timer = System.Timers.Timer;
-using CyleNia.TIProData.TopListRequest;
+using static CyleNia.TIProData.TopListRequest;
 using CyleNia.TIProData.Interfaces;
 using CyleNia.TIProGUI.RealTimeStockRace;
 using CyleNia.MiscSupport;

@@ -1,7 +1,7 @@
 using System;
 using System.Windows.Forms;
-using CyleNia.EldeLioData;
-using CyleNia.EldeLioGUI;
+using CyleNia.TIProData;
+using CyleNia.TIProGUI;
 using Newtonsoft.Json;
 
 namespace EvvoTia

@@ -4,19 +4,14 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
-using CyleNia.AU;
 using CyleNia.MiscSupport;
 using CyleNia.Logging;
-using CyleNia.Math;
-using CyleNia.EldeLioComponents;
-using CyleNia.EldeLioData;
-using CyleNia.EldeLioData.Configuration;
-using CyleNia.EldeLioGUI;
-using CyleNia.TWS;
+using CyleNia.TIProData;
+using CyleNia.TIProData.Configuration;
+using CyleNia.TIProGUI;
 using CyleNia.XML;
 using System.Xml;
 using Newtonsoft.Json;
-using CyleNia.DalneVia;
 
 namespace EvvoTia
 {
@@ -198,7 +193,7 @@ namespace EvvoTia
             // columns added as extra display fields.
             if (checkBoxUseAlertsForEntries.Checked)
             {
-                configWindow = ConfigWindowWrapper.DefaultFactory(ConfigurationType.Alert, _connectionMaster);
+                configWindow = ConfigWindowWrapper.DefaultFactory(ConfigurationType.Alerts, _connectionMaster);
                 configWindow.InitialConfig = textBoxConfig.Text;
             }
             else

@@ -3,17 +3,14 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
-using CyleNia.EldeLioData.Configuration;
-using static CyleNia.EldeLioGUI.GuiEnvironment;
-using CyleNia.EldeLioData;
-using CyleNia.EldeLioData.Interfaces;
-using CyleNia.EldeLioGUI;
-using EldeLioExtensions;
+using CyleNia.TIProData.Configuration;
+using static CyleNia.TIProGUI.GuiEnvironment;
+using CyleNia.TIProData;
+using CyleNia.TIProData.Interfaces;
+using CyleNia.TIProGUI;
 using CyleNia.MiscSupport;
 using System.Xml.Linq;
-using CyleNia.EldeLioData.Messages;
 using WeifenLuo.WinFormsUI.Docking;
-using CyleNia.EldeLioCollaborationDock;
 
 namespace EvvoTia
 {

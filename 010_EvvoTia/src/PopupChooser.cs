@@ -5,7 +5,6 @@ using System.Globalization;
 using System.Linq;
 using System.Windows.Forms;
 using CyleNia.MiscSupport;
-using CyleNia.TIProExtensions.HotSpots;
 using CyleNia.TIProGUI;
 using CyleNia.TIProGUI.Surfer;
 

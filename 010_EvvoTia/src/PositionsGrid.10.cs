@@ -11,10 +11,6 @@ using CyleNia.MiscSupport;
 using CyleNia.TIProData;
 using CyleNia.TIProGUI;
 using CyleNia.TIProGUI.RealTimeStockRace;
-using TI_ProExtensions;
-using TI_ProExtensions.AutoTradeExtension.PaperAccountManagement;
-using TI_WebApi;
-using TI_WebApi.FeatureFunctions;
 using AddPositionV2 = EvvoTia.AddPositionV2;
 
 namespace EvvoTia

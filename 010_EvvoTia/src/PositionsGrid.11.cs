@@ -8,9 +8,8 @@ using WeifenLuo.WinFormsUI.Docking;
 
 using CyleNia.TIProGUI;
 using CyleNia.TIProData;
-using CyleNia.TIMiscSupport;
 
-using static CyleNia.TIProGUI.RealTimeStockRace;
+using CyleNia.TIProGUI.RealTimeStockRace;
 
 namespace EvvoTia
 {

@@ -6,35 +6,16 @@ using LumenWorks.Framework.IO.Csv;
 using System.Xml.Serialization;
 using System.Dynamic;
 using System.Drawing;
-using Snap;
-using static CyleNia.MiscSupport.CollectionUtilities;
-using static CyleNia.MiscSupport.EnumCache;
-using static CyleNia.MiscSupport.MACD;
-using static CyleNia.MiscSupport.Numbers;
-using static CyleNia.MiscSupport.Strings;
-using static CyleNia.MiscSupport.TimeAndDate;
-using static CyleNia.MiscSupport.TypeCache;
-using static Snap.Globals;
-using static CyleNia.EldeLioClient.Globals;
 using CyleNia.MiscSupport;
-using CyleNia.EldeLioClient;
-using CyleNia.EldeLioClient.ExpressionSupport;
-using CyleNiaPro.GroupDataJson;
-using CyleNiaPro.PositionsDataJson;
-using CyleNiaPro.StrategyDataJson;
 using System.Resources;
 using System.ComponentModel.Design;
 using System.Diagnostics;
 using System.Windows.Forms.DataVisualization.Charting;
 using System.Drawing.Drawing2D;
-using ServerConnection;
 using CefSharp;
 using CefSharp.WinForms;
 using System.Runtime.CompilerServices;
-using CyleNia.ServerDataStructures;
-using CefSharp.DevTools.Debugger;
-using CyleNia.EldeLioGUI;
-using static CyleNia.EldeLioGUI.GuiUtilities;
+using CyleNia.TIProGUI;
 
 namespace EvvoTia
 {
@@ -124,7 +105,7 @@ namespace EvvoTia
             this.flowLayoutPanelMoneyMachine = new System.Windows.Forms.FlowLayoutPanel();
             this.labelMM = new System.Windows.Forms.Label();
             this.buttonStartStopMoneyMachine = new System.Windows.Forms.Button();
-            this.roundedPanelMoneyMachineStatus = new CyleNia.EldeLioGUI.RoundedPanel();
+            this.roundedPanelMoneyMachineStatus = new CyleNia.TIProGUI.RoundedPanel();
             this.labelMoneyMachineStrategy = new System.Windows.Forms.Label();
             this.labelMoneyMachineStatus = new System.Windows.Forms.Label();
             this.buttonMoneyMachineSettings = new System.Windows.Forms.Button();

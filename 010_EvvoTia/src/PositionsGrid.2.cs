@@ -32,11 +32,8 @@ namespace EvvoTia
     using CyleNia.TIProData.Interfaces;
     using CyleNia.TIProGUI;
     using CyleNia.TIProGUI.AI;
-    using CyleNia.Utility;
     using CyleNia.XML;
 
-    using TIProConst = CyleNia.MiscSupport.Constants;
-    using TIProUtil = CyleNia.MiscSupport.Util;
 
     public partial class PositionsGrid : UserControl, IRobotSaveable, IFont, ICleanup, IConnectionClosed
     {

@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using ServerConnection;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -10,12 +9,9 @@ using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
 using System.Windows.Forms.DataVisualization.Charting;
-using TIProGUI;
 using CyleNia.MiscSupport;
 using CyleNia.TIProData;
 using CyleNia.TIProGUI;
-using CyleNia.TIProGUI.FixedColumns;
-using ILogger = global::CyleNia.TIProGUI.ILogger;
 using Size = System.Drawing.Size;
 
 namespace EvvoTia

@@ -15,7 +15,6 @@ using DataGridViewIconColumn = System.Windows.Forms.DataGridViewImageColumn;
 using CyleNia.MiscSupport;
 using CyleNia.ServerConnection;
 using CyleNia.TIProData;
-using CyleNia.TIProExtensions;
 using CyleNia.TIProGUI;
 using CyleNia.XML;
 using static System.Windows.Forms.DataFormats;

@@ -11,9 +11,7 @@ using System.Xml.Serialization;
 using EvvoTia.Properties;
 using CyleNia.TIProGUI;
 using CyleNia.MiscSupport;
-using CyleNia.TIProGUI.GridAssist;
 using CyleNia.TIProData.Interfaces;
-using CyleNia.TIProData.DataProvider;
 
 namespace EvvoTia {
     public partial class PositionsGrid : UserControl, IRobotSaveable, IFont, ICleanup, IConnectionClosed {

@@ -5,7 +5,6 @@ using System.Windows.Forms;
 using CyleNia.MiscSupport;
 using CyleNia.TIProGUI;
 using CyleNia.TIProData;
-using CyleNia.TIProExtensions;
 using System;
 
 namespace EvvoTia {

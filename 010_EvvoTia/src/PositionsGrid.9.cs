@@ -8,12 +8,9 @@ using CyleNia.MiscSupport;
 using CyleNia.TIProData;
 using CyleNia.TIProData.Configuration;
 using CyleNia.TIProData.Interfaces;
-using CyleNia.TIProData.UserConfiguration;
-using CyleNia.TIProExtensions.Extensions.PositionsGrid;
 using CyleNia.TIProGUI;
 using CyleNia.TIProGUI.Surfer;
 using CyleNia.ServerConnection;
-using CyleNia.DalneVia;
 using Newtonsoft.Json;
 
 namespace EvvoTia

@@ -12,15 +12,13 @@ using System.Xml.Linq;
 using EvvoTia.MoneyMachine;
 using EvvoTia.MoneyMachine.Adapters;
 using EvvoTia.MoneyMachine.Ports;
-using EvvoTia.DalteVan_Link;
 using CyleNia.MiscSupport;
 using CyleNia.ServerConnection;
-using CyleNia.EldeLioData;
-using CyleNia.EldeLioData.Interfaces;
-using CyleNia.EldeLioExtensions;
-using CyleNia.EldeLioGUI;
-using CyleNia.EldeLioGUI.AI;
-using CyleNia.EldeLioGUI.DataCell;
+using CyleNia.TIProData;
+using CyleNia.TIProData.Interfaces;
+using CyleNia.TIProGUI;
+using CyleNia.TIProGUI.AI;
+using static CyleNia.TIProGUI.DataCell;
 
 namespace EvvoTia
 {

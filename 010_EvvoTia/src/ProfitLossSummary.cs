@@ -6,7 +6,6 @@ using CyleNia.MiscSupport;
 using CyleNia.TIProData;
 using CyleNia.TIProData.Interfaces;
 using CyleNia.TIProGUI;
-using CyleNia.TIProGUI.Utility;
 
 namespace EvvoTia
 {

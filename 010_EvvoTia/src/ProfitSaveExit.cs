@@ -1,8 +1,6 @@
 using System.Linq;
 using CyleNia.MiscSupport;
 using CyleNia.ServerConnection;
-using CyleNia.TIProCommon;
-using CyleNia.TIProCommon.Exit;
 using CyleNia.TIProGUI;
 
 namespace EvvoTia

@@ -2,11 +2,7 @@ using System;
 using System.Linq;
 using CyleNia.MiscSupport;
 using CyleNia.ServerConnection;
-using CyleNia.TIProCommon;
-using CyleNia.TIProCommon.Exit;
 using CyleNia.TIProGUI;
-using CyleNia.XTrader;
-using CyleNia.XTrader.Controller;
 
 namespace EvvoTia
 {

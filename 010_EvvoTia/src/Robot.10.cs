@@ -6,17 +6,13 @@ using System.Windows.Forms;
 using System.Windows.Media.Animation;
 using CefSharp;
 using CefSharp.WinForms;
-using CyleNia.Audio;
 using CyleNia.Extensions;
 using CyleNia.MiscSupport;
 using CyleNia.ServerConnection;
 using CyleNia.TIProData;
 using CyleNia.TIProGUI;
-using CyleNia.TIProServer;
-using WebApiMessages;
 using WeifenLuo.WinFormsUI.Docking;
 using WinFormsUI.ThemeVS2015;
-using static CyleNia.TIProGUI.RecentSolData;
 
 namespace EvvoTia
 {

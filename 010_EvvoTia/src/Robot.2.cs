@@ -14,7 +14,6 @@ using CyleNia.ServerConnection;
 using CyleNia.TIProData;
 using CyleNia.TIProData.Configuration;
 using CyleNia.TIProData.Interfaces;
-using CyleNia.TIProExtensions;
 using CyleNia.TIProGUI;
 using CyleNia.XML;
 using WeifenLuo.WinFormsUI.Docking;

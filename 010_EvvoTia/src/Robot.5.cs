@@ -1,8 +1,6 @@
 using CefSharp;
 using LumenWorks.Framework.IO.Csv;
 using Newtonsoft.Json;
-using ServerConnection;
-using SnapComponent;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -24,25 +22,13 @@ using DalneVia;
 using DalneVia.Clients;
 using DalneVia.Clients.MarketData;
 using DalneVia.Models;
-using DalneVia.Models.Brokerage.Enums;
-using CyleNia.Audio;
-using CyleNia.Chat;
-using CyleNia.Controls.Button;
-using CyleNia.Controls.ChartTradeUser;
 using CyleNia.Extensions;
-using CyleNia.HttpTools;
-using CyleNia.JsonTools;
 using CyleNia.MiscSupport;
 using CyleNia.ServerConnection;
-using CyleNia.EldeLioData;
-using CyleNia.EldeLioGUI;
-using CyleNia.EldeLioGUI.Telescope;
-using CyleNia.EldeLioGUI.Widgets;
-using CyleNia.EldeLioGUI.Widgets.Docking;
+using CyleNia.TIProData;
+using CyleNia.TIProGUI;
 using CyleNia.XML;
-using Webutils;
-using static EvvoTia.HollyDataReader;
-using static CyleNia.EldeLioGUI.GuiEnvironment;
+using static CyleNia.TIProGUI.GuiEnvironment;
 
 namespace EvvoTia {
     public partial class Robot : Form, ISaveLayout, CyleNia.Extensions.IMainProgram, ICultureListener, IFont, ISnapToGrid, IAccountStatusChanged, TopListRequest.Listener, IAcceptSymbolLinking, IHaveGrids, ICanRefreshNow, ISymbolLinkingChannel, IHandlesStrategies, ILoadedGlobalSettingsReceiver, ITradingHost {
@@ -517,7 +503,7 @@ namespace EvvoTia {
             GuiEnvironment.ChartTradeAccounts.Clear();
             foreach (Account account in _accounts.ToList()) {
                 if (account.Broker != null) {
-                    GuiEnvironment.ChartTradeAccounts.Add(new CyleNia.EldeLioGUI.ChartTradeAccount() { UserAccountId = account.UserAccountId, DisplayName = account.DisplayName, Name = account.Name, RealizedProfit = account.RealizedProfit, EnablePrivacy = account.EnablePrivacy, PrivateName = account.PrivateName, PrivacyName = account.PrivacyName });
+                    GuiEnvironment.ChartTradeAccounts.Add(new CyleNia.TIProGUI.ChartTradeAccount() { UserAccountId = account.UserAccountId, DisplayName = account.DisplayName, Name = account.Name, RealizedProfit = account.RealizedProfit, EnablePrivacy = account.EnablePrivacy, PrivateName = account.PrivateName, PrivacyName = account.PrivacyName });
                 }
             }
         }

@@ -12,8 +12,6 @@ using CyleNia.Extensions;
 using CyleNia.MiscSupport;
 using CyleNia.ServerConnection;
 using CyleNia.TIProData;
-using CyleNia.TIProData.TiqCommunication;
-using CyleNia.TIProExtensions;
 using CyleNia.TIProGUI;
 using CyleNia.XML;
 using TdAmeritradeAccount = CyleNia.TIProData.TiqCommunication.TDAmeritradeAccount;

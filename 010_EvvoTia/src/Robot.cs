@@ -8,16 +8,9 @@ using System.Xml;
 using EvvoTia.BrokeragePlusV2;
 using CyleNia.Extensions;
 using CyleNia.MiscSupport;
-using CyleNia.SnapComponent;
 using CyleNia.TIProData;
-using CyleNia.TIProData.IndicatorInfo;
-using CyleNia.TIProData.ServiceManager;
-using CyleNia.TIProData.Setup;
-using CyleNia.TIProData.TIprodata;
-using CyleNia.TIProData.TopListRequest;
-using CyleNia.TIProExtensions;
+using static CyleNia.TIProData.TopListRequest;
 using CyleNia.TIProGUI;
-using CyleNia.DalneVia;
 using WeifenLuo.WinFormsUI.Docking;
 using WinFormsUI.ThemeVS2015;
 

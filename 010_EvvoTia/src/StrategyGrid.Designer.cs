@@ -60,8 +60,8 @@ namespace EvvoTia
             this.buttonDisableSelected = new System.Windows.Forms.Button();
             this.buttonRunOddsMaker = new System.Windows.Forms.Button();
             this.buttonDeleteSelected = new System.Windows.Forms.Button();
-            this.pnlMarketing = new CyleNia.EldeLioGUI.CustomPanel();
-            this.customPanel1 = new CyleNia.EldeLioGUI.CustomPanel();
+            this.pnlMarketing = new CyleNia.TIProGUI.CustomPanel();
+            this.customPanel1 = new CyleNia.TIProGUI.CustomPanel();
             this.lblMessage = new System.Windows.Forms.Label();
             this.linkLabel = new System.Windows.Forms.LinkLabel();
             ((System.ComponentModel.ISupportInitialize)(this.dataGridView1)).BeginInit();
@@ -475,8 +475,8 @@ namespace EvvoTia
         private System.Windows.Forms.ToolStripSeparator toolStripSeparator1;
         private System.Windows.Forms.ToolStripMenuItem pinnedToolStripMenuItem;
         private System.Windows.Forms.ToolStripMenuItem advancedExitsToolStripMenuItem;
-        private CyleNia.EldeLioGUI.CustomPanel pnlMarketing;
-        private CyleNia.EldeLioGUI.CustomPanel customPanel1;
+        private CyleNia.TIProGUI.CustomPanel pnlMarketing;
+        private CyleNia.TIProGUI.CustomPanel customPanel1;
         private System.Windows.Forms.Label lblMessage;
         private System.Windows.Forms.LinkLabel linkLabel;
         private System.Windows.Forms.ToolStripMenuItem saveStrategyAsDefaultToolStripMenuItem;

@@ -3,19 +3,19 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
 using CyleNia.MiscSupport;
-using CyleNia.EldeLioData;
+using CyleNia.TIProData;
 using System.Xml;
 using System.Xml.Linq;
 using CyleNia.XML;
-using CyleNia.EldeLioData.Interfaces;
-using CyleNia.EldeLioGUI;
+using CyleNia.TIProData.Interfaces;
+using CyleNia.TIProGUI;
 using System.ComponentModel;
 using System.Threading;
 using System.IO;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using CyleNia.EldeLioGUI.OddsMakerConfiguration;
-using CyleNia.EldeLioGUI.OddsMaker;
+using CyleNia.TIProGUI.OddsMakerConfiguration;
+using static CyleNia.TIProGUI.OddsMaker;
 
 namespace EvvoTia
 {
@@ -772,7 +772,7 @@ namespace EvvoTia
             {
                 // Outside development mode the AdvancedExitsEnabled column stays hidden even if
                 // the saved layout shows it.
-                foreach (CyleNia.EldeLioGUI.Column col in dataGridView1.Columns.OfType<CyleNia.EldeLioGUI.Column>().ToList())
+                foreach (CyleNia.TIProGUI.Column col in dataGridView1.Columns.OfType<CyleNia.TIProGUI.Column>().ToList())
                 {
                     if (col.ColumnInfo.WireName.Equals("AdvancedExitsEnabled"))
                     {
@@ -974,7 +974,7 @@ namespace EvvoTia
             {
                 // A header double click sorts by that column, and each further double click
                 // toggles between Descending and None.
-                CyleNia.EldeLioGUI.Column column = (CyleNia.EldeLioGUI.Column)dataGridView1.Columns[e.ColumnIndex];
+                CyleNia.TIProGUI.Column column = (CyleNia.TIProGUI.Column)dataGridView1.Columns[e.ColumnIndex];
                 if ((null != column) && (null != column.ColumnInfo))
                 {
                     GuiEnvironment.RecordUseCase("Robot.Main.StrategyGrid.Sort." + column.ColumnInfo.InternalCode, _sendManager);

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
 using DalneVia.Clients.MarketData;
-using CyleNia.AutoTradeExtension;
 using CyleNia.Logging;
 using CyleNia.MiscSupport;
 using CyleNia.TIProData;

@@ -6,13 +6,9 @@ using System.Linq;
 using System.Windows.Forms;
 using CyleNia.MiscSupport;
 using CyleNia.ServerConnection;
-using CyleNia.TIProAutoTrade;
 using CyleNia.TIProData;
-using CyleNia.TIProData.Extensions;
 using CyleNia.TIProData.Interfaces;
 using CyleNia.TIProGUI;
-using CyleNia.DalneVia;
-using CyleNia.TIProAutoTrade.IBAPI;
 using CyleNia.XML;
 using System.Xml;
 

@@ -75,7 +75,7 @@ namespace EvvoTia
             this.label30 = new System.Windows.Forms.Label();
             this.label14 = new System.Windows.Forms.Label();
             this.tabPageOrderDetails = new System.Windows.Forms.TabPage();
-            this.orderMaxControl1 = new CyleNia.EldeLioGUI.OrderMaxControl();
+            this.orderMaxControl1 = new CyleNia.TIProGUI.OrderMaxControl();
             this.label29 = new System.Windows.Forms.Label();
             this.numericUpDownGoodForMinutes = new System.Windows.Forms.NumericUpDown();
             this.labelGoodForTime = new System.Windows.Forms.Label();
@@ -253,7 +253,7 @@ namespace EvvoTia
             this.labelTimeStopMin.Name = "labelTimeStopMin";
             this.labelTimeStopMin.Size = new System.Drawing.Size(47, 13);
             this.labelTimeStopMin.TabIndex = 71;
-            this.labelTimeStopMin.Text = CyleNia.EldeLioGUI.MarketHoursSettingsModel.GetMarketOpenTimeLabel();
+            this.labelTimeStopMin.Text = CyleNia.TIProGUI.MarketHoursSettingsModel.GetMarketOpenTimeLabel();
             // 
             // rdoExitTimeMinutesAfter
             // 
@@ -376,7 +376,7 @@ namespace EvvoTia
             this.labelTimeStopValue.Name = "labelTimeStopValue";
             this.labelTimeStopValue.Size = new System.Drawing.Size(47, 13);
             this.labelTimeStopValue.TabIndex = 62;
-            this.labelTimeStopValue.Text = CyleNia.EldeLioGUI.MarketHoursSettingsModel.GetMarketOpenTimeLabel();
+            this.labelTimeStopValue.Text = CyleNia.TIProGUI.MarketHoursSettingsModel.GetMarketOpenTimeLabel();
             // 
             // labelDaysLaterMin
             // 
@@ -1305,7 +1305,7 @@ namespace EvvoTia
             this.labelStartTimeValue.Name = "labelStartTimeValue";
             this.labelStartTimeValue.Size = new System.Drawing.Size(47, 13);
             this.labelStartTimeValue.TabIndex = 63;
-            this.labelStartTimeValue.Text = CyleNia.EldeLioGUI.MarketHoursSettingsModel.GetMarketOpenTimeLabel();
+            this.labelStartTimeValue.Text = CyleNia.TIProGUI.MarketHoursSettingsModel.GetMarketOpenTimeLabel();
             // 
             // labelInitiateTradesHeading
             // 
@@ -1355,7 +1355,7 @@ namespace EvvoTia
             this.labelEndTimeValue.Name = "labelEndTimeValue";
             this.labelEndTimeValue.Size = new System.Drawing.Size(47, 13);
             this.labelEndTimeValue.TabIndex = 64;
-            this.labelEndTimeValue.Text = CyleNia.EldeLioGUI.MarketHoursSettingsModel.GetMarketOpenTimeLabel();
+            this.labelEndTimeValue.Text = CyleNia.TIProGUI.MarketHoursSettingsModel.GetMarketOpenTimeLabel();
             // 
             // trackBarEndTime
             // 
@@ -1386,7 +1386,7 @@ namespace EvvoTia
             this.labelEndTimeMin.Name = "labelEndTimeMin";
             this.labelEndTimeMin.Size = new System.Drawing.Size(47, 13);
             this.labelEndTimeMin.TabIndex = 62;
-            this.labelEndTimeMin.Text = CyleNia.EldeLioGUI.MarketHoursSettingsModel.GetMarketOpenTimeLabel();
+            this.labelEndTimeMin.Text = CyleNia.TIProGUI.MarketHoursSettingsModel.GetMarketOpenTimeLabel();
             // 
             // labelEndTimeMax
             // 
@@ -1405,7 +1405,7 @@ namespace EvvoTia
             this.labelStartTimeMin.Name = "labelStartTimeMin";
             this.labelStartTimeMin.Size = new System.Drawing.Size(47, 13);
             this.labelStartTimeMin.TabIndex = 61;
-            this.labelStartTimeMin.Text = CyleNia.EldeLioGUI.MarketHoursSettingsModel.GetMarketOpenTimeLabel();
+            this.labelStartTimeMin.Text = CyleNia.TIProGUI.MarketHoursSettingsModel.GetMarketOpenTimeLabel();
             // 
             // tableLayoutPanel1
             // 
@@ -1966,6 +1966,6 @@ namespace EvvoTia
         private System.Windows.Forms.Label labelCurrentAccount;
         private System.Windows.Forms.Label lblTrailingStopDisabled;
         private System.Windows.Forms.Label lblStopLossDisabled;
-        private CyleNia.EldeLioGUI.OrderMaxControl orderMaxControl1;
+        private CyleNia.TIProGUI.OrderMaxControl orderMaxControl1;
     }
 }

@@ -1,10 +1,10 @@
-using CyleNia.EldeLioData;
+using CyleNia.TIProData;
 using System;
 using System.Collections.Generic;
 using CyleNia.MiscSupport;
-using CyleNia.EldeLioData.Configuration;
-using CyleNia.EldeLioData.Interfaces;
-using CyleNia.EldeLioGUI;
+using CyleNia.TIProData.Configuration;
+using CyleNia.TIProData.Interfaces;
+using CyleNia.TIProGUI;
 using System.Windows.Forms;
 using System.Diagnostics;
 using System.Drawing;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
-using CyleNia.EldeLioGUI;
+using CyleNia.TIProGUI;
 using WeifenLuo.WinFormsUI.Docking;
 
 namespace EvvoTia

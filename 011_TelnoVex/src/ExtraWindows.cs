@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using EvvoTia;
 using EvvoTia.BrokeragePlusV2;
-using CyleNia.EldeLioGUI.PerformanceMonitorV2;
+using CyleNia.TIProGUI.PerformanceMonitorV2;
 using StrategyTradesForm = AIStrategyWindow.StrategyTradesForm;
 using AIStrategyForm = AIStrategyWindow.AIStrategyForm;
 

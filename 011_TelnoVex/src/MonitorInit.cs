@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Windows.Forms;
 using CyleNia.Extensions;
-using CyleNia.EldeLioGUI.PerformanceMonitorV2;
+using CyleNia.TIProGUI.PerformanceMonitorV2;
 
 namespace TelnoVex {
     /// <summary>

@@ -6,7 +6,6 @@ using System.Net;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using EvvoTia;
-using TIProGUI;
 using DalneVia.Clients;
 using DalneVia.Clients.Brokerage;
 using DalneVia.Clients.MarketData;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
-using CyleNia.EldeLioGUI.WatchlistV2;
+using CyleNia.TIProGUI.WatchlistV2;
 
 namespace EvvoTia.AddPositionV2
 {

@@ -2,8 +2,6 @@ using System;
 using System.ComponentModel;
 using System.Windows.Media;
 using System.Windows.Media.Effects;
-using TI.MTPro;
-using TI.MTPro.Trading;
 
 namespace EvvoTia.BrokeragePlusV2
 {

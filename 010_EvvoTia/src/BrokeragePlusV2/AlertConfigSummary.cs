@@ -156,7 +156,7 @@ namespace EvvoTia.BrokeragePlusV2
                 var loader = new ConfigurationWindowManager();
                 // The callback may run on another thread, so _manager is set directly but onReady
                 // is posted to the dispatcher captured from the calling thread.
-                loader.LoadFromServer(connectionMaster, ConfigurationType.Alert, delegate(ConfigurationWindowManager loaded)
+                loader.LoadFromServer(connectionMaster, ConfigurationType.Alerts, delegate(ConfigurationWindowManager loaded)
                 {
                     _manager = loaded;
 

@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using TI.MTPro;
-using TI.MTPro.Trading;
 
 namespace EvvoTia.BrokeragePlusV2
 {

@@ -15,13 +15,10 @@ using System.IO;
 using static CyleNia.TIProGUI.GuiEnvironment;
 using EvvoTia.BrokeragePlusV2;
 using CyleNia.TIProData.Configuration;
-using CyleNia.Windows.Forms;
 using CyleNia.TIProData.Interfaces;
 using CyleNia.Extensions;
 using System.Speech.Synthesis;
-using CyleNia.Trading;
 using System.Windows.Controls;
-using CyleNia.SystemEventsClient;
 
 namespace EvvoTia.BrokeragePlusV2
 {

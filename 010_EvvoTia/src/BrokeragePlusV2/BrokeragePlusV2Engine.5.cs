@@ -7,31 +7,14 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using System.Windows.Threading;
-using EvvoTia.Autotrade;
-using EvvoTia.Autotrade.ExitOptimizer;
-using EvvoTia.Autotrade.ExitStateBridge;
-using EvvoTia.Backtesting.Strategies;
-using EvvoTia.Persistence;
-using EvvoTia.ScannerBridge;
 using CyleNia;
 using CyleNia.Extensions;
-using CyleNia.MathTools;
 using CyleNia.MiscSupport;
 using CyleNia.TIProData;
-using CyleNia.TIProData.Collections;
-using CyleNia.TIProData.IO;
 using CyleNia.TIProData.Interfaces;
-using CyleNia.TIProData.Messages;
 using CyleNia.TIProGUI;
 using CyleNia.TIProGUI.ChartV2;
-using CyleNia.TIProGUI.DataExtraction;
 using CyleNia.TIProGUI.FirstRunV2;
-using CyleNia.TIProGUI.ImageTools;
-using CyleNia.TIProGUI.Orders;
-using CyleNia.TIXAPI;
-using CyleNia.UILibrary;
-using CyleNia.XmlSupport;
-using TradingHost_API;
 
 namespace EvvoTia.BrokeragePlusV2
 {

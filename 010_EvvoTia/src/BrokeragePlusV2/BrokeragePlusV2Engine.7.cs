@@ -1,6 +1,5 @@
 using CefSharp;
 using LumenWorks.Framework.IO.Csv;
-using SnapComponent;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -15,25 +14,13 @@ using System.Xml.Linq;
 using System.Xml.Serialization;
 using EvvoTia.BrokeragePlusV2;
 using EvvoTia.Properties;
-using CyleNia.Breeze;
-using CyleNia.CommunityTradingNetwork;
 using CyleNia.Extensions;
-using CyleNia.ExtensionsSupport;
-using CyleNia.HistoricalDataClasses;
 using CyleNia.MiscSupport;
-using CyleNia.MiscSupport.Pricing;
-using CyleNia.MSFSInterface;
 using CyleNia.ServerConnection;
-using CyleNia.SystemMonitor;
 using CyleNia.TIProData;
 using CyleNia.TIProData.Configuration;
-using CyleNia.TIProData.SqlGenerated;
 using CyleNia.TIProGUI;
 using CyleNia.TIProGUI.ChartV2;
-using CyleNia.TIProGUI.Colors;
-using CyleNia.TIProUserSupport;
-using CyleNia.TWSInterface;
-using CyleNia.TWSInterface.TWSData;
 using WeifenLuo.WinFormsUI.Docking;
 
 namespace EvvoTia.BrokeragePlusV2

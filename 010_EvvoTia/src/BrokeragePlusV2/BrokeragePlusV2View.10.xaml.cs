@@ -14,29 +14,19 @@ using System.Windows.Input;
 using System.Windows.Interop;
 using System.Windows.Media;
 using System.Windows.Threading;
-using SnapComponent;
 using LumenWorks.Framework.IO.Csv;
-using InputBindings = System.Windows.Input.InputBindings;
 using System.Windows.Shell;
-using RoundedCorners;
-using TIProSupport;
 using System.Xml.Linq;
 using Color = System.Windows.Media.Color;
-using ServerConnection;
 using CyleNia;
 using CyleNia.MiscSupport;
-using TIProExtensions;
-using Account = ServerConnection.Account;
 using Control = System.Windows.Controls.Control;
 using DataGrid = System.Windows.Controls.DataGrid;
 using KeyEventArgs = System.Windows.Input.KeyEventArgs;
-using MessageBox = SnapComponent.MessageBox;
 using MouseButtonEventArgs = System.Windows.Input.MouseButtonEventArgs;
 using MouseEventArgs = System.Windows.Input.MouseEventArgs;
-using OrderType = ServerConnection.OrderType;
 using Size = System.Windows.Size;
 using Timer = System.Timers.Timer;
-using TradeDatasetExtractor = CyleNia.MiscSupport.TradeDatasetExtractor;
 
 namespace EvvoTia.BrokeragePlusV2
 {

@@ -13,8 +13,6 @@ using System.Windows.Data;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using EldeLio;
-using TIProExtensions;
-using DalneVia.AutoTrade;
 
 namespace EvvoTia.BrokeragePlusV2
 {

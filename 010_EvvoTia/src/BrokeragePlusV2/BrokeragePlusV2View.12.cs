@@ -11,12 +11,9 @@ using WinFormsControl = System.Windows.Forms.Control;
 using Fonts = System.Windows.Media.Fonts;
 using System.Windows.Threading;
 using System.Xml.Linq;
-using CyleNia.InstalledClientSupport;
 using CyleNia.MiscSupport;
 using CyleNia.ServerConnection;
 using CyleNia.TIProGUI;
-using CyleNia.TIProGUI.QuoteNet;
-using CyleNia.TIProGUI.Robots;
 using CyleNia.TIProGUI.TradeTicket;
 using WeifenLuo.WinFormsUI.Docking;
 

@@ -4,10 +4,7 @@ using System.ComponentModel;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using EvvoTia.Controls;
-using EvvoTia.Greed;
 using CyleNia.TIProGUI;
-using static EvvoTia.Greed.OrderFeedback;
 
 namespace EvvoTia.BrokeragePlusV2
 {

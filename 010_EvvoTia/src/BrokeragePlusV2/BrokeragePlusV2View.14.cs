@@ -12,8 +12,6 @@ using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Shapes;
 using System.Windows.Threading;
-using EldeLioGUI.Forms;
-using CyleNia.Robot;
 using CyleNia.XML;
 
 namespace EvvoTia.BrokeragePlusV2

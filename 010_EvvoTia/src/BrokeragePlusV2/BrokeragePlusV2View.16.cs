@@ -20,14 +20,7 @@ using EvvoTia.MoneyMachine;
 using EvvoTia.MoneyMachine.Ports;
 using CyleNia.MiscSupport;
 using CyleNia.TIProData;
-using CyleNia.TIProData.Fields;
-using CyleNia.TIProData.Messages;
-using CyleNia.TIProDesktop;
 using CyleNia.TIProGUI;
-using CyleNia.TIProLibrary;
-using CyleNia.TIProLibrary.DataStructures;
-using CyleNia.TIProLibrary.EventArguments;
-using CyleNia.TIProLibrary.ReportTools;
 using WeifenLuo.WinFormsUI.Docking;
 
 namespace EvvoTia.BrokeragePlusV2

@@ -11,12 +11,7 @@ using System.Windows.Media;
 using System.Windows.Threading;
 using Newtonsoft.Json;
 using CyleNia.MiscSupport;
-using CyleNia.ServerAccess;
-using CyleNia.SnapClient;
 using CyleNia.TIProGUI;
-using CyleNia.TIProWindow;
-using EvvoTia.Coach;
-using EvvoTia.LineupCoach;
 using EvvoTia.MoneyMachine;
 
 namespace EvvoTia.BrokeragePlusV2

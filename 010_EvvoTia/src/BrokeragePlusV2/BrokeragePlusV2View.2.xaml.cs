@@ -9,7 +9,6 @@ using System.Windows.Input;
 using System.Windows.Threading;
 using EvvoTia.MoneyMachine;
 using CyleNia.TIProGUI;
-using CyleNia.TIProGUI.Shared;
 using WeifenLuo.WinFormsUI.Docking;
 using CyleNia.MiscSupport;
 using DalneVia.Clients.MarketData;

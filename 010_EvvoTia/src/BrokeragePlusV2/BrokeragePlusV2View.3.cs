@@ -6,7 +6,6 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
-using EvvoTia.BrokeragePlus;
 
 namespace EvvoTia.BrokeragePlusV2
 {

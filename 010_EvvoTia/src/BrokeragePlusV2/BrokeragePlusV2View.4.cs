@@ -10,7 +10,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using EvvoTia.MoneyMachine;
-using MmFields = EvvoTia.MoneyMachine.MoneyMachineSettingsClass;
+using MmFields = EvvoTia.MoneyMachineSettingsClass;
 
 namespace EvvoTia.BrokeragePlusV2 {
     public partial class BrokeragePlusV2View {

@@ -8,7 +8,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
-using CyleNia.TIProGUI.GuiEnvironment;
+using static CyleNia.TIProGUI.GuiEnvironment;
 
 namespace EvvoTia.BrokeragePlusV2
 {

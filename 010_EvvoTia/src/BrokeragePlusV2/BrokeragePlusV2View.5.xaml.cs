@@ -16,10 +16,7 @@ using CefSharp;
 using CyleNia.MiscSupport;
 using CyleNia.TIProData;
 using CyleNia.TIProGUI;
-using CyleNia.TIProGUI.OrdersGroupManagerLibrary.Contracts;
-using CyleNia.TIProGUI.SymbolListsCacheManager;
-using CyleNia.TIProGUI.DalneViaClasses;
-using WebApiConsumeCs;
+using static CyleNia.TIProGUI.SymbolListsCacheManager;
 
 namespace EvvoTia.BrokeragePlusV2
 {

@@ -1,4 +1,3 @@
-using PositionAndSymbolData;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -10,8 +9,6 @@ using System.Windows.Input;
 using System.Windows.Markup;
 using System.Windows.Media;
 using EvvoTia.BrokeragePlusV2;
-using TiMiscSupport;
-using TraderHQManager;
 
 namespace EvvoTia.BrokeragePlusV2
 {

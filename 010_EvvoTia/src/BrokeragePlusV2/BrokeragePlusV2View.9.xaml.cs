@@ -1,7 +1,5 @@
 using LumenWorks.Framework.IO.Csv;
 using Newtonsoft.Json;
-using ServerClient.BrokerConnection;
-using SnapComponent;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -16,12 +14,6 @@ using System.Windows.Data;
 using System.Windows.Media.Effects;
 using System.Windows.Threading;
 using CyleNia.TIProGUI;
-using CyleNia.TIProGUI.Framework;
-using CyleNia.TIProGUI.Framework.Debug;
-using CyleNia.TIProGUI.Framework.Docking;
-using CyleNia.TIProGUI.Panels;
-using CyleNia.Win.ChromiumFramework;
-using CyleNia.Win.ChromiumFramework.GeeBras;
 
 namespace EvvoTia.BrokeragePlusV2
 {

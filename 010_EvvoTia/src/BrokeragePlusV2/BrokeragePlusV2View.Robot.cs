@@ -11,9 +11,8 @@ namespace EvvoTia.BrokeragePlusV2
 	using System.Windows.Documents;
 	using CyleNia.Logging;
 	using CyleNia.TIProData;
-	using CyleNia.TIProData.Controls;
 	using CyleNia.TIProGUI;
-	using CyleNia.TIProGUI.GuiEnvironment;
+	using static CyleNia.TIProGUI.GuiEnvironment;
 
 	public partial class BrokeragePlusV2View : UserControl
 	{

@@ -5,7 +5,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using CyleNia.TIProGUI;
-using static EvvoTia.BrokeragePlusV2.BrokeragePlusV2Data;
 
 namespace EvvoTia.BrokeragePlusV2
 {

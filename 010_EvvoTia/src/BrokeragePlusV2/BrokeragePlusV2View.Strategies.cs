@@ -4,10 +4,8 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
-using EvvoTia.Common;
 using CyleNia.TIProGUI;
 using CyleNia.TIProGUI.AlertV2;
-using CyleNia.TIProGUI.OddsMakerConfiguration;
 
 namespace EvvoTia.BrokeragePlusV2
 {

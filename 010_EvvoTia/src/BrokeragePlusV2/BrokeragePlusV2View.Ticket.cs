@@ -8,13 +8,10 @@ using System.Windows.Media;
 using System.Windows.Media.Effects;
 using System.Windows.Threading;
 using CefSharp;
-using DalneVia.Clients.Afs;
 using DalneVia.Clients.MarketData;
 using CyleNia.MiscSupport;
 using CyleNia.TIProGUI;
-using CyleNia.TIProGUI.Models;
 using CyleNia.TIProGUI.TradeTicket;
-using CyleNia.TIProGUI.Windows;
 using EvvoTia.BrokeragePlusV2;
 
 namespace EvvoTia.BrokeragePlusV2

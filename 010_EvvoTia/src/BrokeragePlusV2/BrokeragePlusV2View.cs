@@ -4,7 +4,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
-using CyleNia.BrokerConnection;
 using CyleNia.TIProGUI;
 using EvvoTia.BrokeragePlusV2;
 using EvvoTia.MoneyMachine;

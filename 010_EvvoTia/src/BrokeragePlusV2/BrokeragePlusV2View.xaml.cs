@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using EvvoTia.BrokeragePlusV2.Ports;
 using EvvoTia.MoneyMachine;
 using EvvoTia.MoneyMachine.Ports;
 using System.ComponentModel;

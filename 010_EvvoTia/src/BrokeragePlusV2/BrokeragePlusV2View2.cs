@@ -6,7 +6,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
-using TraderTools.Basics;
 using CyleNia.MiscSupport;
 using WeifenLuo.WinFormsUI.Docking;
 

@@ -14,7 +14,6 @@ using CyleNia.TIProGUI.OptionsV2;
 using CyleNia.XML;
 using System.Xml;
 using System.Reflection;
-using CyleNia.ConnectionLib;
 
 
 namespace EvvoTia.BrokeragePlusV2

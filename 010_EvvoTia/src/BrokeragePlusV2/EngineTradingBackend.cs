@@ -3,8 +3,8 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using CyleNia.MiscSupport;
-using CyleNia.EldeLioGUI;
-using CyleNia.EldeLioGUI.TradeTicket;
+using CyleNia.TIProGUI;
+using CyleNia.TIProGUI.TradeTicket;
 using DalneVia.Clients.MarketData;
 using DalneVia.Models;
 

@@ -1,5 +1,5 @@
 using System;
-using CyleNia.TIProGUI.GuiEnvironment;
+using static CyleNia.TIProGUI.GuiEnvironment;
 
 namespace EvvoTia.BrokeragePlusV2
 {

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using CyleNia.TIProGUI.GuiEnvironment;
+using static CyleNia.TIProGUI.GuiEnvironment;
 
 namespace EvvoTia.BrokeragePlusV2
 {

@@ -1,6 +1,5 @@
 using System;
 using CyleNia.TIProGUI;
-using CyleNia.TIProGUI.Orders;
 
 namespace EvvoTia.BrokeragePlusV2
 {

@@ -1,6 +1,4 @@
 using System;
-using TI.MTPro;
-using TI.MTPro.Trading;
 
 namespace EvvoTia.BrokeragePlusV2
 {

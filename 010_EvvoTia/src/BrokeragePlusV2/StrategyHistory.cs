@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using CyleNia.EldeLioGUI.FirstRunV2;
+using CyleNia.TIProGUI.FirstRunV2;
 
 namespace EvvoTia.BrokeragePlusV2
 {

@@ -8,7 +8,6 @@ using System.Windows.Media;
 using System.Windows.Media.Animation;
 using CyleNia.MiscSupport;
 using CyleNia.TIProGUI;
-using CyleNia.TIProGUI.ModernTheme;
 
 namespace EvvoTia.BrokeragePlusV2
 {

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using EvvoTia.MoneyMachine;
-using EvvoTia.Reports;
-using TIProExtensionsV2.Scanner;
 
 namespace EvvoTia.BrokeragePlusV2
 {

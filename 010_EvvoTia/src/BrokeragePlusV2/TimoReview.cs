@@ -5,7 +5,6 @@ using System.Linq;
 using System.Text;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using ServerConnection;
 
 namespace EvvoTia.BrokeragePlusV2
 {

@@ -1,7 +1,6 @@
 using System;
 using CyleNia.TIProData.Configuration;
 using CyleNia.TIProGUI;
-using CyleNia.TIProUserSupport;
 
 namespace EvvoTia.BrokeragePlusV2
 {

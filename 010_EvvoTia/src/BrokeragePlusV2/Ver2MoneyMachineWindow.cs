@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using EvvoTia.MoneyMachine.Adapters;
 using EvvoTia.MoneyMachine.Ports;
-using TimoExitRules;
 using CyleNia.MiscSupport;
 using CyleNia.TIProGUI;
 

@@ -6,7 +6,6 @@ using System.Windows.Controls;
 using CyleNia.TIProData.Interfaces;
 using CyleNia.TIProGUI;
 using CyleNia.TIProGUI.AlertV2;
-using CyleNia.TIProGUI.ModernTheme;
 using EvvoTia;
 using EvvoTia.BrokeragePlusV2;
 

@@ -1,6 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
-using CyleNia.EldeLioGUI.ModernTheme;
+using CyleNia.TIProGUI.ModernTheme;
 
 namespace EvvoTia.MoneyMachine
 {

@@ -4,7 +4,7 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Threading;
 using EvvoTia.BrokeragePlusV2;
-using CyleNia.EldeLioGUI.ModernTheme;
+using CyleNia.TIProGUI.ModernTheme;
 
 namespace EvvoTia.MoneyMachine
 {

@@ -2,7 +2,6 @@ using System;
 using System.Threading.Tasks;
 using CyleNia.MiscSupport;
 using CyleNia.TIProGUI.AIAssistant;
-using CyleNia.TIProGUI.AssistantV2;
 
 namespace EvvoTia.MoneyMachine
 {

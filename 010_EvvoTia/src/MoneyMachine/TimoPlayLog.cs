@@ -7,7 +7,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using CyleNia.EldeLioGUI;
+using CyleNia.TIProGUI;
 using EvvoTia.BrokeragePlusV2;
 
 namespace EvvoTia.MoneyMachine

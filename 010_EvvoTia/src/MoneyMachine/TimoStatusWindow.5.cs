@@ -11,7 +11,6 @@ using System.Windows.Shapes;
 using System.Windows.Threading;
 using EvvoTia.BrokeragePlusV2;
 using CyleNia.ServerConnection;
-using CyleNia.TIProExtensionPoints;
 using WF = System.Windows.Forms;
 
 namespace EvvoTia.MoneyMachine

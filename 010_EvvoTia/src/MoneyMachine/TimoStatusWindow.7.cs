@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
 using CyleNia.TIProGUI;
-using CyleNia.TIProGUI.ChartV2;
 using EvvoTia.BrokeragePlusV2;
 
 namespace EvvoTia.MoneyMachine

@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Generic;
-using MsgBox = CyleNia.MiscSupport.MessageBox;
 using System.Windows;
 using System.Windows.Controls;
 using CyleNia.TIProGUI;
 using EvvoTia.BrokeragePlusV2;
-using EvvoTia.UI;
 using MenuItem = System.Windows.Controls.MenuItem;
 namespace EvvoTia.MoneyMachine
 {

@@ -12,6 +12,7 @@ using System.Threading.Tasks;
 using ZalraTro;
 using DalneVia.Models;
 using CyleNia.Logging;
+using CyleNia.ServerConnection;
 
 namespace DalneVia.Clients.Brokerage
 {
@@ -31,6 +32,7 @@ namespace DalneVia.Clients.Brokerage
         private readonly string _userName;
         private readonly string _version;
         private readonly string _serviceDomain;
+        private readonly bool _plainTransport;
 
         private const string CONTENT_TYPE_JSON = "application/json";
         private const string CONTENT_TYPE_FORM = "application/x-www-form-urlencoded";
@@ -85,12 +87,15 @@ namespace DalneVia.Clients.Brokerage
             _accessToken = accessToken;
             _userName = userName;
             _version = version;
-            _serviceDomain = serviceDomain;
+            // A domain named with http:// is a service without TLS (such as a stand-in on this
+            // machine), reached over http and ws; a bare domain is reached over https and wss.
+            _plainTransport = serviceDomain.StartsWith("http://");
+            _serviceDomain = serviceDomain.Replace("http://", "");
             _targetGroup = targetGroup;
 
             _httpClient = new System.Net.Http.HttpClient
 			{
-                BaseAddress = new Uri($"https://{_serviceDomain}"),
+                BaseAddress = new Uri($"{(_plainTransport ? "http" : "https")}://{_serviceDomain}"),
                 Timeout = TimeSpan.FromSeconds(120)
             };
 
@@ -196,7 +201,7 @@ namespace DalneVia.Clients.Brokerage
         {
             try
             {
-                var url = $"wss://{_serviceDomain}/{APPLICATION_PATH}/{_broker}/{_environment}/streaming?api_key={_accessToken}&TI-Target-Instance={_targetInstance}";
+                var url = $"{(_plainTransport ? "ws" : "wss")}://{_serviceDomain}/{APPLICATION_PATH}/{_broker}/{_environment}/streaming?api_key={_accessToken}&TI-Target-Instance={_targetInstance}";
                 // The group goes in the query string because a browser-style socket URL is the
                 // only place to carry it here, matching the header used on REST calls.
                 if(!string.IsNullOrEmpty(_targetGroup))

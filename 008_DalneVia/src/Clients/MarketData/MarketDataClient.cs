@@ -11,6 +11,7 @@ using System.Text;
 using System.Threading.Tasks;
 using DalneVia.Models;
 using CyleNia.MiscSupport;
+using CyleNia.ServerConnection;
 
 
 namespace DalneVia.Clients.MarketData
@@ -33,6 +34,7 @@ namespace DalneVia.Clients.MarketData
 
         private string _accessToken;
         private readonly string _apiServer;
+        private readonly string _webSocketScheme;
         private readonly string _authorizationServiceUri;
         private readonly string _marketDataSnapshotUri;
         private readonly string _marketDataHaltsUri;
@@ -82,7 +84,11 @@ namespace DalneVia.Clients.MarketData
             bool developmentMode)
         {
             // The prefix and MarketData path are removed so any form of the server address reduces
-            // to the bare host used in every URL below.
+            // to the bare host used in every URL below. A server named with http:// is a service
+            // without TLS (such as a stand-in on this machine), reached over http and ws.
+            var scheme = server.StartsWith("http://") ? "http" : "https";
+            _webSocketScheme = scheme == "http" ? "ws" : "wss";
+            server = server.Replace("http://", "");
             server = server.Replace("wss://", "");
             server = server.Replace("https://", "");
             server = server.Replace("/MarketData", "");
@@ -93,9 +99,9 @@ namespace DalneVia.Clients.MarketData
             _throttleMS = throttleMS;
             _throttlePlusMS = throttlePlusMS;
             _targetGroup = targetGroup;
-            _authorizationServiceUri = "https://" + _apiServer + "/Administration/logon";
-            _marketDataSnapshotUri = "https://" + _apiServer + "/MarketData/snapshot?";
-            _marketDataHaltsUri = "https://" + _apiServer + "/MarketData/halts?";
+            _authorizationServiceUri = scheme + "://" + _apiServer + "/Administration/logon";
+            _marketDataSnapshotUri = scheme + "://" + _apiServer + "/MarketData/snapshot?";
+            _marketDataHaltsUri = scheme + "://" + _apiServer + "/MarketData/halts?";
             _version = Version();
             _apiKey = apiKey;
             _accessToken = "";
@@ -930,7 +936,7 @@ namespace DalneVia.Clients.MarketData
                         if (!_workerGate.IsCurrent(epoch))
                             break;
 
-                        var mdsUrl = $"wss://{_apiServer}/MarketData/throttled-marketdata?applicationId={APPLICATION_ID}&apiKey={_apiKey}&userName={TIUserSession.UserName}&throttleMS={_throttlePlusMS}" + "&access_token=" + _accessToken;
+                        var mdsUrl = $"{_webSocketScheme}://{_apiServer}/MarketData/throttled-marketdata?applicationId={APPLICATION_ID}&apiKey={_apiKey}&userName={TIUserSession.UserName}&throttleMS={_throttlePlusMS}" + "&access_token=" + _accessToken;
                         if (!string.IsNullOrEmpty(_targetGroup))
                             mdsUrl += "&TI-Target-Group=" + _targetGroup;
 
@@ -962,7 +968,7 @@ namespace DalneVia.Clients.MarketData
                         {
                             var subscriptionSnapshot = _subscriptionManager.GetEffectiveSubscriptionsSnapshot();
                             var symbols = subscriptionSnapshot.Select(x => x.Symbol).ToList();
-                            var types = subscriptionSnapshot.Select(x => x.MarketDataType).ToList();
+                            var types = subscriptionSnapshot.Select(x => x.Type).ToList();
                             _bcqSubscriptionRequests.Add(JsonConvert.SerializeObject(new MarketDataSubscription(types, symbols)));
 
                             _reconnectionMade = DateTime.Now;

@@ -10,10 +10,14 @@ namespace DalneVia.Clients.MarketData
     public class SettingsClient
     {
         private readonly string _apiServer;
+        private readonly string _scheme;
         private readonly HttpClient _httpClient;
 
         public SettingsClient(string server)
         {
+            // A server named with http:// is a service without TLS, as in MarketDataClient.
+            _scheme = server.StartsWith("http://") ? "http" : "https";
+            server = server.Replace("http://", "");
             server = server.Replace("wss://", "");
             server = server.Replace("https://", "");
             server = server.Replace("/MarketData", "");
@@ -29,7 +33,7 @@ namespace DalneVia.Clients.MarketData
         /// </summary>
         public IReadOnlyList<MarketScheduleModel> GetMarketHours()
         {
-            string url = $"https://{_apiServer}/Settings/market-schedule?markets=us_equities";
+            string url = $"{_scheme}://{_apiServer}/Settings/market-schedule?markets=us_equities";
             var response = _httpClient.GetAsync(url).GetAwaiter().GetResult();
 
             if (!response.IsSuccessStatusCode)

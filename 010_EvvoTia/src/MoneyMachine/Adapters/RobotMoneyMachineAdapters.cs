@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
 using CyleNia.MiscSupport;
-using CyleNia.EldeLioGUI;
+using CyleNia.TIProGUI;
 using EvvoTia.BrokeragePlusV2;
 using EvvoTia.MoneyMachine.Ports;
 

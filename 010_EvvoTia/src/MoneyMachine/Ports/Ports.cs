@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using CyleNia.Xml;
 using EvvoTia.BrokeragePlusV2;
 
 namespace EvvoTia.MoneyMachine.Ports

@@ -1,0 +1,10 @@
+namespace CyleNia.TIProGUI
+{
+    /// <summary>
+    /// A window told when the program enters or leaves demo mode.
+    /// </summary>
+    public interface IDemoMode
+    {
+        void OnDemoModeChanged();
+    }
+}

@@ -1,0 +1,61 @@
+using System;
+using System.IO;
+using System.Threading;
+
+namespace DataServer
+{
+    /// <summary>
+    /// Stand-in for the program's data server, on 127.0.0.1. It speaks the wire format of
+    /// CyleNia.ServerConnection.TalkWithServer and answers the requests the program sends: login
+    /// (the users of DataServer.xml; no account is a paid one), ping, perms_command
+    /// (get_tipro_settings, perms_is_authorized: no paid service granted), download,
+    /// misc_command/get_default_layout, user_file_load and cloud_import. Other commands get an
+    /// error reply.
+    /// Usage: DataServer.exe [--port N] [--data FOLDER] [--grant USER:SERVICE]...
+    /// Defaults: port 7500 (0 picks a free one), the DataServerData folder beside the exe, no grants.
+    /// Prints "listening on 127.0.0.1:PORT" once it accepts connections.
+    /// </summary>
+    public static class Program
+    {
+        public const int DEFAULT_PORT = 7500;
+
+        public static int Main(string[] args)
+        {
+            int port = DEFAULT_PORT;
+            string dataFolder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "DataServerData");
+            ServerData data = null;
+            for (int i = 0; i + 1 < args.Length; i += 2)
+            {
+                switch (args[i])
+                {
+                    case "--port":
+                        port = int.Parse(args[i + 1]);
+                        break;
+                    case "--data":
+                        dataFolder = args[i + 1];
+                        break;
+                    case "--grant":
+                        break;
+                    default:
+                        Console.Error.WriteLine("Unknown option " + args[i]);
+                        return 2;
+                }
+            }
+            data = new ServerData(dataFolder);
+            for (int i = 0; i + 1 < args.Length; i += 2)
+            {
+                if (args[i] == "--grant")
+                {
+                    string[] grant = args[i + 1].Split(new[] { ':' }, 2);
+                    data.Grant(grant[0], grant.Length > 1 ? grant[1] : "");
+                }
+            }
+            Server server = new Server(data, port);
+            server.Start();
+            Console.WriteLine("listening on 127.0.0.1:" + server.Port);
+            Console.Out.Flush();
+            Thread.Sleep(Timeout.Infinite);
+            return 0;
+        }
+    }
+}
