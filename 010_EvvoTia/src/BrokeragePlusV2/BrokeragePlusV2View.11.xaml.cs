@@ -12,7 +12,6 @@ using System.Windows.Input;
 using System.Windows.Data;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using EldeLio;
 
 namespace EvvoTia.BrokeragePlusV2
 {

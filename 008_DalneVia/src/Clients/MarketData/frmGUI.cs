@@ -42,6 +42,12 @@ namespace DalneVia.Clients.MarketData
             _grid.RowHeadersVisible = false;
             _grid.AutoSizeColumnsMode = DataGridViewAutoSizeColumnsMode.AllCells;
             _grid.CellFormatting += GridCellFormatting;
+            // A list property gets no column of its own, so the sources column is added here.
+            _grid.Columns.Add(new DataGridViewTextBoxColumn
+            {
+                DataPropertyName = nameof(SymbolSubscription.Sources),
+                HeaderText = "Sources"
+            });
             _grid.DataSource = _rows;
 
             Controls.Add(_grid);
