@@ -8,6 +8,14 @@ namespace EvvoTia
         RealizedProfit = 3,
         UnrealizedProfit = 4,
         AvailableFunds = 5,
+        /// <summary>IB reports the account value as its net liquidation.</summary>
+        NetLiquidation = AccountValue,
+        /// <summary>QuadaRo reports the account value as its cash balance.</summary>
+        CashBalance = AccountValue,
+        /// <summary>The paper broker's name for the realized profit.</summary>
+        ClosedProfit = RealizedProfit,
+        /// <summary>The paper broker's name for the unrealized profit.</summary>
+        OpenProfit = UnrealizedProfit,
     }
 
     public enum AiTradingMode
@@ -32,6 +40,9 @@ namespace EvvoTia
         DailyProfitLossDetailChart = 11,
         MoneyMachineMessages = 12,
         MoneyMachineTreemapChart = 13,
+        /// <summary>The strategy grid, under the names some pieces use for it.</summary>
+        StrategyManager = Strategies,
+        TradingStrategies = Strategies,
     }
 
     public enum BrokerManagerWidgetStartType
@@ -51,6 +62,7 @@ namespace EvvoTia
         ReplaceAll = 0,
         Add = 1,
         ReplaceByName = 2,
+        Replace = ReplaceAll,
     }
 
     public enum PositionTypeFilter
@@ -80,6 +92,9 @@ namespace EvvoTia
     {
         Last = 0,
         Filter = 1,
+        /// <summary>The limit is offset from the last trade price.</summary>
+        LastTradePrice = Last,
+        Offset = Last,
     }
 
     public enum TradeEntryType
@@ -103,6 +118,17 @@ namespace EvvoTia
         Submitted = 8,
         PartiallyFilled = 9,
         Filled = 10,
+        PendingSubmit = 11,
+        Staged = 12,
+        Unknown = 13,
+        /// <summary>The brokers' other names for the states above.</summary>
+        Cancelled = Canceled,
+        Failed = Rejected,
+        Partial = PartiallyFilled,
+        PartFilled = PartiallyFilled,
+        PreSubmitted = New,
+        Placed = Submitted,
+        Open = Submitted,
     }
 
     public enum TradePositionSizing
@@ -110,6 +136,10 @@ namespace EvvoTia
         FixedShares = 0,
         FixedDollars = 1,
         BasedOnStopLoss = 2,
+        Fraction = 3,
+        Share = FixedShares,
+        Dollar = FixedDollars,
+        Dollars = FixedDollars,
     }
 
     public enum TradeSource
@@ -125,5 +155,6 @@ namespace EvvoTia
         TimeAfterSignal = 2,
         AtOpenDays = 3,
         AtCloseDays = 4,
+        Disabled = None,
     }
 }

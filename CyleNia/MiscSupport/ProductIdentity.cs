@@ -37,7 +37,7 @@ namespace CyleNia.MiscSupport
         /// classic product in the program's folder.
         /// </summary>
         public static ProductIdentity Current { get; private set; } =
-            new ProductIdentity(AppDomain.CurrentDomain.BaseDirectory, null);
+            new ProductIdentity(ProgramFolderOfThisProcess(), null);
 
         /// <summary>
         /// Reads the identity from Common.xml in the program's folder and makes it
@@ -46,7 +46,7 @@ namespace CyleNia.MiscSupport
         /// </summary>
         public static string Initialize()
         {
-            string programFolder = AppDomain.CurrentDomain.BaseDirectory;
+            string programFolder = ProgramFolderOfThisProcess();
             string commonPath = Path.Combine(programFolder, CommonFileName);
             if (!File.Exists(commonPath))
                 return CommonFileName + " was not found in " + programFolder + ". Please reinstall the program.";
@@ -126,6 +126,11 @@ namespace CyleNia.MiscSupport
         public string DataFolderOr(string fallback)
         {
             return _dataFolder ?? fallback;
+        }
+
+        private static string ProgramFolderOfThisProcess()
+        {
+            return AppDomain.CurrentDomain.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);
         }
 
         private static string NonEmpty(string text)

@@ -112,10 +112,10 @@ namespace CyleNia.MiscSupport
         }
 
         /// <summary>
-        /// The value as a whole number (a fraction is rounded), or null when it is missing or not
-        /// a number.
+        /// The value as a whole number (a fraction is rounded), or <paramref name="defaultValue"/>
+        /// (null unless given) when it is missing or not a number.
         /// </summary>
-        public int? GetAsInt(object key)
+        public int? GetAsInt(object key, int? defaultValue = null)
         {
             string text = GetAsObject(key) as string;
             int parsed;
@@ -123,16 +123,8 @@ namespace CyleNia.MiscSupport
                 return parsed;
             double? number = GetAsDouble(key);
             if (!number.HasValue || double.IsNaN(number.Value) || Math.Abs(number.Value) > int.MaxValue)
-                return null;
+                return defaultValue;
             return (int)Math.Round(number.Value);
-        }
-
-        /// <summary>
-        /// The value as a whole number, or <paramref name="defaultValue"/>.
-        /// </summary>
-        public int GetAsInt(object key, int defaultValue)
-        {
-            return GetAsInt(key) ?? defaultValue;
         }
 
         /// <summary>

@@ -2,11 +2,11 @@ namespace CyleNia.TIProData
 {
     /// <summary>
     /// The state of the login, as the data server reports it in answer to the login.
-    /// The parts name the signed-in state in several ways (Good, OKAY, OK, CONNECTED, Connected,
-    /// Online, Authorized, TIPro, Premium, AVAILABLE): each of their callers shows what it
-    /// shows for a live, signed-in account, so these are other names of GoodAccount. DISABLED, on
-    /// which the market-data feed is dropped, is the account that may no longer be used: another
-    /// name of ExpiredAccount.
+    /// The parts also name the signed-in state Good, OKAY, OK, CONNECTED, Connected, Online,
+    /// Authorized, TIPro, Premium and AVAILABLE: each caller tests it where it means "signed in
+    /// with a live account" (and then tells demo and paid services apart by other means), so
+    /// these are other names of GoodAccount. DISABLED, on which the market-data feed is dropped,
+    /// is the account that may no longer be used: another name of ExpiredAccount.
     /// </summary>
     public enum AccountStatus
     {

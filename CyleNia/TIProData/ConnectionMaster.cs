@@ -16,6 +16,14 @@ namespace CyleNia.TIProData
         private readonly SendManager _sendManager;
         private readonly LoginManager _loginManager;
         private readonly PingManager _pingManager;
+        private readonly StreamingAlertsManager _streamingAlertsManager;
+        private readonly TraditionalAlertsManager _traditionalAlertsManager;
+        private readonly HistoryManager _historyManager;
+        private readonly SymbolDetailsCacheManager _symbolDetailsCacheManager;
+        private readonly ImageCacheManager _imageCacheManager;
+        private readonly ListManager _listManager;
+        private readonly MoneyMachineManager _moneyMachineManager;
+        private readonly OddsMakerManager _oddsMakerManager;
 
         public ConnectionMaster()
         {
@@ -23,6 +31,14 @@ namespace CyleNia.TIProData
             _sendManager = new SendManager(_connectionBase);
             _loginManager = new LoginManager(_connectionBase);
             _pingManager = new PingManager(_connectionBase, _sendManager);
+            _streamingAlertsManager = new StreamingAlertsManager(_sendManager);
+            _traditionalAlertsManager = new TraditionalAlertsManager(_sendManager);
+            _historyManager = new HistoryManager(_sendManager);
+            _symbolDetailsCacheManager = new SymbolDetailsCacheManager(_sendManager);
+            _imageCacheManager = new ImageCacheManager(_sendManager);
+            _listManager = new ListManager(_sendManager);
+            _moneyMachineManager = new MoneyMachineManager(_sendManager);
+            _oddsMakerManager = new OddsMakerManager(_sendManager);
             lock (_firstLock)
             {
                 if (_first == null)
@@ -54,6 +70,47 @@ namespace CyleNia.TIProData
         public PingManager PingManager
         {
             get { return _pingManager; }
+        }
+    
+
+        public StreamingAlertsManager StreamingAlertsManager
+        {
+            get { return _streamingAlertsManager; }
+        }
+
+        public TraditionalAlertsManager TraditionalAlertsManager
+        {
+            get { return _traditionalAlertsManager; }
+        }
+
+        public HistoryManager HistoryManager
+        {
+            get { return _historyManager; }
+        }
+
+        public SymbolDetailsCacheManager SymbolDetailsCacheManager
+        {
+            get { return _symbolDetailsCacheManager; }
+        }
+
+        public ImageCacheManager ImageCacheManager
+        {
+            get { return _imageCacheManager; }
+        }
+
+        public ListManager ListManager
+        {
+            get { return _listManager; }
+        }
+
+        public MoneyMachineManager MoneyMachineManager
+        {
+            get { return _moneyMachineManager; }
+        }
+
+        public OddsMakerManager OddsMakerManager
+        {
+            get { return _oddsMakerManager; }
         }
     }
 }

@@ -73,7 +73,7 @@ namespace CyleNia.TIProData
             XmlNode data = api?.SelectSingleNode("DATA");
             if (null != data)
                 HistoryData?.Invoke(TopListRequest.ParseRows(data), this);
-            SetDisposition(XmlHelper.Property(api, "COMPLETE", false) ? HistoryDisposition.Completed : HistoryDisposition.Stopped);
+            SetDisposition(XmlHelper.Property(api, "COMPLETE", 0) == 1 ? HistoryDisposition.Completed : HistoryDisposition.Stopped);
         }
 
         private void SetDisposition(HistoryDisposition disposition)

@@ -3,6 +3,7 @@ using System.Globalization;
 using System.Text;
 using System.Threading;
 using System.Xml;
+using CyleNia.MiscSupport;
 using CyleNia.ServerConnection;
 
 namespace CyleNia.TIProData
@@ -214,7 +215,7 @@ namespace CyleNia.TIProData
             long timeT = Number(answer, name);
             if (timeT <= 0)
                 return null;
-            return new DateTime(1970, 1, 1).AddSeconds(timeT);
+            return ServerFormats.FromTimeT(timeT);
         }
     }
 }

@@ -26,9 +26,9 @@ namespace CyleNia.TIProData
         public string Broker { get; set; }
 
         /// <summary>
-        /// The account the profile trades.
+        /// The account the profile trades, as MoneyMachineManager sends it.
         /// </summary>
-        public int UserAccountId { get; set; }
+        public string UserAccountId { get; set; }
 
         /// <summary>
         /// The profile's name, unique among the user's profiles.

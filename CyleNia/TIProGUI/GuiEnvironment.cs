@@ -4,6 +4,7 @@ using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
 using System.Xml;
+using CyleNia.ServerConnection;
 using CyleNia.TIProData.Interfaces;
 
 namespace CyleNia.TIProGUI
@@ -22,14 +23,16 @@ namespace CyleNia.TIProGUI
         #region Configuration and server settings
 
         /// <summary>
-        /// The whole product configuration (Common.xml and the product XML).
+        /// The whole product configuration: the root of Common.xml, then of the product XML,
+        /// then of the user's own settings file. XmlHelper reads a later file's value over an
+        /// earlier one's.
         /// </summary>
-        public static XmlNode AppConfig { get; set; }
+        public static List<XmlNode> AppConfig { get; set; } = new List<XmlNode>();
 
         /// <summary>
-        /// The GUI_LIB node of the product configuration.
+        /// The GUI_LIB nodes of the product configuration.
         /// </summary>
-        public static XmlNode XmlConfig { get; set; }
+        public static List<XmlNode> XmlConfig { get; set; } = new List<XmlNode>();
 
         /// <summary>
         /// The settings document the server sends after login (get_tipro_settings). Empty
@@ -73,6 +76,12 @@ namespace CyleNia.TIProGUI
         /// Code to run when the authorization of a service (the key) changes.
         /// </summary>
         public static readonly Dictionary<string, Action> AuthorizationsCode = new Dictionary<string, Action>();
+
+        /// <summary>
+        /// The number of OddsMaker trials (LayoutManager.OddsMakerTrials) that stands for a
+        /// subscription: OddsMaker may be used without counting trials.
+        /// </summary>
+        public const int SUBSCRIBED_ODDSMAKER_TRIALS = -1;
 
         /// <summary>
         /// White-label builds, set from the permissions answer or the build.
@@ -277,6 +286,51 @@ namespace CyleNia.TIProGUI
         internal static List<Form> OpenForms()
         {
             return Application.OpenForms.Cast<Form>().ToList();
+        }
+
+        #endregion
+
+        #region Use cases and general info
+
+        /// <summary>
+        /// Tells the server that the user did something ("Main.File.Exit",
+        /// "Robot.Main.StrategyGrid.NewStrategy" ...), so that the product's use can be counted.
+        /// Fire and forget: no answer is awaited, and nothing is sent without a connection.
+        /// </summary>
+        public static void RecordUseCase(string useCase, ISendManager sendManager)
+        {
+            if (sendManager == null || string.IsNullOrEmpty(useCase))
+            {
+                return;
+            }
+            sendManager.SendMessage(TalkWithServer.CreateMessage("command", "record_use_case", "use_case", useCase));
+        }
+
+        private static readonly Dictionary<ISendManager, GeneralInfo> _generalInfo = new Dictionary<ISendManager, GeneralInfo>();
+
+        /// <summary>
+        /// The general information the server holds for every user of a connection (the number
+        /// of OddsMaker days ...). The first call for a connection asks the server for it; later
+        /// calls return the same object, which the caller refreshes with RequestNow.
+        /// </summary>
+        public static GeneralInfo GetGeneralInfo(ISendManager sendManager)
+        {
+            GeneralInfo result;
+            bool created = false;
+            lock (_generalInfo)
+            {
+                if (!_generalInfo.TryGetValue(sendManager, out result))
+                {
+                    result = new GeneralInfo();
+                    _generalInfo[sendManager] = result;
+                    created = true;
+                }
+            }
+            if (created)
+            {
+                result.RequestNow(sendManager);
+            }
+            return result;
         }
 
         #endregion

@@ -140,6 +140,15 @@ namespace CyleNia.XML
         }
 
         /// <summary>
+        /// The text inside the last node of the list, or <paramref name="defaultValue"/> for an
+        /// empty list.
+        /// </summary>
+        public static string Text(this List<XmlNode> nodes, string defaultValue)
+        {
+            return Text(Select(nodes), defaultValue);
+        }
+
+        /// <summary>
         /// An attribute as text, or "" when it is missing.
         /// </summary>
         public static string Property(this XmlNode node, string name)

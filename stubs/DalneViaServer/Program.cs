@@ -9,9 +9,10 @@ namespace DalneViaServer
     /// Stand-in for the DalneVia broker and market-data services, on 127.0.0.1.
     /// Usage: DalneViaServer.exe [--port N] [--user NAME:PASSWORD]... [--entitle NAME]...
     ///        [--data market-data.csv] [--step-ms N]
-    /// Defaults: port 5090, the known user demo:demo with no market-data entitlement, the market
-    /// file beside the exe, a market step every 500 ms. The program's BROKER_SERVICES/
-    /// SERVICE_ENDPOINT setting names it as http://127.0.0.1:5090.
+    /// Defaults: port 5090, the users trader:trader and DEMO:DEMO (those of the data-server
+    /// stand-in) with no market-data entitlement, the market file beside the exe, a market step
+    /// every 500 ms. The program's BROKER_SERVICES/SERVICE_ENDPOINT setting names it as
+    /// http://127.0.0.1:5090 (the http:// tells the clients to use http and ws, not TLS).
     /// </summary>
     public static class Program
     {
@@ -49,7 +50,11 @@ namespace DalneViaServer
                 }
             }
             if (passwords.Count == 0)
-                passwords["demo"] = "demo";
+            {
+                // The users the data-server stand-in signs in.
+                passwords["trader"] = "trader";
+                passwords["DEMO"] = "DEMO";
+            }
 
             var market = MarketBook.Load(dataFile);
             market.Start(TimeSpan.FromMilliseconds(stepMs));

@@ -101,10 +101,19 @@ namespace IBApi
             _signal.issueSignal();
         }
 
-        /// <summary>Queues a message of the workstation on this connection.</summary>
+        /// <summary>
+        /// Queues a message of the workstation on this connection. An answer to a request that
+        /// crossed <see cref="eDisconnect"/> is dropped, as on a closed socket.
+        /// </summary>
         internal void Post(Action<EWrapper> message)
         {
-            _wire.Add(message);
+            try
+            {
+                _wire.Add(message);
+            }
+            catch (InvalidOperationException)
+            {
+            }
         }
 
         private Workstation Session(int id)

@@ -259,7 +259,7 @@ namespace IBApi
             else
             {
                 var closed = Math.Min(Math.Abs(before), shares);
-                realized = (double)closed * (price - position.AverageCost) * Math.Sign(before) - commission;
+                realized = Math.Round((double)closed * (price - position.AverageCost) * Math.Sign(before) - commission, 4);
                 if (Math.Abs(signed) > Math.Abs(before))
                 {
                     // The fill went through zero: what is left is a new position at the fill price.
@@ -299,12 +299,12 @@ namespace IBApi
 
         private double MarketValue(HeldPosition position)
         {
-            return (double)position.Quantity * QuoteFor(position.Contract).Last;
+            return Math.Round((double)position.Quantity * QuoteFor(position.Contract).Last, 4);
         }
 
         private double Unrealized(HeldPosition position)
         {
-            return (double)position.Quantity * (QuoteFor(position.Contract).Last - position.AverageCost);
+            return Math.Round((double)position.Quantity * (QuoteFor(position.Contract).Last - position.AverageCost), 4);
         }
 
         /// <summary>
@@ -342,10 +342,11 @@ namespace IBApi
                 var contract = position.Contract.Copy();
                 var quantity = position.Quantity;
                 var price = QuoteFor(position.Contract).Last;
+                var marketValue = MarketValue(position);
                 var averageCost = position.AverageCost;
                 var unrealized = Unrealized(position);
                 var realized = position.Realized;
-                client.Post(w => w.updatePortfolio(contract, quantity, price, (double)quantity * price, averageCost, unrealized, realized, position.Account));
+                client.Post(w => w.updatePortfolio(contract, quantity, price, marketValue, averageCost, unrealized, realized, position.Account));
             }
             var time = DateTime.Now.ToString("HH:mm", CultureInfo.InvariantCulture);
             client.Post(w => w.updateAccountTime(time));

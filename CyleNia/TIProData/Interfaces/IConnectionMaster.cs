@@ -16,5 +16,29 @@ namespace CyleNia.TIProData.Interfaces
 
         /// <summary>Measures the round trip to the server.</summary>
         PingManager PingManager { get; }
+
+        /// <summary>Requests of this kind, sent through SendManager.</summary>
+        StreamingAlertsManager StreamingAlertsManager { get; }
+
+        /// <summary>Requests of this kind, sent through SendManager.</summary>
+        TraditionalAlertsManager TraditionalAlertsManager { get; }
+
+        /// <summary>Requests of this kind, sent through SendManager.</summary>
+        HistoryManager HistoryManager { get; }
+
+        /// <summary>Requests of this kind, sent through SendManager.</summary>
+        SymbolDetailsCacheManager SymbolDetailsCacheManager { get; }
+
+        /// <summary>Requests of this kind, sent through SendManager.</summary>
+        ImageCacheManager ImageCacheManager { get; }
+
+        /// <summary>Requests of this kind, sent through SendManager.</summary>
+        ListManager ListManager { get; }
+
+        /// <summary>Requests of this kind, sent through SendManager.</summary>
+        MoneyMachineManager MoneyMachineManager { get; }
+
+        /// <summary>Requests of this kind, sent through SendManager.</summary>
+        OddsMakerManager OddsMakerManager { get; }
     }
 }

@@ -58,6 +58,17 @@ namespace DataServer
             }
         }
 
+        /// <summary>The COLUMN elements of the file, in the file's order.</summary>
+        public List<XmlElement> Columns
+        {
+            get
+            {
+                Load();
+                lock (_lock)
+                    return _columns.Values.ToList();
+            }
+        }
+
         /// <summary>The values of one symbol (any case), or null.</summary>
         public Dictionary<string, string> Find(string symbol)
         {
