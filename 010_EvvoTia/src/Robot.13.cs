@@ -231,12 +231,12 @@ namespace EvvoTia
 
 		private void accountsGridToolStripMenuItem_Click(object sender, EventArgs e)
 		{
-			StartWidget(Interfaces.BrokerManagerWidget.Accounts, Interfaces.BrokerManagerWidgetStartType.Tab);
+			StartWidget(BrokerManagerWidget.Accounts, BrokerManagerWidgetStartType.Tab);
 		}
 
 		private void accountsGridToolStripMenuItem1_Click(object sender, EventArgs e)
 		{
-			StartWidget(Interfaces.BrokerManagerWidget.Accounts, Interfaces.BrokerManagerWidgetStartType.Window);
+			StartWidget(BrokerManagerWidget.Accounts, BrokerManagerWidgetStartType.Window);
 		}
 
 		#region Order Entry

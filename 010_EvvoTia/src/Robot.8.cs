@@ -410,8 +410,8 @@ namespace EvvoTia
                 else
                 {
                     // The pending-send marker on the instrument is released unless the rejection
-                    // was NOT_NEW.
-                    if (decision.ReasonCode != TradeDecisionReason.NOT_NEW && strategy.OrdersBeingSent.Contains(instrument))
+                    // was InProgress (the marker then belongs to the send already under way).
+                    if (decision.ReasonCode != TradeDecision.TradeReason.InProgress && strategy.OrdersBeingSent.Contains(instrument))
                     {
                         strategy.OrdersBeingSent.Remove(instrument);
                     }

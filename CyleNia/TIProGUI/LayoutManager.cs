@@ -19,13 +19,18 @@ namespace CyleNia.TIProGUI
     /// turn calls RestoreBase to get its saved bounds back. A window file (.WTI) is a layout
     /// with a single window.
     /// </summary>
-    public class LayoutManager
+    public partial class LayoutManager
     {
         private static readonly LayoutManager _instance = new LayoutManager();
 
         public static LayoutManager Instance()
         {
             return _instance;
+        }
+
+        private LayoutManager()
+        {
+            AddRestoreRule(MainDockForm.FORM_TYPE, MainDockForm.RestoreLayout);
         }
 
         private const string LAYOUT = "LAYOUT";
@@ -104,7 +109,14 @@ namespace CyleNia.TIProGUI
             XmlElement root = document.CreateElement(LAYOUT);
             document.AppendChild(root);
             SpecialSaveLayout?.Invoke(root);
-            foreach (Form form in GuiEnvironment.OpenForms())
+            // Dock windows come first, so that a restore has them before the windows in them.
+            List<Form> forms = GuiEnvironment.OpenForms();
+            List<MainDockForm> docks = forms.OfType<MainDockForm>().ToList();
+            IEnumerable<Form> ordered = docks.Cast<Form>()
+                .Concat(forms.Where(form => !(form is MainDockForm)))
+                .Concat(docks.SelectMany(dock => dock.ChildForms))
+                .Distinct();
+            foreach (Form form in ordered)
             {
                 ISaveLayout window = form as ISaveLayout;
                 if (window != null && !form.IsDisposed)
@@ -196,6 +208,15 @@ namespace CyleNia.TIProGUI
             if (dockPanelLayout != null)
             {
                 baseNode.SetAttribute("DockPanelLayout", dockPanelLayout);
+            }
+            // A window in a dock window records which one, so that a restore puts it back.
+            MainDockForm dock = DockOf(form);
+            baseNode.SetAttribute("Docked", (dock != null).ToString());
+            if (dock != null)
+            {
+                baseNode.SetAttribute("DockPanelName", dock.Name);
+                baseNode.SetAttribute("DockPanelTitle", dock.Title);
+                baseNode.SetAttribute("DockPanelID", ((WindowDocumentDock)form.ParentForm).ID ?? "");
             }
             return description;
         }
@@ -310,6 +331,16 @@ namespace CyleNia.TIProGUI
             XmlElement element = description as XmlElement;
             if (element == null || form == null)
             {
+                return;
+            }
+            // In dock panel mode a window that was docked goes back into its dock window.
+            XmlElement baseNode = element[BASE];
+            if (dockPanelMode && baseNode != null && GetBool(baseNode, "Docked", false))
+            {
+                string dockName = baseNode.HasAttribute("DockPanelName") ? baseNode.GetAttribute("DockPanelName") : mainDockPanelName;
+                string dockTitle = baseNode.HasAttribute("DockPanelTitle") ? baseNode.GetAttribute("DockPanelTitle") : mainDockPanelTitle;
+                string id = string.IsNullOrEmpty(dockPanelID) ? baseNode.GetAttribute("DockPanelID") : dockPanelID;
+                AddFormToDockPanelForm(form, form.Text, dockName, dockTitle, id);
                 return;
             }
             int width = GetInt(element, "Width", form.Width);
