@@ -171,7 +171,7 @@ namespace EvvoTia {
             string linkChannel   = SymbolLinkChannels.DefaultLinkChannel;
             string dockWindowID  = "";
             if (_theRobot is ISymbolLinkingChannel) {
-                linkChannel = _theRobot.GetLinkChannel();
+                linkChannel = ((ISymbolLinkingChannel)_theRobot).GetLinkChannel();
             }
  
 

@@ -1109,7 +1109,7 @@ namespace EvvoTia
         {
             MiscHelper.InvokeIfRequired(this, () =>
             {
-                contextMenuStrip1.Show(Cursor.Position);
+                contextMenuStrip1.Show(System.Windows.Forms.Cursor.Position);
             });
         }
 

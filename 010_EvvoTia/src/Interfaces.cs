@@ -141,7 +141,7 @@ namespace EvvoTia
         Account GetAccount(string accountName);
         Account GetAccount(IBroker broker, string accountName);
         Account GetAccount(IBroker broker, int accountId);
-        Position GetPosition(string symbol, IBroker broker, Account account, string secType);
+        Position GetPosition(string symbol, IBroker broker, Account account, string secType = "STK");
         void RemovePositionFromPendingActionsList(Position position);
         void RemoveAccount(IBroker broker, int accountId);
         Instrument GetInstrument(string symbol, string secType = "STK");

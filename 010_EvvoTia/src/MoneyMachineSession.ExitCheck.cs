@@ -241,7 +241,7 @@ namespace EvvoTia
                 // In live-market-only mode, sub-dollar quotes and limit-only symbols get a limit
                 // 5% below the last price. The symbol is then remembered as limit-only, which
                 // later also changes its entry timeout above.
-                if (TimoLiveMarketOnly)
+                if (CalrarelLiveMarketOnly)
                 {
                     if ((quotePrice > 0d && quotePrice < 1d) || TimoLimitOnly(symbol))
                     {

@@ -23,7 +23,7 @@ namespace EvvoTia
 			var openSymbolPosition = _moneyMachineSymbolPositions.Find( msp => msp.Open && msp.Symbol.Equals( symbol ) );
 
 			// Positions in the Thirds lane are managed elsewhere and skip this trailing stop.
-			if (openSymbolPosition != null && EvvoTia.BrokeragePlusV2.CalrarelPullback.Lane.Thirds == openSymbolPosition.CalrarelLane)
+			if (openSymbolPosition != null && EvvoTia.BrokeragePlusV2.TimoPullback.Lane.Thirds == openSymbolPosition.TimoLane)
 				return;
 			if (openSymbolPosition != null)
 			{
@@ -34,7 +34,7 @@ namespace EvvoTia
 				// heartbeat is skipped.
 				if ( lastPrice == null || 0 >= lastPrice )
 				{
-					CalrarelPriceMissing(symbol);
+					TimoPriceMissing(symbol);
 					return;
 				}
 
@@ -72,7 +72,7 @@ namespace EvvoTia
 
 				bool updateStop = false;
 				// Compare this heartbeat's position against the last: if price increased do nothing, if it decreased then sell the position.
-				if (openSymbolPosition.UseTrailingStop && !CalrarelStopOnly(openSymbolPosition.Symbol) && decimal.Zero != openSymbolPosition.TrailingStopPriceIncreaseActivationPercent && decimal.Zero != openSymbolPosition.TrailingStopInitialPercent)
+				if (openSymbolPosition.UseTrailingStop && !TimoStopOnly(openSymbolPosition.Symbol) && decimal.Zero != openSymbolPosition.TrailingStopPriceIncreaseActivationPercent && decimal.Zero != openSymbolPosition.TrailingStopInitialPercent)
 				{
 					// Computed once per position from the entry price. Example: long entry 10.00
 					// with 2 percent activates at 10.20, short at 9.80.
@@ -149,10 +149,10 @@ namespace EvvoTia
 					else
 						openSymbolPosition.TrailingStopAmount = openSymbolPosition.CurrentHigh * (double)((additionalCents - openSymbolPosition.TrailingStopPercent) / additionalCents);
 
-					if (openSymbolPosition.CalrarelRunner && null != openSymbolPosition.CalrarelRunnerFloor)
+					if (openSymbolPosition.TimoRunner && null != openSymbolPosition.TimoRunnerFloor)
 					{
 						if (null != openSymbolPosition.TrailingStopAmount)
-							openSymbolPosition.TrailingStopAmount = EvvoTia.BrokeragePlusV2.CalrarelRunner.Clamp((double) openSymbolPosition.TrailingStopAmount, (double) openSymbolPosition.CalrarelRunnerFloor, openSymbolPosition.ShortPosition);
+							openSymbolPosition.TrailingStopAmount = EvvoTia.BrokeragePlusV2.TimoRunner.Clamp((double) openSymbolPosition.TrailingStopAmount, (double) openSymbolPosition.TimoRunnerFloor, openSymbolPosition.ShortPosition);
 					}
 
 					if (openSymbolPosition.TrailingStopAmount != trailingStopAmount)
@@ -174,7 +174,7 @@ namespace EvvoTia
 				}
 
 				// These checks can only veto an exit, never start one.
-				if (updateStop && openSymbolPosition.CalrarelOpportunityCost && !CalrarelTrailConfirmed(openSymbolPosition))
+				if (updateStop && openSymbolPosition.TimoOpportunityCost && !CalrarelTrailConfirmed(openSymbolPosition))
 					updateStop = false;
 
 				if (updateStop && CalrarelBankHalf(openSymbolPosition, lastPrice))
@@ -230,7 +230,7 @@ namespace EvvoTia
 
 				if (null == lastPrice)
 				{
-					CalrarelPriceMissing(symbol);
+					TimoPriceMissing(symbol);
 					return;
 				}
 
@@ -254,11 +254,10 @@ namespace EvvoTia
 				.ContinueWith(
 					x =>
 					{
-						// LastPrice is set only after the TradeWave data task completes, and is
-						// followed by the halt check that leads to the exit.
+						// LastPrice is set only after the TradeWave data task completes; the
+						// answer then goes through the trend exit rule, which checks halts.
 						openSymbolPosition.LastPrice = (double)lastPrice;
-						MarketDataClient.Instance.GetHaltsResumes(openSymbolPosition.Symbol, true,
-							haltsResumes => { GetHaltResumeCompleted(haltsResumes); });
+						new eu { csy = new TradeWaveExitScope { symbol = symbol, cso = this, openSymbolPosition = openSymbolPosition }, lastPrice = lastPrice }.OnTradeWaveResponse(x);
 					}
 				);
 			}
@@ -329,9 +328,9 @@ namespace EvvoTia
 				return;
 			string symbol = position.Symbol;
 
-			// The tested-exit guard times this symbol's entries out on its own ~30s clock (CalrarelGuardQuietSeconds), so an
+			// The tested-exit guard times this symbol's entries out on its own ~30s clock (TimoGuardQuietSeconds), so an
 			// old exit that never filled does not block later decisions for that symbol
-			_exitingPositions.RemoveAll(x => null != x && x.Symbol == symbol && x.TestedExit && (DateTime.Now - x.Time).TotalSeconds >= CalrarelGuardQuietSeconds);
+			_exitingPositions.RemoveAll(x => null != x && x.Symbol == symbol && x.TestedExit && (DateTime.Now - x.Time).TotalSeconds >= TimoGuardQuietSeconds);
 			bool exitInFlight = _exitingPositions.Any(x => null != x && x.Symbol == symbol);
 			// A pending opposite-side market order counts as an exit already in flight.
 			if (!exitInFlight && HasOpenOrder(symbol, SessionUserAccountId, SessionBrokerInternalCode, !position.ShortPosition, Math.Abs(position.Shares), TradeType.Market))
@@ -371,7 +370,7 @@ namespace EvvoTia
 					position.ExitPrice = lastPrice ?? position.EntryPrice;
 					position.ExitTime = GuiEnvironment.GetNowInMarketTimeZone();
 					position.Open = false;
-					_totalTradeDurationSeconds += GuiEnvironment.MinutesBetweenDates(position.EntryTime, position.ExitTime) * CalrarelCancelWaitSeconds;
+					_totalTradeDurationSeconds += GuiEnvironment.MinutesBetweenDates(position.EntryTime, position.ExitTime) * TimoCancelWaitSeconds;
 				}
 				catch (Exception ex)
 				{

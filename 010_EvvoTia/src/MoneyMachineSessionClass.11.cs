@@ -92,7 +92,7 @@ namespace EvvoTia
                             {
                                 // A zero exit price means no percent target was set, so null is
                                 // passed instead.
-                                if (ExitMayGo(openSymbolPosition, BrokeragePlusV2.OutageExitKind.TimeDecayExit, lastPrice.Value, decimalExitPrice > 0 ? decimalExitPrice : (double?)null, -1))
+                                if (ExitMayGo(openSymbolPosition, BrokeragePlusV2.OutageExitKind.TimeDecay, lastPrice.Value, decimalExitPrice > 0 ? decimalExitPrice : (double?)null, -1))
                                 {
                                     if (exitPrompt)
                                     {
@@ -109,7 +109,7 @@ namespace EvvoTia
                                     {
                                         // Prompt mode always prompts. Otherwise the halt/resume
                                         // check decides whether the exit is triggered directly.
-                                        ExitPrompt(symbol, openSymbolPosition.ShortPosition, openSymbolPosition.Shares, lastPrice.Value, percentGainLoss, openSymbolPosition.EntryPrice, openSymbolPosition.EntryTime, MarketOrderExitType.TimeDecayExit, exitPrompt || MarketDataClient.CheckHaltResume(symbol, openSymbolPosition.ShortPosition, (double)openSymbolPosition.Shares, haltResumes), haltResumes);
+                                        ExitPrompt(symbol, openSymbolPosition.ShortPosition, openSymbolPosition.Shares, lastPrice.Value, percentGainLoss, openSymbolPosition.EntryPrice, openSymbolPosition.EntryTime, BrokeragePlusV2.OutageExitKind.TimeDecay, exitPrompt || MarketDataClient.CheckHaltResume(symbol, openSymbolPosition.ShortPosition, (double)openSymbolPosition.Shares, haltResumes), haltResumes);
                                         _timeDecayExitingPositions.Remove(symbol);
                                     });
                                 }

@@ -78,7 +78,7 @@ namespace EvvoTia
             if (strategy.TimoPacing && (TimoPaused || TimoClosing || afterSixAmUp))
             {
                 foreach (RowData rr in sortedRows)
-                    TimoSaw(strategy, rr.GetSymbol(""), TimoClosing || afterSixAmUp ? TimoMatrix.WhyNot.TooLateInDay : TimoMatrix.WhyNot.Paused, sortedRows, rr);
+                    TimoSaw(strategy, rr.GetSymbol(""), TimoClosing || afterSixAmUp ? TimoMatrix.WhyNot.ClosingTime : TimoMatrix.WhyNot.Paused, sortedRows, rr);
                 TimoSawPassDone(strategy, sortedRows);
                 return;
             }
@@ -148,7 +148,7 @@ namespace EvvoTia
                         // too expensive, then entries paused for loss, then no shares.
                         if (shares <= 0)
                         {
-                            TimoSaw(strategy, symbol, _skippedTooDear.Contains(symbol) ? TimoMatrix.WhyNot.TooDear : _entriesPausedForLoss ? TimoMatrix.WhyNot.LossPausedEntries : TimoMatrix.WhyNot.NoShares, sortedRows, row);
+                            TimoSaw(strategy, symbol, _skippedTooDear.Contains(symbol) ? TimoMatrix.WhyNot.PriceTooHigh : _entriesPausedForLoss ? TimoMatrix.WhyNot.DayLossPause : TimoMatrix.WhyNot.PriceTooHigh, sortedRows, row);
                             continue;
                         }
 
@@ -167,9 +167,9 @@ namespace EvvoTia
                         {
                             SayWhyNotEntered(symbol, allow, hasOpenOrder, isEntering, haltedThisSession, backedOff);
                             TimoSaw(strategy, symbol,
-                                !allow ? (TimoComebacksUsed(symbol) ? TimoMatrix.WhyNot.ComebackSpent : TimoMatrix.WhyNot.AlreadyWorkedToday) :
-                                hasOpenOrder || isEntering ? TimoMatrix.WhyNot.OrderInFlight :
-                                haltedThisSession ? TimoMatrix.WhyNot.HaltedToday : TimoMatrix.WhyNot.StillBackedOff,
+                                !allow ? (TimoComebacksUsed(symbol) ? TimoMatrix.WhyNot.ComebacksUsed : TimoMatrix.WhyNot.WaitingToComeBack) :
+                                hasOpenOrder || isEntering ? TimoMatrix.WhyNot.OrderWorking :
+                                haltedThisSession ? TimoMatrix.WhyNot.Halted : TimoMatrix.WhyNot.DidNotFill,
                                 sortedRows, row);
                         }
                         // The spread check runs only for symbols that passed the earlier gates.
@@ -258,7 +258,7 @@ namespace EvvoTia
                                     // Marks the pivot as used so the thirds lane fires at most
                                     // once per symbol.
                                     TimoPivotUse(symbol);
-                                    _timoThirdsPlan[symbol] = new TimoThirdsPlan
+                                    _timoThirdsPlan[symbol] = new CalrarelThirdsPlan
                                     {
                                         Shares = thirdsTotal, Dollars = thirdDollars, Bought = reachable
                                     };
@@ -396,7 +396,7 @@ namespace EvvoTia
                                     case TimoPullback.Verdict.Stalled:
                                         TimoSayOnce(verdict.Verdict + "-" + symbol, verdict.Words);
                                         TimoSaw(strategy, symbol,
-                                            verdict.Verdict == TimoPullback.Verdict.BelowVwap ? TimoMatrix.WhyNot.BelowTodayVwap : TimoMatrix.WhyNot.Stalled,
+                                            verdict.Verdict == TimoPullback.Verdict.BelowVwap ? TimoMatrix.WhyNot.FailedUnderVwap : TimoMatrix.WhyNot.StalledTop,
                                             sortedRows, row);
                                         if (verdict.Verdict == TimoPullback.Verdict.Stalled)
                                             TimoTopCalled(strategy, symbol, lastPrice, verdict.MinutesSinceHigh);
@@ -442,7 +442,7 @@ namespace EvvoTia
                                 {
                                     // When live-market-only is on, the note is queued instead of
                                     // written now.
-                                    if (TimoLiveMarketOnly)
+                                    if (CalrarelLiveMarketOnly)
                                         _timoExtendedPending[symbol] = fcp ?? dayMove.Value;
                                     else
                                         _journal.Write(_account, "TIGmo says: " + TimoTide.ExtendedLine(symbol, fcp ?? dayMove.Value, _createShortPositions, shares));
@@ -474,7 +474,7 @@ namespace EvvoTia
                             // halved, and for thirds, which sized themselves.
                             if (tideScale < 1m && !_timoExtended.Contains(symbol) && TimoPullback.Lane.Thirds != timoLane)
                                 shares = Math.Max(1, Math.Floor(shares * tideScale));
-                            _timoEntryFacts[symbol] = new TimoEntryFacts
+                            _timoEntryFacts[symbol] = new CalrarelEntryFacts
                             {
                                 At = DateTime.Now,
                                 ChangePercent = fcp,

@@ -336,7 +336,7 @@ namespace EvvoTia
             if (!_timoAuditSaidStart)
             {
                 _timoAuditSaidStart = true;
-                TimoSayOncePerDay("audit", EvvoTia.BrokeragePlusV2.TimoBrokerAudit.StartLine(TimoBrokerLabel));
+                TimoSayOncePerDay("audit", EvvoTia.BrokeragePlusV2.CalrarelBrokerAudit.StartLine(TimoBrokerLabel));
             }
             _timoAuditAsking = true;
             // The next audit is allowed 30 seconds from now, whether or not this one answers.

@@ -110,21 +110,21 @@ namespace EvvoTia
             var open = _moneyMachineSymbolPositions.ToList()
                 .Where(x => x != null && x.Open
                     && !string.IsNullOrEmpty(x.Symbol)).ToList();
-            if (!TimoBrokerAudit.Answered(found, accountName))
+            if (!CalrarelBrokerAudit.Answered(found, accountName))
             {
                 // No usable answer: nothing is corrected from it.
-                _timoAuditPending = new List<TimoBrokerAudit.Fix>();
+                _timoAuditPending = new List<CalrarelBrokerAudit.Fix>();
                 // The could-not-check line is written once per run of failed audits and only while
                 // something is open; a good answer re-arms it.
                 if (open.Count > 0 && !_timoAuditSaidFailed)
                 {
                     _timoAuditSaidFailed = true;
                     _journal.Write(_account, "TIGmo says: " +
-                        TimoBrokerAudit.CouldNotLine(TimoBrokerLabel));
+                        CalrarelBrokerAudit.CouldNotLine(TimoBrokerLabel));
                 }
                 // Only silence counts toward the quiet-broker warning and the
                 // alarm; any other answer means the broker was heard.
-                if (TimoBrokerAudit.NoAnswer(found, accountName))
+                if (CalrarelBrokerAudit.NoAnswer(found, accountName))
                 {
                     _timoAuditFails++;
                     // Two silent audits in a row are needed before the broker counts as quiet, so
@@ -169,11 +169,11 @@ namespace EvvoTia
                 truth[h.Symbol] = (truth.TryGetValue(h.Symbol, out old) ? old : 0) + h.Shares;
             }
             var now = GuiEnvironment.GetNowInMarketTimeZone();
-            var shown = new List<TimoBrokerAudit.Shown>();
+            var shown = new List<CalrarelBrokerAudit.Shown>();
             foreach (var p in open)
             {
                 bool entering = !p.EntryPriceUpdated;
-                shown.Add(new TimoBrokerAudit.Shown
+                shown.Add(new CalrarelBrokerAudit.Shown
                 {
                     Symbol = p.Symbol,
                     Shares = (int)Math.Abs(p.Shares) * (p.ShortPosition ? -1 : 1),
@@ -193,11 +193,11 @@ namespace EvvoTia
             }
             // OnlyShown narrows the broker's holdings to the symbols we show, so holdings we never
             // opened are not compared.
-            var fixes = TimoBrokerAudit.Compare(shown,
-                TimoBrokerAudit.OnlyShown(truth, shown));
+            var fixes = CalrarelBrokerAudit.Compare(shown,
+                CalrarelBrokerAudit.OnlyShown(truth, shown));
             // Two-audit confirmation: a fix must be repeated to be believed.
             // The rest wait for the next audit.
-            var sure = TimoBrokerAudit.Confirmed(_timoAuditPending, fixes);
+            var sure = CalrarelBrokerAudit.Confirmed(_timoAuditPending, fixes);
             // Fixes seen for the first time wait here; the next audit is pulled forward to ten
             // seconds so they can be confirmed quickly.
             _timoAuditPending = fixes.Where(f => !sure.Contains(f)).ToList();
@@ -207,14 +207,14 @@ namespace EvvoTia
             }
             foreach (var f in sure)
             {
-                if (TimoBrokerAudit.Kind.SideDiffers == f.Kind)
+                if (CalrarelBrokerAudit.Kind.SideDiffers == f.Kind)
                 {
                     // A wrong-side holding is only reported, never corrected, and only once per
                     // symbol.
                     if (_timoAuditSaidSide.Add(f.Symbol))
                     {
                         _journal.Write(_account, "TIGmo says: " +
-                            TimoBrokerAudit.Line(f, TimoBrokerLabel));
+                            CalrarelBrokerAudit.Line(f, TimoBrokerLabel));
                     }
                     continue;
                 }
@@ -263,7 +263,7 @@ namespace EvvoTia
                     }
                 }
                 _journal.Write(_account, "TIGmo says: " +
-                    TimoBrokerAudit.Line(f, TimoBrokerLabel));
+                    CalrarelBrokerAudit.Line(f, TimoBrokerLabel));
             }
         }
 

@@ -62,7 +62,7 @@ namespace EvvoTia
         private double TimoStopFloor(string symbol, double price)
         {
             double fcp, rv;
-            return BrokeragePlusV2.TimoSwingGuess.MomentumFloor(price, string.IsNullOrEmpty(symbol) || !_timoFcp.TryGetValue(symbol, out fcp) ? (double?)null : (double?)fcp, string.IsNullOrEmpty(symbol) || !_timoRv.TryGetValue(symbol, out rv) ? (double?)null : (double?)rv);
+            return BrokeragePlusV2.CalrarelSwingGuess.MomentumFloor(price, string.IsNullOrEmpty(symbol) || !_timoFcp.TryGetValue(symbol, out fcp) ? (double?)null : (double?)fcp, string.IsNullOrEmpty(symbol) || !_timoRv.TryGetValue(symbol, out rv) ? (double?)null : (double?)rv);
         }
 
         /// <summary>
@@ -72,7 +72,7 @@ namespace EvvoTia
         private double TimoRvRoom(string symbol)
         {
             double rv;
-            return BrokeragePlusV2.TimoSwingGuess.RvRoom(string.IsNullOrEmpty(symbol) || !_timoRv.TryGetValue(symbol, out rv) ? (double?)null : (double?)rv);
+            return BrokeragePlusV2.CalrarelSwingGuess.RvRoom(string.IsNullOrEmpty(symbol) || !_timoRv.TryGetValue(symbol, out rv) ? (double?)null : (double?)rv);
         }
 
         private bool TimoChaseHolds(MoneyMachineSettingsClass strategy, string symbol, double price, bool isShort, bool personNow)
@@ -81,7 +81,7 @@ namespace EvvoTia
             // The guard applies only while auto trading runs and when Covers accepts the pacing or
             // live flag, the side and whether a person made the call. Otherwise nothing is held
             // back.
-            if (!BrokeragePlusV2.TimoSpikeGuard.Covers(strategy?.TimoPacing == true || TimoLiveGuard, isShort, personNow, symbol)) return false;
+            if (!BrokeragePlusV2.CalrarelSpikeGuard.Covers(strategy?.TimoPacing == true || TimoLiveGuard, isShort, personNow, symbol)) return false;
             return TimoChaseBlocks(symbol, price);
         }
 
@@ -94,16 +94,16 @@ namespace EvvoTia
                 // whole gap rather than restarting it. HoldsForBars decides from that gap whether
                 // to keep holding.
                 var since = _timoChaseNoBars.GetOrAdd(symbol, DateTime.Now);
-                return BrokeragePlusV2.TimoSpikeGuard.HoldsForBars(since, DateTime.Now);
+                return BrokeragePlusV2.CalrarelSpikeGuard.HoldsForBars(since, DateTime.Now);
             }
             DateTime absent;
             // Bars have arrived, so the missing-bars clock is cleared; a later gap starts counting
             // from zero again.
             _timoChaseNoBars.TryRemove(symbol, out absent);
             long now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
-            var read = BrokeragePlusV2.TimoSpikeGuard.Check(bars, now, price);
-            if (read == BrokeragePlusV2.TimoSpikeGuard.Chase.None) return false;
-            var line = BrokeragePlusV2.TimoSpikeGuard.Line(symbol, read, bars, now, price, t => DateTimeOffset.FromUnixTimeSeconds(t).LocalDateTime);
+            var read = BrokeragePlusV2.CalrarelSpikeGuard.Check(bars, now, price);
+            if (read == BrokeragePlusV2.CalrarelSpikeGuard.Chase.None) return false;
+            var line = BrokeragePlusV2.CalrarelSpikeGuard.Line(symbol, read, bars, now, price, t => DateTimeOffset.FromUnixTimeSeconds(t).LocalDateTime);
             // now / 1800 puts seconds into 30-minute buckets, so each symbol's chase line is
             // written at most once per half hour. For example, 1800 to 3599 all fall in bucket 1.
             if (!string.IsNullOrEmpty(line)) TimoSayOnce("chase-" + symbol + "-" + now / 1800, line);
@@ -127,7 +127,7 @@ namespace EvvoTia
         {
             if (string.IsNullOrEmpty(symbol)) return null;
             DateTime asked = DateTime.Now;
-            TimoBarsHeld held;
+            CalrarelBarsHeld held;
             _timoBars.TryGetValue(symbol, out held);
             DateTime tried;
             // Ask again only when there are no held bars fresher than the keep window and no
@@ -149,7 +149,7 @@ namespace EvvoTia
                             // Only bars at or after today's regular open count as today. The full
                             // pull is kept as All so the swing guess can fall back on it.
                             var today = all.Where(b => b.T >= open).ToList();
-                            _timoBars[symbol] = new TimoBarsHeld { At = DateTime.Now, Bars = today, All = all };
+                            _timoBars[symbol] = new CalrarelBarsHeld { At = DateTime.Now, Bars = today, All = all };
                         }
                         catch (Exception ex) { ex.ToString(); }
                     });
@@ -219,7 +219,7 @@ namespace EvvoTia
             // This check applies only under pacing with a positive max stop and price; in every
             // other case the name passes.
             if (strategy?.TimoPacing != true || maxStop <= 0 || price <= 0) return false;
-            var swing = BrokeragePlusV2.TimoSwingGuess.Percent(TimoSwingBarsFor(symbol), price);
+            var swing = BrokeragePlusV2.CalrarelSwingGuess.Percent(TimoSwingBarsFor(symbol), price);
             if (!BrokeragePlusV2.TimoNoChase.SwingTooWide(swing, maxStop)) return false;
             // TryAdd succeeds once per symbol, so the refusal is logged once while every call
             // still refuses.
@@ -238,7 +238,7 @@ namespace EvvoTia
             // is used while under two minutes old, and failing that whatever today's answer was,
             // possibly null.
             if (asked != null && asked.Count >= 15) return asked;
-            TimoBarsHeld held;
+            CalrarelBarsHeld held;
             _timoBars.TryGetValue(symbol, out held);
             return held != null && held.All != null && held.All.Count > 0 && (DateTime.Now - held.At).TotalMinutes < 2 ? held.All : asked;
         }
@@ -282,10 +282,10 @@ namespace EvvoTia
         {
             // The read is parked until the fill, where TimoApplyLane takes it up within two
             // minutes.
-            _timoLanePending[symbol] = new TimoLanePending { Read = read, Lane = lane, At = DateTime.Now };
+            _timoLanePending[symbol] = new CalrarelLanePending { Read = read, Lane = lane, At = DateTime.Now };
             if (BrokeragePlusV2.TimoPullback.Lane.Thirds == lane)
             {
-                TimoThirdsPlan asked;
+                CalrarelThirdsPlan asked;
                 // A thirds plan sets its own share count, which overrides stop-based sizing.
                 if (_timoThirdsPlan.TryGetValue(symbol ?? string.Empty, out asked)) return asked.Shares;
             }
@@ -403,7 +403,7 @@ namespace EvvoTia
             // with no lane at all.
             position.TimoLane = BrokeragePlusV2.TimoPullback.Lane.None;
             position.TimoLaneTarget = null;
-            TimoLanePending pending;
+            CalrarelLanePending pending;
             // TryRemove makes the pending read one-use, even when it is then rejected as stale or
             // on the wrong side.
             if (!_timoLanePending.TryRemove(position.Symbol ?? string.Empty, out pending) || pending?.Read == null) return;
@@ -412,7 +412,7 @@ namespace EvvoTia
             position.TimoLaneTarget = pending.Read.Target;
             if (BrokeragePlusV2.TimoPullback.Lane.Thirds == pending.Lane)
             {
-                TimoThirdsPlan bought;
+                CalrarelThirdsPlan bought;
                 _timoThirdsPlan.TryRemove(position.Symbol ?? string.Empty, out bought);
                 // The thirds exit on their own levels, so the read's target is dropped.
                 position.TimoLaneTarget = null;

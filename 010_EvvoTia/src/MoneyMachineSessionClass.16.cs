@@ -58,7 +58,7 @@ namespace EvvoTia
             // The slot is spent only on Go. The lane is kept so the entry record written within
             // the next five minutes can name it.
             lock (_timoDiscountUsed) _timoDiscountUsed.Add(throughDay);
-            _timoLanePending[symbol] = new TimoLanePending
+            _timoLanePending[symbol] = new CalrarelLanePending
             {
                 Read = verdict,
                 At = DateTime.Now,
@@ -72,17 +72,17 @@ namespace EvvoTia
         /// taken now, and the earlier report's list and change are used only while still fresh.</summary>
         private void TimoKeepEntryFacts(string symbol, string rule = null, string listName = null, double? last = null)
         {
-            TimoEntryFacts facts;
+            CalrarelEntryFacts facts;
             if (!string.IsNullOrEmpty(rule))
             {
                 if (!(_moneyMachineSettings?.TimoPacing ?? false) || string.IsNullOrEmpty(symbol)) return;
                 try
                 {
-                    _timoEntryFacts.TryGetValue(symbol, out TimoEntryFacts seen);
+                    _timoEntryFacts.TryGetValue(symbol, out CalrarelEntryFacts seen);
                     // An earlier report's list and change are reused only while that report is
                     // still recent, measured from its time stamp.
                     bool fresh = seen != null && (DateTime.Now - seen.At).TotalMinutes <= TimoGuardAckSeconds;
-                    facts = new TimoEntryFacts
+                    facts = new CalrarelEntryFacts
                     {
                         At = DateTime.Now,
                         Rule = rule,
@@ -116,9 +116,9 @@ namespace EvvoTia
             // fresh object is stored, so later changes to facts do not reach it.
             lock (_timoEntries)
             {
-                if (!_timoEntries.TryGetValue(symbol, out List<TimoEntryFacts> runs))
-                    _timoEntries[symbol] = runs = new List<TimoEntryFacts>();
-                runs.Add(new TimoEntryFacts
+                if (!_timoEntries.TryGetValue(symbol, out List<CalrarelEntryFacts> runs))
+                    _timoEntries[symbol] = runs = new List<CalrarelEntryFacts>();
+                runs.Add(new CalrarelEntryFacts
                 {
                     At = DateTime.Now,
                     ChangePercent = facts.ChangePercent,
@@ -136,7 +136,7 @@ namespace EvvoTia
             }
         }
 
-        private BrokeragePlusV2.TimoTradeRecord TimoRecordSnapshot(string symbol, TimoEntryFacts f)
+        private BrokeragePlusV2.TimoTradeRecord TimoRecordSnapshot(string symbol, CalrarelEntryFacts f)
         {
             var momentum = BrokeragePlusV2.MomentumFeed.Latest;
             // Market momentum is used only when it is real data received less than five minutes
@@ -155,7 +155,7 @@ namespace EvvoTia
                 Spread = (f != null ? f.SpreadPercent : null)
             };
             // A lane older than five minutes belongs to an earlier decision and is left off.
-            if (_timoLanePending.TryGetValue(symbol, out TimoLanePending pending)
+            if (_timoLanePending.TryGetValue(symbol, out CalrarelLanePending pending)
                 && (DateTime.Now - pending.At).TotalMinutes <= 5)
                 record.Lane = pending.Lane.ToString().ToLowerInvariant();
             double? last = f != null ? (double?)f.Last : null;
@@ -174,9 +174,9 @@ namespace EvvoTia
         private BrokeragePlusV2.TimoTradeRecord TimoRecordFor(string symbol, bool isShort, double shares, double entry,
             DateTime enteredAt, double? stop, double? target, bool reversed = false, string pairKey = null)
         {
-            TimoEntryFacts look = null;
+            CalrarelEntryFacts look = null;
             lock (_timoEntries)
-                if (_timoEntries.TryGetValue(symbol, out List<TimoEntryFacts> runs))
+                if (_timoEntries.TryGetValue(symbol, out List<CalrarelEntryFacts> runs))
                     look = runs.LastOrDefault(x => BrokeragePlusV2.TimoTradeRecord.LookBelongsTo(x.At, enteredAt));
             var record = look?.Record ?? new BrokeragePlusV2.TimoTradeRecord { Symbol = symbol, List = look?.List };
             // Fields are set on a Copy(), not on the stored look's Record reference.
@@ -201,7 +201,7 @@ namespace EvvoTia
 
         /// <summary>The record name of the rule that opened a trip; QQQ trips and trips on a
         /// person's pick are told apart from list trips.</summary>
-        private string TimoRuleFor(string symbol, bool isShort, bool reversed, TimoEntryFacts look)
+        private string TimoRuleFor(string symbol, bool isShort, bool reversed, CalrarelEntryFacts look)
         {
             try
             {
@@ -257,7 +257,7 @@ namespace EvvoTia
         }
 
         /// <summary>The finished trip now in the account's record.</summary>
-        private void TimoRecordExit(BrokeragePlusV2.TimoTrade t)
+        private void TimoRecordExit(BrokeragePlusV2.CalrarelTrade t)
         {
             if (t == null || !(_moneyMachineSettings?.TimoPacing ?? false)) return;
             try
@@ -341,7 +341,7 @@ namespace EvvoTia
             catch (Exception exception) { exception.ToString(); }
         }
 
-        private double[] TimoLegsOf(BrokeragePlusV2.TimoTrade t)
+        private double[] TimoLegsOf(BrokeragePlusV2.CalrarelTrade t)
         {
             // Each leg total is taken at most once because TryRemove drops it. The minute offsets
             // are tried in the order 0, +1, −1, +2, −2, so the nearest stamped entry minute wins
@@ -356,7 +356,7 @@ namespace EvvoTia
         /// <summary>Cannot be filed yet: a live account's trip closed less than three minutes ago
         /// and its fills did not come from the broker. It is filed at a later check, once the
         /// broker's record of the fills is in hand.</summary>
-        private bool TimoAwaitsBrokerFills(BrokeragePlusV2.TimoTrade t)
+        private bool TimoAwaitsBrokerFills(BrokeragePlusV2.CalrarelTrade t)
             => !t.FromBroker && t.ExitedAt.HasValue && (DateTime.Now - t.ExitedAt.Value).TotalMinutes < 3
                && BrokeragePlusV2.MoneyMachineLossLimits.IsLive(_moneyMachineSettings?.BrokerInternalCode);
 
@@ -364,10 +364,10 @@ namespace EvvoTia
         /// The key is exact to the minute of entry and to four decimals of price. Two trips with
         /// the same symbol, minute and price count as one.
         /// </summary>
-        private static string TimoJournalKey(BrokeragePlusV2.TimoTrade t)
+        private static string TimoJournalKey(BrokeragePlusV2.CalrarelTrade t)
             => $"{t.Symbol}|{t.EnteredAt:yyyyMMddHHmm}|{t.Entry:0.####}";
 
-        private bool TimoHasClosedTradeToJournal(List<BrokeragePlusV2.TimoTrade> trades)
+        private bool TimoHasClosedTradeToJournal(List<BrokeragePlusV2.CalrarelTrade> trades)
         {
             if (trades == null) return false;
             // QQQ trips are never written to the log, matching the loop below.
@@ -376,7 +376,7 @@ namespace EvvoTia
                     && !TimoAwaitsBrokerFills(t) && !_timoTradesJournaled.Contains(TimoJournalKey(t)));
         }
 
-        private void TimoJournalClosedTrades(List<BrokeragePlusV2.TimoTrade> trades)
+        private void TimoJournalClosedTrades(List<BrokeragePlusV2.CalrarelTrade> trades)
         {
             if (trades == null) return;
             foreach (var t in trades)
@@ -388,9 +388,9 @@ namespace EvvoTia
                 // A write that then fails is not retried.
                 lock (_timoTradesJournaled)
                     if (!_timoTradesJournaled.Add(key)) continue;
-                TimoEntryFacts entry = null;
+                CalrarelEntryFacts entry = null;
                 lock (_timoEntries)
-                    if (_timoEntries.TryGetValue(t.Symbol, out List<TimoEntryFacts> runs))
+                    if (_timoEntries.TryGetValue(t.Symbol, out List<CalrarelEntryFacts> runs))
                         entry = runs.LastOrDefault(x => x.At <= t.EnteredAt.AddMinutes(1) && !x.RecordOnly);
                 var legs = TimoLegsOf(t);
                 MoneyMachine.TimoPlayLog.RecordTrade(_account?.Name, new BrokeragePlusV2.TimoReview.Trade
@@ -425,7 +425,7 @@ namespace EvvoTia
         /// <summary>Writes any closed trades to the player's log. The training account writes
         /// them at once; a live account writes them on a background thread, and a pass already
         /// running takes this one's place.</summary>
-        private void TimoJournalClosedTradesPass(List<BrokeragePlusV2.TimoTrade> trades)
+        private void TimoJournalClosedTradesPass(List<BrokeragePlusV2.CalrarelTrade> trades)
         {
             if (IsTimoSession)
             {

@@ -190,7 +190,7 @@ namespace EvvoTia
         private System.Collections.Generic.List<RowData> TimoWatchFirst(System.Collections.Generic.List<RowData> rows)
         {
             if (rows == null || _timoFlips.Count == 0) return rows;
-            var pending = System.Linq.Enumerable.ToList(System.Linq.Enumerable.Where(rows, delegate(RowData r) { TimoFlipWatch t; return r != null && _timoFlips.TryGetValue(CyleNia.TIProData.CommonAlertFields.GetSymbol(r, "") ?? "", out t) && !t.Flipped; }));
+            var pending = System.Linq.Enumerable.ToList(System.Linq.Enumerable.Where(rows, delegate(RowData r) { CalrarelFlipWatch t; return r != null && _timoFlips.TryGetValue(CyleNia.TIProData.CommonAlertFields.GetSymbol(r, "") ?? "", out t) && !t.Flipped; }));
             if (pending.Count == 0) return rows;
             // Symbols waiting on a flip move to the front and the other rows keep their order
             // behind them.
@@ -212,7 +212,7 @@ namespace EvvoTia
                 return "+TIGmo RS trades in SIM for now, and I'm driving a live account. Switch me to a SIM account, then press it again.";
             }
             symbol = symbol.Trim().ToUpperInvariant();
-            lock (_timoRs) { _timoRs[symbol] = new TimoRsWatch { Support = support, Resistance = resistance }; }
+            lock (_timoRs) { _timoRs[symbol] = new CalrarelRsWatch { Support = support, Resistance = resistance }; }
             // When no last price is known, the feed is seeded with the midpoint of the range, e.g.
             // 10 and 12 give 11.
             try { CreateSymbolTopListDataFeed(symbol, GetTopListServiceSymbolLastPrice(symbol) ?? (support + resistance) / 2.0); }
@@ -254,7 +254,7 @@ namespace EvvoTia
             {
                 lock (_timoCoach)
                 {
-                    _timoCoach[pa.Symbol] = new TimoCoachWatch { Limit = pa.Limit, Pullback = pa.Pullback, Coach = coach, Since = DateTime.Now };
+                    _timoCoach[pa.Symbol] = new CalrarelCoachWatch { Limit = pa.Limit, Pullback = pa.Pullback, Coach = coach, Since = DateTime.Now };
                 }
                 // Without a last price or a limit, the feed is seeded at 0.
                 try { CreateSymbolTopListDataFeed(pa.Symbol, GetTopListServiceSymbolLastPrice(pa.Symbol) ?? (pa.Limit ?? 0)); }
@@ -316,7 +316,7 @@ namespace EvvoTia
         private void TimoCoachPass()
         {
             if (!_autoTradingRunning || !GuiEnvironment.IsMarketOpenNow()) return;
-            List<KeyValuePair<string, TimoCoachWatch>> watching;
+            List<KeyValuePair<string, CalrarelCoachWatch>> watching;
             lock (_timoCoach) { watching = System.Linq.Enumerable.ToList(_timoCoach); }
             if (watching.Count == 0) return;
             // At closing, all coach watches are cleared rather than left to fire.
@@ -383,8 +383,8 @@ namespace EvvoTia
                 lock (_timoCoach) { _timoCoach.Remove(sym); }
                 TimoKeepEntryFacts(sym, "coach_long", settings.RuleName, last.Value);
                 _timoExtended.Remove(sym);
-                if (!TimoLiveMarketOnly) _timoWideBid.Add(sym);
-                _journal.Write(_account, "TIGmo says: " + EvvoTia.BrokeragePlusV2.TimoCoach.BuyLine(sym, watch.Coach, watch.Limit, last.Value, !TimoLiveMarketOnly));
+                if (!CalrarelLiveMarketOnly) _timoWideBid.Add(sym);
+                _journal.Write(_account, "TIGmo says: " + EvvoTia.BrokeragePlusV2.TimoCoach.BuyLine(sym, watch.Coach, watch.Limit, last.Value, !CalrarelLiveMarketOnly));
                 // Marking the symbol as entering before CreateSymbolPosition keeps the check above
                 // from letting a second entry through while this one is still working.
                 _enteringSymbolPositions.Add(sym);

@@ -38,7 +38,7 @@ namespace EvvoTia
         private void TimoRsPass()
         {
             if (!_autoTradingRunning || !GuiEnvironment.IsMarketOpenNow()) return;
-            List<KeyValuePair<String, TimoRsWatch>> watches;
+            List<KeyValuePair<String, CalrarelRsWatch>> watches;
             lock (_timoRs)
             {
                 // The watches are copied under the lock so that the loop can remove entries from
@@ -55,10 +55,10 @@ namespace EvvoTia
                 }
                 return;
             }
-            foreach (KeyValuePair<String, TimoRsWatch> pair in watches)
+            foreach (KeyValuePair<String, CalrarelRsWatch> pair in watches)
             {
                 String symbol = pair.Key;
-                TimoRsWatch watch = pair.Value;
+                CalrarelRsWatch watch = pair.Value;
                 // A symbol already held stops its watch for good, since the watch is removed
                 // rather than skipped.
                 if (_moneyMachineSymbolPositions.ToList().Any(x => x != null && x.Open && String.Equals(x.Symbol, symbol, StringComparison.OrdinalIgnoreCase)))
@@ -113,7 +113,7 @@ namespace EvvoTia
         {
             if (!IsTimoSession || !GuiEnvironment.IsMarketOpenNow()) return;
             DateTime nowTime = DateTime.Now;
-            foreach (EvvoTia.BrokeragePlusV2.TimoTrade trade in TimoTrades())
+            foreach (EvvoTia.BrokeragePlusV2.CalrarelTrade trade in TimoTrades())
             {
                 if (trade == null || trade.Open || !trade.Exit.HasValue || !trade.ExitedAt.HasValue || String.IsNullOrEmpty(trade.Symbol) || !String.Equals(trade.Why, "you closed it", StringComparison.Ordinal)) continue;
                 double minutes = (nowTime - trade.ExitedAt.Value).TotalMinutes;
@@ -218,7 +218,7 @@ namespace EvvoTia
 
         private EvvoTia.BrokeragePlusV2.TimoOpposite.Shadow TimoRegularScore()
         {
-            List<EvvoTia.BrokeragePlusV2.TimoTrade> trades = new List<EvvoTia.BrokeragePlusV2.TimoTrade>();
+            List<EvvoTia.BrokeragePlusV2.CalrarelTrade> trades = new List<EvvoTia.BrokeragePlusV2.CalrarelTrade>();
             try
             {
                 foreach (EvvoTia.BrokeragePlusV2.TimoReview.Trade t in EvvoTia.MoneyMachine.TimoPlayLog.TradesOn(DateTime.Today, _account?.Name ?? ""))
@@ -227,7 +227,7 @@ namespace EvvoTia
                     // side are scored. Trades in symbols for which TimoIsPersons is true are
                     // excluded.
                     if (t == null || t.Reversed || t.TopCall || !t.ExitedAt.HasValue || t.Short != _createShortPositions || TimoIsPersons(t.Symbol)) continue;
-                    trades.Add(new EvvoTia.BrokeragePlusV2.TimoTrade
+                    trades.Add(new EvvoTia.BrokeragePlusV2.CalrarelTrade
                     {
                         Symbol = t.Symbol,
                         Short = t.Short,

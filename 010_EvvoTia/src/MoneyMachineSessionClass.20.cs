@@ -37,7 +37,7 @@ namespace EvvoTia
                     && (position.EntryPrice - (double)position.ExitPrice) / position.EntryPrice * 100 >= 0.5 * (double)position.ForcedPriceDropBufferPercent
                     && !string.Equals(position.Symbol, hedge, StringComparison.OrdinalIgnoreCase))
                 {
-                    TimoFlipWatch watch;
+                    CalrarelFlipWatch watch;
                     if (_timoFlips.TryGetValue(position.Symbol, out watch))
                     {
                         if (watch.Flipped)
@@ -55,7 +55,7 @@ namespace EvvoTia
 
                     // Low starts at the exit price and afterwards only goes down (see below), so
                     // FlipNow always sees the lowest price observed since the stop-out.
-                    _timoFlips[position.Symbol] = new TimoFlipWatch
+                    _timoFlips[position.Symbol] = new CalrarelFlipWatch
                     {
                         Entry = position.EntryPrice,
                         Exit = (double)position.ExitPrice,
@@ -67,9 +67,9 @@ namespace EvvoTia
                 }
             }
 
-            foreach (KeyValuePair<string, TimoFlipWatch> pair in _timoFlips.ToList())
+            foreach (KeyValuePair<string, CalrarelFlipWatch> pair in _timoFlips.ToList())
             {
-                TimoFlipWatch watch = pair.Value;
+                CalrarelFlipWatch watch = pair.Value;
                 string symbol = pair.Key;
                 double? price = GetTopListServiceSymbolLastPrice(symbol);
                 if (price == null || price <= 0)
@@ -268,12 +268,12 @@ namespace EvvoTia
             };
             try
             {
-                List<BrokeragePlusV2.TimoTape.Sample> tape = _timoTape.Samples();
-                BrokeragePlusV2.TimoTape.Sample newest = tape.LastOrDefault();
+                List<BrokeragePlusV2.CalrarelTape.Sample> tape = _timoTape.Samples();
+                BrokeragePlusV2.CalrarelTape.Sample newest = tape.LastOrDefault();
                 // These are the newest tape samples at least 5 and 15 minutes old. When the tape
                 // doesn't reach back that far, Pnl5 or Pnl15 is left unset.
-                BrokeragePlusV2.TimoTape.Sample five = tape.LastOrDefault(s => s.At <= now.AddMinutes(-5));
-                BrokeragePlusV2.TimoTape.Sample fifteen = tape.LastOrDefault(s => s.At <= now.AddMinutes(-15));
+                BrokeragePlusV2.CalrarelTape.Sample five = tape.LastOrDefault(s => s.At <= now.AddMinutes(-5));
+                BrokeragePlusV2.CalrarelTape.Sample fifteen = tape.LastOrDefault(s => s.At <= now.AddMinutes(-15));
                 if (five != null)
                 {
                     read.Pnl5 = newest.Total - five.Total;
@@ -284,7 +284,7 @@ namespace EvvoTia
                     read.Pnl15 = newest.Total - fifteen.Total;
                 }
 
-                foreach (BrokeragePlusV2.TimoTrade trade in TimoTrades())
+                foreach (BrokeragePlusV2.CalrarelTrade trade in TimoTrades())
                 {
                     // Only closed trades that exited within the guard window are read, and QQQ is
                     // excluded. The minutes elapsed are compared against TimoGuardQuietSeconds as

@@ -168,14 +168,14 @@ namespace EvvoTia
             return rows;
         }
 
-        internal List<TimoTape.Sample> TimoTapeSamples()
+        internal List<CalrarelTape.Sample> TimoTapeSamples()
         {
             return _timoTape.Samples();
         }
 
-        internal List<TimoTrade> TimoTrades()
+        internal List<CalrarelTrade> TimoTrades()
         {
-            List<TimoTrade> trades;
+            List<CalrarelTrade> trades;
             lock (_timoBankedTrades) trades = _timoBankedTrades.ToList();
             foreach (var position in _moneyMachineSymbolPositions.ToList())
             {
@@ -195,7 +195,7 @@ namespace EvvoTia
             return trades;
         }
 
-        internal List<TimoTrade> TimoAccountTrades()
+        internal List<CalrarelTrade> TimoAccountTrades()
         {
             var trades = TimoTrades();
             if (!MoneyMachineLossLimits.IsLive(_moneyMachineSettings?.BrokerInternalCode)) return trades;

@@ -15,9 +15,9 @@ namespace EvvoTia
         /// Today's trades on this page's account - the broker's own fills when it is there to ask,
         /// otherwise what we drove and saved to match.
         /// </summary>
-        internal List<BrokeragePlusV2.TimoTrade> TimoCapitalTrades()
+        internal List<BrokeragePlusV2.CalrarelTrade> TimoCapitalTrades()
         {
-            List<BrokeragePlusV2.TimoTrade> ours = TimoAccountTrades();
+            List<BrokeragePlusV2.CalrarelTrade> ours = TimoAccountTrades();
             List<BrokeragePlusV2.TimoBrokerTrades.Holding> held = TimoHeldFromBefore();
             if (held.Count == 0)
                 return ours;
@@ -63,7 +63,7 @@ namespace EvvoTia
                     if (!isBuy)
                         continue;
                     buys++;
-                    string id = BrokeragePlusV2.TimoFlushExample.IdFor(fill.Symbol, fill.At, fill.Shares, fill.Price);
+                    string id = BrokeragePlusV2.CalrarelFlushExample.IdFor(fill.Symbol, fill.At, fill.Shares, fill.Price);
                     if (_timoFlushLooked.ContainsKey(id))
                         continue;
                     List<BrokeragePlusV2.TimoBar> bars = TimoBarsFor(fill.Symbol);
@@ -80,7 +80,7 @@ namespace EvvoTia
                     // id even when Read returns null.
                     _timoFlushLooked[id] = 0;
                     double priceBefore;
-                    BrokeragePlusV2.TimoFlushExample example = BrokeragePlusV2.TimoFlushExample.Read(
+                    BrokeragePlusV2.CalrarelFlushExample example = BrokeragePlusV2.CalrarelFlushExample.Read(
                         fill.Symbol, fill.At, filledAt, fill.Price, fill.Shares, buys, bars, TimoPrevCloseFromBars(fill.Symbol),
                         _timoRv.TryGetValue(fill.Symbol, out priceBefore) ? priceBefore : (double?)null);
                     if (example == null)
@@ -101,7 +101,7 @@ namespace EvvoTia
         private void TimoFlushOutcomes()
         {
             // Copied to a list so the dictionary can change while the loop runs.
-            foreach (BrokeragePlusV2.TimoFlushExample example in _timoFlushExamples.Values.ToList())
+            foreach (BrokeragePlusV2.CalrarelFlushExample example in _timoFlushExamples.Values.ToList())
             {
                 List<BrokeragePlusV2.TimoBar> bars = TimoBarsFor(example.Symbol);
                 if (bars == null || bars.Count == 0)
@@ -119,7 +119,7 @@ namespace EvvoTia
         /// </summary>
         private double? TimoPrevCloseFromBars(string symbol)
         {
-            if (!_timoBars.TryGetValue(symbol ?? "", out TimoBarsHeld held) || held?.All == null)
+            if (!_timoBars.TryGetValue(symbol ?? "", out CalrarelBarsHeld held) || held?.All == null)
                 return null;
             long open = TimoTodaysOpenTimeT();
             List<BrokeragePlusV2.TimoBar> before = held.All.Where(b => b.T < open).OrderBy(b => b.T).ToList();
@@ -269,7 +269,7 @@ namespace EvvoTia
         {
             if (!BrokeragePlusV2.MoneyMachineLossLimits.IsLive(_moneyMachineSettings?.BrokerInternalCode))
                 return;
-            foreach (BrokeragePlusV2.TimoTrade trade in TimoAccountTrades())
+            foreach (BrokeragePlusV2.CalrarelTrade trade in TimoAccountTrades())
             {
                 // Only closed trades made by hand are journaled; open ones wait until they close.
                 if (trade == null || !trade.Person || trade.Open)
@@ -377,7 +377,7 @@ namespace EvvoTia
         private static bool TimoNeverFilled(MoneyMachineSymbolPositionClass p) =>
             p != null && !p.Open && !p.EntryPriceUpdated && decimal.Zero == p.Shares;
 
-        private BrokeragePlusV2.TimoTrade TimoTradeOf(MoneyMachineSymbolPositionClass p)
+        private BrokeragePlusV2.CalrarelTrade TimoTradeOf(MoneyMachineSymbolPositionClass p)
         {
             // Offset between local time and market time, added to the position's times so entry
             // and exit read in local time.
@@ -385,7 +385,7 @@ namespace EvvoTia
             bool closed = !p.Open && p.ExitTime.HasValue;
             // The counted profit, for an open position too.
             double counted = RecordProfit(p);
-            return new BrokeragePlusV2.TimoTrade
+            return new BrokeragePlusV2.CalrarelTrade
             {
                 Symbol = p.Symbol,
                 Short = p.ShortPosition,

@@ -307,7 +307,7 @@ namespace EvvoTia
             try
             {
                 // Only guards on the exit's side for this symbol are cancelled.
-                foreach (BrokeragePlusV2.TimoExitRules.Guard guard in guards.GuardStops(_account)
+                foreach (BrokeragePlusV2.CalrarelExitRules.Guard guard in guards.GuardStops(_account)
                     .Where(x => string.Equals(x.Symbol, symbol, StringComparison.OrdinalIgnoreCase) && x.Buy == exitIsBuy))
                     guards.CancelGuard(_account, guard.Id);
             }
@@ -327,7 +327,7 @@ namespace EvvoTia
                 return;
             try
             {
-                foreach (BrokeragePlusV2.TimoExitRules.Guard guard in guards.GuardStops(_account).ToList())
+                foreach (BrokeragePlusV2.CalrarelExitRules.Guard guard in guards.GuardStops(_account).ToList())
                     guards.CancelGuard(_account, guard.Id);
             }
             catch (Exception)
@@ -348,7 +348,7 @@ namespace EvvoTia
             int cancelled = 0;
             try
             {
-                foreach (BrokeragePlusV2.TimoExitRules.Guard guard in guards.GuardStops(_account).Where(g => mine.Contains(g.Symbol)))
+                foreach (BrokeragePlusV2.CalrarelExitRules.Guard guard in guards.GuardStops(_account).Where(g => mine.Contains(g.Symbol)))
                 {
                     guards.CancelGuard(_account, guard.Id);
                     cancelled++;
@@ -396,13 +396,13 @@ namespace EvvoTia
             }
             // Under the live guard no day is passed, so the backstop may fire on every pass
             // instead of once per day.
-            if (!BrokeragePlusV2.TimoExitRules.CloseOutBackstopNow(now, GuiEnvironment.IsMarketOpenNow(),
+            if (!BrokeragePlusV2.CalrarelExitRules.CloseOutBackstopNow(now, GuiEnvironment.IsMarketOpenNow(),
                 TimoLiveGuard ? null : _timoBackstopDay, GuiEnvironment.GetMarketCloseInMarketTimeZone()))
                 return;
             _timoBackstopDay = now.ToString("yyyy-MM-dd");
             TimoClosing = true;
             List<string> keep = BrokeragePlusV2.TimoLiveSafety.Kept(TimoLiveGuard,
-                BrokeragePlusV2.TimoExitRules.KeptToday(BrokeragePlusV2.BrokeragePlusV2Settings.Instance.TimoOvernight, _account?.Name, now));
+                BrokeragePlusV2.CalrarelExitRules.KeptToday(BrokeragePlusV2.BrokeragePlusV2Settings.Instance.TimoOvernight, _account?.Name, now));
             // If the close-out has not run today, the no-answer choice is applied, and the names
             // it keeps are added to the ones already chosen for overnight.
             if (_timoCloseOutDay != _timoBackstopDay)

@@ -12,7 +12,7 @@ namespace EvvoTia {
         private BrokeragePlusV2.SmartEntryPricing.Quote SmartQuote(string symbol, bool buy, decimal? bid, decimal? ask, decimal? last,
                                                                    decimal maxSpreadDollars, decimal maxSpreadPercent, decimal tick)
         {
-            if (_calrarelExtended.Contains(symbol ?? ""))
+            if (_timoExtended.Contains(symbol ?? ""))
                 return BrokeragePlusV2.SmartEntryPricing.Reach(buy, bid, ask, last, tick, 1.0M);
             if (!_moneyMachineSettings.EntryPassiveOffHours || GuiEnvironment.IsMarketOpenNow())
                 return BrokeragePlusV2.SmartEntryPricing.Price(buy, bid, ask, last, maxSpreadDollars, maxSpreadPercent, tick);
@@ -77,7 +77,7 @@ namespace EvvoTia {
 
                 // Symbols held after hours are priced by the reach in SmartQuote and are never
                 // followed here.
-                if (_calrarelExtended.Contains(symbol)) continue;
+                if (_timoExtended.Contains(symbol)) continue;
                 if (!_window.TryGetQuote(symbol, out decimal bid, out decimal ask, out decimal last, out decimal tick))
                     continue;
 
@@ -265,32 +265,32 @@ namespace EvvoTia {
                 stop = (decimal)rawCustomStop;
             // With pacing on, the session needs either a custom stop or enough bars for a swing.
             // Otherwise it enters nothing rather than size to a default distance.
-            if (strategy.CalrarelPacing && !stop.HasValue && price > 0M
-                && BrokeragePlusV2.CalrarelSwingGuess.Percent(CalrarelSwingBarsFor(symbol), (double)price) == null) {
+            if (strategy.TimoPacing && !stop.HasValue && price > 0M
+                && BrokeragePlusV2.CalrarelSwingGuess.Percent(TimoSwingBarsFor(symbol), (double)price) == null) {
                 // No custom stop and no swing to size to - say so once per symbol.
-                if (_calrarelNoStopSaid.Add("entry|" + symbol))
+                if (_timoNoStopSaid.Add("entry|" + symbol))
                     _journal.Write(_account, symbol + " not entered yet - no Smart Stop and not enough bars for its swing, and I never trade on a guessed stop.");
                 return 0M;
             }
             decimal stopDollars = BrokeragePlusV2.MoneyMachineLossLimits.StopDistance(price,
                 strategy.ForcedPriceDropBufferPercent, strategy.ForcedPriceDropMinimumDollars, stop,
                 strategy.MaxStopPercent);
-            if (strategy.CalrarelPacing && stopDollars > 0M && price > 0M) {
+            if (strategy.TimoPacing && stopDollars > 0M && price > 0M) {
                 // The stop is widened to the recent swing and the stop floor, capped at the maximum stop percent.
                 decimal stopPct = stopDollars / price * 100M;
-                double? swingPct = BrokeragePlusV2.CalrarelSwingGuess.Percent(CalrarelSwingBarsFor(symbol), (double)price);
+                double? swingPct = BrokeragePlusV2.CalrarelSwingGuess.Percent(TimoSwingBarsFor(symbol), (double)price);
                 if (swingPct != null && (decimal)swingPct > stopPct) stopPct = (decimal)swingPct;
                 // The larger of the room-scaled stop and the floor is taken, then capped at
                 // MaxStopPercent. For example, 3% times a room of 1.5 is 4.5%; with a 2% floor and
                 // a 4% cap, 4% is used.
                 stopPct = BrokeragePlusV2.MoneyMachineStops.CapStopPercent(
-                    Math.Max(stopPct * (decimal)CalrarelRvRoom(symbol), (decimal)CalrarelStopFloor(symbol, (double)price)), strategy.MaxStopPercent);
+                    Math.Max(stopPct * (decimal)TimoRvRoom(symbol), (decimal)TimoStopFloor(symbol, (double)price)), strategy.MaxStopPercent);
                 decimal swingDollars = price * stopPct / 100M;
                 if (swingDollars > stopDollars) stopDollars = swingDollars;
             }
             // A stop under six cents is raised to 0.06 so a tiny distance cannot size up a huge
             // share count.
-            if (strategy.CalrarelPacing && stopDollars > 0M && stopDollars < 0.06M)
+            if (strategy.TimoPacing && stopDollars > 0M && stopDollars < 0.06M)
                 stopDollars = 0.06M;
             // Shares are cut to what the loss limit allows at this stop. For example, a 0.50 stop
             // with a 100.00 limit allows 200 shares, so a full size of 500 becomes 200.
@@ -328,7 +328,7 @@ namespace EvvoTia {
         private void ResetDailyLossCheck() {
             _realizedFromReusedRecords = 0;
             _dayBankedBefore = null;
-            _calrarelSoldBefore = null;
+            _timoSoldBefore = null;
             _entriesPausedForLoss = false;
             _dailyCheckRaisedTo = 0M;
             _lossPromptOpen = false;
@@ -360,18 +360,18 @@ namespace EvvoTia {
             // CheckDailyLoss calls this first so the saved raised check is loaded before the limit
             // is compared.
             if (_dayBankedBefore.HasValue) return _dayBankedBefore.Value;
-            if (!IsCalrarelSession) return 0;
+            if (!IsTimoSession) return 0;
             string name = _account?.Name;
             if (string.IsNullOrEmpty(name)) return 0;
             var marketSold = _moneyMachineSymbolPositions.ToList()
                 .Where(p => null != p && !p.Open && p.ExitTime.HasValue)
-                .Select(CalrarelTradeOf).Where(t => null != t && t.ExitedAt.HasValue)
+                .Select(TimoTradeOf).Where(t => null != t && t.ExitedAt.HasValue)
                 .Select(t => new KeyValuePair<string, DateTime>(t.Symbol, t.ExitedAt.Value))
                 .ToList();
             double banked = BrokeragePlusV2.MoneyMachineLossLimits.BankedBefore(
-                MoneyMachine.CalrarelPlayLog.LoadTradesToday(name), marketSold);
+                MoneyMachine.TimoPlayLog.LoadTradesToday(name), marketSold);
             _dayBankedBefore = banked;
-            decimal recorded = MoneyMachine.CalrarelPlayLog.LoadLossCheck(name);
+            decimal recorded = MoneyMachine.TimoPlayLog.LoadLossCheck(name);
             // The saved check can only raise the level kept in memory, never lower it.
             if (recorded > _dailyCheckRaisedTo)
                 _dailyCheckRaisedTo = recorded;
@@ -413,7 +413,7 @@ namespace EvvoTia {
             get { return null == _account?.Broker || _account.Broker.InternalCode() == "PAP"; }
         }
 
-        private bool CalrarelLiveMarketOnly => (IsCalrarelSession || CalrarelLiveGuard)
+        private bool CalrarelLiveMarketOnly => (IsTimoSession || TimoLiveGuard)
             && !SessionIsSim;
 
         private void CheckDailyLoss() {
@@ -464,8 +464,8 @@ namespace EvvoTia {
         /// <summary>Entries resume and the next loss check moves to the given level.</summary>
         private void ResumeAfterLossCheck(decimal nextCheckAt) {
             _dailyCheckRaisedTo = nextCheckAt;
-            if (IsCalrarelSession)
-                MoneyMachine.CalrarelPlayLog.SaveLossCheck(_account?.Name, nextCheckAt);
+            if (IsTimoSession)
+                MoneyMachine.TimoPlayLog.SaveLossCheck(_account?.Name, nextCheckAt);
             _entriesPausedForLoss = false;
             _lossPromptOpen = false;
             // Clearing here means the pause message can be said once more if entries pause again

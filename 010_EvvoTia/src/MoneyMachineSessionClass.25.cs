@@ -205,14 +205,14 @@ namespace EvvoTia
         private sealed class CalrarelBarsHeld
         {
             public DateTime At;
-            public List<CalrarelBar> Bars;
-            public List<CalrarelBar> All;
+            public List<TimoBar> Bars;
+            public List<TimoBar> All;
         }
 
         private sealed class CalrarelLanePending
         {
-            public CalrarelPullback.Read Read;
-            public CalrarelPullback.Lane Lane;
+            public TimoPullback.Read Read;
+            public TimoPullback.Lane Lane;
             public DateTime At;
         }
 
@@ -225,7 +225,7 @@ namespace EvvoTia
 
         private sealed class CalrarelEntryFacts
         {
-            public CalrarelTradeRecord Record;
+            public TimoTradeRecord Record;
             public string List;
             public bool Extended;
             public string Rule;

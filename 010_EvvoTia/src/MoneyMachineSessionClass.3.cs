@@ -43,7 +43,7 @@ namespace EvvoTia
         // The Limit Order Matrix moved a bargain's working price to its own.
         internal string TimoBargainMove(string symbol, decimal price)
         {
-            TimoBargainWatch b;
+            CalrarelBargainWatch b;
             // A price of zero or less is treated like a missing bargain.
             if (string.IsNullOrEmpty(symbol) || price <= 0m || !_timoBargains.TryGetValue(symbol, out b))
                 return "That bargain is gone.";
@@ -59,7 +59,7 @@ namespace EvvoTia
         // the next pass enters it without waiting for the working price.
         internal string TimoBargainSendNow(string symbol)
         {
-            TimoBargainWatch b;
+            CalrarelBargainWatch b;
             if (string.IsNullOrEmpty(symbol) || !_timoBargains.TryGetValue(symbol, out b))
                 return "That bargain is gone.";
             b.SendNow = true;
@@ -69,7 +69,7 @@ namespace EvvoTia
 
         internal string TimoBargainCancel(string symbol)
         {
-            TimoBargainWatch b;
+            CalrarelBargainWatch b;
             // The bargain is removed from the watch only. As the move message says, nothing was at
             // the broker to cancel.
             if (string.IsNullOrEmpty(symbol) || !_timoBargains.TryRemove(symbol, out b))
@@ -89,7 +89,7 @@ namespace EvvoTia
             // not merged. A price of zero or less, or fewer than one share, arms nothing.
             if (string.IsNullOrEmpty(symbol) || last <= 0 || shares < 1m || _timoBargains.ContainsKey(symbol))
                 return;
-            _timoBargains[symbol] = new TimoBargainWatch
+            _timoBargains[symbol] = new CalrarelBargainWatch
             {
                 Short = isShort,
                 Target = BrokeragePlusV2.TimoDiscount.Target(isShort, last, reachPercent),
@@ -124,10 +124,10 @@ namespace EvvoTia
             foreach (var pair in _timoBargains.ToList())
             {
                 string symbol = pair.Key;
-                TimoBargainWatch b = pair.Value;
+                CalrarelBargainWatch b = pair.Value;
                 if (!startDue || sessionEnded || TimoPaused || TimoClosing || _timoGuardOnly || DateTime.Now > b.Until)
                 {
-                    _timoBargains.TryRemove(symbol, out TimoBargainWatch ignored);
+                    _timoBargains.TryRemove(symbol, out CalrarelBargainWatch ignored);
                     // A miss is journaled and counted only when the window ran out while the
                     // session was live. Bargains dropped for a pause, closing, guard-only mode or
                     // the cut-off leave no trace.
@@ -151,7 +151,7 @@ namespace EvvoTia
                 // high.
                 if (b.SendNow || EvvoTia.BrokeragePlusV2.TimoDiscount.Hit(b.Short, last.Value, b.Target))
                 {
-                    _timoBargains.TryRemove(symbol, out TimoBargainWatch ignored);
+                    _timoBargains.TryRemove(symbol, out CalrarelBargainWatch ignored);
                     // Bargains are removed before these checks, so any refusal below drops the
                     // bargain for good rather than keeping it for a later pass.
                     if (Enumerable.Any(Enumerable.ToList(_moneyMachineSymbolPositions),

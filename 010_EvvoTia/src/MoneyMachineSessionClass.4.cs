@@ -24,17 +24,17 @@ namespace EvvoTia
                 if (_autoTradingRunning)
                 {
                     // Run the pacing study after a delay, with the prices as they are now.
-                    if (_moneyMachineSettings?.CalrarelPacing ?? false)
+                    if (_moneyMachineSettings?.TimoPacing ?? false)
                     {
                         // The prices are taken now, before the delay, so the study sees the prices
                         // at the moment of stopping, not the prices once the wait is over.
-                        var calrarelStopNow = CalrarelPricesNow();
-                        System.Threading.Tasks.Task.Delay(TimeSpan.FromSeconds(CalrarelBarsKeepSeconds))
+                        var calrarelStopNow = TimoPricesNow();
+                        System.Threading.Tasks.Task.Delay(TimeSpan.FromSeconds(TimoBarsKeepSeconds))
                             .ContinueWith(_ =>
                             {
                                 // The delayed study runs on a pool thread and its exceptions are
                                 // swallowed, so a failure there cannot reach the stop sequence.
-                                try { CalrarelStudyToday(calrarelStopNow); } catch (Exception te) { te.ToString(); }
+                                try { TimoStudyToday(calrarelStopNow); } catch (Exception te) { te.ToString(); }
                             });
                     }
 
@@ -42,16 +42,16 @@ namespace EvvoTia
                     _journal.Write(_account, "Money Machine Auto Trading Stopped.");
 
                     // Journal the day's closed trades.
-                    if (CalrarelSavesItsDay)
+                    if (TimoSavesItsDay)
                     {
-                        try { CalrarelJournalClosedTrades(CalrarelTrades()); } catch (Exception te) { te.ToString(); }
+                        try { TimoJournalClosedTrades(TimoTrades()); } catch (Exception te) { te.ToString(); }
                     }
                     // Journal the trades that close after the wait.
-                    if (CalrarelLiveGuard)
+                    if (TimoLiveGuard)
                     {
-                        CalrarelJournalClosedTradesAfterTheWait();
+                        TimoJournalClosedTradesAfterTheWait();
                     }
-                    try { CalrarelPivotCheck(); } catch (Exception te) { te.ToString(); }
+                    try { TimoPivotCheck(); } catch (Exception te) { te.ToString(); }
 
                     TILogger.Information("Money Machine Auto Trading Stopped.", "MoneyMachineSessionClass.StopAutoTrading", _account.Broker.Name(), _moneyMachineSettings);
 
@@ -61,17 +61,17 @@ namespace EvvoTia
                         CancelUnfilledEntriesOnStop();
                     }
                     KeepWorkingOrdersOnStop = false;
-                    _calrarelGuardOnly = false;
-                    _calrarelHoldSaidThisRun = false;
-                    _calrarelFloorMet = false;
-                    _calrarelFloorHoldLast = BrokeragePlusV2.CalrarelFloor.Hold.None;
-                    CalrarelHoldLine = null;
-                    CalrarelWatchdogStop();
-                    _calrarelAdoptUntil = DateTime.MinValue;
-                    lock (_calrarelStartHeld) { _calrarelStartHeld.Clear(); }
-                    _calrarelFeedsRestored = false;
-                    _calrarelGuardStopping = false;
-                    CalrarelForgetLiveStart();
+                    _timoGuardOnly = false;
+                    _timoHoldSaidThisRun = false;
+                    _timoFloorMet = false;
+                    _timoFloorHoldLast = BrokeragePlusV2.TimoFloor.Hold.None;
+                    TimoHoldLine = null;
+                    TimoWatchdogStop();
+                    _timoAdoptUntil = DateTime.MinValue;
+                    lock (_timoStartHeld) { _timoStartHeld.Clear(); }
+                    _timoFeedsRestored = false;
+                    _timoGuardStopping = false;
+                    TimoForgetLiveStart();
                     ClearChartStopsOnStop();
 
                     // Disable the timer.
@@ -140,7 +140,7 @@ namespace EvvoTia
 
                         _armed.Clear();
 
-                        StopCalrarelPickupTimer();
+                        StopTimoPickupTimer();
                     }
 
                     // Set this field to null to indicate that the SortForColumn() method does not need to be called in the ProcessRealTimeData() method.

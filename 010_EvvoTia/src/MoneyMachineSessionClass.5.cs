@@ -201,7 +201,7 @@ namespace EvvoTia
                 // A dollar loss cap is cleared here so only the percentage stop governs this
                 // position.
                 position.MaxLossPerTradeDollars = 0;
-                double? people = BrokeragePlusV2.TimoSwingGuess.Percent(TimoSwingBarsFor(position.Symbol), entryPrice);
+                double? people = BrokeragePlusV2.CalrarelSwingGuess.Percent(TimoSwingBarsFor(position.Symbol), entryPrice);
                 double? indicator = TryCustomStop(code, position.Symbol, out double d) ? d / entryPrice * 100.0 : (double?)null;
                 // With neither a bar swing nor an indicator value there is nothing to measure
                 // from, so the stop is zeroed rather than left at the strategy's percentage.
@@ -210,14 +210,14 @@ namespace EvvoTia
 
                     return;
                 }
-                decimal personsStop = BrokeragePlusV2.MoneyMachineStops.CapStopPercent((decimal)BrokeragePlusV2.TimoSwingGuess.PersonsStop(people, indicator), strategy?.MaxStopPercent ?? 0);
+                decimal personsStop = BrokeragePlusV2.MoneyMachineStops.CapStopPercent((decimal)BrokeragePlusV2.CalrarelSwingGuess.PersonsStop(people, indicator), strategy?.MaxStopPercent ?? 0);
                 position.ForcedPriceDropBufferPercent = personsStop;
                 position.ForcedPriceDropMinimumDollars = 0;
                 if (position.UseTrailingStop)
 
                     position.TrailingStopInitialPercent = personsStop;
 
-                _journal.Write(_account, BrokeragePlusV2.TimoSwingGuess.PersonsLine(position.Symbol, (double)personsStop));
+                _journal.Write(_account, BrokeragePlusV2.CalrarelSwingGuess.PersonsLine(position.Symbol, (double)personsStop));
 
                 return;
             }
@@ -231,7 +231,7 @@ namespace EvvoTia
             // stays.
             if (!TryCustomStop(code, position.Symbol, out double dollars)) {
 
-                double? swing = _moneyMachineSettings?.TimoPacing == true ? BrokeragePlusV2.TimoSwingGuess.Percent(TimoSwingBarsFor(position.Symbol), entryPrice) : null;
+                double? swing = _moneyMachineSettings?.TimoPacing == true ? BrokeragePlusV2.CalrarelSwingGuess.Percent(TimoSwingBarsFor(position.Symbol), entryPrice) : null;
 
                 if (swing is null && _moneyMachineSettings?.TimoPacing == true) {
 
@@ -249,7 +249,7 @@ namespace EvvoTia
 
                         position.TrailingStopInitialPercent = stop;
 
-                    _journal.Write(_account, BrokeragePlusV2.TimoSwingGuess.Line(position.Symbol, code, (double)stop));
+                    _journal.Write(_account, BrokeragePlusV2.CalrarelSwingGuess.Line(position.Symbol, code, (double)stop));
 
                     return;
                 }
@@ -260,11 +260,11 @@ namespace EvvoTia
 
             // Dollars become a percent of entry, for example $0.50 on a $10.00 entry is 5%.
             decimal percentOfStop = (decimal)(dollars / entryPrice * 100.0);
-            double? barSwing = _moneyMachineSettings?.TimoPacing == true ? BrokeragePlusV2.TimoSwingGuess.Percent(TimoSwingBarsFor(position.Symbol), entryPrice) : null;
+            double? barSwing = _moneyMachineSettings?.TimoPacing == true ? BrokeragePlusV2.CalrarelSwingGuess.Percent(TimoSwingBarsFor(position.Symbol), entryPrice) : null;
 
             // The bar swing only ever widens the stop, never narrows it.
             if (barSwing is not null && (decimal)barSwing.Value > percentOfStop) {
-                _journal.Write(_account, BrokeragePlusV2.TimoSwingGuess.WiderLine(position.Symbol, (double)percentOfStop, barSwing.Value));
+                _journal.Write(_account, BrokeragePlusV2.CalrarelSwingGuess.WiderLine(position.Symbol, (double)percentOfStop, barSwing.Value));
 
                 percentOfStop = (decimal)barSwing.Value;
                 dollars = (double)percentOfStop / 100.0 * entryPrice;
@@ -324,7 +324,7 @@ namespace EvvoTia
             // The set holds symbols already told, so the journal line is written once per symbol.
             if (_timoNoStopSaid.Add(position.Symbol))
 
-                _journal.Write(_account, "TIGmo says: " + BrokeragePlusV2.TimoSwingGuess.NoStopYetLine(position.Symbol));
+                _journal.Write(_account, "TIGmo says: " + BrokeragePlusV2.CalrarelSwingGuess.NoStopYetLine(position.Symbol));
         }
 
 
@@ -341,7 +341,7 @@ namespace EvvoTia
             // started, no profit taken, and not in the Pivot or Thirds lanes, which keep their own
             // stops.
             foreach (MoneyMachineSymbolPositionClass p in _moneyMachineSymbolPositions.FindAll(x => x is not null && x.Open && x.EntryPriceUpdated && x.EntryPrice > 0 && !x.ForcedStopPriceUpdated && !x.TrailingStopActivated && x.ProfitTakesTaken == 0 && BrokeragePlusV2.TimoPullback.Lane.Pivot != x.TimoLane && BrokeragePlusV2.TimoPullback.Lane.Thirds != x.TimoLane)) {
-                double? people = BrokeragePlusV2.TimoSwingGuess.Percent(TimoSwingBarsFor(p.Symbol), p.EntryPrice);
+                double? people = BrokeragePlusV2.CalrarelSwingGuess.Percent(TimoSwingBarsFor(p.Symbol), p.EntryPrice);
                 string? code = _moneyMachineSettings?.CustomStopFilterCode;
                 double? indicator = TryCustomStop(code, p.Symbol, out double d) ? d / p.EntryPrice * 100.0 : (double?)null;
                 // Zero means the position has no protective stop yet, from TimoNoStopYet or never
@@ -353,7 +353,7 @@ namespace EvvoTia
                     continue;
 
                 if (TimoIsPersons(p.Symbol))
-                    people = BrokeragePlusV2.TimoSwingGuess.PersonsStop(people, indicator);
+                    people = BrokeragePlusV2.CalrarelSwingGuess.PersonsStop(people, indicator);
                 else if (people0)
 
                     // No protective stop yet - put one on this pass.
@@ -376,7 +376,7 @@ namespace EvvoTia
 
                     continue;
 
-                _journal.Write(_account, people0 ? "TIGmo says: " + BrokeragePlusV2.TimoSwingGuess.RealStopLine(p.Symbol, (double)stop, indicator is not null) : BrokeragePlusV2.TimoSwingGuess.WiderLine(p.Symbol, (double)p.ForcedPriceDropBufferPercent, (double)stop));
+                _journal.Write(_account, people0 ? "TIGmo says: " + BrokeragePlusV2.CalrarelSwingGuess.RealStopLine(p.Symbol, (double)stop, indicator is not null) : BrokeragePlusV2.CalrarelSwingGuess.WiderLine(p.Symbol, (double)p.ForcedPriceDropBufferPercent, (double)stop));
 
                 p.ForcedPriceDropBufferPercent = stop;
                 p.ForcedPriceDropMinimumDollars = 0;
@@ -546,7 +546,7 @@ namespace EvvoTia
 
             // Time of day needs no feed, so the closeout backstop runs whether or not prices are coming.
             // Live trading only.
-            if (TimoLiveGuard && TimoExitRules.CloseOutBackstopNow(GuiEnvironment.GetNowInMarketTimeZone(), true, null, GuiEnvironment.GetMarketCloseInMarketTimeZone()))
+            if (TimoLiveGuard && CalrarelExitRules.CloseOutBackstopNow(GuiEnvironment.GetNowInMarketTimeZone(), true, null, GuiEnvironment.GetMarketCloseInMarketTimeZone()))
 
                 _host.Invoke(new Action(() => { if (Interlocked.CompareExchange(ref _processingData, 1, 0) != 0)
 
@@ -633,7 +633,7 @@ namespace EvvoTia
                 foreach (MoneyMachineSymbolPositionClass p in _moneyMachineSymbolPositions.ToList().Where(x => x is not null && x.Open))
                     lines.Add("  Holding " + p.Symbol + ": " + (p.ShortPosition ? "short " : "long ") + Math.Abs(p.Shares).ToString("0") + " @ " + p.EntryPrice.ToString("0.00##") + (p.EntryPriceUpdated ? "" : " (fill not confirmed)") + ", last " + (GetTopListServiceSymbolLastPrice(p.Symbol) is double q ? q.ToString("0.00##") : "unknown") + ", stop " + (BrokeragePlusV2.TimoMatrixMarks.SoftStopOf(p) is double st ? st.ToString("0.00##") + " (held by TIGmo, not at the broker)" : "none") + (_timoFromPerson.Contains(p.Symbol ?? "") ? ", the person's own trade" : ""));
 
-                foreach (KeyValuePair<string, MoneyMachineSessionClass.TimoBargainWatch> b in _timoBargains.ToList())
+                foreach (KeyValuePair<string, MoneyMachineSessionClass.CalrarelBargainWatch> b in _timoBargains.ToList())
                     lines.Add("  Watching " + b.Key + ": " + (b.Value.Short ? "short at " : "buy at ") + b.Value.Target.ToString("0.00##") + " for " + b.Value.Shares.ToString("0") + " shares, until " + b.Value.Until.ToString("HH:mm:ss", CultureInfo.InvariantCulture) + " - not at the broker");
 
                 // Zero-share entries are flat and left out of the broker line.

@@ -389,7 +389,7 @@ namespace EvvoTia
                             if (limitAlert.CurrentPrice != null && limitAlert.Triggered != null && _autoTradingStartTime != null && limitAlert.Triggered >= _autoTradingStartTime &&
                                 _alertsUsedForMoneyMachinePositions.Find(x => x != null && x.LimitAlert == limitAlert && x.Position == _moneyMachineSettings) == null)
                             {
-                                var moneyMachineSymbolPosition = _moneyMachineSymbolPositions.Find(x => x != null && x.Symbol == limitAlert.Symbol && x.Strategy == _moneyMachineSettings.RuleName);
+                                var moneyMachineSymbolPosition = _moneyMachineSymbolPositions.Find(x => x != null && x.Symbol == limitAlert.Symbol && x.StrategyName == ArmName(_moneyMachineSettings));
                                 if (_moneyMachineSettings.UsePriceAlertsForEntry
                                && CommittedPositionCount < SessionMaxPositions && moneyMachineSymbolPosition == null
                                && !SkipThisExistingPosition(limitAlert.Symbol, ref idx))
@@ -418,8 +418,8 @@ namespace EvvoTia
                                                         // only this symbol when it is still halted without a
                                                         // resume time.
                                                         _haltedSymbols = haltsResumes
-                                                            .Where(x => x.symbol == limitAlert.Symbol && x.resumeTime == null)
-                                                            .Select(x => x.symbol)
+                                                            .Where(x => x.Symbol == limitAlert.Symbol && x.Type == "Halted")
+                                                            .Select(x => x.Symbol)
                                                             .ToList();
                                                     }
 
@@ -506,7 +506,7 @@ namespace EvvoTia
                     }
 
                     var moneyMachineSymbolPosition = _moneyMachineSymbolPositions.Find(x =>
-                        x != null && x.Symbol == alertSymbol && x.Strategy == strategy.RuleName);
+                        x != null && x.Symbol == alertSymbol && x.StrategyName == ArmName(strategy));
 
                     // Once there is room again, the "no free slot" note may be written
                     // again the next time the session fills up.
@@ -594,8 +594,8 @@ namespace EvvoTia
                                             if (haltsResumes != null)
                                             {
                                                 _haltedSymbols = haltsResumes
-                                                    .Where(x => x.symbol == alertSymbol && x.resumeTime == null)
-                                                    .Select(x => x.symbol)
+                                                    .Where(x => x.Symbol == alertSymbol && x.Type == "Halted")
+                                                    .Select(x => x.Symbol)
                                                     .ToList();
                                             }
 
@@ -671,7 +671,7 @@ namespace EvvoTia
                         var symbol = CommonAlertFields.GetSymbol(raceRow);
                         var lastPrice = CommonAlertFields.GetPrice(raceRow);
                         var moneyMachineSymbolPosition = _moneyMachineSymbolPositions.Find(x =>
-                            x != null && x.Symbol == symbol && x.Strategy == strategy.RuleName);
+                            x != null && x.Symbol == symbol && x.StrategyName == ArmName(strategy));
                         // Only the first EntrySymbolPositions rows of the sorted race are
                         // candidates; rows waiting for a stop still count toward that limit.
                         if (strategy.UseRaceForEntry && idx < strategy.EntrySymbolPositions &&
@@ -709,8 +709,8 @@ namespace EvvoTia
                                                 if (haltsResumes != null)
                                                 {
                                                     _haltedSymbols = haltsResumes
-                                                        .Where(x => x.symbol == symbol && x.resumeTime == null)
-                                                        .Select(x => x.symbol)
+                                                        .Where(x => x.Symbol == symbol && x.Type == "Halted")
+                                                        .Select(x => x.Symbol)
                                                         .ToList();
                                                 }
 

@@ -197,7 +197,7 @@ namespace EvvoTia {
                     _realizedFromReusedRecords += RecordProfit(moneyMachineSymbolPositionClass);
                     // Only trades that actually filled are banked.
                     if (!TimoNeverFilled(moneyMachineSymbolPositionClass)) {
-                        List<TimoTrade> timoBankedTrades = _timoBankedTrades;
+                        List<CalrarelTrade> timoBankedTrades = _timoBankedTrades;
                         bool lockTaken4 = false;
                         try {
                             System.Threading.Monitor.Enter((object)timoBankedTrades, ref lockTaken4);
@@ -406,7 +406,7 @@ namespace EvvoTia {
                 // only, and then only when the strategy uses limit entries, the symbol is
                 // extended, or passive off-hours entry is on while the market is closed. Otherwise
                 // it says market.
-                _journal.Write(_account, string.Format("{0} {1} {2} position created with {3} share(s).", symbol, (!createShortPositions) ? "Long" : "Short", (!TimoLiveMarketOnly && (strategy.UseLimitEntries || _timoExtended.Contains(symbol) || _moneyMachineSettings.EntryPassiveOffHours && !CyleNia.TIProGUI.GuiEnvironment.IsMarketOpenNow())) ? "limit" : "market", shares));
+                _journal.Write(_account, string.Format("{0} {1} {2} position created with {3} share(s).", symbol, (!createShortPositions) ? "Long" : "Short", (!CalrarelLiveMarketOnly && (strategy.UseLimitEntries || _timoExtended.Contains(symbol) || _moneyMachineSettings.EntryPassiveOffHours && !CyleNia.TIProGUI.GuiEnvironment.IsMarketOpenNow())) ? "limit" : "market", shares));
                 if (((_moneyMachineSettings?.TimoPacing ?? false) || ((_moneyMachineSettings?.TimoTideSide ?? false)))) {
                     if (strategy.PositionSizingMode == GuiEnvironment.MMPositionSizing.ABS) {
                         Tuple<decimal, decimal, decimal, decimal> s;

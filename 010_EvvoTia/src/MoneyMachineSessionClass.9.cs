@@ -15,14 +15,14 @@ namespace EvvoTia
         {
             // A symbol placed on a stop-only list takes no profit takes either: selling half into
             // a drift and then letting the rest run is not what "stop only" means.
-            if (CalrarelStopOnly(symbol)) return;
+            if (TimoStopOnly(symbol)) return;
 
             MoneyMachineSymbolPositionClass position = _moneyMachineSymbolPositions.Find(x => x != null && x.Symbol == symbol && x.Open);
 
             if (position == null) return;
 
             // A lane that takes its money in thirds is not stepped through by gain.
-            if (BrokeragePlusV2.CalrarelPullback.Lane.Thirds == position.CalrarelLane) return;
+            if (BrokeragePlusV2.TimoPullback.Lane.Thirds == position.TimoLane) return;
 
             // Not a step while a step is still in the air.
             if (!SettleProfitTake(position)) return;
@@ -67,9 +67,9 @@ namespace EvvoTia
             // Percent gain is measured from entry in the position's direction. Example: long at
             // 20.00 with last 20.50 gives 2.5%. The threshold is the step's gain, scaled by the
             // symbol's volatility factor unless the position is measured in R.
-            if (gainPercent < (double)gains[stepIndex] * (position.CalrarelInR ? 1.0 : CalrarelVolScaleOf(symbol))) return;
+            if (gainPercent < (double)gains[stepIndex] * (position.TimoInR ? 1.0 : TimoVolScaleOf(symbol))) return;
 
-            if (position.CalrarelOpportunityCost && CalrarelStreaking(position)) return;
+            if (position.TimoOpportunityCost && TimoStreaking(position)) return;
 
             // A step may also ask for a minimum gain per share in dollars.
             decimal[] dollars = { position.ProfitTakeMinimumGainDollars1, position.ProfitTakeMinimumGainDollars2, position.ProfitTakeMinimumGainDollars3 };
@@ -123,7 +123,7 @@ namespace EvvoTia
             // Realized profit is signed for direction: a short gains when the price falls below
             // entry, so the difference is negated.
             position.TakenProfitDollars += (position.ShortPosition ? -1 : 1) * (currentPrice - position.EntryPrice) * (double)sellShares;
-            CalrarelWriteLeg(position, (double)sellShares, currentPrice);
+            TimoWriteLeg(position, (double)sellShares, currentPrice);
 
             _journal.Write(_account, string.Format("{0} up {1:0.##}% - profit take {2} of {3}: sold {4} of {5} share(s), {6} still running.", symbol, gainPercent, stepIndex + 1, gains.Length, sellShares, shares, shares - sellShares));
             // Breakeven: the remaining position never loses once a profit-take step is in. Written the
@@ -147,7 +147,7 @@ namespace EvvoTia
             // A missing broker line is passed on as price 0.0, and StalePriceSaysNo decides what
             // that means.
             double brokerPrice = brokerLine == null ? 0.0 : (double)brokerLine.Last;
-            if (!BrokeragePlusV2.CalrarelRunner.StalePriceSaysNo(brokerPrice, position.TrailingStopAmount.Value, position.ShortPosition))
+            if (!BrokeragePlusV2.TimoRunner.StalePriceSaysNo(brokerPrice, position.TrailingStopAmount.Value, position.ShortPosition))
                 return true;
 
             // Said once per symbol, and not again for ten minutes.
@@ -170,22 +170,22 @@ namespace EvvoTia
 
         // Symbols the scale-out leaves alone.
         private bool CalrarelScaleOutSkips(string symbol) =>
-            CalrarelIsPersons(symbol) || CalrarelStopOnly(symbol);
+            TimoIsPersons(symbol) || TimoStopOnly(symbol);
 
         // Scale-out eligibility gates that do not depend on the stop having been hit (pacing on,
         // hands off, stop-only list, not trailing yet, has entry price).
         private bool CalrarelScaleOutEligible(MoneyMachineSymbolPositionClass p)
         {
-            if (p == null || !(_moneyMachineSettings?.CalrarelPacing ?? false) || !p.EntryPriceUpdated || p.EntryPrice <= 0.0)
+            if (p == null || !(_moneyMachineSettings?.TimoPacing ?? false) || !p.EntryPriceUpdated || p.EntryPrice <= 0.0)
                 return false;
-            if (CalrarelHandsOff(p.Symbol) || p.TrailingStopActivated) return false;
+            if (TimoHandsOff(p.Symbol) || p.TrailingStopActivated) return false;
             if (CalrarelScaleOutSkips(p.Symbol)) return false;
             // A thirds lane is eligible without the entry-to-stop check, unless the symbol's stop
             // was set by a person.
-            if (BrokeragePlusV2.CalrarelPullback.Lane.Thirds == p.CalrarelLane) return !_calrarelStopByPerson.Contains(p.Symbol ?? "");
+            if (BrokeragePlusV2.TimoPullback.Lane.Thirds == p.TimoLane) return !_timoStopByPerson.Contains(p.Symbol ?? "");
             // Once a cut has gone out, later cuts no longer depend on where the stop sits relative
             // to entry.
-            if (p.CalrarelScaleCuts > 0) return true;
+            if (p.TimoScaleCuts > 0) return true;
             double raw = p.ForcedStopExit ? p.ForcedStopPrice ?? 0.0 : p.StopPrice ?? 0.0;
             return CalrarelScaleOut.Applies(p.EntryPrice, raw, p.ShortPosition);
         }
@@ -200,20 +200,20 @@ namespace EvvoTia
             double original = p.ForcedStopExit ? p.ForcedStopPrice ?? 0.0 : p.StopPrice ?? 0.0;
             // Later cuts measure from the stop saved at the first cut, because ForcedStopPrice has
             // been moved by then and would shift every level.
-            double stopForCut = p.CalrarelScaleCuts > 0 ? p.CalrarelScaleFirstStop ?? original : original;
+            double stopForCut = p.TimoScaleCuts > 0 ? p.TimoScaleFirstStop ?? original : original;
             decimal shares = Math.Abs(p.Shares);
             // A null cut means the share count cannot be split further at this cut number, and
             // nothing is sent.
-            decimal? shareCut = CalrarelScaleOut.Cut(shares, p.CalrarelScaleCuts);
+            decimal? shareCut = CalrarelScaleOut.Cut(shares, p.TimoScaleCuts);
             if (shareCut == null) return false;
             if (!GuiEnvironment.IsMarketOpenNow()
                 || !CanSendExitNow() || _haltedSymbols.Contains(symbol)) return false;
             if (_exitingPositions.Find(x => x != null && x.Symbol == symbol) != null
                 || _profitTakesInFlight.ContainsKey(symbol)) return false;
             if (!ProtectiveExitMayGo(p, last)) return false;
-            int cut = p.CalrarelScaleCuts + 1;
-            bool thirds = BrokeragePlusV2.CalrarelPullback.Lane.Thirds == p.CalrarelLane;
-            double newStop = thirds ? CalrarelThirds.SellLevel(p.CalrarelThirdsHigh, cut)
+            int cut = p.TimoScaleCuts + 1;
+            bool thirds = BrokeragePlusV2.TimoPullback.Lane.Thirds == p.TimoLane;
+            double newStop = thirds ? TimoThirds.SellLevel(p.TimoThirdsHigh, cut)
                 : CalrarelScaleOut.NextStop(p.EntryPrice, stopForCut, p.ShortPosition, cut);
             _exitingPositions.Add(new ExitingSymbolPosition()
             {
@@ -227,15 +227,15 @@ namespace EvvoTia
             _host.CloseExitPrompts(symbol);
             PlaceOrder(symbol, p.ShortPosition, shareCut.Value);
             p.TakenProfitDollars += (p.ShortPosition ? -1 : 1) * (last - p.EntryPrice) * (double)shareCut.Value;
-            CalrarelWriteLeg(p, (double)shareCut.Value, last);
+            TimoWriteLeg(p, (double)shareCut.Value, last);
             if (cut == 1)
             {
                 // The first cut's stop and time are saved only once; NextStop and the give-up
                 // timer depend on them staying fixed.
-                p.CalrarelScaleFirstStop = original;
-                p.CalrarelScaleFirstCutAt = DateTime.Now;
+                p.TimoScaleFirstStop = original;
+                p.TimoScaleFirstCutAt = DateTime.Now;
             }
-            p.CalrarelScaleCuts = cut;
+            p.TimoScaleCuts = cut;
             p.ForcedStopPrice = newStop;
             p.ForcedStopPriceUpdated = true;
             // Clearing ForcedStopExit makes the next pass read the moved ForcedStopPrice as a
@@ -243,7 +243,7 @@ namespace EvvoTia
             p.ForcedStopExit = false;
             _journal.Write(_account, string.Format("{0} {1} scale-out {2} of 3 at the stop: {3} of {4} share(s) at {5:0.00##}, stop now {6:0.00##}.", symbol, p.ShortPosition ? "Short" : "Long", cut, shareCut.Value, shares, last, newStop));
             // On a thirds lane no next stop is given in the journal line from the second cut on.
-            _journal.Write(_account, "TIGmo says: " + (thirds ? CalrarelThirds.CutLine(symbol, shareCut.Value, shares - shareCut.Value, last, cut >= 2 ? (double?)null : newStop)
+            _journal.Write(_account, "TIGmo says: " + (thirds ? TimoThirds.CutLine(symbol, shareCut.Value, shares - shareCut.Value, last, cut >= 2 ? (double?)null : newStop)
                 : CalrarelScaleOut.CutLine(symbol, shareCut.Value, shares - shareCut.Value, last, newStop, p.EntryPrice, p.ShortPosition)));
             return true;
         }
@@ -254,10 +254,10 @@ namespace EvvoTia
         {
             // Stop-only symbols are checked before the null check, so a null position gets past
             // this line only through the position != null test.
-            if (position != null && CalrarelStopOnly(position.Symbol)) return false;
+            if (position != null && TimoStopOnly(position.Symbol)) return false;
             if (position == null || lastPrice == null || !position.EntryPriceUpdated) return false;
-            if (!BrokeragePlusV2.CalrarelRunner.ShouldBank(position.CalrarelOpportunityCost, position.ProfitTakesTaken,
-                position.Shares, position.EntryPrice, lastPrice.Value, position.ShortPosition, position.CalrarelRunner)) return false;
+            if (!BrokeragePlusV2.TimoRunner.ShouldBank(position.TimoOpportunityCost, position.ProfitTakesTaken,
+                position.Shares, position.EntryPrice, lastPrice.Value, position.ShortPosition, position.TimoRunner)) return false;
             string symbol = position.Symbol;
             if (!GuiEnvironment.IsMarketOpenNow()) return false;
             if (_haltedSymbols.Contains(symbol)) return false;
@@ -265,12 +265,12 @@ namespace EvvoTia
                 || _profitTakesInFlight.ContainsKey(symbol)) return false;
             if (!ExitMayGo(position, OutageExitKind.ProfitTake, lastPrice.Value, position.TrailingStopAmount, 0)) return false;
             decimal total = Math.Abs(position.Shares);
-            decimal banked = BrokeragePlusV2.CalrarelRunner.BankShares(total);
+            decimal banked = BrokeragePlusV2.TimoRunner.BankShares(total);
             // The runner floor is built from the initial trail percent, or the protective buffer
             // percent when no initial trail is set.
             double priorPercent = position.TrailingStopInitialPercent > 0
                 ? (double)position.TrailingStopInitialPercent : (double)position.ForcedPriceDropBufferPercent;
-            double floor = BrokeragePlusV2.CalrarelRunner.Floor(position.EntryPrice, lastPrice.Value, priorPercent, position.ShortPosition);
+            double floor = BrokeragePlusV2.TimoRunner.Floor(position.EntryPrice, lastPrice.Value, priorPercent, position.ShortPosition);
             _exitingPositions.Add(new ExitingSymbolPosition()
             {
                 Symbol = symbol,
@@ -285,21 +285,21 @@ namespace EvvoTia
             PlaceOrder(symbol, position.ShortPosition, banked);
             double corePnL = (position.ShortPosition ? -1 : 1) * (lastPrice.Value - position.EntryPrice) * (double)banked;
             position.TakenProfitDollars += corePnL;
-            CalrarelWriteLeg(position, (double)banked, lastPrice.Value);
-            position.CalrarelRunner = true;
-            position.CalrarelRunnerFloor = floor;
+            TimoWriteLeg(position, (double)banked, lastPrice.Value);
+            position.TimoRunner = true;
+            position.TimoRunnerFloor = floor;
             // Only trail percents that are already set are widened; a zero initial percent or a
             // null current one stays as it is.
             if (position.TrailingStopInitialPercent > 0)
-                position.TrailingStopInitialPercent = BrokeragePlusV2.CalrarelRunner.RunnerTrailPercent(position.TrailingStopInitialPercent);
+                position.TrailingStopInitialPercent = BrokeragePlusV2.TimoRunner.RunnerTrailPercent(position.TrailingStopInitialPercent);
             if (position.TrailingStopPercent.HasValue)
-                position.TrailingStopPercent = BrokeragePlusV2.CalrarelRunner.RunnerTrailPercent(position.TrailingStopPercent.Value);
+                position.TrailingStopPercent = BrokeragePlusV2.TimoRunner.RunnerTrailPercent(position.TrailingStopPercent.Value);
             // The floor becomes the forced stop, so the remaining shares exit through the
             // protective stop path if the price falls back to it.
             position.ForcedStopPrice = floor;
             position.ForcedStopPriceUpdated = true;
             _journal.Write(_account, string.Format("{0} up at the trail - banked {1} of {2} share(s), {3} riding (TIGmo runner).", symbol, banked, total, total - banked));
-            _journal.Write(_account, "TIGmo says: " + BrokeragePlusV2.CalrarelRunner.BankLine(symbol, banked, total - banked, lastPrice.Value, corePnL, floor, position.ShortPosition));
+            _journal.Write(_account, "TIGmo says: " + BrokeragePlusV2.TimoRunner.BankLine(symbol, banked, total - banked, lastPrice.Value, corePnL, floor, position.ShortPosition));
             return true;
         }
 
@@ -339,7 +339,7 @@ namespace EvvoTia
                 double? lastPrice = GetTopListServiceSymbolLastPrice(symbol);
                 // A zero or negative price is treated as missing, so it never moves the high or
                 // low or fires a stop.
-                if (lastPrice == null || lastPrice <= 0.0) { CalrarelPriceMissing(symbol); return; }
+                if (lastPrice == null || lastPrice <= 0.0) { TimoPriceMissing(symbol); return; }
 
                 // Track the low (short) or high (long) seen so far.
                 if (openSymbolPosition.ShortPosition)
@@ -367,12 +367,12 @@ namespace EvvoTia
 
                     // Once the scale-out has cut, a return to the entry or a first cut that has waited too long
                     // closes what is left.
-                    if (openSymbolPosition.CalrarelScaleCuts > 0 && openSymbolPosition.EntryPriceUpdated)
+                    if (openSymbolPosition.TimoScaleCuts > 0 && openSymbolPosition.EntryPriceUpdated)
                     {
                         // While a cut is still in flight the whole protective pass is skipped, so
                         // the remaining shares are never double-sold.
                         if (!SettleProfitTake(openSymbolPosition)) return;
-                        if (BrokeragePlusV2.CalrarelPullback.Lane.Thirds != openSymbolPosition.CalrarelLane)
+                        if (BrokeragePlusV2.TimoPullback.Lane.Thirds != openSymbolPosition.TimoLane)
                         {
                             // The nested ifs have no braces, so the else belongs to the
                             // BackToEntry test: the give-up timer is checked only when the price
@@ -381,8 +381,8 @@ namespace EvvoTia
                                 if (CalrarelScaleOut.BackToEntry(openSymbolPosition.EntryPrice, lastPrice.Value, openSymbolPosition.ShortPosition))
                                     exitName = CalrarelScaleOut.BackLine(symbol, openSymbolPosition.EntryPrice);
                                 else if (!CalrarelScaleOutSkips(openSymbolPosition.Symbol))
-                                    if (openSymbolPosition.CalrarelScaleFirstCutAt != null)
-                                        if (CalrarelScaleOut.GiveUp(openSymbolPosition.CalrarelScaleFirstCutAt.Value, DateTime.Now))
+                                    if (openSymbolPosition.TimoScaleFirstCutAt != null)
+                                        if (CalrarelScaleOut.GiveUp(openSymbolPosition.TimoScaleFirstCutAt.Value, DateTime.Now))
                                             exitName = CalrarelScaleOut.GiveUpLine(symbol);
                         }
                         if (exitName != null) stopHit = true;
@@ -413,8 +413,8 @@ namespace EvvoTia
                     bool maxLoss = false;
                     // A stop hit that the scale-out would take is judged on the stretched cap now,
                     // so banked profit counts before the cut goes out.
-                    bool stretchedCut = openSymbolPosition.CalrarelScaleCuts > 0 || (stopHit && exitName == null && CalrarelScaleOutEligible(openSymbolPosition));
-                    bool lossCapReached = openSymbolPosition.EntryPriceUpdated && !CalrarelIsPersons(openSymbolPosition.Symbol) &&
+                    bool stretchedCut = openSymbolPosition.TimoScaleCuts > 0 || (stopHit && exitName == null && CalrarelScaleOutEligible(openSymbolPosition));
+                    bool lossCapReached = openSymbolPosition.EntryPriceUpdated && !TimoIsPersons(openSymbolPosition.Symbol) &&
                         (stretchedCut ? CalrarelScaleOut.StretchedMaxLossReached(openSymbolPosition.EntryPrice, lastPrice.Value, openSymbolPosition.Shares, openSymbolPosition.ShortPosition, openSymbolPosition.MaxLossPerTradeDollars, openSymbolPosition.TakenProfitDollars)
                                       : EvvoTia.BrokeragePlusV2.MoneyMachineLossLimits.MaxLossReached(openSymbolPosition.EntryPrice, lastPrice.Value, openSymbolPosition.Shares, openSymbolPosition.ShortPosition, openSymbolPosition.MaxLossPerTradeDollars));
                     if (!stopHit && lossCapReached)

@@ -176,7 +176,8 @@ namespace EvvoTia
 
         #region Collaborators
 
-        /// <summary>The host surface provided by the window; null when not available.</summary> private IMoneyMachineHost _host;
+        /// <summary>The host surface provided by the window; null when not available.</summary>
+        private IMoneyMachineHost _host;
         /// <summary>The machine's three collaborator stores: positions, orders and the account summary.</summary>
         private IPositionBook _positions;
         private IOrderBook _orders;

@@ -2473,7 +2473,7 @@ namespace EvvoTia
             _orderAccount = _accountChooser.SelectedAccount;
         }
 
-        private void ResetFields(bool dontResetSymbol = false)
+        protected void ResetFields(bool dontResetSymbol = false)
         {
             if (!dontResetSymbol)
             {

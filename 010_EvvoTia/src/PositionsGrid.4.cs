@@ -153,7 +153,7 @@ namespace EvvoTia
                             if (((ServerFormats.Now.Hour * 60) + ServerFormats.Now.Minute) >
                                 ((_chartTodaysProfitLastPointApplied.Hour * 60) + _chartTodaysProfitLastPointApplied.Minute))
                             {
-                                _chromiumProfitLossSummaryControl.AddProfitLossSummaryDataPoint(new ProfitLossSummaryDataPoint { Time = ServerFormats.Now, Profit = pftValue, Shown = false }, addToEnd: true);
+                                _chromiumProfitLossSummaryControl.AddProfitLossSummaryDataPoint(new ProfitLossSummaryDataPoint { Time = ServerFormats.Now, Profit = pftValue, Shown = false }, addToCache: true);
                                 _chartTodaysProfitLastPointApplied = ServerFormats.Now;
                             }
                         }

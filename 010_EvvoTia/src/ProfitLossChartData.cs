@@ -317,7 +317,7 @@ namespace EvvoTia
             // while 10:06:00 appends a new one.
             if (((ServerFormats.Now.Hour * 60) + ServerFormats.Now.Minute) > ((_todaysProfitLastPointApplied.Hour * 60) + _todaysProfitLastPointApplied.Minute))
             {
-              _chromiumProfitLossControl.AddProfitLossSummaryDataPoint(new ProfitLossSummaryDataPoint() { Time = ServerFormats.Now, Profit = todaysProfit, Shown = false }, updateLine: true);
+              _chromiumProfitLossControl.AddProfitLossSummaryDataPoint(new ProfitLossSummaryDataPoint() { Time = ServerFormats.Now, Profit = todaysProfit, Shown = false }, addToCache: true);
               _todaysProfitLastPointApplied = ServerFormats.Now;
             }
           }
@@ -410,7 +410,7 @@ namespace EvvoTia
           {
             if (((ServerFormats.Now.Hour * 60) + ServerFormats.Now.Minute) > ((_todaysProfitLastPointApplied.Hour * 60) + _todaysProfitLastPointApplied.Minute))
             {
-              _chromiumProfitLossControl.AddProfitLossDetailDataPointToLine(new ProfitLossDetailDataPoint() { Symbol = _symbol, AccountName = _accountName, Time = ServerFormats.Now, Profit = todaysOpenPnL, Shown = false }, updateLine: true);
+              _chromiumProfitLossControl.AddProfitLossDetailDataPointToLine(new ProfitLossDetailDataPoint() { Symbol = _symbol, AccountName = _accountName, Time = ServerFormats.Now, Profit = todaysOpenPnL, Shown = false }, addToCache: true);
               _todaysProfitLastPointApplied = ServerFormats.Now;
             }
           }

@@ -204,7 +204,7 @@ namespace EvvoTia
             lock (_tradeLock)
             {
                 AddMessage("[Money Machine] Sending trade initiated from auto trading for " + symbol + ", buy=" + buy.ToString() + ", tradetype=" + (object)tradeType + ", shares=" + shares.ToString() + (!limitPrice.HasValue ? "" : ", limit=" + limitPrice.ToString()) + (entry != null && entry.OutsideRth ? ", pre/post" : ""), "Auto Trading", true);
-                account.Broker.SubmitOrder(account, symbol, buy, tradeType, shares, limitPrice, new decimal?(), strategy, new DateTime?(), new int?(), (string)null, goodUntil, (WhatIfParameters)null, TradeOrderSource.MoneyMachine, secType, timeInForce);
+                account.Broker.SubmitOrder(account, symbol, buy, tradeType, shares, limitPrice, new decimal?(), strategy, new DateTime?(), new int?(), (OcaGroup)null, goodUntil, (List<TradeOrder>)null, TradeOrderSource.MoneyMachine, secType, timeInForce);
             }
         }
 

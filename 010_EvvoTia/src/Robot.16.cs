@@ -31,6 +31,26 @@ namespace EvvoTia
             public FormWindowState windowState;
         }
 
+        /// <summary>
+        /// A candle request to the server (last price of a symbol, yesterday's close of some
+        /// symbols), passed as the client id so its answer can be matched to its symbols and sent
+        /// again.
+        /// </summary>
+        private class TiqRequest
+        {
+            public TiqRequest(string symbol, Dictionary<string, byte[]> message)
+            {
+                Symbol = symbol;
+                Message = message;
+            }
+
+            public string Symbol { get; }
+
+            public Dictionary<string, byte[]> Message { get; }
+
+            public List<string> Symbols { get; set; } = new List<string>();
+        }
+
         #region Layout files
 
         /// <summary>

@@ -17,6 +17,7 @@ using CyleNia.TIProData.Interfaces;
 using CyleNia.TIProGUI;
 using CyleNia.XML;
 using WeifenLuo.WinFormsUI.Docking;
+using WinFormsUI.ThemeVS2015;
 
 namespace EvvoTia
 {
@@ -189,7 +190,6 @@ namespace EvvoTia
             }
 
             dockPanel.Theme = _theme;
-            dockPanel.ShrinkTabs = true;
 
             // Used when a saved dock layout is restored, to turn each persist string back into a
             // panel.

@@ -510,7 +510,7 @@ public partial class Robot : Form, ISaveLayout, IMainProgram, ICultureListener, 
                 if (position.Shares != 0)
                 {
                     AddMessage($"[Advanced Exit] Found position in symbol {symbol}: {position.Shares} and closing since marked as RiskOff.", "Advanced Exit");
-                    position.CloseNow(this);
+                    position.CloseNow(this, TradeOrderSource.ALERTS_TRADING);
                 }
                 else
                 {

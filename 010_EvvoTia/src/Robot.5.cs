@@ -530,7 +530,7 @@ namespace EvvoTia {
         private void LoadBrokerInterfaces() {
             try {
                 ExtensionHelper extensionManager = new ExtensionHelper(this, "*BrokerInterface.DLL", "GetBrokerExtensions");
-                List<IBroker> brokers = extensionManager.GetExtensions<IBroker>();
+                IList<IBroker> brokers = extensionManager.GetExtensions<IBroker>();
                 foreach (IBroker broker in brokers) {
                     try {
                         broker.BrokerInit();
@@ -547,7 +547,7 @@ namespace EvvoTia {
                 // Candle data handlers are added before the helper itself is registered, so a
                 // helper that throws partway can leave some handlers added without the helper.
                 ExtensionHelper robotHelperManager = new ExtensionHelper(this, "*CandleTrader.DLL", "GetBrokerExtensions");
-                List<IRobotHelper> robotHelpers = robotHelperManager.GetExtensions<IRobotHelper>();
+                IList<IRobotHelper> robotHelpers = robotHelperManager.GetExtensions<IRobotHelper>();
                 foreach (IRobotHelper ext in robotHelpers) {
                     try {
                         foreach (ICandleDataHandler h in ext.CandleDataHandlers()) {

@@ -87,12 +87,12 @@ namespace EvvoTia
                     if (tradeOrder.Position.Shares > 0)
                     {
                         tradeOrder.TradingStrategy = this._manualLongStrategy;
-                        this.AddMessage("Assigning manual long strategy to order: " + tradeOrder.ToString(), "N/A", console_also: true);
+                        this.AddMessage("Assigning manual long strategy to order: " + tradeOrder.ToString(), "N/A", logToCloud: true);
                     }
                     else if (tradeOrder.Position.Shares < 0)
                     {
                         tradeOrder.TradingStrategy = this._manualShortStrategy;
-                        this.AddMessage("Assigning manual short strategy to order: " + tradeOrder.ToString(), "N/A", console_also: true);
+                        this.AddMessage("Assigning manual short strategy to order: " + tradeOrder.ToString(), "N/A", logToCloud: true);
                     }
                 }
 
@@ -265,7 +265,7 @@ namespace EvvoTia
                 {
                     AddMessage((double.IsNaN(newPrice) ? "Cancel" : "Move") + " for " + order.Symbol
                         + " NOT sent: the entry was never confirmed, so it may or may not be working at the broker. "
-                        + "Check the broker's own orders, and cancel it there if it is working.", "N/A", console_also: true);
+                        + "Check the broker's own orders, and cancel it there if it is working.", "N/A", logToCloud: true);
                     return;
                 }
                 // Drags are dropped silently when the order's broker is unknown or disconnected.

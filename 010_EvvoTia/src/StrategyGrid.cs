@@ -1788,7 +1788,7 @@ namespace EvvoTia
 
         private void columnsToolStripMenuItem_Click(object sender, EventArgs e)
         {
-            ConfigWindowWrapper cww = new TraditionalConfigWindowWrapper(Configuration.ConfigurationType.CustomColumn, _connectionMaster);
+            ConfigWindowWrapper cww = new TraditionalConfigWindowWrapper(CyleNia.TIProData.Configuration.ConfigurationType.CustomColumn, _connectionMaster);
             cww.VisibleCustomColumns = RowDataHelper.GetVisibleColumns(_dataGridViewColumns);
             cww.AllCustomColumns = RowDataHelper.GetAllColumns(_dataGridViewColumns);
             cww.ShowIt();

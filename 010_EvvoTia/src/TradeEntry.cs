@@ -307,7 +307,7 @@ namespace EvvoTia
 
             // Both prices are always passed, whether or not their boxes are enabled. The broker
             // call receives the disabled box's value too.
-            a.Broker.SubmitOrder(a, textBoxSymbol.Text, b, t, q, nudLimit: numericUpDownLimitPrice.Value, nudStop: numericUpDownStopPrice.Value, strategy: strategy, gat: gat, oca: oca);
+            a.Broker.SubmitOrder(a, textBoxSymbol.Text, b, t, q, limitPrice: numericUpDownLimitPrice.Value, stopPrice: numericUpDownStopPrice.Value, strategy: strategy, goodAfterTime: gat, ocaGroup: oca);
         }
 
         private void ResetStrategy()

@@ -113,9 +113,20 @@ namespace CyleNia.TIProData
         public Func<string, Color> CustomBackgroundColor { get; set; }
 
         /// <summary>
+        /// The colours a cell's background takes from its value, when set; null for the grid's own colours.
+        /// </summary>
+        public CyleNia.TIProGUI.GradientInfo GradientInfo { get; set; }
+
+        /// <summary>
         /// True when the cell is redrawn as new values stream in.
         /// </summary>
         public bool RealTimeUpdates { get; set; }
+
+        /// <summary>
+        /// True when a "profit" column shows whole dollars only; the positions grid sets it from the
+        /// user's "Hide Profit Decimals" choice.
+        /// </summary>
+        public bool HideProfitDigits { get; set; }
 
         public override string ToString()
         {

@@ -34,6 +34,8 @@ namespace CyleNia.TIProGUI
             NoLogo = 4,
             /// <summary>The cell's font follows the column (its SizeHint sets the width).</summary>
             FontDefinedByColumnInfo = 5,
+            /// <summary>The company name beside the symbol.</summary>
+            Name = 6,
             Off = NoSymbolPlus,
             NoLayout = NoSymbolPlus,
             NormalLayout = Normal,
@@ -180,7 +182,8 @@ namespace CyleNia.TIProGUI
             }
             string format = columnInfo.Format ?? "";
             string text = FormatValue(format, value);
-            if (text != "" && !string.IsNullOrEmpty(columnInfo.Units) && columnInfo.Units != "$" && !(value is string))
+            double ignored;
+            if (text != "" && !string.IsNullOrEmpty(columnInfo.Units) && columnInfo.Units != "$" && TryNumber(value, out ignored))
             {
                 text += " " + columnInfo.Units;
             }
@@ -253,7 +256,12 @@ namespace CyleNia.TIProGUI
         private static bool TryNumber(object value, out double number)
         {
             number = 0;
-            if (value == null || value is bool || value is string || value is DateTime || value is Enum)
+            if (value is string)
+            {
+                // Server rows carry their values as text.
+                return double.TryParse((string)value, NumberStyles.Float, CultureInfo.InvariantCulture, out number);
+            }
+            if (value == null || value is bool || value is DateTime || value is Enum)
             {
                 return false;
             }

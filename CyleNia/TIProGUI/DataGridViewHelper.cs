@@ -16,6 +16,16 @@ namespace CyleNia.TIProGUI
         private const int ROW_PADDING = 6;
 
         /// <summary>
+        /// Turns the grid's double buffering on or off (a grid with many changing cells flickers
+        /// without it); the property is not public.
+        /// </summary>
+        public static void DoubleBufferedDatagrid(this DataGridView grid, bool on)
+        {
+            typeof(Control).GetProperty("DoubleBuffered", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                .SetValue(grid, on, null);
+        }
+
+        /// <summary>
         /// Gives every column of the grid the layout.
         /// </summary>
         public static void SetSymbolPlusLayout(DataGridView grid, DataCell.SymbolPlusLayoutType layout)

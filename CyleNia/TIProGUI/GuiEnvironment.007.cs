@@ -2,9 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
+using System.Linq;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using CyleNia.TIProData;
+using CyleNia.TIProData.Interfaces;
 
 namespace CyleNia.TIProGUI
 {
@@ -100,6 +102,53 @@ namespace CyleNia.TIProGUI
 
         #endregion
 
+        #region Symbol lists
+
+        private static readonly Dictionary<IConnectionMaster, SymbolListsCacheManager> _symbolListsCacheManagers = new Dictionary<IConnectionMaster, SymbolListsCacheManager>();
+
+        /// <summary>
+        /// The symbol lists of a connection; the first call asks the server for them. Null for
+        /// no connection.
+        /// </summary>
+        public static SymbolListsCacheManager GetSymbolListsCacheManager(IConnectionMaster connectionMaster)
+        {
+            if (connectionMaster == null)
+            {
+                return null;
+            }
+            SymbolListsCacheManager manager;
+            lock (_symbolListsCacheManagers)
+            {
+                if (_symbolListsCacheManagers.TryGetValue(connectionMaster, out manager) && !manager.IsDisposed)
+                {
+                    return manager;
+                }
+                manager = new SymbolListsCacheManager(connectionMaster);
+                _symbolListsCacheManagers[connectionMaster] = manager;
+            }
+            manager.RefreshFromServer();
+            return manager;
+        }
+
+        /// <summary>
+        /// Forgets the symbol lists of every connection (the connection changed).
+        /// </summary>
+        public static void ClearSymbolListsCacheManager()
+        {
+            List<SymbolListsCacheManager> managers;
+            lock (_symbolListsCacheManagers)
+            {
+                managers = _symbolListsCacheManagers.Values.ToList();
+                _symbolListsCacheManagers.Clear();
+            }
+            foreach (SymbolListsCacheManager manager in managers)
+            {
+                manager.Dispose();
+            }
+        }
+
+        #endregion
+
         #region Layouts
 
         /// <summary>The layout restored at start and saved on exit.</summary>
@@ -132,6 +181,9 @@ namespace CyleNia.TIProGUI
         #region Texts, links and services from the configuration
 
         public static string ChannelDescriptionsLink { get; set; } = "";
+
+        /// <summary>The user's web links (WebLink), as kept in the user's settings.</summary>
+        public static string WebLinkSettings { get; set; } = "";
         public static string MarketExploreLink { get; set; } = "";
         public static string AlertWindowAlertTemplate { get; set; } = "";
         public static string PriceAlertAlertTemplate { get; set; } = "";
@@ -211,14 +263,34 @@ namespace CyleNia.TIProGUI
             }
         }
 
+        private static bool _showMilitaryTime;
+
+        /// <summary>
+        /// The 24-hour clock option; setting it sets the time formats of the windows.
+        /// </summary>
+        public static bool ShowMilitaryTime
+        {
+            get { return _showMilitaryTime; }
+            set
+            {
+                _showMilitaryTime = value;
+                AlertTimeShortFormat = value ? "HH:mm:ss" : "h:mm:ss tt";
+                AlertDateTimeShortFormat = value ? "MM/dd/yyyy HH:mm:ss" : "MM/dd/yyyy h:mm:ss tt";
+            }
+        }
+
         /// <summary>
         /// Applies the 24-hour clock option to the time formats of the windows.
         /// </summary>
         public static void ApplyShowMilitaryTime(bool showMilitaryTime)
         {
-            AlertTimeShortFormat = showMilitaryTime ? "HH:mm:ss" : "h:mm:ss tt";
-            AlertDateTimeShortFormat = showMilitaryTime ? "MM/dd/yyyy HH:mm:ss" : "MM/dd/yyyy h:mm:ss tt";
+            ShowMilitaryTime = showMilitaryTime;
         }
+
+        /// <summary>
+        /// True once the images of the user's channels have all been asked for and answered.
+        /// </summary>
+        public static bool UserChannelListUpdateComplete { get; set; }
 
         /// <summary>The formats of the times in alert windows (ApplyShowMilitaryTime).</summary>
         public static string AlertTimeShortFormat { get; set; } = "h:mm:ss tt";

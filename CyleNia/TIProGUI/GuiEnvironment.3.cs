@@ -4,6 +4,7 @@ using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
 using CyleNia.MiscSupport;
+using CyleNia.TIProData;
 using CyleNia.TIProData.Interfaces;
 using WeifenLuo.WinFormsUI.Docking;
 
@@ -103,6 +104,16 @@ namespace CyleNia.TIProGUI
 
         #endregion
 
+        #region Row data extensions
+
+        /// <summary>
+        /// The add-ons that see the rows of the top list and alert windows (loaded by the main
+        /// program from the extensions).
+        /// </summary>
+        public static readonly List<IRowDataExtension> RowDataExtensions = new List<IRowDataExtension>();
+
+        #endregion
+
         #region Robot hooks
 
         /// <summary>
@@ -179,6 +190,14 @@ namespace CyleNia.TIProGUI
         public static Action<Form> ToggleMoneyMachineStrip;
 
         /// <summary>
+        /// Whether a window shows its Money Machine strip; writing and reading the strip's
+        /// settings in the window's layout node.
+        /// </summary>
+        public static Func<Form, bool> HasMoneyMachineStrip;
+        public static Action<Form, System.Xml.XmlNode> SaveMoneyMachineStrip;
+        public static Action<Form, System.Xml.XmlNode> RestoreMoneyMachineStrip;
+
+        /// <summary>
         /// Performs a Money Machine action from a chart (symbol, account, action) and returns
         /// a message for the user, null when there is none.
         /// </summary>
@@ -187,6 +206,11 @@ namespace CyleNia.TIProGUI
         #endregion
 
         #region Shared trading state
+
+        /// <summary>
+        /// The current quotes of the symbols the windows follow.
+        /// </summary>
+        public static QuoteFeedManager QuoteFeedManager { get; set; } = new QuoteFeedManager();
 
         public static List<RowData> CurrentOrders = new List<RowData>();
         public static int CurrentOrdersVersion;

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 
 namespace CyleNia.TIProGUI
 {
@@ -122,6 +123,18 @@ namespace CyleNia.TIProGUI
         /// main program saves it and the order windows follow.
         /// </summary>
         public static Action<decimal, string, string> OnDefaultTradeSizeUpdated;
+
+        #endregion
+
+        #region Brokerage Plus buttons
+
+        /// <summary>
+        /// The quick buttons: those shown, those the user made, and those that ship with the
+        /// program (the main program fills them in).
+        /// </summary>
+        public static List<QuickButtonSetup> BPlusActiveButtons { get; set; } = new List<QuickButtonSetup>();
+        public static List<QuickButtonSetup> BPlusCustomButtons { get; set; } = new List<QuickButtonSetup>();
+        public static List<QuickButtonSetup> BPlusDefaultButtons { get; set; } = new List<QuickButtonSetup>();
 
         #endregion
 

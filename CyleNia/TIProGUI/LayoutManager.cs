@@ -5,6 +5,7 @@ using System.Globalization;
 using System.Linq;
 using System.Windows.Forms;
 using System.Xml;
+using CyleNia.XML;
 
 namespace CyleNia.TIProGUI
 {
@@ -143,7 +144,7 @@ namespace CyleNia.TIProGUI
             SaveOne(window).Save(fileName);
         }
 
-        private static XmlDocument SaveOne(ISaveLayout window)
+        internal static XmlDocument SaveOne(ISaveLayout window)
         {
             XmlDocument document = new XmlDocument();
             XmlElement root = document.CreateElement(LAYOUT);
@@ -161,8 +162,8 @@ namespace CyleNia.TIProGUI
             XmlDocument document = SaveOne(window);
             foreach (XmlElement description in document.DocumentElement.ChildNodes.OfType<XmlElement>())
             {
-                SetInt(description, "Top", GetInt(description, "Top", 0) + CASCADE_STEP);
-                SetInt(description, "Left", GetInt(description, "Left", 0) + CASCADE_STEP);
+                XmlHelper.SetProperty(description, "Top", XmlHelper.Property(description, "Top", 0) + CASCADE_STEP);
+                XmlHelper.SetProperty(description, "Left", XmlHelper.Property(description, "Left", 0) + CASCADE_STEP);
             }
             Restore(document.DocumentElement, false, false, false, "", "", 0);
         }
@@ -196,10 +197,10 @@ namespace CyleNia.TIProGUI
                 width -= GuiEnvironment.WIDTH_INCREASE;
                 height -= GuiEnvironment.HEIGHT_INCREASE;
             }
-            SetInt(description, "Top", bounds.Top);
-            SetInt(description, "Left", bounds.Left);
-            SetInt(description, "Height", height);
-            SetInt(description, "Width", width);
+            XmlHelper.SetProperty(description, "Top", bounds.Top);
+            XmlHelper.SetProperty(description, "Left", bounds.Left);
+            XmlHelper.SetProperty(description, "Height", height);
+            XmlHelper.SetProperty(description, "Width", width);
             description.SetAttribute("WindowState", form.WindowState.ToString());
             description.SetAttribute("OWNED", (form.Owner != null).ToString());
 
@@ -335,7 +336,7 @@ namespace CyleNia.TIProGUI
             }
             // In dock panel mode a window that was docked goes back into its dock window.
             XmlElement baseNode = element[BASE];
-            if (dockPanelMode && baseNode != null && GetBool(baseNode, "Docked", false))
+            if (dockPanelMode && baseNode != null && XmlHelper.Property(baseNode, "Docked", false))
             {
                 string dockName = baseNode.HasAttribute("DockPanelName") ? baseNode.GetAttribute("DockPanelName") : mainDockPanelName;
                 string dockTitle = baseNode.HasAttribute("DockPanelTitle") ? baseNode.GetAttribute("DockPanelTitle") : mainDockPanelTitle;
@@ -343,8 +344,8 @@ namespace CyleNia.TIProGUI
                 AddFormToDockPanelForm(form, form.Text, dockName, dockTitle, id);
                 return;
             }
-            int width = GetInt(element, "Width", form.Width);
-            int height = GetInt(element, "Height", form.Height);
+            int width = XmlHelper.Property(element, "Width", form.Width);
+            int height = XmlHelper.Property(element, "Height", form.Height);
             if (GuiEnvironment.RunningWin10 && element.HasAttribute("Width"))
             {
                 width += GuiEnvironment.WIDTH_INCREASE;
@@ -363,11 +364,11 @@ namespace CyleNia.TIProGUI
             }
             else
             {
-                form.Location = new Point(GetInt(element, "Left", form.Left), GetInt(element, "Top", form.Top));
+                form.Location = new Point(XmlHelper.Property(element, "Left", form.Left), XmlHelper.Property(element, "Top", form.Top));
             }
             MakeFullyVisible(form);
 
-            if (restoreOwner && GetBool(element, "OWNED", false))
+            if (restoreOwner && XmlHelper.Property(element, "OWNED", false))
             {
                 Form newOwner = owner ?? GuiEnvironment.MAIN_FORM_OBJECT;
                 if (newOwner != null && newOwner != form && !newOwner.IsDisposed)
@@ -419,27 +420,6 @@ namespace CyleNia.TIProGUI
                 return owner.MyContextMenuStrip;
             }
             return form == null ? null : form.ContextMenuStrip;
-        }
-
-        #endregion
-
-        #region XML values
-
-        private static int GetInt(XmlElement element, string name, int defaultValue)
-        {
-            int result;
-            return int.TryParse(element.GetAttribute(name), NumberStyles.Integer, CultureInfo.InvariantCulture, out result) ? result : defaultValue;
-        }
-
-        private static bool GetBool(XmlElement element, string name, bool defaultValue)
-        {
-            bool result;
-            return bool.TryParse(element.GetAttribute(name), out result) ? result : defaultValue;
-        }
-
-        private static void SetInt(XmlElement element, string name, int value)
-        {
-            element.SetAttribute(name, value.ToString(CultureInfo.InvariantCulture));
         }
 
         #endregion

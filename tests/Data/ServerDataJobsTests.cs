@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Xml;
+using CyleNia.MiscSupport;
 using CyleNia.ServerConnection;
 using CyleNia.TIProData;
 using CyleNia.TIProData.Configuration;
@@ -152,6 +153,87 @@ namespace Tests.Data
             Assert.Equal("Holdings", saved.GetAttribute("NAME"));
             Assert.Equal("AAPL MSFT", saved.InnerText);
             Assert.Equal(new[] { "AAPL", "MSFT" }, list.Symbols);
+        }
+
+        [Fact]
+        public void MarketSnapshotFeedPushesTheMarketsBreadth()
+        {
+            BlockingCollection<MarketSnapshotPayload> pushes = new BlockingCollection<MarketSnapshotPayload>();
+            using (MarketSnapshotFeedManager feed = new MarketSnapshotFeedManager(_master))
+            {
+                feed.SnapshotReceived += pushes.Add;
+                feed.Subscribe();
+                MarketSnapshotPayload payload = Next(pushes);
+
+                Assert.True(payload.HasData);
+                // Six of the ten symbols are up from the close, four down; NVDA and PLUG sit at the top
+                // of their range, TSLA at the bottom.
+                Assert.Equal(60, payload.Data.Session.BullishPercent);
+                Assert.Equal(40, payload.Data.Session.BearishPercent);
+                Assert.Equal(2, payload.Data.Session.NewHighs);
+                Assert.Equal(1, payload.Data.Session.NewLows);
+                Assert.Equal(50, payload.Data.Last15m.BullishPercent);
+                Assert.Null(payload.Data.Last5m);
+                Assert.True(Math.Abs((DateTime.UtcNow - payload.AsOf).TotalMinutes) < 5);
+            }
+        }
+
+        [Fact]
+        public void ImageCacheAsksOnceAndSaysWhenTheIconHasArrived()
+        {
+            ImageCacheManager cache = new ImageCacheManager(_master.SendManager);
+            BlockingCollection<string> arrived = new BlockingCollection<string>();
+            cache.CachedImageAvailable += () => arrived.Add("image");
+
+            Assert.Null(cache.GetFilter("MinPrice"));
+            Assert.Null(cache.GetFilter("MinPrice"));
+            Next(arrived);
+            System.Drawing.Image icon = cache.GetFilter("MinPrice");
+            Assert.Equal(new System.Drawing.Size(40, 20), icon.Size);
+            Assert.Same(icon, cache.GetFilter("MinPrice"));
+            Assert.False(arrived.TryTake(out string again, 1000), "the icon was asked for twice");
+            Assert.Null(cache.GetAlert("MinPrice"));
+        }
+
+        [Fact]
+        public void TraditionalAlertsReachEveryHandlerOfTheCategoryAndParseAsRows()
+        {
+            // The stand-in's categories name its market file's alert types; NHP is a new high.
+            _data.Grant("trader", "rbi_gbi");
+            TraditionalAlertsManager manager = new TraditionalAlertsManager(_master.SendManager);
+            BlockingCollection<string> first = new BlockingCollection<string>();
+            BlockingCollection<string> second = new BlockingCollection<string>();
+            TraditionalAlertHandler firstHandler = (category, message) => first.Add(category + " " + message);
+            manager.Subscribe("tipro-NHP", firstHandler);
+            manager.Subscribe("tipro-NHP", (category, message) => second.Add(message));
+
+            string[] alert = Next(first).Split(new[] { ' ' }, 2);
+            Assert.Equal("tipro-NHP", alert[0]);
+            RowData row = TraditionalAlertsManager.ParseOneRow(alert[1]);
+            Assert.Equal("NVDA", CommonAlertFields.GetSymbol(row));
+            Assert.Equal(121.40, row.GetAsDouble("price", 0), 2);
+            Assert.Equal(alert[1], Next(second));
+            manager.Unsubscribe("tipro-NHP", firstHandler);
+            Assert.Equal("PLUG", CommonAlertFields.GetSymbol(TraditionalAlertsManager.ParseOneRow(Next(second))));
+        }
+
+        [Fact]
+        public void AlertHistoryBringsThePastAlertsAndCompletes()
+        {
+            History history = new HistoryManager(_master.SendManager).GetHistory(new HistoryRequest
+            {
+                Config = "form=0&Sh_NHP=on&MinPrice=5",
+                EndTime = DateTime.Now,
+                MaxCount = 10
+            });
+            BlockingCollection<string> events = new BlockingCollection<string>();
+            history.HistoryData += (alerts, sender) => events.Add(string.Join(",", alerts.Select(a => CommonAlertFields.GetSymbol(a))));
+            history.HistoryStatus += sender => events.Add(sender.HistoryDisposition.ToString());
+            history.Start();
+
+            Assert.Equal("Active", Next(events));
+            Assert.Equal("NVDA", Next(events));
+            Assert.Equal("Completed", Next(events));
         }
 
         private static OddsMakerRequest LongNewHighs()

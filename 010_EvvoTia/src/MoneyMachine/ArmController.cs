@@ -155,10 +155,10 @@ namespace EvvoTia.MoneyMachine
                     strategy.EntryOrderChosen = true;
                 }
             }
-            // With CalrarelPacing, the saved size, sizing mode, side, stop and position cap
+            // With TimoPacing, the saved size, sizing mode, side, stop and position cap
             // replace whatever this window asked for. Entry pricing and rankTop are still kept.
             // This runs after them so it wins.
-            if (basis.CalrarelPacing)
+            if (basis.TimoPacing)
             {
                 strategy.PositionSize = basis.PositionSize;
                 strategy.PositionSizingMode = basis.PositionSizingMode;
@@ -338,13 +338,13 @@ namespace EvvoTia.MoneyMachine
                 return errmsg;
             // Only paced top lists are saved as feeds, keyed by account name. A failure to save
             // does not undo the arm, which has already happened.
-            if (strategy.CalrarelPacing && SourceKind.TopList == source.Kind)
+            if (strategy.TimoPacing && SourceKind.TopList == source.Kind)
             {
                 try
                 {
                     var settings = BrokeragePlusV2Settings.Instance;
-                    settings.CalrarelFeedsJson = CalrarelFeed.Add(settings.CalrarelFeedsJson, session.Account?.Name,
-                        new CalrarelFeed.Saved { Title = source.Title, Config = strategy.Config, Sort = strategy.FilterCode });
+                    settings.TimoFeedsJson = TimoFeed.Add(settings.TimoFeedsJson, session.Account?.Name,
+                        new TimoFeed.Saved { Title = source.Title, Config = strategy.Config, Sort = strategy.FilterCode });
                     settings.Save();
                 }
                 catch (Exception) { }
@@ -363,12 +363,12 @@ namespace EvvoTia.MoneyMachine
                 return;
             // The feed is removed before the arm is disarmed. Removal matches on account and
             // configuration, and a failed save is ignored so the disarm still happens.
-            if (CalrarelFeed.IsFed(entry.Strategy?.RuleName))
+            if (TimoFeed.IsFed(entry.Strategy?.RuleName))
             {
                 try
                 {
                     var settings = BrokeragePlusV2Settings.Instance;
-                    settings.CalrarelFeedsJson = CalrarelFeed.Remove(settings.CalrarelFeedsJson, entry.Session?.Account?.Name, entry.Strategy?.Config, null);
+                    settings.TimoFeedsJson = TimoFeed.Remove(settings.TimoFeedsJson, entry.Session?.Account?.Name, entry.Strategy?.Config, null);
                     settings.Save();
                 }
                 catch (Exception) { }

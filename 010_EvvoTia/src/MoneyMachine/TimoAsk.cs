@@ -29,11 +29,11 @@ namespace EvvoTia.MoneyMachine
         /// given to phrase; the explanation is what an answer must follow.
         /// When the session is empty, the trades and tape held in memory are
         /// used instead.</summary>
-        public static TimoExplain.Explanation Facts(EvvoTia.MoneyMachine.MoneyMachineSessionClass session, out string context, IEnumerable<string> plays, List<TimoTrade> parkedTrades = null, List<TimoTape.Sample> parkedTape = null)
+        public static TimoExplain.Explanation Facts(EvvoTia.MoneyMachine.MoneyMachineSessionClass session, out string context, IEnumerable<string> plays, List<CalrarelTrade> parkedTrades = null, List<CalrarelTape.Sample> parkedTape = null)
         {
             // A null session gives empty lists, so the memory fallback below is used.
-            List<TimoTape.Sample> tape = session?.TimoTapeSamples() ?? new List<TimoTape.Sample>();
-            List<TimoTrade> trades = session?.TimoTrades() ?? new List<TimoTrade>();
+            List<CalrarelTape.Sample> tape = session?.TimoTapeSamples() ?? new List<CalrarelTape.Sample>();
+            List<CalrarelTrade> trades = session?.TimoTrades() ?? new List<CalrarelTrade>();
 
             // Fresh after a restart: the session is empty, the memory is not.
             // Read the memory for the log and the tape instead of showing

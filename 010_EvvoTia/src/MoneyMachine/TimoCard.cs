@@ -23,7 +23,7 @@ namespace EvvoTia.MoneyMachine
 
         private TextBlock _head, _lead;
         private Pick _pick;
-        private TimoExitRules.WhenIStop? _off;
+        private CalrarelExitRules.WhenIStop? _off;
         private int _choice = -1;
 
         /// <summary>Ask the owner a simple yes/no question.</summary>
@@ -39,7 +39,7 @@ namespace EvvoTia.MoneyMachine
             string head, string lead, string[] facts, IList<TimoStart.Option> accounts,
             TimoStart.Option account, IList<int> sizes, int size, bool offerFresh = false,
             bool? bothSides = null, RunLock run = null, TimoProgress.Welcome welcome = null,
-            bool? startAtBell = null, string bellLock = null, TimoExitRules.WhenIStop? whenIStop = null,
+            bool? startAtBell = null, string bellLock = null, CalrarelExitRules.WhenIStop? whenIStop = null,
             int? maxAtOnce = null, MmEntryMode? mode = null, string goText = null)
         {
             var card = Hero(head, lead, facts, accounts, account, sizes, size, offerFresh, bothSides,
@@ -56,7 +56,7 @@ namespace EvvoTia.MoneyMachine
             IList<TimoStart.Option> accounts, TimoStart.Option account, IList<int> sizes, int size,
             bool offerFresh = false, bool? bothSides = null, RunLock run = null,
             TimoProgress.Welcome welcome = null, bool? startAtBell = null, string bellLock = null,
-            TimoExitRules.WhenIStop? whenIStop = null, int? maxAtOnce = null,
+            CalrarelExitRules.WhenIStop? whenIStop = null, int? maxAtOnce = null,
             MmEntryMode? mode = null, string goText = null)
         {
             var card = new TimoCard(head, lead, null, true, goText);
@@ -476,9 +476,9 @@ namespace EvvoTia.MoneyMachine
 
         /// <summary>Full Auto's off card: the three ends, with the honest
         /// counts.  Everything TIGmo can do "when it stops" lives here.</summary>
-        public static TimoExitRules.WhenIStop? Off(System.Windows.Forms.IWin32Window owner,
+        public static CalrarelExitRules.WhenIStop? Off(System.Windows.Forms.IWin32Window owner,
             int openOrders, int positions, IList<string> picks = null,
-            TimoExitRules.WhenIStop current = TimoExitRules.WhenIStop.Protect)
+            CalrarelExitRules.WhenIStop current = CalrarelExitRules.WhenIStop.Protect)
         {
             var card = new TimoCard(openOrders, positions, picks, current);
             ModernWindowHost.ShowDialog(card, owner);
@@ -496,7 +496,7 @@ namespace EvvoTia.MoneyMachine
             public bool StartAtBell, Swing;
             public bool StyleChosen;
             public int MaxAtOnce;  // TIGmo's own cap on positions open at once
-            public TimoExitRules.WhenIStop WhenIStop;
+            public CalrarelExitRules.WhenIStop WhenIStop;
             public string ToastHead, ToastLine;
         }
 
@@ -516,7 +516,7 @@ namespace EvvoTia.MoneyMachine
             public string BellLock;      // the say-why, when the bell choice is ruled out
             public bool Swing;
             public bool AskStyle;
-            public TimoExitRules.WhenIStop WhenIStop;
+            public CalrarelExitRules.WhenIStop WhenIStop;
             public bool OfferFresh;      // "pick up" vs "start over"
             public string GoText;        // start button text: null = the model's own
             /// <summary>The card's account rows, refreshed while it's open.</summary>
@@ -857,23 +857,23 @@ namespace EvvoTia.MoneyMachine
         }
 
         /// <summary>The "when I stop" chips, with the picked rule spelled out beneath.</summary>
-        private void AddExitRuleChips(TimoExitRules.WhenIStop picked, Action<TimoExitRules.WhenIStop> onPick) {
+        private void AddExitRuleChips(CalrarelExitRules.WhenIStop picked, Action<CalrarelExitRules.WhenIStop> onPick) {
             // onPick runs once up front, so the target already holds the shown rule even if no
             // chip is clicked.
             onPick(picked);
-            var detail = new TextBlock { Text = TimoExitRules.Detail(picked), FontSize = 11.5,
+            var detail = new TextBlock { Text = CalrarelExitRules.Detail(picked), FontSize = 11.5,
                 TextWrapping = TextWrapping.Wrap, Margin = new Thickness(0, -4, 0, 10) };
             detail.SetResourceReference(TextBlock.ForegroundProperty, "TextMutedBrush");
-            var rules = new[] { TimoExitRules.WhenIStop.Protect, TimoExitRules.WhenIStop.Close, TimoExitRules.WhenIStop.Keep };
-            // Values round-trip through the enum's ToString and TimoExitRules.Parse, so Parse has
+            var rules = new[] { CalrarelExitRules.WhenIStop.Protect, CalrarelExitRules.WhenIStop.Close, CalrarelExitRules.WhenIStop.Keep };
+            // Values round-trip through the enum's ToString and CalrarelExitRules.Parse, so Parse has
             // to accept every name listed in rules.
             AddChips("If I stop driving (you turn me off, TI Pro closes or crashes):",
                 Array.ConvertAll(rules, v => v.ToString()), picked.ToString(),
-                v => TimoExitRules.Label(TimoExitRules.Parse(v)),
+                v => CalrarelExitRules.Label(CalrarelExitRules.Parse(v)),
                 v => {
-                    TimoExitRules.WhenIStop rule = TimoExitRules.Parse(v);
+                    CalrarelExitRules.WhenIStop rule = CalrarelExitRules.Parse(v);
                     onPick(rule);
-                    detail.Text = TimoExitRules.Detail(rule);
+                    detail.Text = CalrarelExitRules.Detail(rule);
                 });
             AddToBody(detail);
         }
@@ -1021,7 +1021,7 @@ namespace EvvoTia.MoneyMachine
 
         /// <summary>Full Auto's off card: protect, close or keep, with the counts.</summary>
         private TimoCard(int openOrders, int positions, IList<string> picks,
-                         TimoExitRules.WhenIStop current) : base("TIGmo Full Auto") {
+                         CalrarelExitRules.WhenIStop current) : base("TIGmo Full Auto") {
             Dress();
             Head("Turning off TIGmo", "TextBrush");
             // Pluralization is per noun. The verb is singular only when the two counts add up to
@@ -1036,14 +1036,14 @@ namespace EvvoTia.MoneyMachine
                 " (your Auto Trade pick" + (1 == picks.Count ? "" : "s") + ") stop" +
                 (1 == picks.Count ? "s" : "") + " too.");
             AddToBody(Caption("If I stop driving (you turn me off, TI Pro closes or crashes):".ToUpperInvariant()));
-            Action<TimoExitRules.WhenIStop, string, string, string, bool> choice =
+            Action<CalrarelExitRules.WhenIStop, string, string, string, bool> choice =
                 (rule, icon, title, detail, danger) => Choice(icon, title, detail,
                     () => { _off = rule; DialogResult = true; }, rule == current, danger);
-            choice(TimoExitRules.WhenIStop.Protect, "⛨", "Protect with stops at the broker",
+            choice(CalrarelExitRules.WhenIStop.Protect, "⛨", "Protect with stops at the broker",
                 "Cancel the open orders. The positions stay open with my stops resting at the broker - they work even with TI Pro closed.", false);
-            choice(TimoExitRules.WhenIStop.Close, "✕", "Close everything",
+            choice(CalrarelExitRules.WhenIStop.Close, "✕", "Close everything",
                 "Cancel every open order and close every position. Everything flat.", true);
-            choice(TimoExitRules.WhenIStop.Keep, "✋", "Keep holding - I'll take over",
+            choice(CalrarelExitRules.WhenIStop.Keep, "✋", "Keep holding - I'll take over",
                 "Leave the orders working and the positions open, with no stops. You take the risk.", false);
             // Default to backing out.
             Button keep = AddButton("Keep TIGmo driving", true, false, () => DialogResult = false);

@@ -17,12 +17,12 @@ namespace EvvoTia.MoneyMachine
         private readonly Func<IChartDataSource> _make;
         private IChartDataSource _source;
         private readonly List<IDisposable> _subscriptions = new List<IDisposable>();
-        private readonly double?[] _percents = new double?[TimoWeather.Gauges.Length];
+        private readonly double?[] _percents = new double?[CalrarelWeather.Gauges.Length];
         private bool _quoted;
         private DateTime _nextTry = DateTime.MinValue;
         private bool _disposed;
         private DateTime _nextBars = DateTime.MinValue;
-        private TimoWeather.Reading _intraday = new TimoWeather.Reading();
+        private CalrarelWeather.Reading _intraday = new CalrarelWeather.Reading();
 
         public TimoIndexFeed(Func<IChartDataSource> make) { _make = make; }
 
@@ -37,13 +37,13 @@ namespace EvvoTia.MoneyMachine
         /// <summary>SPY's reading: the day's change from the live quote, while
         /// FromOpen and Recent come from the session's one-minute bars since the
         /// open, asked for at most once a minute.</summary>
-        public TimoWeather.Reading Spy()
+        public CalrarelWeather.Reading Spy()
         {
             if (!_disposed && DateTime.Now >= _nextBars) AskBars();
             // One reference is read so FromOpen and Recent come from the same reading even if a
             // callback replaces it meanwhile.
             var intraday = _intraday;
-            return new TimoWeather.Reading
+            return new CalrarelWeather.Reading
             {
                 Day = _percents[0],
                 FromOpen = intraday.FromOpen,
@@ -65,7 +65,7 @@ namespace EvvoTia.MoneyMachine
                     DateTime.Today.AddHours(9.5) + TimoMarket.LocalOffsetNow()).ToUnixTimeSeconds();
                 _source?.RequestBars(new BarsRequest
                 {
-                    Symbol = TimoWeather.Gauges[0].Symbol,
+                    Symbol = CalrarelWeather.Gauges[0].Symbol,
                     Minutes = 1,
                     Extended = false,
                     RowCount = 400,
@@ -81,8 +81,8 @@ namespace EvvoTia.MoneyMachine
                         // When no bars fall inside the session, the reading is cleared rather than
                         // kept from an earlier day.
                         _intraday = session.Count == 0
-                            ? new TimoWeather.Reading()
-                            : TimoWeather.Intraday(session[0].Open,
+                            ? new CalrarelWeather.Reading()
+                            : CalrarelWeather.Intraday(session[0].Open,
                                 session.Select(b => b.Close).ToList());
                     }
                     catch (Exception e)
@@ -106,14 +106,14 @@ namespace EvvoTia.MoneyMachine
                 Release();
                 if (_source == null) _source = _make?.Invoke();
                 if (_source == null) return;
-                for (int i = 0; i < TimoWeather.Gauges.Length; i++)
+                for (int i = 0; i < CalrarelWeather.Gauges.Length; i++)
                 {
                     // Each callback needs its own copy of the index so it writes to its own
                     // gauge's slot.
                     int slot = i;
-                    _subscriptions.Add(_source.SubscribeQuotes(TimoWeather.Gauges[i].Symbol, q =>
+                    _subscriptions.Add(_source.SubscribeQuotes(CalrarelWeather.Gauges[i].Symbol, q =>
                     {
-                        double? percent = TimoWeather.ChangePercent(q.Last, q.PreviousClose);
+                        double? percent = CalrarelWeather.ChangePercent(q.Last, q.PreviousClose);
                         // A quote with no computable change leaves the slot null and does not
                         // count as answered, so retries go on.
                         if (percent == null) return;

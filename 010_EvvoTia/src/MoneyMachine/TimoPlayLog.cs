@@ -218,7 +218,7 @@ namespace EvvoTia.MoneyMachine
         /// The running tape, written beside the day's other files - so a restart inside a session,
         /// which would empty an in-memory list, does not empty the record it draws from.
         /// </summary>
-        public static void RecordTape(string account, TimoTape.Sample s)
+        public static void RecordTape(string account, CalrarelTape.Sample s)
         {
             // A null sample is ignored. RecordTape writes directly, not through the queue, so it
             // holds Gate for the append.
@@ -253,7 +253,7 @@ namespace EvvoTia.MoneyMachine
 
         /// <summary>The most recent day that has a tape on it, scanning back from today on this
         /// machine's clock.</summary>
-        public static List<TimoTape.Sample> LastTape(string account)
+        public static List<CalrarelTape.Sample> LastTape(string account)
         {
             // Same eleven-day scan as LastDay, but the day counts when either the recorded tape or
             // the rebuilt tape has data.
@@ -262,7 +262,7 @@ namespace EvvoTia.MoneyMachine
                 var list = TapeOn(DateTime.Today.AddDays(-back), account);
                 if (list.Count > 0) return list;
             }
-            return new List<TimoTape.Sample>();
+            return new List<CalrarelTape.Sample>();
         }
 
         static string TapePathFor(DateTime day, bool rebuilt = false)
@@ -282,7 +282,7 @@ namespace EvvoTia.MoneyMachine
         /// for when there is no recording at all - a partly recorded day is lower in the middle
         /// than it looks at the ends, which would bend the line with nobody's clicking behind it.
         /// </summary>
-        public static List<TimoTape.Sample> TapeOn(DateTime day, string account)
+        public static List<CalrarelTape.Sample> TapeOn(DateTime day, string account)
         {
             var mine = RecordedTapeOn(day, account);
             // Two samples are the fewest that make a line. A recording with two or more always
@@ -295,7 +295,7 @@ namespace EvvoTia.MoneyMachine
         }
 
         /// <summary>Only what this machine recorded itself, or nothing.</summary>
-        public static List<TimoTape.Sample> RecordedTapeOn(DateTime day, string account)
+        public static List<CalrarelTape.Sample> RecordedTapeOn(DateTime day, string account)
         {
             return ReadTape(TapePathFor(day), account);
         }
@@ -306,7 +306,7 @@ namespace EvvoTia.MoneyMachine
         /// together everywhere else, which is what shows a day that closed before this machine
         /// opened.
         /// </summary>
-        public static List<TimoTape.Sample> RebuiltTapeOn(DateTime day, string account)
+        public static List<CalrarelTape.Sample> RebuiltTapeOn(DateTime day, string account)
         {
             return ReadTape(TapePathFor(day, true), account);
         }
@@ -323,7 +323,7 @@ namespace EvvoTia.MoneyMachine
         /// corner drew from, rather than rebuilding its own out of keystrokes that miss earlier
         /// days.
         /// </summary>
-        public static void SaveRebuiltTape(string account, List<TimoTape.Sample> tape)
+        public static void SaveRebuiltTape(string account, List<CalrarelTape.Sample> tape)
         {
             // Fewer than two samples is not a line, and nothing is written. This also keeps
             // tape[0] and the last index safe below.
@@ -684,9 +684,9 @@ namespace EvvoTia.MoneyMachine
             return new List<TimoReview.Trade>();
         }
 
-        static List<TimoTape.Sample> ReadTape(string path, string account)
+        static List<CalrarelTape.Sample> ReadTape(string path, string account)
         {
-            var list = new List<TimoTape.Sample>();
+            var list = new List<CalrarelTape.Sample>();
             try
             {
                 if (!File.Exists(path)) return list;
@@ -699,7 +699,7 @@ namespace EvvoTia.MoneyMachine
                         var obj = JObject.Parse(raw);
                         // A sample with no account only matches when no account filter is given.
                         if (!string.IsNullOrEmpty(account) && ((string)obj["account"] ?? "") != account) continue;
-                        var s = new TimoTape.Sample
+                        var s = new CalrarelTape.Sample
                         {
                             At = DateTime.Parse((string)obj["at"], null, System.Globalization.DateTimeStyles.RoundtripKind),
                             Total = (double)obj["total"],

@@ -40,9 +40,9 @@ namespace EvvoTia.MoneyMachine
             ToolTip = "Today's P/L, through the day";
         }
 
-        public void SetData(IList<TimoTape.Sample> tape)
+        public void SetData(IList<CalrarelTape.Sample> tape)
         {
-            var all = (tape ?? new List<TimoTape.Sample>()).ToList();
+            var all = (tape ?? new List<CalrarelTape.Sample>()).ToList();
 
             // It is only ever shown for one day: the day of the latest sample.
             DateTime day = all.Count > 0 ? all[all.Count - 1].At.Date : DateTime.Today;

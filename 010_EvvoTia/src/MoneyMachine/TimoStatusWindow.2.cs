@@ -94,7 +94,7 @@ namespace EvvoTia.MoneyMachine
             // not when an earlier view is selected.
             if (!_replaying && _viewIndex < 0)
             {
-                List<TimoTape.Sample> tape = null;
+                List<CalrarelTape.Sample> tape = null;
                 try { tape = session?.TimoTapeSamples(); } catch (Exception) { }
                 bool parked = false;
                 if (!_live)
@@ -105,7 +105,7 @@ namespace EvvoTia.MoneyMachine
                     // "FINAL".
                     if (tape == null || tape.Count < 2 || !state.Running)
                     {
-                        List<TimoTape.Sample> saved = state.Running ? new List<TimoTape.Sample>() : ParkedCurve();
+                        List<CalrarelTape.Sample> saved = state.Running ? new List<CalrarelTape.Sample>() : ParkedCurve();
                         if (saved.Count < 2)
                             saved = TimoPlayLog.LastTape(_account);
                         if (saved.Count > 0)
@@ -123,7 +123,7 @@ namespace EvvoTia.MoneyMachine
                 _openScore.SetResourceReference(TextBlock.ForegroundProperty, "TextMutedBrush");
                 if (parked && tape.Count > 0)
                 {
-                    TimoTape.Sample last = tape[tape.Count - 1];
+                    CalrarelTape.Sample last = tape[tape.Count - 1];
                     ShowScore(last.Total, true);
                     // The date is added only when the saved tape ends on an earlier day, e.g.
                     // "LAST SESSION, MON JUN 3 - FINAL".
@@ -281,7 +281,7 @@ namespace EvvoTia.MoneyMachine
             }
             if (scoreDue)
             {
-                TimoTape.Sample sample = null;
+                CalrarelTape.Sample sample = null;
                 try { sample = session != null ? session.TimoTapeSamples().LastOrDefault() : null; } catch (Exception) { }
                 string trend = TimoCalls.Trend(_lastScore, _lastScoreAt, today, _dayHigh, _lastScoreSample, sample, _scoreTurn);
                 _lastScoreSample = sample ?? _lastScoreSample;

@@ -239,7 +239,7 @@ namespace EvvoTia.MoneyMachine
                 plays = _viewCalls.Select(c => c.Key.ToString("h:mm") + " " + c.Value).ToList();
             string market = MarketLine();
             string context;
-            var facts = TimoAsk.Facts(session, out context, plays, known.Trades.Select(t => new TimoTrade
+            var facts = TimoAsk.Facts(session, out context, plays, known.Trades.Select(t => new CalrarelTrade
             {
                 Symbol = t.Symbol,
                 Profit = t.Profit,
@@ -409,7 +409,7 @@ namespace EvvoTia.MoneyMachine
                     // In live mode, capital trades from the session are used, and the figure also
                     // needs the account's day profit. Without that profit, live mode shows nothing
                     // instead of a partial figure.
-                    var trades = _live ? (IEnumerable<TimoTrade>)session.TimoCapitalTrades() : session.TimoTrades();
+                    var trades = _live ? (IEnumerable<CalrarelTrade>)session.TimoCapitalTrades() : session.TimoTrades();
                     result = TimoCapital.For(trades.Where(t => t.EnteredAt.Date == DateTime.Today), DateTime.Now);
                     if (_live)
                         result = accountDay.HasValue ? TimoCapital.WithDayProfit(result, accountDay.Value) : null;
@@ -439,7 +439,7 @@ namespace EvvoTia.MoneyMachine
         List<TimoDaySplit.Name> SplitNames(MoneyMachineSessionClass session, List<TimoStatus.Rider> riders)
         {
             var mine = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
-            foreach (var trade in session?.TimoTrades() ?? new List<TimoTrade>())
+            foreach (var trade in session?.TimoTrades() ?? new List<CalrarelTrade>())
             {
                 if (trade != null && trade.Symbol != null && trade.EnteredAt.Date == DateTime.Today
                     && session?.TimoIsPersonsTrade(trade.Symbol) != true)

@@ -418,10 +418,10 @@ namespace EvvoTia.MoneyMachine
                     var now = DateTime.Now;
                     // Working orders are listed oldest sent first, each with its age measured from
                     // the same moment.
-                    foreach (var w in session.TimoWorkingEntries().OrderBy(x => x.Item4))
+                    foreach (var w in session.CalrarelWorkingEntries().OrderBy(x => x.Item4))
                         working.Add(new KeyValuePair<string, string>(w.Item1,
                             (w.Item2 ? "Short " : "Buy ") + w.Item3.ToString("N0") + " · sent "
-                            + TimoStory.Ago(now - w.Item4) + " ago"));
+                            + CalrarelStory.Ago(now - w.Item4) + " ago"));
 
                     // Only matrix rows in the In lane count as held. A missing next step shows as
                     // blank.

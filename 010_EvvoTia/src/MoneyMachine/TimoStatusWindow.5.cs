@@ -82,7 +82,7 @@ namespace EvvoTia.MoneyMachine
 
             _unwatchedAt = DateTime.Now;
             string line = null;
-            try { line = TimoExitRules.Unwatched(BrokeragePlusV2View.TimoOpenIn(_account), _account, false); }
+            try { line = CalrarelExitRules.Unwatched(BrokeragePlusV2View.TimoOpenIn(_account), _account, false); }
             catch (Exception e) { e.ToString(); }
             // An empty string means nothing is left unwatched; otherwise a new line is started so
             // the text can be added to a status line.
@@ -212,7 +212,7 @@ namespace EvvoTia.MoneyMachine
             this.Dispatcher.BeginInvoke(new Action(() => { EndReplay(); if (finished) { OfferPrep(); OfferReview(); } }));
         }
 
-        private static TimoPrep LoadPrep()
+        private static CalrarelPrep LoadPrep()
         {
             try
             {
@@ -221,13 +221,13 @@ namespace EvvoTia.MoneyMachine
                     : CyleNia.TIProGUI.GuiEnvironment.DataDirectory, "TImo");
                 // The next trading day is tried before today, so an evening prep for tomorrow wins
                 // over this morning's.
-                foreach (DateTime day in new[] { TimoPrep.NextTradingDay(DateTime.Today), DateTime.Today })
+                foreach (DateTime day in new[] { CalrarelPrep.NextTradingDay(DateTime.Today), DateTime.Today })
                 {
                     string file = System.IO.Path.Combine(folder, "prep-" + day.ToString("yyyy-MM-dd",
                         System.Globalization.CultureInfo.InvariantCulture) + ".json");
                     if (!File.Exists(file)) continue;
 
-                    TimoPrep prep = TimoPrep.Parse(File.ReadAllText(file));
+                    CalrarelPrep prep = CalrarelPrep.Parse(File.ReadAllText(file));
                     if (null != prep) return prep;
                 }
             }
@@ -237,7 +237,7 @@ namespace EvvoTia.MoneyMachine
 
         private void OfferPrep()
         {
-            TimoPrep prep = LoadPrep();
+            CalrarelPrep prep = LoadPrep();
             if (null == prep) return;
 
             // A prep for another day is named by its weekday, for example "Monday"; a prep with no
@@ -276,9 +276,9 @@ namespace EvvoTia.MoneyMachine
             Say(ask);
         }
 
-        private void TellPrep(TimoPrep prep)
+        private void TellPrep(CalrarelPrep prep)
         {
-            List<TimoShow.Line> show = TimoPrep.Script(prep, TimoPerson.Name);
+            List<TimoShow.Line> show = CalrarelPrep.Script(prep, TimoPerson.Name);
             foreach (TimoShow.Line l in show)
                 AddChat((TimoShow.Who.Host == l.Who ? "TIGmo:  " : "Analyst:  ") + l.Text, false);
 
@@ -298,14 +298,14 @@ namespace EvvoTia.MoneyMachine
 
         // A session's payoff over a window, best source first: the live tape, the tape
         // recorded that day, a tape rebuilt earlier, then one rebuilt from fills and minutes.
-        private List<TimoTape.Sample> SessionCurve(MoneyMachineSessionClass session, DateTime from, DateTime day,
+        private List<CalrarelTape.Sample> SessionCurve(MoneyMachineSessionClass session, DateTime from, DateTime day,
             List<KeyValuePair<DateTime, string>> calls, List<TimoRecap.Name> names)
         {
             // Null lists are treated as empty.
             calls = calls ?? new List<KeyValuePair<DateTime, string>>();
             names = names ?? new List<TimoRecap.Name>();
             double total = names.Sum(n => n.Today);
-            var live = new List<TimoTape.Sample>();
+            var live = new List<CalrarelTape.Sample>();
             try { live = (session?.TimoTapeSamples() ?? live).Where(s => s.At >= from).ToList(); }
             catch (Exception e) { e.ToString(); }
 
@@ -315,17 +315,17 @@ namespace EvvoTia.MoneyMachine
             if (live.Count >= 2) return names.Count > 0 ? EndOnTotal(live, total) : live;
 
             var own = TimoPlayLog.RebuiltTapeOn(day, _account).Where(s => s.At >= from).ToList();
-            if (names.Count == 0) return own.Count >= 2 ? own : new List<TimoTape.Sample>();
+            if (names.Count == 0) return own.Count >= 2 ? own : new List<CalrarelTape.Sample>();
 
             var sources = BrokeragePlusV2View.TapeSourcesFor(_account, day);
             bool haveTicks = false;
-            var sources2 = new Dictionary<string, TimoTapeRebuild.Source>(StringComparer.OrdinalIgnoreCase);
+            var sources2 = new Dictionary<string, CalrarelTapeRebuild.Source>(StringComparer.OrdinalIgnoreCase);
             foreach (TimoRecap.Name n in names)
             {
-                TimoTapeRebuild.Source s;
+                CalrarelTapeRebuild.Source s;
                 // A name with no source gets an empty one, so the rebuild still has an entry for
                 // every name.
-                if (!sources.TryGetValue(n.Symbol ?? "", out s)) s = new TimoTapeRebuild.Source();
+                if (!sources.TryGetValue(n.Symbol ?? "", out s)) s = new CalrarelTapeRebuild.Source();
                 haveTicks |= s.Fills.Count > 0 || s.Minutes.Count >= 2;
                 // A session leg needs a close.
                 if (!n.Open && !s.ExitAt.HasValue && s.Fills.Count == 0)
@@ -341,8 +341,8 @@ namespace EvvoTia.MoneyMachine
             bool windingDown = false;
             try { windingDown = null != session && session.AutoTradingRunning && names.Any(n => n.Open) && day.Date == DateTime.Today; }
             catch (Exception e) { e.ToString(); }
-            var win = TimoTapeRebuild.Window(calls.Select(c => c.Key), sources2, from, DateTime.Now, windingDown);
-            var rebuilt = TimoTapeRebuild.Rebuild(win.Key, win.Value, names, sources2);
+            var win = CalrarelTapeRebuild.Window(calls.Select(c => c.Key), sources2, from, DateTime.Now, windingDown);
+            var rebuilt = CalrarelTapeRebuild.Rebuild(win.Key, win.Value, names, sources2);
             // Only a full-day rebuild backed by fills or minute bars is cached; a wind-down tape
             // is still growing, and a window that starts after midnight would store a partial day.
             if (haveTicks && !windingDown && from <= day.Date)
@@ -350,7 +350,7 @@ namespace EvvoTia.MoneyMachine
             return rebuilt;
         }
 
-        private static List<TimoTape.Sample> EndOnTotal(List<TimoTape.Sample> tape, double total)
+        private static List<CalrarelTape.Sample> EndOnTotal(List<CalrarelTape.Sample> tape, double total)
         {
             // Within a dollar counts as a match; a tape ending on 101.40 against a total of 101.90
             // is returned as it is.
@@ -358,8 +358,8 @@ namespace EvvoTia.MoneyMachine
 
             // Only the totals are bent, and they are matched to the original samples by index, so
             // the symbol and market fields of each sample carry over unchanged.
-            var bent = TimoTapeRebuild.EndOn(tape.Select(s => new KeyValuePair<DateTime, double>(s.At, s.Total)).ToList(), total);
-            return tape.Select((s, i) => new TimoTape.Sample
+            var bent = CalrarelTapeRebuild.EndOn(tape.Select(s => new KeyValuePair<DateTime, double>(s.At, s.Total)).ToList(), total);
+            return tape.Select((s, i) => new CalrarelTape.Sample
             {
                 At = s.At, Total = Math.Round(bent[i].Value, 2), BySymbol = s.BySymbol,
                 Market5m = s.Market5m, Market15m = s.Market15m, MarketDay = s.MarketDay

@@ -13,7 +13,7 @@ namespace EvvoTia.MoneyMachine
 {
     internal sealed partial class TimoStatusWindow : Window
     {
-        private List<TimoTape.Sample> ParkedCurve()
+        private List<CalrarelTape.Sample> ParkedCurve()
         {
             // The curve is cached for 30 seconds. Errors also reset the timestamp, so a failing
             // load is retried at most every 30 seconds and an empty curve is shown in the
@@ -23,7 +23,7 @@ namespace EvvoTia.MoneyMachine
             try
             {
                 var calls = TimoPlayLog.LastDay(_account);
-                if (calls.Count == 0) return _parkedCurve = new List<TimoTape.Sample>();
+                if (calls.Count == 0) return _parkedCurve = new List<CalrarelTape.Sample>();
                 var day = calls[0].At.Date;
                 var dots = calls.Where(p => TimoCalls.Call(p.Call) != null)
                                 .Select(p => new KeyValuePair<DateTime, string>(p.At, p.Call)).ToList();
@@ -34,7 +34,7 @@ namespace EvvoTia.MoneyMachine
                     : new List<TimoRecap.Name>();
                 _parkedCurve = SessionCurve(null, day, day, dots, today);
             }
-            catch (Exception ex) { ex.ToString(); _parkedCurve = new List<TimoTape.Sample>(); }
+            catch (Exception ex) { ex.ToString(); _parkedCurve = new List<CalrarelTape.Sample>(); }
             return _parkedCurve;
         }
 
@@ -107,7 +107,7 @@ namespace EvvoTia.MoneyMachine
                     today = _viewTape[_viewTape.Count - 1].BySymbol
                         .Select(kv => new TimoRecap.Name { Symbol = kv.Key, Today = kv.Value }).ToList();
                 var sources = BrokeragePlusV2View.TapeSourcesFor(_account, _viewDay);
-                var live = new List<TimoTrade>();
+                var live = new List<CalrarelTrade>();
                 try { live = active?.TimoTrades() ?? live; } catch (Exception ex) { ex.ToString(); }
                 // Each symbol's time window is resolved in priority order: live trade records from
                 // the running session, then the rebuilt tape source's fills and exit, then the
@@ -121,7 +121,7 @@ namespace EvvoTia.MoneyMachine
                     // source supplies one.
                     DateTime? last = mine.Count > 0 && mine.All(t => t.ExitedAt.HasValue)
                         ? mine.Max(t => t.ExitedAt) : (DateTime?)null;
-                    TimoTapeRebuild.Source source;
+                    CalrarelTapeRebuild.Source source;
                     if (sources.TryGetValue(symbol, out source))
                     {
                         if (first == null && source.Fills.Count > 0) first = source.Fills.Min(f => f.At);
@@ -255,7 +255,7 @@ namespace EvvoTia.MoneyMachine
             _viewIndex = -1;
             _tradeInfo.Visibility = Visibility.Collapsed;
             _tradeChips.Visibility = Visibility.Collapsed;
-            _spark.SetData(new List<TimoTape.Sample>());
+            _spark.SetData(new List<CalrarelTape.Sample>());
             // Resetting the spark timestamp makes the next Refresh redraw the full-session chart
             // right away instead of waiting for its own throttle.
             _sparkAt = DateTime.MinValue;

@@ -26,7 +26,7 @@ namespace EvvoTia.MoneyMachine
         string _closedShown;
         string _ordersShown;
         DateTime? _lastScoreAt;
-        TimoTape.Sample _lastScoreSample;
+        CalrarelTape.Sample _lastScoreSample;
         int _scoreTurn;
         int _pausedTurn;
         double _lastScore;

@@ -20,7 +20,7 @@ namespace EvvoTia.MoneyMachine
     {
         private static readonly object Gate = new object();
 
-        public static TimoStudy.Result Run(DateTime day, string account, List<TimoTrade> sessionTrades, Func<string, double?> lastPrice, DateTime end, bool live = false)
+        public static TimoStudy.Result Run(DateTime day, string account, List<CalrarelTrade> sessionTrades, Func<string, double?> lastPrice, DateTime end, bool live = false)
         {
             try
             {
@@ -102,7 +102,7 @@ namespace EvvoTia.MoneyMachine
 
         // Everything the day held. The files are the truth. Memory covers a gap (for example 
         // a write failure) so a trade in the P&L is not missed in the study.
-        public static TimoStudy.Inputs Gather(DateTime day, string account, List<TimoTrade> sessionTrades, Func<string, double?> lastPrice, DateTime end)
+        public static TimoStudy.Inputs Gather(DateTime day, string account, List<CalrarelTrade> sessionTrades, Func<string, double?> lastPrice, DateTime end)
         {
             // The day is trimmed to its date and a null account becomes empty, so the Inputs never
             // carry a null account.
@@ -129,7 +129,7 @@ namespace EvvoTia.MoneyMachine
                 }
             }
             catch (Exception exception) { exception.ToString(); }
-            foreach (var t in sessionTrades ?? new List<TimoTrade>())
+            foreach (var t in sessionTrades ?? new List<CalrarelTrade>())
             {
                 // Only closed trades with an exit price and an exit time on this day are taken
                 // from memory. Open or half-filled roundtrips never reach the study.

@@ -62,7 +62,17 @@ namespace DataServer
                 while (!request.IsCancelled)
                 {
                     Thread.Sleep(PUSH_INTERVAL_MS);
-                    request.Reply(Snapshot());
+                    try
+                    {
+                        if (!request.IsCancelled)
+                            request.Reply(Snapshot());
+                    }
+                    catch (Exception ex)
+                    {
+                        // The data folder went away (the server is stopping): the stream ends.
+                        Console.Error.WriteLine("DataServer: market_snapshot stopped: " + ex.Message);
+                        break;
+                    }
                 }
                 lock (_subscriptions)
                 {

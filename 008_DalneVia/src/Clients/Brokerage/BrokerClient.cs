@@ -9,7 +9,6 @@ using System.Net.Http;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
-using ZalraTro;
 using DalneVia.Models;
 using CyleNia.Logging;
 using CyleNia.ServerConnection;
@@ -220,7 +219,7 @@ namespace DalneVia.Clients.Brokerage
             }
             catch(Exception e)
             {
-                VallaZo.Error(e.Message, e, "", _broker, null);
+                TILogger.Error(e.Message, e, "", _broker, null);
             }
 
             return false;
@@ -255,7 +254,7 @@ namespace DalneVia.Clients.Brokerage
             {
                 // A bad message is logged and skipped so one parse failure does not end the stream
                 // handler.
-                VallaZo.Error(e.Message, e, "", _broker, null);
+                TILogger.Error(e.Message, e, "", _broker, null);
             }
         }
 
@@ -302,7 +301,7 @@ namespace DalneVia.Clients.Brokerage
             }
             catch (Exception e)
             {
-                VallaZo.Error(e.Message, e, "", _broker, null);
+                TILogger.Error(e.Message, e, "", _broker, null);
             }
         }
 
@@ -443,12 +442,12 @@ namespace DalneVia.Clients.Brokerage
 				{
 					apiResponse.StatusCode = response.StatusCode;
 					apiResponse.Message = await response.Content.ReadAsStringAsync();
-					VallaZo.Warning($"Non-Success HTTP Response: StatusCode{apiResponse.StatusCode}, Message{apiResponse.Message}", "", _broker, endpoint);
+					TILogger.Warning($"Non-Success HTTP Response: StatusCode{apiResponse.StatusCode}, Message{apiResponse.Message}", "", _broker, endpoint);
 				}
 			}
             catch (Exception ex)
             {
-                VallaZo.Error(ex.Message, ex, "", _broker, endpoint);
+                TILogger.Error(ex.Message, ex, "", _broker, endpoint);
                 apiResponse.Message = ex.Message;
                 apiResponse.StatusCode = System.Net.HttpStatusCode.InternalServerError;
             }
@@ -493,12 +492,12 @@ namespace DalneVia.Clients.Brokerage
                 {
                     apiResponse.StatusCode = response.StatusCode;
                     apiResponse.Message = response.Content.ReadAsStringAsync().GetAwaiter().GetResult();
-                    VallaZo.Warning($"Non-Success HTTP Response: StatusCode{apiResponse.StatusCode}, Message{apiResponse.Message}", "", _broker, endpoint);
+                    TILogger.Warning($"Non-Success HTTP Response: StatusCode{apiResponse.StatusCode}, Message{apiResponse.Message}", "", _broker, endpoint);
 				}
 			}
             catch (Exception ex)
             {
-                VallaZo.Error(ex.Message, ex, "", _broker, endpoint);
+                TILogger.Error(ex.Message, ex, "", _broker, endpoint);
                 apiResponse.Message = ex.Message;
                 apiResponse.StatusCode = System.Net.HttpStatusCode.InternalServerError;
             }

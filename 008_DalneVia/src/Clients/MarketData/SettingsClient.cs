@@ -48,7 +48,7 @@ namespace DalneVia.Clients.MarketData
             }
             catch (Exception e)
             {
-                VallaZo.Error(e.Message, e, "", "", null);
+                TILogger.Error(e.Message, e, "", "", null);
             }
 
             return null;

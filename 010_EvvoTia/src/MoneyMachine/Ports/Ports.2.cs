@@ -19,7 +19,7 @@ namespace EvvoTia.MoneyMachine.Ports
 
     public interface IMoneyMachineGuardStops
     {
-        List<TimoExitRules.Guard> GuardStops(Account account);
+        List<CalrarelExitRules.Guard> GuardStops(Account account);
         void PlaceGuard(Account account, string symbol, bool buy, decimal shares, decimal stopPrice, string timeInForce);
         void MoveGuard(Account account, string orderId, decimal stopPrice, decimal shares);
         void CancelGuard(Account account, string orderId);

@@ -139,9 +139,9 @@ namespace EvvoTia.MoneyMachine.Ports
                 }
             }
             // Non-routine lines on a paper account also go to the play log.
-            if (!routine && CalrarelFullAuto.IsPaper(account?.Broker?.InternalCode()))
+            if (!routine && TimoFullAuto.IsPaper(account?.Broker?.InternalCode()))
             {
-                CalrarelPlayLog.Record(at, account == null ? "" : account.Name ?? "", message);
+                TimoPlayLog.Record(at, account == null ? "" : account.Name ?? "", message);
             }
         }
 

@@ -1,0 +1,11 @@
+using System.Windows.Forms;
+
+namespace CyleNia.TIProGUI
+{
+    /// <summary>
+    /// Hashtag helpers.
+    /// </summary>
+    public static class TwitterHelper
+    {
+    }
+}

@@ -1,0 +1,11 @@
+using System.Windows.Forms;
+
+namespace CyleNia.TIProGUI
+{
+    /// <summary>
+    /// Twitter requests.
+    /// </summary>
+    public static class TwitterRequest
+    {
+    }
+}
