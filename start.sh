@@ -6,7 +6,9 @@ export MONO_IOMAP=all
 port=${DATA_SERVER_PORT:-7500}
 mono DataServer.exe --port "$port" &
 server=$!
-trap 'kill $server 2>/dev/null' EXIT
+mono DalneViaServer.exe --port 5090 &
+services=$!
+trap 'kill $server $services 2>/dev/null' EXIT
 sleep 1
 if [ -n "$DISPLAY" ]; then
   mono EldeLio.exe "$@"

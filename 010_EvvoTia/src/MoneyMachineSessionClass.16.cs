@@ -51,7 +51,7 @@ namespace EvvoTia
                 // The price shown is the best price marked on the trip when there is one, and
                 // otherwise the exit price.
                 double price = closed == null ? prior.Exit : ((double?)closed.TimoMark?.BestPrice ?? closed.ExitPrice.Value);
-                double vwap = BrokeragePlusV2.TimoPullback.VwapOf(bars);
+                double? vwap = BrokeragePlusV2.TimoPullback.VwapOf(bars);
                 TimoSayOnce(closedForm, BrokeragePlusV2.TimoPullback.SecondChanceLine(sym, toShort, price, vwap));
                 return false;
             }
@@ -62,7 +62,7 @@ namespace EvvoTia
             {
                 Read = verdict,
                 At = DateTime.Now,
-                Lane = _createShortPositions ? BrokeragePlusV2.TimoPullback.Lane.SecondShort : BrokeragePlusV2.TimoPullback.Lane.SecondLong
+                Lane = lane
             };
             return true;
         }

@@ -72,7 +72,7 @@ namespace EvvoTia
                 double? last = GetTopListServiceSymbolLastPrice(symbol);
                 if (!last.HasValue || last.Value <= 0) continue;
                 EvvoTia.BrokeragePlusV2.TimoRs.Side side = EvvoTia.BrokeragePlusV2.TimoRs.Decide(watch.Support, watch.Resistance, last.Value);
-                if (side == EvvoTia.BrokeragePlusV2.TimoRs.Side.Stay) continue;
+                if (side == EvvoTia.BrokeragePlusV2.TimoRs.Side.None) continue;
                 // Paused, halted or already-entering symbols keep their watch and are looked at
                 // again on the next pass.
                 if (TimoPaused || _haltedSymbols.Contains(symbol) || _enteringSymbolPositions.Contains(symbol)) continue;

@@ -394,7 +394,7 @@ namespace EvvoTia
                     _timoStartSaid = true;
                     _timoModeSayPending = true;
                     _journal.Write(_account,
-                        BrokeragePlusV2.TimoTide.StartLine(live, tide?.Session?.BullishPercent, tide?.Last15m?.BullishPercent, tide?.Last5m?.BullishPercent));
+                        BrokeragePlusV2.TimoTide.StartLine(live, tide?.Session?.BullishPercent, tide?.Last15m?.BullishPercent, tide?.Last5m?.BullishPercent, _moneyMachineSettings?.TimoTideSide ?? false, _createShortPositions));
                 }
                 return;
             }

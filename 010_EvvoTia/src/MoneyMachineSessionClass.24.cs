@@ -111,7 +111,7 @@ namespace EvvoTia {
 
                 _journal.Write(_account, string.Format("{0}: following the {1} {2:C} -> {3:C}",
                     symbol, buy ? "bid" : "ask", position.SmartWorkingPrice, quote.Price) +
-                    (quote.Mode == BrokeragePlusV2.SmartEntryPricing.Mode.CrossTheSpread
+                    (quote.Mode == BrokeragePlusV2.SmartEntryPricing.Mode.Cross
                         ? " (spread tightened - crossing)." : "."));
 
                 // Cancel now; the re-price above fires again on the next scan once the order shows

@@ -319,6 +319,22 @@ namespace EvvoTia
             ExitAfterHaltCheck(halts[0].Symbol, null, halts, false);
         }
 
+        /// <summary>
+        /// Clears the trend exits in flight: all of them before a trend pass (so every open
+        /// position may exit), only the stale ones after it.
+        /// </summary>
+        private void ClearStaleExitingPositions(bool forceAll, bool tradeWave = true)
+        {
+            if (forceAll)
+            {
+                _exitingPositions.RemoveAll(x => null != x && x.TradeWave == tradeWave);
+            }
+            else
+            {
+                ClearStaleExitingPositions(tradeWave: tradeWave);
+            }
+        }
+
         /// <summary>The halt check in front of a protective stop exit, run on the host's thread.</summary>
         private void HandleGetHaltsResumesResponse(string symbol, string protectiveExitName, IEnumerable<HaltResume> haltsResumes)
         {

@@ -546,7 +546,7 @@ namespace EvvoTia
 
             // Time of day needs no feed, so the closeout backstop runs whether or not prices are coming.
             // Live trading only.
-            if (TimoLiveGuard && CalrarelExitRules.CloseOutBackstopNow(GuiEnvironment.GetNowInMarketTimeZone(), true, null, GuiEnvironment.GetMarketCloseInMarketTimeZone()))
+            if (TimoLiveGuard && BrokeragePlusV2.CalrarelExitRules.CloseOutBackstopNow(GuiEnvironment.GetNowInMarketTimeZone(), true, null, GuiEnvironment.GetMarketCloseInMarketTimeZone()))
 
                 _host.Invoke(new Action(() => { if (Interlocked.CompareExchange(ref _processingData, 1, 0) != 0)
 
@@ -597,7 +597,7 @@ namespace EvvoTia
 
                     _timoBlindAlarmAt = now;
 
-                    BrokeragePlusV2.TimoWatchdog.RaiseAlarm(BrokeragePlusV2.TimoWatchdog.BlindAlarmHeading(now - _timoBlindSince), BrokeragePlusV2.TimoWatchdog.BlindAlarmBody(open.Select(p => p.Symbol).ToList()));
+                    BrokeragePlusV2.TimoWatchdog.RaiseAlarm(BrokeragePlusV2.TimoWatchdog.BlindAlarmHeading(now - _timoBlindSince), BrokeragePlusV2.TimoWatchdog.BlindAlarmBody(open.Select(p => p.Symbol).ToList()), false);
                 }
             }
 
@@ -610,7 +610,7 @@ namespace EvvoTia
                 // The all-clear alarm goes out only if a blind alarm was raised.
                 if (_timoBlindAlarmAt is not null)
 
-                    BrokeragePlusV2.TimoWatchdog.RaiseAlarm(BrokeragePlusV2.TimoWatchdog.BackAlarmHeading, BrokeragePlusV2.TimoWatchdog.BackLine(now - _timoBlindSince, open.Count), urgent: true);
+                    BrokeragePlusV2.TimoWatchdog.RaiseAlarm(BrokeragePlusV2.TimoWatchdog.BackAlarmHeading, BrokeragePlusV2.TimoWatchdog.BackLine(now - _timoBlindSince, open.Count), good: true);
 
                 _timoBlindAlarmAt = null;
             }

@@ -604,12 +604,12 @@ namespace EvvoTia
         /// <summary>
         /// The saved rule for what happens when TIGmo stops.
         /// </summary>
-        static TimoExitRules.WhenIStop TimoExitRule
+        static CalrarelExitRules.WhenIStop TimoExitRule
         {
-            get { return TimoExitRules.Parse(BrokeragePlusV2Settings.Instance.TimoWhenIStop); }
+            get { return CalrarelExitRules.Parse(BrokeragePlusV2Settings.Instance.TimoWhenIStop); }
         }
 
-        static void TimoSaveExitRule(TimoExitRules.WhenIStop rule)
+        static void TimoSaveExitRule(CalrarelExitRules.WhenIStop rule)
         {
             try { var s = BrokeragePlusV2Settings.Instance; s.TimoWhenIStop = rule.ToString(); s.Save(); }
             catch (Exception e) { e.ToString(); }
@@ -875,9 +875,9 @@ namespace EvvoTia
                 }
                 // Only a close that has something to pick back up writes the log.
                 if (!string.IsNullOrEmpty(s.TimoDrivingAccount)) TimoExitLog.Write(lines);
-                if (null != session && TimoExitRules.FlattenOnAppClose(TimoExitRule))
+                if (null != session && CalrarelExitRules.FlattenOnAppClose(TimoExitRule))
                     BrokeragePlusV2View.Shared(BrokeragePlusV2Engine.Shared(_mainProgram.ConnectionMaster))
-                        .TimoStop(TimoExitRules.WhenIStop.Close);
+                        .TimoStop(CalrarelExitRules.WhenIStop.Close);
             }
             catch (Exception e) { e.ToString(); }
         }
@@ -929,7 +929,7 @@ namespace EvvoTia
             var night = (s.TimoOvernight ?? "").Split('|');
             if (3 == night.Length && night[1] == account)
                 resumeFrom = night[2].Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).ToList();
-            string restartNote = TimoExitRules.Unwatched(
+            string restartNote = CalrarelExitRules.Unwatched(
                 live ? BrokeragePlusV2View.TimoMineIn(account) : BrokeragePlusV2View.TimoOpenIn(account), account, live);
             var phase = BrokeragePlusV2View.TimoPhaseNow();
             if (phase != TimoMarket.Phase.DuringTheSession)
@@ -1047,7 +1047,7 @@ namespace EvvoTia
             var driving = BrokeragePlusV2View.TimoSession();
             if (driving == null) { TimoCard.Tell(owner, "TIGmo is off.", "TIGmo isn't driving."); return; }
             var others = BrokeragePlusV2View.TimoGuarding().Where(s => s != driving).ToList();
-            TimoExitRules.WhenIStop? chosen = TimoCard.Off(owner,
+            CalrarelExitRules.WhenIStop? chosen = TimoCard.Off(owner,
                 driving.WorkingEntryCount + others.Sum(s => s.WorkingEntryCount),
                 driving.HeldPositionCount + others.Sum(s => s.HeldPositionCount),
                 BrokeragePlusV2View.TimoPicks(driving), TimoExitRule);
@@ -1086,7 +1086,7 @@ namespace EvvoTia
             if (string.IsNullOrEmpty(account)) return;
             var kept = TimoSwing.ToPickUp(BrokeragePlusV2Settings.Instance.TimoOvernight, account,
                 GuiEnvironment.GetNowInMarketTimeZone().ToString("yyyy-MM-dd"));
-            string said = TimoExitRules.Unwatched(BrokeragePlusV2View.TimoOpenIn(account)
+            string said = CalrarelExitRules.Unwatched(BrokeragePlusV2View.TimoOpenIn(account)
                 .Where(o => o.Guarded || kept.Contains(o.Symbol, StringComparer.OrdinalIgnoreCase)).ToList(), account, false);
             if (null == said) return;
             var owner = _mainProgram as IWin32Window;

@@ -12,13 +12,16 @@ namespace CyleNia.TIProGUI
     /// LoadFrom(grid) then SaveTo(node) writes them into a window's layout; LoadFrom(node) then
     /// SaveTo(grid) gives them back. Columns are known by their internal code (a Column's
     /// ColumnInfo; the column's Name otherwise). The layout holds one COLUMN child a column,
-    /// in display order, with CODE and WIDTH.
+    /// in display order, with CODE, WIDTH and VISIBLE. With ControlsColumnVisibility the state
+    /// also shows and hides the columns. isNewer marks a state in the current layout format; it
+    /// is kept as NEWER on the COLUMNS node.
     /// </summary>
     public class ColumnListState
     {
         private const string COLUMN = "COLUMN";
         private const string CODE = "CODE";
         private const string WIDTH = "WIDTH";
+        private const string VISIBLE = "VISIBLE";
 
         /// <summary>
         /// The codes of the columns in display order.
@@ -26,6 +29,17 @@ namespace CyleNia.TIProGUI
         public List<string> _columnOrder = new List<string>();
 
         private readonly Dictionary<string, int> _widths = new Dictionary<string, int>();
+        private readonly Dictionary<string, bool> _visible = new Dictionary<string, bool>();
+
+        /// <summary>
+        /// The state also decides which columns are shown.
+        /// </summary>
+        public bool ControlsColumnVisibility { get; set; }
+
+        /// <summary>
+        /// The state is in the current layout format.
+        /// </summary>
+        public bool isNewer { get; set; }
 
         private static string CodeOf(DataGridViewColumn column)
         {
@@ -40,11 +54,17 @@ namespace CyleNia.TIProGUI
         {
             _columnOrder.Clear();
             _widths.Clear();
+            _visible.Clear();
             foreach (DataGridViewColumn column in grid.Columns.Cast<DataGridViewColumn>().OrderBy(c => c.DisplayIndex))
             {
                 string code = CodeOf(column);
+                if (_widths.ContainsKey(code))
+                {
+                    continue;
+                }
                 _columnOrder.Add(code);
                 _widths[code] = column.Width;
+                _visible[code] = column.Visible;
             }
         }
 
@@ -55,6 +75,8 @@ namespace CyleNia.TIProGUI
         {
             _columnOrder.Clear();
             _widths.Clear();
+            _visible.Clear();
+            isNewer = XmlHelper.Property(columns, "NEWER", false);
             foreach (XmlElement column in XmlHelper.Enum(columns).Where(node => node.Name == COLUMN))
             {
                 string code = XmlHelper.Property(column, CODE, "");
@@ -64,6 +86,7 @@ namespace CyleNia.TIProGUI
                 }
                 _columnOrder.Add(code);
                 _widths[code] = XmlHelper.Property(column, WIDTH, -1);
+                _visible[code] = XmlHelper.Property(column, VISIBLE, true);
             }
         }
 
@@ -72,11 +95,13 @@ namespace CyleNia.TIProGUI
         /// </summary>
         public void SaveTo(XmlNode columns)
         {
+            XmlHelper.SetProperty(columns, "NEWER", isNewer);
             foreach (string code in _columnOrder)
             {
                 XmlElement column = XmlHelper.NewNode(columns, COLUMN);
                 XmlHelper.SetProperty(column, CODE, code);
                 XmlHelper.SetProperty(column, WIDTH, _widths[code]);
+                XmlHelper.SetProperty(column, VISIBLE, _visible[code]);
             }
         }
 
@@ -113,6 +138,10 @@ namespace CyleNia.TIProGUI
                 if (width > 0)
                 {
                     column.Width = width;
+                }
+                if (ControlsColumnVisibility)
+                {
+                    column.Visible = _visible[code];
                 }
             }
         }

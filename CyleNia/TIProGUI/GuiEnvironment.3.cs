@@ -75,18 +75,19 @@ namespace CyleNia.TIProGUI
         }
 
         /// <summary>
-        /// The id of the dock window that holds form (the name of the form hosting its dock
-        /// panel); null when the form is not docked.
+        /// The id of the dock window that holds form (a window in a WindowDocumentDock tab, or a
+        /// tab itself); null when the form is not docked.
         /// </summary>
         public static string GetDockWindowID(Control form)
         {
-            DockContent content = form as DockContent;
+            DockContent content = form as DockContent ?? (form == null ? null : ((form as Form)?.ParentForm ?? form.FindForm()?.ParentForm) as DockContent);
             if (content == null || content.IsDisposed || content.DockPanel == null)
             {
                 return null;
             }
             Form host = content.DockPanel.FindForm();
-            return host == null ? null : host.Name;
+            MainDockForm dock = host as MainDockForm;
+            return dock != null ? dock.DockID : host == null ? null : host.Name;
         }
 
         /// <summary>
@@ -185,9 +186,26 @@ namespace CyleNia.TIProGUI
         public static Action ShowMoneyMachineSettings;
 
         /// <summary>
+        /// Starts a Money Machine on the symbols of a race window.
+        /// </summary>
+        public static Action<RealTimeStockRace.IMoneyMachineRace> LaunchMoneyMachineFromRace;
+
+        /// <summary>
         /// Toggles the Money Machine strip of a window.
         /// </summary>
         public static Action<Form> ToggleMoneyMachineStrip;
+
+        /// <summary>
+        /// The OddsMaker's launches into Brokerage Plus: listing the simulated-trading and the
+        /// Money Machine accounts (the answer comes to the callback), starting a strategy there,
+        /// and saving the Money Machine defaults (the answer is a message for the user, null when
+        /// saved). Null where the build offers no such launch.
+        /// </summary>
+        public static Action<Action<OddsMakerV2.OmSimAccounts>> ListSimAccounts;
+        public static Action<OddsMakerV2.OmSimLaunch> StartSimStrategy;
+        public static Action<Action<OddsMakerV2.OmMmAccounts>> ListMoneyMachineAccounts;
+        public static Action<OddsMakerV2.OmMmLaunch> StartMoneyMachineStrategy;
+        public static Func<OddsMakerV2.OmMmDefaults, string> SaveMoneyMachineDefaults;
 
         /// <summary>
         /// Whether a window shows its Money Machine strip; writing and reading the strip's

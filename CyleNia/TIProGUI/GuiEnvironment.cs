@@ -281,11 +281,13 @@ namespace CyleNia.TIProGUI
         }
 
         /// <summary>
-        /// The open top-level windows, copied, so that the caller may close some of them.
+        /// The open windows, copied, so that the caller may close some of them: the top-level
+        /// ones and those inside dock windows.
         /// </summary>
         internal static List<Form> OpenForms()
         {
-            return Application.OpenForms.Cast<Form>().ToList();
+            List<Form> forms = Application.OpenForms.Cast<Form>().ToList();
+            return forms.Concat(forms.OfType<MainDockForm>().SelectMany(dock => dock.ChildForms)).Distinct().ToList();
         }
 
         #endregion

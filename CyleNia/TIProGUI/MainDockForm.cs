@@ -24,6 +24,7 @@ namespace CyleNia.TIProGUI
 
         private readonly string _title;
         private bool _titleChangePending;
+        private bool _chartsHidden;
 
         /// <summary>
         /// The connection the windows of the dock windows use.
@@ -47,6 +48,41 @@ namespace CyleNia.TIProGUI
             Controls.Add(DockPanel);
             DockPanel.ActiveDocumentChanged += (sender, e) => ChangeWindowTitle();
             _windowIconCache.SetIcon(this);
+        }
+
+        /// <summary>
+        /// Tells this dock window apart from others of the same name (GuiEnvironment.GetDockWindowID).
+        /// </summary>
+        internal string DockID { get; } = Guid.NewGuid().ToString("N");
+
+        /// <summary>
+        /// True when a channel bar is among the windows (one dock window holds one at most).
+        /// </summary>
+        public bool ContainsChannelBarForm()
+        {
+            return ChildForms.Any(form => !form.IsDisposed && (form is ChannelBarForm || form.GetType().Name == "ChannelBarWindowV2"));
+        }
+
+        /// <summary>
+        /// Hides the chart windows in the dock window while it is minimized (true) and shows
+        /// them again (false), so that they do not draw out of sight.
+        /// </summary>
+        public void MinimizeRestoreCharts(bool minimize)
+        {
+            _chartsHidden = minimize;
+            foreach (Form chart in ChildForms.Where(form => form is Charts && !form.IsDisposed))
+            {
+                chart.Visible = !minimize;
+            }
+        }
+
+        protected override void OnResize(EventArgs e)
+        {
+            base.OnResize(e);
+            if (_chartsHidden && WindowState != FormWindowState.Minimized)
+            {
+                MinimizeRestoreCharts(false);
+            }
         }
 
         /// <summary>

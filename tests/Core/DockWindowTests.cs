@@ -47,6 +47,7 @@ namespace Tests.Core
             Assert.Equal("TestDock", dock.Name);
             Assert.Contains(note, dock.ChildForms);
             Assert.IsType<WindowDocumentDock>(note.ParentForm);
+            Assert.False(string.IsNullOrEmpty(GuiEnvironment.GetDockWindowID(note)));
 
             manager.SaveAll(_file);
             Assert.True(manager.ContainsDockPanelForm(manager.GetXmlFromFile(_file)));
@@ -74,6 +75,7 @@ namespace Tests.Core
             manager.Restore(_file, true, false, "", "", 0, true, true, false);
             NoteWindow back = Application.OpenForms.OfType<NoteWindow>().Single(w => !w.IsDisposed);
             Assert.Null(back.ParentForm);
+            Assert.Null(GuiEnvironment.GetDockWindowID(back));
             Assert.Equal("floating", back.Note);
         }
     }

@@ -193,7 +193,7 @@ namespace EvvoTia.BrokeragePlusV2
                 var sessions = MoneyMachineEngineClass.Existing?.Sessions ?? new List<MoneyMachineSessionClass>();
                 var account = AccountName;
 
-                TimoStory.Plan plan = null;
+                CalrarelStory.Plan plan = null;
                 // Sessions with auto trading running are tried first, so a running session's plan
                 // is preferred over a stopped one for the same account. OrderByDescending on a
                 // bool puts true before false.
@@ -213,7 +213,7 @@ namespace EvvoTia.BrokeragePlusV2
                 if (IsOpen && plan != null && !sessions.Any(x => x != null && x.AutoTradingRunning && x.Account?.Name == account))
                     plan = null;
 
-                return TimoStory.Tell(new TimoStory.Facts
+                return CalrarelStory.Tell(new CalrarelStory.Facts
                 {
                     Symbol = Symbol,
                     IsLong = IsLong != false,

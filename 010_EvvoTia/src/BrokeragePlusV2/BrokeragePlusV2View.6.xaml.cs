@@ -200,7 +200,7 @@ namespace EvvoTia.BrokeragePlusV2
                 }
                 _robot?.ForgetAccount(account);
                 AccountResets.Record(new Action<string>(_robot.Note), AccountResetKind.Emptied, name, null, DateTime.UtcNow);
-                EvvoTia.MoneyMachine.CalrarelPlayLog.ForgetAccount(name);
+                EvvoTia.MoneyMachine.TimoPlayLog.ForgetAccount(name);
                 IBroker broker = _robot?.GetSimulatedTrading;
                 if (broker == null)
                     return;

@@ -280,9 +280,9 @@ namespace EvvoTia.BrokeragePlusV2
         /// whether one of those stops is the guard order. Any exception gives back whatever was
         /// collected so far.
         /// </summary>
-        internal static List<TimoExitRules.Open> TimoOpenIn(string accountName)
+        internal static List<CalrarelExitRules.Open> TimoOpenIn(string accountName)
         {
-            List<TimoExitRules.Open> open = new List<TimoExitRules.Open>();
+            List<CalrarelExitRules.Open> open = new List<CalrarelExitRules.Open>();
             if (string.IsNullOrEmpty(accountName))
                 return open;
             try
@@ -295,7 +295,7 @@ namespace EvvoTia.BrokeragePlusV2
                     if (position.Account?.Name != accountName)
                         continue;
                     List<TradeOrder> stops = engine.WorkingStops(position);
-                    open.Add(new TimoExitRules.Open
+                    open.Add(new CalrarelExitRules.Open
                     {
                         Symbol = position.Symbol,
                         Shares = position.Shares,
@@ -314,7 +314,7 @@ namespace EvvoTia.BrokeragePlusV2
         /// Narrows the open positions to those the assistant owns, using today's exit log and the
         /// overnight swings due today. The date is in market time, as yyyy-MM-dd.
         /// </summary>
-        internal static List<TimoExitRules.Open> TimoMineIn(string accountName)
+        internal static List<CalrarelExitRules.Open> TimoMineIn(string accountName)
         {
             return TimoLiveSafety.Mine(
                 TimoOpenIn(accountName),
@@ -357,7 +357,7 @@ namespace EvvoTia.BrokeragePlusV2
 
         internal string TimoStop(bool cancelAll)
         {
-            return TimoStop(cancelAll ? TimoExitRules.WhenIStop.Close : TimoExitRules.WhenIStop.Keep);
+            return TimoStop(cancelAll ? CalrarelExitRules.WhenIStop.Close : CalrarelExitRules.WhenIStop.Keep);
         }
 
         /// <summary>
@@ -365,7 +365,7 @@ namespace EvvoTia.BrokeragePlusV2
         /// is excluded from that list so it isn't stopped twice. The counts are taken before
         /// stopping, because stopping clears them.
         /// </summary>
-        internal string TimoStop(TimoExitRules.WhenIStop rule)
+        internal string TimoStop(CalrarelExitRules.WhenIStop rule)
         {
             MoneyMachineSessionClass driving = TimoSession();
             if (driving == null)
@@ -374,13 +374,13 @@ namespace EvvoTia.BrokeragePlusV2
             sessions.AddRange(TimoGuarding().Where(s => !ReferenceEquals(s, driving)));
             int orders = sessions.Sum(s => s.WorkingEntryCount);
             int positions = sessions.Sum(s => s.HeldPositionCount);
-            int guarded = rule == TimoExitRules.WhenIStop.Guard ? sessions.Sum(s => s.TimoGuardCount) : 0;
-            bool flatten = TimoExitRules.FlattenWhenStopped(rule);
+            int guarded = rule == CalrarelExitRules.WhenIStop.Guard ? sessions.Sum(s => s.TimoGuardCount) : 0;
+            bool flatten = CalrarelExitRules.FlattenWhenStopped(rule);
             foreach (MoneyMachineSessionClass session in sessions)
             {
                 // Keep hands everything back: working orders stay at the broker and the guard
                 // stops are canceled, so nothing of the assistant's stays attached.
-                if (rule == TimoExitRules.WhenIStop.Keep)
+                if (rule == CalrarelExitRules.WhenIStop.Keep)
                 {
                     session.KeepWorkingOrdersOnStop = true;
                     session.TimoCancelGuards();
@@ -389,7 +389,7 @@ namespace EvvoTia.BrokeragePlusV2
                 session.StopAutoTrading(false);
             }
             RefreshMoneyMachine();
-            if (rule == TimoExitRules.WhenIStop.Guard)
+            if (rule == CalrarelExitRules.WhenIStop.Guard)
             {
                 string left;
                 if (positions == 0)
@@ -403,7 +403,7 @@ namespace EvvoTia.BrokeragePlusV2
                                 : ". My stops at the broker go out during market hours - check the Stop column.");
                 return "TIGmo is off. " + (orders > 0 ? "I canceled " + Plural(orders, "open order") + ". " : "") + left;
             }
-            if (rule == TimoExitRules.WhenIStop.Close)
+            if (rule == CalrarelExitRules.WhenIStop.Close)
                 return "TIGmo is off. I canceled " + Plural(orders, "open order") + " and closed " + Plural(positions, "position") + ".";
             return "TIGmo is off. " + Plural(orders, "open order") + " and " + Plural(positions, "position") + " are yours now - nothing of mine is watching them, so set your own stops.";
         }

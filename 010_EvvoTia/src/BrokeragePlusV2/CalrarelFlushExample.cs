@@ -68,7 +68,7 @@ namespace EvvoTia.BrokeragePlusV2
         // position readings come from CalrarelTradeRecord, so the trade records
         // and the flush examples agree on what "the open" and "the range" are.
         public static CalrarelFlushExample Read(string symbol, DateTime at, long atSec,
-            double price, double shares, int lot, IList<CalrarelBar> today,
+            double price, double shares, int lot, IList<TimoBar> today,
             double? prevClose = null, double? rv = null)
         {
             // Fewer than three bars can't show a high, a run down and a low.
@@ -108,11 +108,11 @@ namespace EvvoTia.BrokeragePlusV2
                 Rv = rv,
                 Fcp = prevClose is null || prevClose <= 0 ? (double?)null
                     : Math.Round((price - prevClose.Value) / prevClose.Value * 100, 2),
-                Fop = CalrarelTradeRecord.FromOpen(bars, price),
-                VwapDist = CalrarelTradeRecord.VwapDistance(bars, price),
-                Rd = CalrarelTradeRecord.RangePosition(bars, price),
-                R5m = CalrarelTradeRecord.RangePosition(bars, price, 5),
-                R15m = CalrarelTradeRecord.RangePosition(bars, price, 15),
+                Fop = TimoTradeRecord.FromOpen(bars, price),
+                VwapDist = TimoTradeRecord.VwapDistance(bars, price),
+                Rd = TimoTradeRecord.RangePosition(bars, price),
+                R5m = TimoTradeRecord.RangePosition(bars, price, 5),
+                R15m = TimoTradeRecord.RangePosition(bars, price, 15),
             };
 
             // The flush: the bars from the high down to the low.
@@ -148,7 +148,7 @@ namespace EvvoTia.BrokeragePlusV2
 
         // The outcome from the same symbol's minutes after the capture.
         // Whatever the day's data doesn't reach stays null.
-        public void ReadOutcome(IList<CalrarelBar> today, long atSec)
+        public void ReadOutcome(IList<TimoBar> today, long atSec)
         {
             if (today == null || Price <= 0) return;
             // This includes the minute the capture fell in, which Read left out as still open.

@@ -39,12 +39,12 @@ namespace EvvoTia.BrokeragePlusV2
             public bool SwitchedFromShorts;
         }
 
-        public static Replay Run(IList<CalrarelStudy.Trade> trades)
+        public static Replay Run(IList<TimoStudy.Trade> trades)
         {
             var r = new Replay();
             // Open trades and those without an entry price are left out, and the rest are walked
             // in entry order.
-            var days = (trades ?? new List<CalrarelStudy.Trade>())
+            var days = (trades ?? new List<TimoStudy.Trade>())
                 .Where(t => t != null && t.Out != null && t.Entry > 0)
                 .OrderBy(t => t.In)
                 .ToList();
@@ -66,7 +66,7 @@ namespace EvvoTia.BrokeragePlusV2
                 // one that marks SwitchAt. It fires at most once a day, and never after the
                 // call-off.
                 if (!follow && switched == null
-                    && CalrarelReverse.ScorecardSaysReverse(CalrarelOpposite.Score(
+                    && TimoReverse.ScorecardSaysReverse(TimoOpposite.Score(
                         done.Where(x => x.ExitedAt <= t.In && x.Short == t.Short))))
                 {
                     switched = t.Short;
@@ -74,7 +74,7 @@ namespace EvvoTia.BrokeragePlusV2
                     r.SwitchedFromShorts = t.Short;
                 }
                 // Skipped trades add nothing to WithRules and never feed the scorecard.
-                if (CalrarelNoChase.Chasing(t.Short, t.RangePlace))
+                if (TimoNoChase.Chasing(t.Short, t.RangePlace))
                 {
                     r.Skipped++;
                     r.SkippedDollars += t.Profit;
@@ -97,7 +97,7 @@ namespace EvvoTia.BrokeragePlusV2
                         EnteredAt = t.In, ExitedAt = t.Out, Reversed = true });
                     // #144b: the flip circuit breaker, ticked as it comes (the
                     // scorecard's own orders, never the trader's)
-                    if (CalrarelReverse.CallOff(reversed.Where(x => x.ExitedAt <= t.Out)))
+                    if (TimoReverse.CallOff(reversed.Where(x => x.ExitedAt <= t.Out)))
                         follow = true;             // the reverses hit the level: back to his trades
                     continue;
                 }

@@ -110,32 +110,32 @@ namespace EvvoTia.BrokeragePlusV2
         // early and lean lines, up to six overview lines, the watch list (at
         // most MaxNames picks, each with its Watch condition), up to three
         // if/then rules, and the closing line.
-        public static List<CalrarelShow.Line> Script(CalrarelPrep p, string person)
+        public static List<TimoShow.Line> Script(CalrarelPrep p, string person)
         {
-            var lines = new List<CalrarelShow.Line>();
+            var lines = new List<TimoShow.Line>();
             if (p == null)
                 return lines;
             // Invariant culture keeps the weekday name in English whatever the machine's locale.
             var day = p.Day.HasValue ? p.Day.Value.ToString("dddd", CultureInfo.InvariantCulture) : "tomorrow";
-            lines.Add(new CalrarelShow.Line(CalrarelShow.Who.Calrarel,
+            lines.Add(new TimoShow.Line(TimoShow.Who.Calrarel,
                 "Alright" + (string.IsNullOrEmpty(person) ? "" : " " + person) + " - here's the prep for " + day + ". " + (p.Headline ?? "").Trim()));
             // Compared exactly and case-sensitively: "Early" gets no warning line.
             if ("early" == p.Confidence)
-                lines.Add(new CalrarelShow.Line(CalrarelShow.Who.Model, "Quick word: this is an early read - not many days tested yet, so treat it as a scouting report."));
+                lines.Add(new TimoShow.Line(TimoShow.Who.Model, "Quick word: this is an early read - not many days tested yet, so treat it as a scouting report."));
             // Case-sensitive too; any other value, including null, adds no lean line.
             switch (p.Lean)
             {
-                case "short": lines.Add(new CalrarelShow.Line(CalrarelShow.Who.Model, "The lean tonight is to the short side - weakness has been paying.")); break;
-                case "long": lines.Add(new CalrarelShow.Line(CalrarelShow.Who.Model, "The lean tonight is long - the strength setups are the ones that have been working.")); break;
-                case "both": lines.Add(new CalrarelShow.Line(CalrarelShow.Who.Model, "No lean tonight - we play both sides and let the open tell us.")); break;
+                case "short": lines.Add(new TimoShow.Line(TimoShow.Who.Model, "The lean tonight is to the short side - weakness has been paying.")); break;
+                case "long": lines.Add(new TimoShow.Line(TimoShow.Who.Model, "The lean tonight is long - the strength setups are the ones that have been working.")); break;
+                case "both": lines.Add(new TimoShow.Line(TimoShow.Who.Model, "No lean tonight - we play both sides and let the open tell us.")); break;
             }
             // Blank overview lines are skipped before counting, so up to six non-empty lines are
             // spoken.
             foreach (var l in p.Lines.Where(l => !string.IsNullOrWhiteSpace(l)).Take(6))
-                lines.Add(new CalrarelShow.Line(CalrarelShow.Who.Calrarel, l.Trim()));
+                lines.Add(new TimoShow.Line(TimoShow.Who.Calrarel, l.Trim()));
             if (p.Names.Count > 0)
             {
-                lines.Add(new CalrarelShow.Line(CalrarelShow.Who.Calrarel, "On the watch list:"));
+                lines.Add(new TimoShow.Line(TimoShow.Who.Calrarel, "On the watch list:"));
                 foreach (var n in p.Names.Take(MaxNames))
                 {
                     // Anything but exactly "short", including a missing Side, is spoken as a long.
@@ -144,13 +144,13 @@ namespace EvvoTia.BrokeragePlusV2
                     var text = n.Symbol.ToUpperInvariant() + " as " + side + (string.IsNullOrWhiteSpace(n.Why) ? "." : " - " + n.Why.Trim().TrimEnd('.') + ".");
                     if (!string.IsNullOrWhiteSpace(n.Watch))
                         text += " Only if it " + n.Watch.Trim().TrimEnd('.') + ".";
-                    lines.Add(new CalrarelShow.Line(CalrarelShow.Who.Model, text));
+                    lines.Add(new TimoShow.Line(TimoShow.Who.Model, text));
                 }
             }
             // Only the first three valid rules are spoken; the rest stay in the document unread.
             foreach (var r in p.IfThen.Take(3))
-                lines.Add(new CalrarelShow.Line(CalrarelShow.Who.Calrarel, "If " + r.If.Trim().TrimEnd('.') + ", then " + r.Then.Trim().TrimEnd('.') + "."));
-            lines.Add(new CalrarelShow.Line(CalrarelShow.Who.Calrarel, "That's the prep. I'll be watching all of it at the open."));
+                lines.Add(new TimoShow.Line(TimoShow.Who.Calrarel, "If " + r.If.Trim().TrimEnd('.') + ", then " + r.Then.Trim().TrimEnd('.') + "."));
+            lines.Add(new TimoShow.Line(TimoShow.Who.Calrarel, "That's the prep. I'll be watching all of it at the open."));
             return lines;
         }
     }

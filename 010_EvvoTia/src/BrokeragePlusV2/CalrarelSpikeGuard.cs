@@ -22,7 +22,7 @@ namespace EvvoTia.BrokeragePlusV2
 
         // Whether buying now would chase: a spike in the bars first, then a
         // run up from the recent low, then a stretch over VWAP.
-        public static CalrarelSpikeGuard.Chase Check(IList<CalrarelBar> bars, long nowT, double price)
+        public static CalrarelSpikeGuard.Chase Check(IList<TimoBar> bars, long nowT, double price)
         {
             // !(price > 0) also rejects NaN; with no bars or no price nothing is held back.
             if (bars == null || bars.Count == 0 || !(price > 0)) return CalrarelSpikeGuard.Chase.None;
@@ -38,7 +38,7 @@ namespace EvvoTia.BrokeragePlusV2
         }
 
         // A line for a skipped symbol, saying why it was left alone.
-        public static string Line(string symbol, CalrarelSpikeGuard.Chase why, IList<CalrarelBar> bars, long nowT, double price, Func<long, DateTime> toLocal = null)
+        public static string Line(string symbol, CalrarelSpikeGuard.Chase why, IList<TimoBar> bars, long nowT, double price, Func<long, DateTime> toLocal = null)
         {
             switch (why)
             {
@@ -99,7 +99,7 @@ namespace EvvoTia.BrokeragePlusV2
             Spike,
         }
 
-        public static System.Nullable<double> Vwap(IList<CalrarelBar> bars, long nowT)
+        public static System.Nullable<double> Vwap(IList<TimoBar> bars, long nowT)
         {
             if (null == bars) return null;
             double pv = 0, vol = 0;
@@ -109,7 +109,7 @@ namespace EvvoTia.BrokeragePlusV2
             return 0 < vol ? (double?)(pv / vol) : null;
         }
 
-        public static System.Nullable<double> RecentLow(IList<CalrarelBar> bars, long nowT)
+        public static System.Nullable<double> RecentLow(IList<TimoBar> bars, long nowT)
         {
             if (null == bars) return null;
             double low = double.MaxValue;
@@ -121,7 +121,7 @@ namespace EvvoTia.BrokeragePlusV2
         // The highest high of the last thirty minutes (or the live `last`,
         // when it is higher) against the lowest low in the RunMinutes before
         // that high - null when the rise stays under `runPercent`.
-        public static Spike Find(IList<CalrarelBar> bars, long nowT, double last = 0, double runPercent = RunPercent)
+        public static Spike Find(IList<TimoBar> bars, long nowT, double last = 0, double runPercent = RunPercent)
         {
             if (bars == null || bars.Count == 0)
                 return null;

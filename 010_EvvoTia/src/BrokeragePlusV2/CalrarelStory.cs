@@ -70,9 +70,9 @@ namespace EvvoTia.BrokeragePlusV2
                 ? ((f.IsLong ? 1 : -1) * (f.Last - f.Entry) / f.Entry * 100.0) : 0;
             // Profits within a dollar of zero are worded as even.
             if (f.Profit >= 1)
-                o.Add("How it's doing: up " + CalrarelCalls.Money(f.Profit, false) + " (" + Pct(moved) + "). Nice!");
+                o.Add("How it's doing: up " + TimoCalls.Money(f.Profit, false) + " (" + Pct(moved) + "). Nice!");
             else if (f.Profit <= -1)
-                o.Add("How it's doing: down " + CalrarelCalls.Money(-f.Profit, false)
+                o.Add("How it's doing: down " + TimoCalls.Money(-f.Profit, false)
                       + " (" + Pct(moved) + "). It's below where we got in.");
             else
                 o.Add("How it's doing: about even - right around where we got in.");
@@ -132,15 +132,15 @@ namespace EvvoTia.BrokeragePlusV2
                   + (f.ExitedAt.HasValue ? ", " + Ago(f.Now - f.ExitedAt.Value) + " ago (" + Clock(f.ExitedAt.Value) + ")" : "")
                   + ".");
             if (f.Profit >= 1)
-                o.Add("That trade made " + CalrarelCalls.Money(f.Profit, false) + ". A win!");
+                o.Add("That trade made " + TimoCalls.Money(f.Profit, false) + ". A win!");
             else if (f.Profit <= -1)
-                o.Add("That trade lost " + CalrarelCalls.Money(-f.Profit, false) + ". Small losses are part of the game.");
+                o.Add("That trade lost " + TimoCalls.Money(-f.Profit, false) + ". Small losses are part of the game.");
             // Was that the right exit?
             if (f.ExitPrice.HasValue && f.Last > 0)
             {
                 // The sign of since says whether staying in would have paid; the drift gives the
                 // direction the price moved.
-                double since = CalrarelOpportunity.SinceExitDollars(f.IsLong, f.ExitPrice.Value, f.Last, f.Shares);
+                double since = TimoOpportunity.SinceExitDollars(f.IsLong, f.ExitPrice.Value, f.Last, f.Shares);
                 double drift = f.Last - f.ExitPrice.Value;
                 string byTamount = drift > 0 ? "gone up" : "gone down";
                 if (Math.Abs(since) < 1)
@@ -148,11 +148,11 @@ namespace EvvoTia.BrokeragePlusV2
                 else if (since > 0)
                     o.Add("Since we got out, it's " + byTamount + " $"
                           + Math.Abs(drift).ToString("0.00", CultureInfo.InvariantCulture)
-                          + " a share. Staying in would have made " + CalrarelCalls.Money(since, false) + " more.");
+                          + " a share. Staying in would have made " + TimoCalls.Money(since, false) + " more.");
                 else
                     o.Add("Since we got out, it's " + byTamount + " $"
                           + Math.Abs(drift).ToString("0.00", CultureInfo.InvariantCulture)
-                          + " a share. Our exit saved us " + CalrarelCalls.Money(-since, false) + ".");
+                          + " a share. Our exit saved us " + TimoCalls.Money(-since, false) + ".");
             }
             if (f.Plan != null && f.Plan.ComeBackAt.HasValue)
                 o.Add("  •  If it " + (f.IsLong ? "climbs" : "drops") + " past $"

@@ -36,7 +36,7 @@ namespace EvvoTia.BrokeragePlusV2
 
         // The swing stop in percent of the last price, null when there are
         // too few full five-minute pieces to call a swing.
-        public static double? Percent(IList<CalrarelBar> bars, double last)
+        public static double? Percent(IList<TimoBar> bars, double last)
         {
             if (bars == null || last <= 0) return null;
             // Only the last 60 minutes are used, or the whole list if it is shorter.

@@ -34,7 +34,7 @@ namespace EvvoTia.BrokeragePlusV2
         /// carrying the running total. From "start" until the first exit the
         /// total is 0, and the last total is carried to "end".</summary>
         public static List<Sample> FromExits(DateTime start, DateTime end,
-            IEnumerable<KeyValuePair<DateTime, CalrarelRecap.Name>> exits)
+            IEnumerable<KeyValuePair<DateTime, TimoRecap.Name>> exits)
         {
             // The first sample sits at start with a total of 0, so the tape always begins at zero.
             var steps = new List<Sample> {
@@ -44,7 +44,7 @@ namespace EvvoTia.BrokeragePlusV2
             // The running total per symbol, kept in step with the grand
             // total.
             var bySymbol = new Dictionary<string, double>(StringComparer.OrdinalIgnoreCase);
-            foreach (var e in (exits ?? Enumerable.Empty<KeyValuePair<DateTime, CalrarelRecap.Name>>())
+            foreach (var e in (exits ?? Enumerable.Empty<KeyValuePair<DateTime, TimoRecap.Name>>())
                              .Where(e => e.Value != null).OrderBy(e => e.Key))
             {
                 // Exits outside [start, end] are pinned to the nearest edge, but their profit

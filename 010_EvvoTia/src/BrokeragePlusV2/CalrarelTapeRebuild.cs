@@ -89,10 +89,10 @@ namespace EvvoTia.BrokeragePlusV2
         /// closed) or at the end (when open), clamped to the range. The point at the end is
         /// exactly the sum of the recap figures. At most 3000 samples are returned.</summary>
         public static List<CalrarelTape.Sample> Rebuild(DateTime start, DateTime end,
-            IEnumerable<CalrarelRecap.Name> names, IDictionary<string, Source> sources)
+            IEnumerable<TimoRecap.Name> names, IDictionary<string, Source> sources)
         {
             if (end < start) end = start;
-            var list = (names ?? Enumerable.Empty<CalrarelRecap.Name>()).Where(n => n != null && !string.IsNullOrEmpty(n.Symbol)).ToList();
+            var list = (names ?? Enumerable.Empty<TimoRecap.Name>()).Where(n => n != null && !string.IsNullOrEmpty(n.Symbol)).ToList();
             var curves = new Dictionary<string, List<KeyValuePair<DateTime, double>>>(StringComparer.OrdinalIgnoreCase);
             foreach (var n in list)
             {

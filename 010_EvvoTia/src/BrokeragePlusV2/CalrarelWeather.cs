@@ -119,17 +119,17 @@ namespace EvvoTia.BrokeragePlusV2
         // The line under the sky - what the engine is doing right now: the
         // run state first, then the phase's way of trading it. It describes
         // the engine; it never decides anything.
-        public static string Line(CalrarelMarket.Phase phase, bool hedgeOn, bool running, bool paused)
+        public static string Line(TimoMarket.Phase phase, bool hedgeOn, bool running, bool paused)
         {
             // Paused only has a meaning while running; a stopped engine falls through to the
             // parked lines.
             if (running && paused)
                 return "Paused. Watching, not trading.";
             if (!running)
-                return CalrarelMarket.Phase.Open == phase ? "Parked. Press TIGmo Full Auto to drive." : CalrarelMarket.Phase.PreMarket == phase ? "Parked. Warming up for the open." : "Parked for the night.";
-            if (CalrarelMarket.Phase.Open == phase)
+                return TimoMarket.Phase.Open == phase ? "Parked. Press TIGmo Full Auto to drive." : TimoMarket.Phase.PreMarket == phase ? "Parked. Warming up for the open." : "Parked for the night.";
+            if (TimoMarket.Phase.Open == phase)
                 return hedgeOn ? "Playing both sides with the hedge." : "Driving the momentum names.";
-            if (CalrarelMarket.Phase.PreMarket == phase)
+            if (TimoMarket.Phase.PreMarket == phase)
                 return "Warming up the lineup for the open.";
             // Reached for any phase other than Open or PreMarket while running, after hours
             // included.
@@ -137,13 +137,13 @@ namespace EvvoTia.BrokeragePlusV2
         }
 
         // The phase's everyday name for the interface.
-        public static string PhaseName(CalrarelMarket.Phase phase)
+        public static string PhaseName(TimoMarket.Phase phase)
         {
             switch (phase)
             {
-                case CalrarelMarket.Phase.PreMarket: return "Pre-market";
-                case CalrarelMarket.Phase.Open: return "Market open";
-                case CalrarelMarket.Phase.PostMarket: return "After hours";
+                case TimoMarket.Phase.PreMarket: return "Pre-market";
+                case TimoMarket.Phase.Open: return "Market open";
+                case TimoMarket.Phase.PostMarket: return "After hours";
                 // Every other phase, including any added later, reads as closed.
                 default: return "Market closed";
             }

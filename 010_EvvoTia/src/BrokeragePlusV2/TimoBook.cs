@@ -239,11 +239,11 @@ namespace EvvoTia.BrokeragePlusV2
         /// <summary>The day's return on deployed capital. Returns null when the day
         /// is not measurable - nothing deployed - so the caller says that plainly
         /// instead of guessing.</summary>
-        public static Result For(IEnumerable<TimoTrade> trades, DateTime now)
+        public static Result For(IEnumerable<CalrarelTrade> trades, DateTime now)
         {
             // Trades with no shares, no entry price, or an entry after now are dropped; because
             // Shares must be positive here, the Math.Abs calls below never change a value.
-            var all = (trades ?? Enumerable.Empty<TimoTrade>())
+            var all = (trades ?? Enumerable.Empty<CalrarelTrade>())
                 .Where(t => t != null && t.Shares > 0 && t.Entry > 0 && t.EnteredAt <= now)
                 .ToList();
             if (all.Count == 0) return null;

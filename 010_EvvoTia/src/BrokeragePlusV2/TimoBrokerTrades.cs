@@ -72,9 +72,9 @@ public static class TimoBrokerTrades
     /// `since`. Each closing fill of a holding (sells for a long, buys for a short), oldest first,
     /// splits off a part closed at that fill's time; what is left stays open.
     /// </summary>
-    public static List<TimoTrade> Carried(IEnumerable<Holding> holdings, IEnumerable<Fill> fills, DateTime since)
+    public static List<CalrarelTrade> Carried(IEnumerable<Holding> holdings, IEnumerable<Fill> fills, DateTime since)
     {
-        var result = new List<TimoTrade>();
+        var result = new List<CalrarelTrade>();
         // Fills with no symbol or no shares cannot close anything and are dropped before matching.
         var byTime = (fills ?? Enumerable.Empty<Fill>()).Where(f => f != null && !string.IsNullOrEmpty(f.Symbol) && f.Shares > 0).OrderBy(f => f.At).ToList();
         foreach (var held in holdings ?? Enumerable.Empty<Holding>())
@@ -82,7 +82,7 @@ public static class TimoBrokerTrades
             // Flat positions and holdings without a usable cost are skipped.
             if (held == null || string.IsNullOrEmpty(held.Symbol) || held.Shares == 0 || held.Price <= 0) continue;
             double remaining = Math.Abs(held.Shares);
-            Func<double, DateTime?, TimoTrade> make = (shares, soldAt) => new TimoTrade { Symbol = held.Symbol, Short = held.Shares < 0, Shares = shares, Entry = held.Price, EnteredAt = since, ExitedAt = soldAt, Why = "held from before today", FromBroker = true };
+            Func<double, DateTime?, CalrarelTrade> make = (shares, soldAt) => new CalrarelTrade { Symbol = held.Symbol, Short = held.Shares < 0, Shares = shares, Entry = held.Price, EnteredAt = since, ExitedAt = soldAt, Why = "held from before today", FromBroker = true };
             // A long is closed by sells and a short by buys, so only fills with IsBuy equal to
             // being short close the holding.
             foreach (var lot in byTime.Where(x => string.Equals(x.Symbol, held.Symbol, StringComparison.OrdinalIgnoreCase) && x.IsBuy == (held.Shares < 0)))
@@ -197,9 +197,9 @@ public static class TimoBrokerTrades
     /// lastFor for up to the shares still held. A trip is the person's when isPersons says so or its
     /// symbol is not one of Timo's.
     /// </summary>
-    public static List<TimoTrade> Account(IEnumerable<Fill> fills, ICollection<string> tigmoSymbols, Func<string, bool> isPersons, Func<string, double?> lastFor, Func<string, double> heldFor, Func<string, double> carriedFor = null)
+    public static List<CalrarelTrade> Account(IEnumerable<Fill> fills, ICollection<string> tigmoSymbols, Func<string, bool> isPersons, Func<string, double?> lastFor, Func<string, double> heldFor, Func<string, double> carriedFor = null)
     {
-        var result = new List<TimoTrade>();
+        var result = new List<CalrarelTrade>();
         foreach (var trip in Trips(fills, carriedFor))
         {
             // Unless a person flag applies, a trip counts as the person's whenever no Timo symbol
@@ -214,7 +214,7 @@ public static class TimoBrokerTrades
                 double held = Math.Min(Math.Abs(heldFor == null ? 0 : heldFor(trip.Symbol)), trip.OpenShares);
                 if (last != null && last > 0 && held > 0) floss = Math.Round(floss + ((trip.Short ? trip.Entry - last.Value : last.Value - trip.Entry) * held), 2);
             }
-            result.Add(new TimoTrade
+            result.Add(new CalrarelTrade
             {
                 Symbol = trip.Symbol, Short = trip.Short, Shares = trip.Shares, Entry = Math.Round(trip.Entry, 4),
                 Exit = trip.Open ? (double?)null : Math.Round(trip.Exit, 4), EnteredAt = trip.EnteredAt, ExitedAt = trip.ExitedAt,
@@ -231,9 +231,9 @@ public static class TimoBrokerTrades
     /// broker's shares, prices and profit; a record with no match stays as Timo had it. Round trips on
     /// Timo's names that no record claimed are added as broker trades.
     /// </summary>
-    public static List<TimoTrade> Reconcile(IEnumerable<TimoTrade> timo, IEnumerable<Fill> fills, ICollection<string> timoSymbols = null, Func<string, double> carriedFor = null)
+    public static List<CalrarelTrade> Reconcile(IEnumerable<CalrarelTrade> timo, IEnumerable<Fill> fills, ICollection<string> timoSymbols = null, Func<string, double> carriedFor = null)
     {
-        var mine = (timo ?? Enumerable.Empty<TimoTrade>()).Where(t => t != null && !string.IsNullOrEmpty(t.Symbol)).ToList();
+        var mine = (timo ?? Enumerable.Empty<CalrarelTrade>()).Where(t => t != null && !string.IsNullOrEmpty(t.Symbol)).ToList();
         var trips = Trips(fills, carriedFor);
         // With no broker trips, Timo's records come back unchanged.
         if (trips.Count == 0) return mine;
@@ -243,7 +243,7 @@ public static class TimoBrokerTrades
         foreach (var n in timoSymbols ?? new string[0]) if (!string.IsNullOrEmpty(n)) names.Add(n);
         var pool = trips.Where(t => names.Contains(t.Symbol)).ToList();
 
-        var result = new List<TimoTrade>();
+        var result = new List<CalrarelTrade>();
         foreach (var t in mine.OrderBy(x => x.EnteredAt))
         {
             var sameSide = pool.Where(x => string.Equals(x.Symbol, t.Symbol, StringComparison.OrdinalIgnoreCase) && x.Short == t.Short).ToList();
@@ -257,7 +257,7 @@ public static class TimoBrokerTrades
             }
             // ONE-TO-ONE: once a broker trip prices a record, no other record may take it.
             pool.Remove(trip);
-            result.Add(new TimoTrade
+            result.Add(new CalrarelTrade
             {
                 Symbol = t.Symbol, Short = t.Short, Shares = trip.Shares, Entry = Math.Round(trip.Entry, 4),
                 Exit = trip.Open ? (double?)null : Math.Round(trip.Exit, 4), EnteredAt = t.EnteredAt,
@@ -273,7 +273,7 @@ public static class TimoBrokerTrades
         // added here.
         foreach (var trip in pool)
         {
-            result.Add(new TimoTrade
+            result.Add(new CalrarelTrade
             {
                 Symbol = trip.Symbol, Short = trip.Short, Shares = trip.Shares, Entry = Math.Round(trip.Entry, 4),
                 Exit = trip.Open ? (double?)null : Math.Round(trip.Exit, 4), EnteredAt = trip.EnteredAt, ExitedAt = trip.ExitedAt,

@@ -630,7 +630,7 @@ namespace EvvoTia.BrokeragePlusV2
         /// What changed since an earlier score, and mostly who - read back off the
         /// tape.
         /// </summary>
-        public static string Trend(TimoTape.Sample then, TimoTape.Sample now, int turn = 0)
+        public static string Trend(CalrarelTape.Sample then, CalrarelTape.Sample now, int turn = 0)
         {
             // Both samples must be present, otherwise no trend is said.
             if (then == null || now == null) return null;
@@ -665,7 +665,7 @@ namespace EvvoTia.BrokeragePlusV2
         /// precedence when the score is at it.
         /// </summary>
         public static string Trend(double thenScore, DateTime? thenAt, double nowScore,
-            double dayHigh, TimoTape.Sample thenSample, TimoTape.Sample nowSample, int turn = 0)
+            double dayHigh, CalrarelTape.Sample thenSample, CalrarelTape.Sample nowSample, int turn = 0)
         {
             // With no earlier time there is nothing to compare against.
             if (thenAt == null) return null;
@@ -706,7 +706,7 @@ namespace EvvoTia.BrokeragePlusV2
             return score > 0 && dayHigh > 0 && score >= dayHigh - Math.Max(5, dayHigh * 0.03);
         }
 
-        private static double Get(TimoTape.Sample s, string symbol)
+        private static double Get(CalrarelTape.Sample s, string symbol)
         {
             double value;
             // A null sample or a missing symbol both count as 0.

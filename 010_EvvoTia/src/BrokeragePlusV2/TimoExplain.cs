@@ -42,10 +42,10 @@ namespace EvvoTia.BrokeragePlusV2
         }
 
         // "We're down $142 since we were up $88 at 10:40, because ..."
-        public static Explanation WhatHappened(IList<TimoTape.Sample> tape, IList<TimoTrade> trades, DateTime now)
+        public static Explanation WhatHappened(IList<CalrarelTape.Sample> tape, IList<CalrarelTrade> trades, DateTime now)
         {
             var e = new Explanation();
-            trades = trades ?? new List<TimoTrade>();
+            trades = trades ?? new List<CalrarelTrade>();
             // Empty or null input on either side ends here with a flat $0 headline and no lessons.
             if (tape == null || tape.Count == 0 || trades.Count == 0)
             {
@@ -53,12 +53,12 @@ namespace EvvoTia.BrokeragePlusV2
                 return e;
             }
 
-            TimoTape.Sample last  = tape[tape.Count - 1];
+            CalrarelTape.Sample last  = tape[tape.Count - 1];
             // Ties keep the earlier sample because only a strictly higher total replaces it, so
             // the peak is the first time the best total was reached. The low on the next line
             // works the same way.
-            TimoTape.Sample peak  = tape.Aggregate((a, b) => b.Total > a.Total ? b : a);
-            TimoTape.Sample low   = tape.Aggregate((a, b) => b.Total < a.Total ? b : a);
+            CalrarelTape.Sample peak  = tape.Aggregate((a, b) => b.Total > a.Total ? b : a);
+            CalrarelTape.Sample low   = tape.Aggregate((a, b) => b.Total < a.Total ? b : a);
             double fromPeak = peak.Total - last.Total;          // how much we gave back
             double fromLow  = last.Total - low.Total;           // how much we came back
 
@@ -92,8 +92,8 @@ namespace EvvoTia.BrokeragePlusV2
         public const double Quiet = 5.0;   // moves smaller than this aren't a story
 
         // Which names swung between the two points, and what each trade cost us.
-        private static void Attribute(Explanation e, TimoTape.Sample from, TimoTape.Sample to,
-                                      IList<TimoTrade> trades, string caption)
+        private static void Attribute(Explanation e, CalrarelTape.Sample from, CalrarelTape.Sample to,
+                                      IList<CalrarelTrade> trades, string caption)
         {
             // Symbols are merged case-insensitively, and a symbol missing at one end counts as 0
             // there. Moves under $1 either way are dropped. Sorting ascending puts the biggest
@@ -109,7 +109,7 @@ namespace EvvoTia.BrokeragePlusV2
         }
 
         // What happened to this symbol's TIGmo trade after `since`.
-        private static string Fate(string symbol, IList<TimoTrade> trades, DateTime since)
+        private static string Fate(string symbol, IList<CalrarelTrade> trades, DateTime since)
         {
             var mine = trades.Where(t => string.Equals(t.Symbol, symbol, StringComparison.OrdinalIgnoreCase)).ToList();
             var open = mine.FirstOrDefault(t => t.Open);
@@ -123,8 +123,8 @@ namespace EvvoTia.BrokeragePlusV2
 
         // The lessons, so this doesn't happen the same way twice. Written in
         // the language of the strategy, because that's what it can act on.
-        private static void Learn(Explanation e, IList<TimoTape.Sample> tape, TimoTape.Sample peak,
-                                  TimoTape.Sample last, IList<TimoTrade> trades, double drop)
+        private static void Learn(Explanation e, IList<CalrarelTape.Sample> tape, CalrarelTape.Sample peak,
+                                  CalrarelTape.Sample last, IList<CalrarelTrade> trades, double drop)
         {
             // Only losses of at least $1 that closed at or after the peak count. A null exit time
             // excludes a trade here too.
@@ -218,14 +218,14 @@ namespace EvvoTia.BrokeragePlusV2
         // The same facts, handed to TIGmo's model. It writes the announcer's
         // version; the numbers stay ours.
         // ---------------------------------------------------------------
-        public static string Context(Explanation e, IList<TimoTape.Sample> tape, IList<TimoTrade> trades, IEnumerable<string> plays)
+        public static string Context(Explanation e, IList<CalrarelTape.Sample> tape, IList<CalrarelTrade> trades, IEnumerable<string> plays)
         {
             var sb = new StringBuilder();
             sb.AppendLine("WHAT HAPPENED (worked out from the numbers):").AppendLine(e.Text()).AppendLine();
 
             sb.AppendLine("TRADES TODAY (symbol, side, shares, entry -> exit, times, P/L, how it ended):");
             // Trades are listed in entry order, capped at 40.
-            foreach (var t in (trades ?? new List<TimoTrade>()).OrderBy(t => t.EnteredAt).Take(40))
+            foreach (var t in (trades ?? new List<CalrarelTrade>()).OrderBy(t => t.EnteredAt).Take(40))
                 sb.AppendLine(t.Symbol + " " + (t.Short ? "short" : "long") + " " + t.Shares.ToString("0", CultureInfo.InvariantCulture) +
                     " @ " + t.Entry.ToString("0.00##", CultureInfo.InvariantCulture) +
                     (t.Exit != null ? " -> " + t.Exit.Value.ToString("0.00##", CultureInfo.InvariantCulture) : " (open)") +
@@ -274,7 +274,7 @@ namespace EvvoTia.BrokeragePlusV2
                 "The customer asks: " + question + "\n\n" + context;
         }
 
-        private static double Get(TimoTape.Sample s, string symbol)
+        private static double Get(CalrarelTape.Sample s, string symbol)
         {
             double v;
             // A null sample or a missing symbol both read as 0.

@@ -16,9 +16,9 @@ namespace EvvoTia.BrokeragePlusV2
         public sealed class Facts
         {
             public string Person;
-            public List<TimoTrade> Trades = new List<TimoTrade>();
+            public List<CalrarelTrade> Trades = new List<CalrarelTrade>();
             public double? MarketDay;                                  // % of stocks at new highs - the day's market "mood"
-            public List<TimoTape.Sample> Tape = new List<TimoTape.Sample>();
+            public List<CalrarelTape.Sample> Tape = new List<CalrarelTape.Sample>();
             public Dictionary<string, double> SinceExit = new Dictionary<string, double>(StringComparer.OrdinalIgnoreCase);   // Symbol -> money the price moved after we left
             public List<string> Overnight = new List<string>();        // Symbols still open
             public List<string> Lessons = new List<string>();
@@ -30,7 +30,7 @@ namespace EvvoTia.BrokeragePlusV2
             if (f == null) return null;
             // A null trade list is treated as empty, so the no-trades message is returned rather
             // than null.
-            List<TimoTrade> trades = f.Trades ?? new List<TimoTrade>();
+            List<CalrarelTrade> trades = f.Trades ?? new List<CalrarelTrade>();
             StringBuilder sb = new StringBuilder();
             string who = string.IsNullOrEmpty(f.Person) ? "" : f.Person + ", ";
 
@@ -55,7 +55,7 @@ namespace EvvoTia.BrokeragePlusV2
             {
                 // The time quoted is the symbol's earliest entry, even when later trades on it
                 // made the money.
-                TimoTrade bestTrade = trades.Where(t => string.Equals(t.Symbol, best.Key, StringComparison.OrdinalIgnoreCase)).OrderBy(t => t.EnteredAt).First();
+                CalrarelTrade bestTrade = trades.Where(t => string.Equals(t.Symbol, best.Key, StringComparison.OrdinalIgnoreCase)).OrderBy(t => t.EnteredAt).First();
                 sb.Append("Play of the day: ").Append(best.Key).Append(" - in at ").Append(Clock(bestTrade.EnteredAt))
                   .Append(", and it paid ").Append(TimoCalls.Money(best.Value, false)).Append(". ");
             }
@@ -67,12 +67,12 @@ namespace EvvoTia.BrokeragePlusV2
                   .Append(TimoCalls.Money(-bestDef.Value, false)).Append(" - it kept falling after we left. ");
 
             // The turn - the day's biggest swing across the session.
-            List<TimoTape.Sample> tape = f.Tape ?? new List<TimoTape.Sample>();
+            List<CalrarelTape.Sample> tape = f.Tape ?? new List<CalrarelTape.Sample>();
             if (tape.Count >= 2)
             {
-                TimoTape.Sample peak = tape.Aggregate((a, c) => c.Total > a.Total ? c : a);
-                TimoTape.Sample floor = tape.Aggregate((a, c) => c.Total < a.Total ? c : a);
-                TimoTape.Sample last = tape[tape.Count - 1];
+                CalrarelTape.Sample peak = tape.Aggregate((a, c) => c.Total > a.Total ? c : a);
+                CalrarelTape.Sample floor = tape.Aggregate((a, c) => c.Total < a.Total ? c : a);
+                CalrarelTape.Sample last = tape[tape.Count - 1];
                 // Peak and last can be the same sample only when the day ends at its high. The
                 // drop must be at least 25 before a turning point is named. A comeback is only
                 // considered when no turning point was told.
@@ -92,7 +92,7 @@ namespace EvvoTia.BrokeragePlusV2
             {
                 // A symbol can have several trades. The reason given comes from its single worst
                 // trade, even though the amount is the symbol's net loss.
-                TimoTrade worstTrade = trades.Where(t => string.Equals(t.Symbol, worst.Key, StringComparison.OrdinalIgnoreCase)).OrderBy(t => t.Profit).First();
+                CalrarelTrade worstTrade = trades.Where(t => string.Equals(t.Symbol, worst.Key, StringComparison.OrdinalIgnoreCase)).OrderBy(t => t.Profit).First();
                 sb.Append("The tough one: ").Append(worst.Key).Append(", down ").Append(TimoCalls.Money(-worst.Value, false))
                   .Append(worstTrade.Why != null ? " - " + worstTrade.Why : "").Append(". ");
             }
@@ -102,7 +102,7 @@ namespace EvvoTia.BrokeragePlusV2
                 sb.Append("MVP: ").Append(best.Key).Append(". ");
 
             // By the numbers - closed round trips only (an open trade is mark-to-market, not a result yet).
-            List<TimoTrade> closed = trades.Where(t => !t.Open).ToList();
+            List<CalrarelTrade> closed = trades.Where(t => !t.Open).ToList();
             // Trades between -1 and +1 count as neither winner nor loser. They are left out of the
             // win rate, though they still count as trades.
             int winners = closed.Count(t => t.Profit >= 1), losers = closed.Count(t => t.Profit <= -1);

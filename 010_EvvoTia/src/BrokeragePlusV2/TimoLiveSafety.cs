@@ -142,10 +142,10 @@ namespace EvvoTia.BrokeragePlusV2
         }
 
         /// <summary>The open positions that are mine - guarded, kept, or matching what I saved for them.</summary>
-        public static List<TimoExitRules.Open> Mine(IEnumerable<TimoExitRules.Open> open, IDictionary<string, TimoExitState.Record> saved, IEnumerable<string> kept)
+        public static List<CalrarelExitRules.Open> Mine(IEnumerable<CalrarelExitRules.Open> open, IDictionary<string, TimoExitState.Record> saved, IEnumerable<string> kept)
         {
             var keep = (kept ?? Enumerable.Empty<string>()).ToList();
-            return (open ?? Enumerable.Empty<TimoExitRules.Open>()).Where(o =>
+            return (open ?? Enumerable.Empty<CalrarelExitRules.Open>()).Where(o =>
             {
                 TimoExitState.Record record;
                 return o != null && !string.IsNullOrEmpty(o.Symbol)

@@ -116,10 +116,10 @@ namespace EvvoTia.BrokeragePlusV2
 
         /// <summary>The IN row for a position: the P&L, how much it's moved, and the next thing
         /// the driver will do (plan-aware)</summary>
-        public static Row In(TimoStatus.Rider r, TimoStory.Plan plan,
+        public static Row In(TimoStatus.Rider r, CalrarelStory.Plan plan,
             DateTime now, DateTime? enteredAt)
         {
-            string age = enteredAt.HasValue ? " · " + TimoStory.Ago(now - enteredAt.Value) : "";
+            string age = enteredAt.HasValue ? " · " + CalrarelStory.Ago(now - enteredAt.Value) : "";
             Row row = new Row
             {
                 Lane = Lane.In,
@@ -149,13 +149,13 @@ namespace EvvoTia.BrokeragePlusV2
 
         /// <summary>The OUT row: when and how we got out, how much it's moved since, and what
         /// would bring me back - easy to call while we hold nothing</summary>
-        public static Row Out(TimoTrade t, double last, double? comeBackAt, int comebacksLeft,
+        public static Row Out(CalrarelTrade t, double last, double? comeBackAt, int comebacksLeft,
             DateTime now, bool onPullback = false)
         {
             bool isLong = !t.Short;
             double sinceExit = t.Exit.HasValue ?
                 TimoOpportunity.SinceExitDollars(isLong, t.Exit.Value, last, t.Shares) : 0;
-            string when = t.ExitedAt.HasValue ? " " + TimoStory.Ago(now - t.ExitedAt.Value) + " ago" : "";
+            string when = t.ExitedAt.HasValue ? " " + CalrarelStory.Ago(now - t.ExitedAt.Value) + " ago" : "";
             string moved = Math.Abs(sinceExit) < 1.0 ? "flat since" :
                 sinceExit > 0 ? TimoCalls.Money(sinceExit, false) + " left on the table" :
                     "our exit saved us " + TimoCalls.Money(-sinceExit, false);

@@ -129,9 +129,9 @@ namespace EvvoTia.BrokeragePlusV2 {
         // The mirror of a closed trade is -Profit, minus a cent each way per share.
         // "Doable" is the subset the mirror could actually have opened: shorts, or
         // a $5+ stock at entry.
-        public static Shadow Score(IEnumerable<TimoTrade> trades) {
+        public static Shadow Score(IEnumerable<CalrarelTrade> trades) {
             Shadow score = new Shadow();
-            foreach (TimoTrade t in trades ?? Enumerable.Empty<TimoTrade>()) {
+            foreach (CalrarelTrade t in trades ?? Enumerable.Empty<CalrarelTrade>()) {
                 // Open trades and zero or negative share counts are left out of every total, so
                 // Trades counts only scored trades.
                 if (t == null || t.Open || t.Shares <= 0) {

@@ -81,8 +81,8 @@ namespace EvvoTia.BrokeragePlusV2 {
         /// Needs at least four trades since the pivot; then a total of -$25 or worse calls reverse
         /// off. Exactly -$25 counts.
         /// </summary>
-        public static bool CallOff(IEnumerable<TimoTrade> sincePivot) {
-            List<TimoTrade> trades = (sincePivot ?? Enumerable.Empty<TimoTrade>())
+        public static bool CallOff(IEnumerable<CalrarelTrade> sincePivot) {
+            List<CalrarelTrade> trades = (sincePivot ?? Enumerable.Empty<CalrarelTrade>())
                 .Where(t => t != null).ToList();
             if (trades.Count < BailTrades) {
                 return false;
@@ -158,11 +158,11 @@ namespace EvvoTia.BrokeragePlusV2 {
 
         // Two closed losers in a row, the day off its best, and - inside the first
         // hour - the day already down enough.
-        public static bool ResultsSayReverse(IEnumerable<TimoTrade> trades, double dayNow, double dayBest,
+        public static bool ResultsSayReverse(IEnumerable<CalrarelTrade> trades, double dayNow, double dayBest,
             double? minutesSinceOpen, bool? sideShort = null) {
             // Only closed regular trades with an exit time, optionally on one side, ordered by
             // exit so the last two are the latest.
-            List<TimoTrade> closed = (trades ?? Enumerable.Empty<TimoTrade>())
+            List<CalrarelTrade> closed = (trades ?? Enumerable.Empty<CalrarelTrade>())
                 .Where(t => t != null && !t.Open && !t.Reversed && !t.TopCall && t.ExitedAt.HasValue
                     && (!sideShort.HasValue || t.Short == sideShort.Value))
                 .OrderBy(t => t.ExitedAt.Value)
@@ -261,14 +261,14 @@ namespace EvvoTia.BrokeragePlusV2 {
             public bool Off;
             public readonly Dictionary<string, bool> Open =
                 new Dictionary<string, bool>(StringComparer.OrdinalIgnoreCase);
-            public readonly Dictionary<string, TimoTrade> Closed =
-                new Dictionary<string, TimoTrade>(StringComparer.Ordinal);
+            public readonly Dictionary<string, CalrarelTrade> Closed =
+                new Dictionary<string, CalrarelTrade>(StringComparer.Ordinal);
 
             /// <summary>
             /// Key is upper symbol and exit time to the second, falling back to entry; two trades
             /// closed in the same second on one symbol collide and the later wins.
             /// </summary>
-            public static string KeyOf(TimoTrade t) {
+            public static string KeyOf(CalrarelTrade t) {
                 return (t.Symbol ?? "").ToUpperInvariant() + "|" +
                     (t.ExitedAt ?? t.EnteredAt).ToString("s", CultureInfo.InvariantCulture);
             }
@@ -277,9 +277,9 @@ namespace EvvoTia.BrokeragePlusV2 {
             /// Open positions are rebuilt on every call, while closed ones accumulate so trades
             /// that drop out of the feed are still remembered.
             /// </summary>
-            public void Note(IEnumerable<TimoTrade> reversed) {
+            public void Note(IEnumerable<CalrarelTrade> reversed) {
                 Open.Clear();
-                foreach (TimoTrade t in reversed ?? Enumerable.Empty<TimoTrade>()) {
+                foreach (CalrarelTrade t in reversed ?? Enumerable.Empty<CalrarelTrade>()) {
                     if (t == null || string.IsNullOrEmpty(t.Symbol)) {
                         continue;
                     }
@@ -295,8 +295,8 @@ namespace EvvoTia.BrokeragePlusV2 {
             /// Stored closed trades not present now are added to the current list, so a trade seen
             /// both ways appears once, from the current list.
             /// </summary>
-            public List<TimoTrade> ForGuard(IEnumerable<TimoTrade> reversedNow) {
-                List<TimoTrade> now = (reversedNow ?? Enumerable.Empty<TimoTrade>())
+            public List<CalrarelTrade> ForGuard(IEnumerable<CalrarelTrade> reversedNow) {
+                List<CalrarelTrade> now = (reversedNow ?? Enumerable.Empty<CalrarelTrade>())
                     .Where(t => t != null).ToList();
                 HashSet<string> seen = new HashSet<string>(
                     now.Where(t => !t.Open).Select(KeyOf), StringComparer.Ordinal);
@@ -313,8 +313,8 @@ namespace EvvoTia.BrokeragePlusV2 {
                 foreach (KeyValuePair<string, bool> kv in Open) {
                     yield return "open " + kv.Key + " " + (kv.Value ? "S" : "L");
                 }
-                foreach (KeyValuePair<string, TimoTrade> kv in Closed) {
-                    TimoTrade t = kv.Value;
+                foreach (KeyValuePair<string, CalrarelTrade> kv in Closed) {
+                    CalrarelTrade t = kv.Value;
                     // Fields are space-separated, so a symbol holding a space would not read back.
                     // Profit keeps two decimals.
                     yield return "closed " + t.Symbol + " " +
@@ -338,7 +338,7 @@ namespace EvvoTia.BrokeragePlusV2 {
                         && double.TryParse(parts[3], NumberStyles.Float, CultureInfo.InvariantCulture, out double profit)) {
                         // Only the exit time is stored, so entry is restored equal to it; shares
                         // and prices are lost.
-                        TimoTrade t = new TimoTrade {
+                        CalrarelTrade t = new CalrarelTrade {
                             Symbol = parts[1],
                             EnteredAt = at,
                             ExitedAt = at,

@@ -125,7 +125,7 @@ namespace EvvoTia.BrokeragePlusV2
 
             var names = f.Names ?? new List<TimoRecap.Name>();
             var total = names.Sum(n => n.Today);
-            var tape = f.Tape ?? new List<TimoTape.Sample>();
+            var tape = f.Tape ?? new List<CalrarelTape.Sample>();
             // An empty names list sums to 0, which would read as an even day even when the tape
             // moved.
             if (tape.Count > 0 && names.Count == 0)
@@ -356,7 +356,7 @@ namespace EvvoTia.BrokeragePlusV2
             public bool FullDay;
             public List<KeyValuePair<DateTime, string>> Calls = new List<KeyValuePair<DateTime, string>>();
             public List<TimoRecap.Name> Names = new List<TimoRecap.Name>();
-            public List<TimoTape.Sample> Tape = new List<TimoTape.Sample>();
+            public List<CalrarelTape.Sample> Tape = new List<CalrarelTape.Sample>();
             public List<string> Lessons = new List<string>();
             public int MaxPlays = 4;
             public List<string> Opener = new List<string>();

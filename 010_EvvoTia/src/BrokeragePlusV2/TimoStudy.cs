@@ -519,7 +519,7 @@ namespace EvvoTia.BrokeragePlusV2
 
         static Finding NewRules(List<Trade> trades)
         {
-            var replay = TimoNewRules.Run(trades);
+            var replay = CalrarelNewRules.Run(trades);
             // A replay that skipped nothing and found no switch time has nothing to show, so no
             // finding is made.
             if (replay == null || replay.Skipped == 0 && !replay.SwitchAt.HasValue) return null;
@@ -527,7 +527,7 @@ namespace EvvoTia.BrokeragePlusV2
             {
                 Kind = "newrules", Title = "Today, with the new rules",
                 Dollars = Math.Abs(replay.WithRules - replay.Actual),
-                Text = TimoNewRules.Text(replay), Spoken = TimoNewRules.Spoken(replay)
+                Text = CalrarelNewRules.Text(replay), Spoken = CalrarelNewRules.Spoken(replay)
             };
         }
 

@@ -372,12 +372,12 @@ namespace EvvoTia.BrokeragePlusV2
         /// <summary>TIGmo's recorded P&amp;L on this name over the day, from a
         /// minute before it was bought to a minute after it was out. Empty when
         /// the recording never had the name or leaves fewer than two points.</summary>
-        public static List<KeyValuePair<DateTime, double>> Curve(Trade trade, IEnumerable<TimoTape.Sample> tape)
+        public static List<KeyValuePair<DateTime, double>> Curve(Trade trade, IEnumerable<CalrarelTape.Sample> tape)
         {
             List<KeyValuePair<DateTime, double>> curve = new List<KeyValuePair<DateTime, double>>();
             if (trade == null || string.IsNullOrEmpty(trade.Symbol)) return curve;
 
-            List<TimoTape.Sample> samples = (tape ?? Enumerable.Empty<TimoTape.Sample>())
+            List<CalrarelTape.Sample> samples = (tape ?? Enumerable.Empty<CalrarelTape.Sample>())
                 .Where(s => s != null)
                 .OrderBy(s => s.At)
                 .ToList();
@@ -392,7 +392,7 @@ namespace EvvoTia.BrokeragePlusV2
             // An open trade, or one with no exit time, runs to the last sample.
             DateTime to = trade.Open || trade.ExitedAt == null ? DateTime.MaxValue : trade.ExitedAt.Value.AddMinutes(1);
 
-            foreach (TimoTape.Sample sample in samples)
+            foreach (CalrarelTape.Sample sample in samples)
             {
                 if (sample.At < from || sample.At > to) continue;
                 double value;
@@ -404,7 +404,7 @@ namespace EvvoTia.BrokeragePlusV2
             // Made to end on the trade's profit if the recording has missed
             // ticks in this window. Small differences are rounding.
             if (curve.Count > 0 && Math.Abs(curve[curve.Count - 1].Value - trade.Profit) >= 0.5)
-                curve = TimoTapeRebuild.EndOn(curve, trade.Profit);
+                curve = CalrarelTapeRebuild.EndOn(curve, trade.Profit);
 
             // A single point cannot draw a line, so fewer than two points gives an empty list.
             return curve.Count < 2 ? new List<KeyValuePair<DateTime, double>>() : curve;
@@ -444,11 +444,11 @@ namespace EvvoTia.BrokeragePlusV2
         /// name that came in twice - a re-entry - reads here as one entry.
         /// 
         /// Only what was open or traded since the given time counts.</summary>
-        public static List<Trade> FromRecords(IEnumerable<TimoTrade> records, DateTime from)
+        public static List<Trade> FromRecords(IEnumerable<CalrarelTrade> records, DateTime from)
         {
             // A record counts if it is still open, or if it was entered or exited at or after the
             // given time.
-            return (records ?? Enumerable.Empty<TimoTrade>())
+            return (records ?? Enumerable.Empty<CalrarelTrade>())
                 .Where(r => r != null && !string.IsNullOrEmpty(r.Symbol)
                     && (r.Open || r.EnteredAt >= from
                         || (r.ExitedAt.HasValue && r.ExitedAt.Value >= from)))

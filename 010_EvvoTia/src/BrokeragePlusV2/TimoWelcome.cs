@@ -85,7 +85,7 @@ namespace EvvoTia.BrokeragePlusV2
         // <summary>
         // The one-line summary of the run's settings.
         // </summary>
-        public static string SettingsLine(int sizeDollars, int maxAtOnce, bool live, bool bothSides, TimoExitRules.WhenIStop whenIStop, bool startAtBell = false, bool fresh = false, bool swing = false)
+        public static string SettingsLine(int sizeDollars, int maxAtOnce, bool live, bool bothSides, CalrarelExitRules.WhenIStop whenIStop, bool startAtBell = false, bool fresh = false, bool swing = false)
         {
             var parts = new List<string> {
                 "$" + Math.Max(0, sizeDollars).ToString("N0") + " a trade",
@@ -95,11 +95,11 @@ namespace EvvoTia.BrokeragePlusV2
 
             switch (whenIStop)
             {
-                case TimoExitRules.WhenIStop.Close:
+                case CalrarelExitRules.WhenIStop.Close:
                     parts.Add("closes all if I stop");
                 break;
 
-                case TimoExitRules.WhenIStop.Keep:
+                case CalrarelExitRules.WhenIStop.Keep:
                     parts.Add("no stops if I stop");
                 break;
 
