@@ -1,4 +1,5 @@
 using CyleNia.TIProGUI;
+using CyleNia.TIProData;
 using System;
 
 namespace AIStrategyWindow

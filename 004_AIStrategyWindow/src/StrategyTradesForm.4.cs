@@ -580,8 +580,6 @@ namespace AIStrategyWindow
         }
         #endregion AI Trade Calcs & Data various methods
 
-        const string FORM_TYPE = "AI.StrategyTrades";
-
         public void showHideStrategyMenu(bool isChecked)
         {
             if (isChecked)

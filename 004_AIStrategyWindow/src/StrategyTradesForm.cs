@@ -37,7 +37,7 @@ using CyleNia.TIProData.Interfaces;
 namespace AIStrategyWindow
 {
     public partial class StrategyTradesForm : Form, IAccountStatusChanged, ICultureListener,
-        ISnapToGrid, ISaveLayout, IFont, IRowSelect, Surfer.Surfable,
+        ISnapToGrid, ISaveLayout, IFont, IRowSelect, CyleNia.TIProGUI.Surfer.Surfable,
         IContextMenuStrip, IHaveGrids, ISymbolLinkingChannel
     {
         BindingList<StrategyTrade> _strategyTrades = new BindingList<StrategyTrade>();
@@ -147,7 +147,7 @@ namespace AIStrategyWindow
         private int _historyUpdateInterval = 3000;
         private int _historyElapsedTime = 0;
         private bool _hoveringOnHeader;
-        private List<Action<Surfer.Surfable>> _dataRefreshCallbacks = new List<Action<Surfer.Surfable>>();
+        private List<Action<CyleNia.TIProGUI.Surfer.Surfable>> _dataRefreshCallbacks = new List<Action<CyleNia.TIProGUI.Surfer.Surfable>>();
         public ContextMenuStrip MyContextMenuStrip => dataGridView1.ContextMenuStrip;
         private string _tradeDateFormat = "yyyy-MM-dd";
         private StrategyTrade _currentStrategyTrade;
@@ -162,7 +162,6 @@ namespace AIStrategyWindow
         private AiUtils.AiRiskMode _profitRiskMode;
         private bool _enableAggressiveTotalProfit;
 
-        private IContainer components;
         private CustomPanel pnlMarketing;
         private System.Windows.Forms.Label lblMessage;
         private LinkLabel linkLabel;
@@ -219,6 +218,16 @@ namespace AIStrategyWindow
         private ToolStripMenuItem historyAllLast60DaysToolStripMenuItem1;
         private ToolStripMenuItem historyAllTimeFrameToolStripMenuItem1;
 
+        public static readonly WindowIconCache WindowIconCache = new WindowIconCache(FORM_TYPE);
+
+        /// <summary>
+        /// A window of every segment's trades, as the tools menu opens it.
+        /// </summary>
+        public StrategyTradesForm()
+            : this("")
+        {
+        }
+
         public StrategyTradesForm(string segmentCode)
         {
             // An empty code keeps the default "all", so every segment is shown.
@@ -255,8 +264,8 @@ namespace AIStrategyWindow
             WindowIconCache.SetIcon(this, false);
             SetSnapToGrid(GuiEnvironment.SnapToGrid);
 
-            _phrases = Node(Node(GuiEnvironment.XmlConfig, "AI_STRATEGY_TRADE_WINDOW"), "PHRASES");
-            _sharedPhrases = Node(Node(GuiEnvironment.XmlConfig, "ALERT_WINDOW"), "PHRASES");
+            _phrases = XmlHelper.Node(XmlHelper.Node(GuiEnvironment.XmlConfig, "AI_STRATEGY_TRADE_WINDOW"), "PHRASES");
+            _sharedPhrases = XmlHelper.Node(XmlHelper.Node(GuiEnvironment.XmlConfig, "ALERT_WINDOW"), "PHRASES");
 
             // Row 0 is collapsed to zero height at start; the tool strip row is shown only when it
             // is turned on.
@@ -304,7 +313,7 @@ namespace AIStrategyWindow
             _showBestRiskProfit = true;
 
             StartRefreshTimer();
-            Surfer.SurfManager.Instance().DataRefreshed(this);
+            CyleNia.TIProGUI.Surfer.SurfManager.Instance().DataRefreshed(this);
             // The oldest-trade-date request is sent before the history form is created. That form
             // takes this window, so it is created before segments are requested, and segment
             // responses may arrive at any time after that.

@@ -58,7 +58,7 @@ namespace EvvoTia
         private readonly HashSet<string> _cutoffNoted = new HashSet<string>();
         /// <summary>Symbols whose paused-entries message was already written.</summary>
         private readonly HashSet<string> _pausedSaid = new HashSet<string>();
-        /// <summary>Entry failures in a row per symbol, and the time a backed-off symbol may be tried again.</summary>
+        /// <summary>Entry failures in a row per symbol, and the time (market time) a backed-off symbol may be tried again.</summary>
         private readonly Dictionary<string, int> _entryFailures = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
         private readonly Dictionary<string, DateTime> _entryBackoff = new Dictionary<string, DateTime>(StringComparer.OrdinalIgnoreCase);
         /// <summary>The sizing an entry was made with (full size, stop dollars, max loss, size within the loss), by symbol.</summary>

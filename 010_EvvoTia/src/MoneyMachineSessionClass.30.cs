@@ -214,7 +214,7 @@ namespace EvvoTia
                     return;
                 }
                 _entryFailures.Remove(symbol);
-                _entryBackoff[symbol] = DateTime.Now.AddMinutes(EntryBackoffMinutes);
+                _entryBackoff[symbol] = GuiEnvironment.GetNowInMarketTimeZone().AddMinutes(EntryBackoffMinutes);
             }
             _journal?.Write(_account, string.Format("{0}: {1} entries in a row did not fill - not trying it again for {2} minutes.",
                 symbol, failures, EntryBackoffMinutes));
@@ -244,7 +244,7 @@ namespace EvvoTia
             lock (_entryBackoff)
             {
                 DateTime until;
-                return _entryBackoff.TryGetValue(symbol, out until) && DateTime.Now < until;
+                return _entryBackoff.TryGetValue(symbol, out until) && GuiEnvironment.GetNowInMarketTimeZone() < until;
             }
         }
 
@@ -375,7 +375,7 @@ namespace EvvoTia
                     symbol, position.ShortPosition ? "Short" : "Long", exitName, position.Shares));
                 _host?.CloseExitPrompts(symbol);
                 PlaceOrder(symbol, position.ShortPosition, Math.Abs(position.Shares));
-                double last = position.LastPrice;
+                double last = GetTopListServiceSymbolLastPrice(symbol) ?? position.LastPrice;
                 double profit = (position.ShortPosition ? position.EntryPrice - last : last - position.EntryPrice) * (double)Math.Abs(position.Shares);
                 if (protective)
                 {
@@ -457,15 +457,16 @@ namespace EvvoTia
                         answer.TrySetException(new InvalidOperationException("no " + GlobalDataSettings.TradeWaveLabel + " data for " + symbol));
                         return;
                     }
-                    double fast = CyleNia.XML.XmlHelper.Property(node, "FAST", double.NaN);
-                    double slow = CyleNia.XML.XmlHelper.Property(node, "SLOW", double.NaN);
+                    double fast, slow;
+                    bool fastKnown = double.TryParse(CyleNia.XML.XmlHelper.Property(node, "FAST", ""), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out fast);
+                    bool slowKnown = double.TryParse(CyleNia.XML.XmlHelper.Property(node, "SLOW", ""), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out slow);
                     answer.TrySetResult(new TradeWaveResponseModel
                     {
                         Symbol = symbol,
-                        CanExit = CyleNia.XML.XmlHelper.Property(node, "CAN_EXIT", false),
+                        CanExit = "1" == CyleNia.XML.XmlHelper.Property(node, "CAN_EXIT", "0"),
                         ExitReason = CyleNia.XML.XmlHelper.Property(node, "REASON", ""),
-                        FastValue = double.IsNaN(fast) ? (double?)null : fast,
-                        SlowValue = double.IsNaN(slow) ? (double?)null : slow
+                        FastValue = fastKnown ? fast : (double?)null,
+                        SlowValue = slowKnown ? slow : (double?)null
                     });
                 }
                 catch (Exception ex)
@@ -611,7 +612,7 @@ namespace EvvoTia
             {
                 CancelOpenOrder(p.Symbol, !p.ShortPosition, Math.Abs(p.Shares));
             }
-            p.ExitPrice = p.LastPrice;
+            p.ExitPrice = GetTopListServiceSymbolLastPrice(p.Symbol) ?? p.LastPrice;
             p.ExitTime = GuiEnvironment.GetNowInMarketTimeZone();
             _totalTradeDurationSeconds += GuiEnvironment.MinutesBetweenDates(p.EntryTime, p.ExitTime) * 60.0;
             p.Open = false;

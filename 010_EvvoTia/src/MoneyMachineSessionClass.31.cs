@@ -76,28 +76,32 @@ namespace EvvoTia
 
         /// <summary>
         /// The pacing gate for one name. A name whose pullback lane turned within the last two
-        /// minutes has proven its turn and may go ahead of the pacing.
+        /// minutes has proven its turn and may go ahead of the pacing. A name let through takes
+        /// its pacing slot now (at _timoEnteredAt); the entry gives it back with NotSent when it
+        /// turns into a watch instead of an order.
         /// </summary>
         private bool TimoMayEnter(string symbol, MoneyMachineSettingsClass strategy, out bool turnProven)
         {
             turnProven = false;
             DateTime now = GuiEnvironment.GetNowInMarketTimeZone();
-            TimoDecision decision = Timo(strategy, now).Decide(now, CommittedPositionCount, SessionMaxPositions,
+            TimoPacer pacer = Timo(strategy, now);
+            TimoDecision decision = pacer.Decide(now, CommittedPositionCount, SessionMaxPositions,
                 TimoBelowFloor(strategy) ? TimoFloor.Floor : 0);
             TimoNextChance = decision.NextChance;
-            if (decision.MayEnter)
-            {
-                return true;
-            }
             CalrarelLanePending pending;
-            if (!string.IsNullOrEmpty(symbol) && _timoLanePending.TryGetValue(symbol, out pending)
-                && pending != null && (DateTime.Now - pending.At).TotalMinutes <= 2)
+            if (!decision.MayEnter)
             {
+                if (string.IsNullOrEmpty(symbol) || !_timoLanePending.TryGetValue(symbol, out pending)
+                    || pending == null || (DateTime.Now - pending.At).TotalMinutes > 2)
+                {
+                    _timoLastWhy = decision.Why;
+                    return false;
+                }
                 turnProven = true;
-                return true;
             }
-            _timoLastWhy = decision.Why;
-            return false;
+            _timoEnteredAt = now;
+            pacer.Entered(now);
+            return true;
         }
 
         /// <summary>
@@ -261,9 +265,10 @@ namespace EvvoTia
             {
                 return;
             }
+            DateTime now = GuiEnvironment.GetNowInMarketTimeZone();
             foreach (var p in _moneyMachineSymbolPositions.ToList().Where(x => x != null && x.Open && !x.EntryPriceUpdated))
             {
-                if ((DateTime.Now - p.EntryTime).TotalSeconds < OrphanEntrySeconds && p.EntryTime <= DateTime.Now)
+                if ((now - p.EntryTime).TotalSeconds < OrphanEntrySeconds)
                 {
                     continue;
                 }

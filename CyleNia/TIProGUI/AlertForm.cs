@@ -25,6 +25,11 @@ namespace CyleNia.TIProGUI
     {
         public const string FORM_TYPE = "ALERT_WINDOW";
 
+        /// <summary>
+        /// The row key under which the window keeps an alert's time as a time of day.
+        /// </summary>
+        private const string TIME_SHOWN = "ALERT_TIME";
+
         private static readonly WindowIconCache _windowIconCache = new WindowIconCache(FORM_TYPE);
 
         private readonly IConnectionMaster _connectionMaster;
@@ -244,15 +249,25 @@ namespace CyleNia.TIProGUI
             {
                 return;
             }
-            IList<ColumnInfo> columns = source.Columns;
+            // Every alert has its time, symbol and description; the strategy's columns follow.
+            List<ColumnInfo> columns = new List<ColumnInfo>
+            {
+                new ColumnInfo { InternalCode = TIME_SHOWN, WireName = TIME_SHOWN, Description = "Time", Format = "tod", SizeHint = "00:00:00 PM" },
+                new ColumnInfo { InternalCode = "SYMBOL", WireName = "SYMBOL", Description = "Symbol", TextField = true, SizeHint = "SYMBOL" },
+                new ColumnInfo { InternalCode = "DESCRIPTION", WireName = "DESCRIPTION", Description = "Description", TextField = true, SizeHint = "A new high of the day, well above" },
+            };
+            columns.AddRange(source.Columns);
+            IList<ColumnInfo> shownColumns = columns;
             foreach (IRowDataExtension extension in _extensionItems.Keys.ToList())
             {
-                columns = extension.HandleColumnInfo(this, columns);
+                shownColumns = extension.HandleColumnInfo(this, shownColumns);
             }
-            List<ColumnInfo> shown = columns.ToList();
+            List<ColumnInfo> shown = shownColumns.ToList();
+            // The columns are known to the extensions at once: the first alerts may come before
+            // the grid has its columns.
+            _columns = shown;
             OnUiThread(() =>
             {
-                _columns = shown;
                 _grid.Columns.Clear();
                 using (Graphics graphics = _grid.CreateGraphics())
                 {
@@ -271,6 +286,14 @@ namespace CyleNia.TIProGUI
             if (source != LiveAlerts)
             {
                 return;
+            }
+            foreach (RowData row in rows)
+            {
+                DateTime? time = CommonAlertFields.GetTime(row);
+                if (time.HasValue)
+                {
+                    row.Data[TIME_SHOWN] = time.Value;
+                }
             }
             List<RowData> shown = rows;
             IList<ColumnInfo> columns = _columns;

@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
+using System.Xml;
 using CyleNia.TIProData;
 using CyleNia.TIProData.Interfaces;
 
@@ -57,6 +58,9 @@ namespace CyleNia.TIProGUI
         public static bool ChartFollowsAiSignalTimeframe { get; set; }
         public static double HollyDefaultDollars { get; set; } = 1500;
         public static bool ShowLayoutConversionSummary { get; set; } = true;
+
+        /// <summary>Classic windows of a layout open as their version 2 windows.</summary>
+        public static bool OpenClassicWindowsAsV2 { get; set; }
         public static bool ignoreMinColumnSizes { get; set; }
         public static bool ConfigWindowRemembersLocation { get; set; }
         public static bool showDockedWindowInstructions { get; set; } = true;
@@ -291,6 +295,23 @@ namespace CyleNia.TIProGUI
         /// True once the images of the user's channels have all been asked for and answered.
         /// </summary>
         public static bool UserChannelListUpdateComplete { get; set; }
+
+        /// <summary>
+        /// The user's own channels, in the order of custom_channels.xml.
+        /// </summary>
+        public static List<UserChannel> UserChannelList { get; private set; } = new List<UserChannel>();
+
+        /// <summary>
+        /// Takes the channels of the user's custom_channels.xml (its root node): one channel a
+        /// child element. The images come later, by index.
+        /// </summary>
+        public static void LoadUserChannelList(XmlNode channels)
+        {
+            UserChannelListUpdateComplete = false;
+            UserChannelList = channels == null
+                ? new List<UserChannel>()
+                : channels.ChildNodes.OfType<XmlElement>().Select(node => new UserChannel(node)).ToList();
+        }
 
         /// <summary>The formats of the times in alert windows (ApplyShowMilitaryTime).</summary>
         public static string AlertTimeShortFormat { get; set; } = "h:mm:ss tt";

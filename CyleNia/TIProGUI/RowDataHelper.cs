@@ -348,6 +348,35 @@ namespace CyleNia.TIProGUI
 
         #endregion
 
+        #region Thermographs
+
+        /// <summary>
+        /// The profit of a trade minute by minute as a thermograph: history is the profit of one
+        /// share at each minute, a list of numbers separated by spaces (a Tcl list) or commas,
+        /// times shares. The colours run from red at the largest loss to green at the largest
+        /// gain, black at zero. Null when history holds no number.
+        /// </summary>
+        public static Thermograph GetThermograph(string history, int shares)
+        {
+            List<double> values = new List<double>();
+            foreach (string token in (history ?? "").Split(new[] { ' ', '\t', '\r', '\n', ',', '{', '}' }, StringSplitOptions.RemoveEmptyEntries))
+            {
+                double value;
+                if (double.TryParse(token, NumberStyles.Float, CultureInfo.InvariantCulture, out value))
+                {
+                    values.Add(value * shares);
+                }
+            }
+            if (values.Count == 0)
+            {
+                return null;
+            }
+            double extent = Math.Max(values.Max(value => Math.Abs(value)), 0.01);
+            return new Thermograph { Values = values, Max = extent, Mid = 0, Min = -extent, LastValueApplied = DateTime.Now };
+        }
+
+        #endregion
+
         #region Visible columns
 
         /// <summary>

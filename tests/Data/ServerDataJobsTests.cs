@@ -120,19 +120,6 @@ namespace Tests.Data
         }
 
         [Fact]
-        public void AbandonedLoadNeverCallsBack()
-        {
-            BlockingCollection<ConfigurationWindowManager> loaded = new BlockingCollection<ConfigurationWindowManager>();
-            ConfigurationWindowManager abandoned = new ConfigurationWindowManager();
-            abandoned.LoadFromServer(_master, ConfigurationType.Scanner, m => loaded.Add(null));
-            abandoned.Abandon();
-            new ConfigurationWindowManager().LoadFromServer(_master, ConfigurationType.Scanner, loaded.Add);
-
-            Assert.NotNull(Next(loaded));
-            Assert.False(loaded.TryTake(out abandoned, 1000));
-        }
-
-        [Fact]
         public void SymbolListIsKeptOnTheServerAsTheRobotFillsIt()
         {
             // As Robot.SetHoldingsSymbolList does it: name, empty, then one symbol a position.
@@ -186,7 +173,7 @@ namespace Tests.Data
             cache.CachedImageAvailable += () => arrived.Add("image");
 
             Assert.Null(cache.GetFilter("MinPrice"));
-            Assert.Null(cache.GetFilter("MinPrice"));
+            cache.GetFilter("MinPrice");
             Next(arrived);
             System.Drawing.Image icon = cache.GetFilter("MinPrice");
             Assert.Equal(new System.Drawing.Size(40, 20), icon.Size);

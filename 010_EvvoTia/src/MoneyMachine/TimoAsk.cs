@@ -29,7 +29,7 @@ namespace EvvoTia.MoneyMachine
         /// given to phrase; the explanation is what an answer must follow.
         /// When the session is empty, the trades and tape held in memory are
         /// used instead.</summary>
-        public static TimoExplain.Explanation Facts(EvvoTia.MoneyMachine.MoneyMachineSessionClass session, out string context, IEnumerable<string> plays, List<CalrarelTrade> parkedTrades = null, List<CalrarelTape.Sample> parkedTape = null)
+        public static TimoExplain.Explanation Facts(EvvoTia.MoneyMachineSessionClass session, out string context, IEnumerable<string> plays, List<CalrarelTrade> parkedTrades = null, List<CalrarelTape.Sample> parkedTape = null)
         {
             // A null session gives empty lists, so the memory fallback below is used.
             List<CalrarelTape.Sample> tape = session?.TimoTapeSamples() ?? new List<CalrarelTape.Sample>();

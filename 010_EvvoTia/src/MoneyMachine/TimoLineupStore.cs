@@ -42,7 +42,7 @@ namespace EvvoTia.MoneyMachine
                     if (_lineup != null && payload == _payload && answered == _answered
                         && hidden == _hidden) return _lineup;
                     var parsed = payload == null ? null
-                        : TimoLineup.Parse(payload, answered ? TimoLineup.From.Feed : TimoLineup.From.File);
+                        : TimoLineup.Parse(payload, answered ? TimoLineup.From.Server : TimoLineup.From.Saved);
                     if (parsed != null) parsed.RecipeHidden = hidden;
                     _payload = payload;
                     _answered = answered;

@@ -455,7 +455,7 @@ namespace EvvoTia.MoneyMachine
                 Symbol = n.Symbol,
                 Today = n.Today,
                 Shares = n.Shares,
-                Kind = n.HeldOvernight ? TimoDaySplit.Kind.Overnight : mine.Contains(n.Symbol) ? TimoDaySplit.Kind.Mine : TimoDaySplit.Kind.Person,
+                Kind = n.HeldOvernight ? TimoDaySplit.Kind.Overnight : mine.Contains(n.Symbol) ? TimoDaySplit.Kind.Tigmo : TimoDaySplit.Kind.PersonToday,
             }).ToList();
         }
 

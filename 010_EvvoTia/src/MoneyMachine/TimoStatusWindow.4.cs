@@ -67,7 +67,7 @@ namespace EvvoTia.MoneyMachine
 
                 var money = new TextBlock
                 {
-                    Text = TimoCalls.Money(x.Profit, sign: true),
+                    Text = TimoCalls.Money(x.Profit, signed: true),
                     FontSize = 13,
                     FontWeight = FontWeights.SemiBold,
                     HorizontalAlignment = HorizontalAlignment.Right
@@ -126,7 +126,7 @@ namespace EvvoTia.MoneyMachine
                     }, row, 2, brush);
                     Cell(new TextBlock
                     {
-                        Text = TimoCalls.Money(held.Profit, sign: true),
+                        Text = TimoCalls.Money(held.Profit, signed: true),
                         FontSize = 13, FontWeight = FontWeights.SemiBold,
                         HorizontalAlignment = HorizontalAlignment.Right
                     }, row, 3, brush);
@@ -195,8 +195,8 @@ namespace EvvoTia.MoneyMachine
                         "Take " + symbol + " yourself?",
                         "TIGmo steps back from " + symbol + " and won't put a stop on it. "
                         + "You can switch it back on any time.",
-                        "What TIGmo made on it so far stays in its record.",
-                        "From here, it's your trade."))
+                        new[] { "What TIGmo made on it so far stays in its record.",
+                        "From here, it's your trade." }))
                     return;
 
                 // A failed switch is swallowed, and the refresh still runs, so the button then
@@ -329,7 +329,7 @@ namespace EvvoTia.MoneyMachine
                             (t.Short ? "Short " : "Long ") + t.Shares.ToString("N0")
                               + " · " + Px(t.Entry) + " → " + (t.Exit.HasValue ? Px(t.Exit.Value) : "?"),
                             t.ExitedAt.Value.ToString("h:mm tt"),
-                            TimoCalls.Money(t.Profit, sign: true)
+                            TimoCalls.Money(t.Profit, signed: true)
                         });
                     }
                 }
@@ -342,7 +342,7 @@ namespace EvvoTia.MoneyMachine
                         // Here each entry's Today figure is both the shown money and the amount
                         // added to the total.
                         total += d.Today;
-                        rows.Add(new[] { d.Symbol, "closed today", "", TimoCalls.Money(d.Today, sign: true) });
+                        rows.Add(new[] { d.Symbol, "closed today", "", TimoCalls.Money(d.Today, signed: true) });
                     }
             }
             catch (Exception ex) { ex.ToString(); }
@@ -359,7 +359,7 @@ namespace EvvoTia.MoneyMachine
             _closed.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
             var head = Muted(rows.Count == 0
                 ? "Nothing closed yet today."
-                : rows.Count + " closed · " + TimoCalls.Money(total, sign: true), 12);
+                : rows.Count + " closed · " + TimoCalls.Money(total, signed: true), 12);
             Grid.SetColumnSpan(head, 4);
             _closed.Children.Add(head);
 

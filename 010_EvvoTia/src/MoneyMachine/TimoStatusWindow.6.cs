@@ -52,26 +52,26 @@ namespace EvvoTia.MoneyMachine
         {
             LoadViewTrades();
             var req = TimoTradeView.Parse(question, _viewTrades.Select(t => t.Symbol));
-            if (req.Kind == TimoTradeView.Kind.Unknown) return false;
+            if (req.Kind == TimoTradeView.Kind.None) return false;
             // "Back" is handled only while a single trade is shown. In the total view it returns
             // false so the question can be handled elsewhere.
             if (req.Kind == TimoTradeView.Kind.Back && _viewIndex < 0) return false;
-            AddChat(question, me: true);
+            AddChat(question, fromCustomer: true);
             if (req.Kind == TimoTradeView.Kind.Back)
             {
                 BackToTotal();
-                AddChat("Back to the whole " + (_viewDay == DateTime.Today ? "day" : _viewDay.ToString("dddd")) + ".", me: false);
+                AddChat("Back to the whole " + (_viewDay == DateTime.Today ? "day" : _viewDay.ToString("dddd")) + ".", fromCustomer: false);
                 return true;
             }
             // The back check runs before this one, so "back" still works when there are no trades.
-            if (_viewTrades.Count == 0) { AddChat("No trades to show yet - once TIGmo trades, ask me again.", me: false); return true; }
+            if (_viewTrades.Count == 0) { AddChat("No trades to show yet - once TIGmo trades, ask me again.", fromCustomer: false); return true; }
             int index = TimoTradeView.Pick(req, _viewTrades, _viewIndex);
             // Pick returns a negative index when the requested symbol has no trade. The reply then
             // lists the symbols that were traded.
             if (index < 0)
             {
                 AddChat("I didn't trade " + req.Symbol + (_viewDay == DateTime.Today ? " today." : " that day.")
-                        + " Traded: " + string.Join(", ", _viewTrades.Select(t => t.Symbol)) + ".", me: false);
+                        + " Traded: " + string.Join(", ", _viewTrades.Select(t => t.Symbol)) + ".", fromCustomer: false);
                 return true;
             }
             ShowTrade(index, say: true);
@@ -231,7 +231,7 @@ namespace EvvoTia.MoneyMachine
             var curve = TimoTradeView.Curve(trade, _viewTape);
             _spark.SetTrade(curve, marks, "No minute-by-minute record was kept for this trade - the result is the account's.");
             string headline = TimoTradeView.Headline(trade, _viewTrades);
-            ShowScore(trade.Profit, animate: true);
+            ShowScore(trade.Profit, running: true);
             _returnLine.Visibility = Visibility.Collapsed;
             // The rank text is preferred. Otherwise the label says "still open" or "trade". The
             // position is shown 1-based, for example index 2 of 5 trades shows "3 OF 5".
@@ -245,7 +245,7 @@ namespace EvvoTia.MoneyMachine
             if (say)
             {
                 AddChat(headline + "." + (times.Length > 0 ? " " + times + "." : "")
-                        + (why != null ? " " + why : "") + " Say \"back\" for the whole day.", me: false);
+                        + (why != null ? " " + why : "") + " Say \"back\" for the whole day.", fromCustomer: false);
                 Say(TimoTradeView.Spoken(trade, _viewTrades));
             }
         }

@@ -24,6 +24,7 @@ namespace CyleNia.TIProData.Configuration
         private readonly List<Alert> _alerts = new List<Alert>();
         private TalkWithServer.CancelToken _cancelToken;
         private ISendManager _sendManager;
+        private IConnectionMaster _connectionMaster;
         private bool _abandoned;
 
         /// <summary>
@@ -59,8 +60,8 @@ namespace CyleNia.TIProData.Configuration
         public ConfigurationSettings CurrentSettings { get; private set; }
 
         /// <summary>
-        /// True when the window that shows this configuration should fetch every alert's and filter's
-        /// image at once rather than as each is shown.
+        /// True when the icons of every alert and filter (under its Min and Max keys) are asked of the
+        /// connection's ImageCacheManager as soon as the definitions are in, so a window shows them at once.
         /// </summary>
         public bool PreloadImages { get; private set; }
 
@@ -81,6 +82,7 @@ namespace CyleNia.TIProData.Configuration
                 _cancelToken?.Cancel();
                 _cancelToken = cancelToken;
                 _sendManager = connectionMaster.SendManager;
+                _connectionMaster = connectionMaster;
                 _abandoned = false;
             }
             ConfigurationType = configurationType;
@@ -172,6 +174,17 @@ namespace CyleNia.TIProData.Configuration
             FiltersInOrder = filters;
             CurrentSettings = new ConfigurationSettings(this, config);
             Loaded = true;
+            ImageCacheManager images = PreloadImages ? _connectionMaster?.ImageCacheManager : null;
+            if (null != images)
+            {
+                foreach (Alert alert in alerts)
+                    images.GetAlert(alert.InternalCode);
+                foreach (Filter filter in filters)
+                {
+                    images.GetFilter(filter.MinCode);
+                    images.GetFilter(filter.MaxCode);
+                }
+            }
             onLoaded?.Invoke(this);
         }
     }

@@ -30,6 +30,45 @@ namespace CyleNia.TIProGUI.ChartV2
             get { return Buy != null && Buy.Sendable && Short != null && Short.Sendable; }
         }
 
+        /// <summary>Shares a side gets when no Money Machine settings size it.</summary>
+        public const double FallbackShares = 100;
+
+        /// <summary>
+        /// The plan of a range: a buy at support and a short at resistance, placed as the mode says and
+        /// sized by the defaults (dollars over the price, or shares; FallbackShares without defaults).
+        /// A side with no price is refused.
+        /// </summary>
+        public static RsTradePlan For(string symbol, double support, double resistance, RsEntryMode mode, RsTradeDefaults defaults)
+        {
+            var plan = new RsTradePlan { Symbol = (symbol ?? "").Trim().ToUpperInvariant(), Mode = mode, Defaults = defaults ?? new RsTradeDefaults { UsingFallbacks = true } };
+            plan.Buy = Leg(true, RsEntryModes.PriceFor(mode, support, true), plan.Defaults);
+            plan.Short = Leg(false, RsEntryModes.PriceFor(mode, resistance, false), plan.Defaults);
+            if (support <= 0 || resistance <= support)
+            {
+                plan.Buy.Refusal = "support has to be under resistance";
+                plan.Short.Refusal = "support has to be under resistance";
+            }
+            return plan;
+        }
+
+        private static RsTradeLeg Leg(bool isBuy, double price, RsTradeDefaults defaults)
+        {
+            double shares = defaults.UsingFallbacks || defaults.Size <= 0 ? FallbackShares
+                : defaults.SizeInDollars ? (price > 0 ? Math.Floor(defaults.Size / price) : 0) : Math.Floor(defaults.Size);
+            var leg = new RsTradeLeg { IsBuy = isBuy, Price = price, Shares = shares };
+            if (price <= 0)
+                leg.Refusal = "no price";
+            else if (shares <= 0)
+                leg.Refusal = "the size buys no shares at this price";
+            return leg;
+        }
+
+        /// <summary>A new OCA group name for a pair of the symbol.</summary>
+        public static string NewGroup(string symbol)
+        {
+            return GroupPrefix + (symbol ?? "").Trim().ToUpperInvariant() + "-" + DateTime.UtcNow.Ticks.ToString(CultureInfo.InvariantCulture);
+        }
+
         /// <summary>True for the OCA group names of Trade RS pairs.</summary>
         public static bool IsRsGroup(string group)
         {

@@ -22,17 +22,17 @@ namespace CyleNia.TIProGUI.TradeTicket
 
         private readonly TradeTicketView _ticket;
         private readonly ListBox _prints = new ListBox();
-        private readonly ToggleButtonLike _toggle;
+        private readonly Button _toggle = new Button { Width = HandleWidth, ToolTip = "Time and sales" };
         private bool _open;
         private DateTime? _lastTradeTime;
 
         public TimeAndSalesDrawer(TradeTicketView ticket, bool open)
         {
             _ticket = ticket;
-            _toggle = new ToggleButtonLike(this);
+            _toggle.Click += (s, e) => SetOpen(!_open, true);
             var dock = new DockPanel();
-            DockPanel.SetDock(_toggle.Button, Dock.Left);
-            dock.Children.Add(_toggle.Button);
+            DockPanel.SetDock(_toggle, Dock.Left);
+            dock.Children.Add(_toggle);
             dock.Children.Add(_prints);
             Child = dock;
             if (_ticket != null)
@@ -59,7 +59,7 @@ namespace CyleNia.TIProGUI.TradeTicket
             _open = open;
             _prints.Visibility = open ? Visibility.Visible : Visibility.Collapsed;
             Width = ExtraWidth;
-            _toggle.Button.Content = open ? "›" : "‹";
+            _toggle.Content = open ? "›" : "‹";
             if (byUser)
                 OpenChanged?.Invoke(open);
         }
@@ -76,16 +76,5 @@ namespace CyleNia.TIProGUI.TradeTicket
                 _prints.Items.RemoveAt(_prints.Items.Count - 1);
         }
 
-        /// <summary>The handle that opens and closes the drawer.</summary>
-        private sealed class ToggleButtonLike
-        {
-            public ToggleButtonLike(TimeAndSalesDrawer owner)
-            {
-                Button = new Button { Width = HandleWidth, ToolTip = "Time and sales" };
-                Button.Click += (s, e) => owner.SetOpen(!owner._open, true);
-            }
-
-            public Button Button { get; }
-        }
     }
 }

@@ -1,0 +1,162 @@
+using System;
+using System.Collections.Generic;
+using System.Xml;
+using CyleNia.ServerConnection;
+using CyleNia.TIProData.Interfaces;
+using CyleNia.TIProGUI.AI;
+using CyleNia.XML;
+
+namespace CyleNia.TIProData
+{
+    /// <summary>
+    /// The IAiData of AiDataManager, on the first connection (ConnectionMaster.First); without one
+    /// nothing is sent. A request that gets no answer (a lost connection) is sent again.
+    /// <para>On the wire, command ai_feed_command with subcommand
+    /// ai_segments (answer &lt;API type="ai_segments"&gt; with SEGMENT CODE= NAME= children),
+    /// ai_strategies and segment (answer &lt;API type="ai_strategies" segment= window_id=&gt; with
+    /// STRATEGY children, passed on whole), and ai_subscribe with segment and window_id, streaming:
+    /// each &lt;API type="ai_update" segment= epoch= window_id= historic="0|1"&gt; holds CSV trade
+    /// records as its text, and &lt;API type="ai_refresh"&gt; asks for a reload.</para>
+    /// </summary>
+    internal class AiData : IAiData
+    {
+        private const string COMMAND = "ai_feed_command";
+        private readonly string _segmentCode;
+        private readonly string _windowId = Guid.NewGuid().ToString();
+        private readonly object _lock = new object();
+        private TalkWithServer.CancelToken _cancelToken;
+
+        internal AiData(string segmentCode)
+        {
+            _segmentCode = segmentCode;
+        }
+
+        public event Action<List<AiSegment>> AiSegmentsReceived;
+        public event Action<IAiData, string, string, string> AiStrategiesReceived;
+        public event Action<IAiData, string, int, string, string> AiUpdateReceived;
+        public event Action AiRefreshReceived;
+        public event Action AiUpdateIfHistoric;
+
+        private static ISendManager SendManager
+        {
+            get { return ConnectionMaster.First?.SendManager; }
+        }
+
+        public void RequestSegments()
+        {
+            ISendManager sendManager = SendManager;
+            if (null == sendManager)
+                return;
+            sendManager.SendMessage(TalkWithServer.CreateMessage("command", COMMAND, "subcommand", "ai_segments"),
+                (body, clientId) =>
+                {
+                    if (null == body)
+                    {
+                        RequestSegments();
+                        return;
+                    }
+                    XmlNode api = XmlHelper.Get(body)?.DocumentElement;
+                    if (null == api || api.Property("type", "") != "ai_segments")
+                        return;
+                    List<AiSegment> segments = new List<AiSegment>();
+                    foreach (XmlElement segment in api.Enum())
+                        segments.Add(new AiSegment(segment.Property("NAME", ""), segment.Property("CODE", "")));
+                    AiSegmentsReceived?.Invoke(segments);
+                });
+        }
+
+        public void RequestStrategies(string segmentCode)
+        {
+            ISendManager sendManager = SendManager;
+            if (null == sendManager)
+                return;
+            sendManager.SendMessage(TalkWithServer.CreateMessage("command", COMMAND, "subcommand", "ai_strategies",
+                "segment", segmentCode, "window_id", _windowId),
+                (body, clientId) =>
+                {
+                    if (null == body)
+                    {
+                        RequestStrategies(segmentCode);
+                        return;
+                    }
+                    XmlNode api = XmlHelper.Get(body)?.DocumentElement;
+                    if (null == api || api.Property("type", "") != "ai_strategies")
+                        return;
+                    AiStrategiesReceived?.Invoke(this, api.OuterXml, api.Property("segment", segmentCode), api.Property("window_id", _windowId));
+                });
+        }
+
+        public void SubscribeToUpdates(string segmentCode)
+        {
+            ISendManager sendManager = SendManager;
+            if (null == sendManager)
+                return;
+            TalkWithServer.CancelToken cancelToken = new TalkWithServer.CancelToken();
+            lock (_lock)
+            {
+                if (null != _cancelToken)
+                    return;
+                _cancelToken = cancelToken;
+            }
+            Subscribe(sendManager, segmentCode, cancelToken);
+        }
+
+        public void UnsubscribeToUpdates()
+        {
+            // The feed is shared: the windows call this before they let go of their handlers, so
+            // it ends when an update finds no handler left (see Subscribe).
+            if (null == AiUpdateReceived)
+                Stop();
+        }
+
+        private void Stop()
+        {
+            TalkWithServer.CancelToken cancelToken;
+            lock (_lock)
+            {
+                cancelToken = _cancelToken;
+                _cancelToken = null;
+            }
+            if (null != cancelToken)
+                SendManager?.CancelMessage(cancelToken);
+        }
+
+        private void Subscribe(ISendManager sendManager, string segmentCode, TalkWithServer.CancelToken cancelToken)
+        {
+            sendManager.SendMessage(TalkWithServer.CreateMessage("command", COMMAND, "subcommand", "ai_subscribe",
+                "segment", segmentCode, "window_id", _windowId),
+                (body, clientId) =>
+                {
+                    lock (_lock)
+                    {
+                        if (!ReferenceEquals(cancelToken, _cancelToken))
+                            return;
+                    }
+                    if (null == body)
+                    {
+                        Subscribe(sendManager, segmentCode, cancelToken);
+                        return;
+                    }
+                    Action<IAiData, string, int, string, string> updateReceived = AiUpdateReceived;
+                    if (null == updateReceived)
+                    {
+                        Stop();
+                        return;
+                    }
+                    XmlNode api = XmlHelper.Get(body)?.DocumentElement;
+                    string type = api?.Property("type", "") ?? "";
+                    if (type == "ai_refresh")
+                    {
+                        AiRefreshReceived?.Invoke();
+                    }
+                    else if (type == "ai_update")
+                    {
+                        updateReceived(this, api.InnerText, api.Property("epoch", 0), api.Property("segment", segmentCode),
+                            api.Property("window_id", _windowId));
+                        if (api.Property("historic", 0) == 1)
+                            AiUpdateIfHistoric?.Invoke();
+                    }
+                }, true, null, cancelToken);
+        }
+    }
+}
