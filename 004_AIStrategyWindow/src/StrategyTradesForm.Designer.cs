@@ -260,7 +260,7 @@ namespace AIStrategyWindow
             this.dataGridView1.CellMouseDown += new System.Windows.Forms.DataGridViewCellMouseEventHandler(this.dataGridView1_CellMouseDown);
             this.dataGridView1.CellMouseEnter += new System.Windows.Forms.DataGridViewCellEventHandler(this.dataGridView1_CellMouseEnter);
             this.dataGridView1.CellMouseLeave += new System.Windows.Forms.DataGridViewCellEventHandler(this.dataGridView1_CellMouseLeave);
-            this.dataGridView1.Click += new System.Windows.Forms.EventHandler(this.dataGridView1_Click);
+            this.dataGridView1.Click += new System.EventHandler(this.dataGridView1_Click);
             this.dataGridView1.KeyUp += new System.Windows.Forms.KeyEventHandler(this.dataGridView1_KeyUp);
             this.dataGridView1.MouseUp += new System.Windows.Forms.MouseEventHandler(this.dataGridView1_MouseUp);
             this.dataGridView1.RowEnter += new System.Windows.Forms.DataGridViewCellEventHandler(this.dataGridView1_RowEnter);
@@ -556,11 +556,11 @@ namespace AIStrategyWindow
             this.Controls.Add(this.pnlMarketing);
             this.Name = "StrategyTradesForm";
             this.Text = "Strategy Trades";
-            this.Activated += new System.Windows.Forms.EventHandler(this.StrategyTradesForm_Activated);
+            this.Activated += new System.EventHandler(this.StrategyTradesForm_Activated);
             this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.StrategyTradesForm_FormClosing);
-            this.Shown += new System.Windows.Forms.EventHandler(this.StrategyTradesForm_Shown);
-            this.TextChanged += new System.Windows.Forms.EventHandler(this.StrategyTradesForm_TextChanged);
-            this.VisibleChanged += new System.Windows.Forms.EventHandler(this.StrategyTradesForm_VisibleChanged);
+            this.Shown += new System.EventHandler(this.StrategyTradesForm_Shown);
+            this.TextChanged += new System.EventHandler(this.StrategyTradesForm_TextChanged);
+            this.VisibleChanged += new System.EventHandler(this.StrategyTradesForm_VisibleChanged);
             this.pnlMarketing.ResumeLayout(false);
             this.tableLayoutPanel1.ResumeLayout(false);
             this.tableLayoutPanel2.ResumeLayout(false);

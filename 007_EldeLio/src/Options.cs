@@ -31,7 +31,6 @@ namespace EldeLio {
         private const int TIMEOUT_STEP = 500;
         private string _upgradeUrl;
         private Size? _saveSize;
-        private IContainer components;
         private ImageList IconList;
         private ImageList SmallIconList;
         private TreeView PageTreeView;

@@ -237,7 +237,7 @@ namespace EvvoTia
             if (_timoGoingAccount != null || TimoAlreadyOn(_timoLiveTypedAccount)) { TimoShowStatus(owner, _timoGoingAccount ?? _timoLiveTypedAccount, 1000); return; }
             bool extended = false;
             var phase = BrokeragePlusV2View.TimoPhaseNow();
-            if (TimoMarket.Phase.DuringTheSession != phase)
+            if (TimoMarket.Phase.Open != phase)
             {
                 var after = TimoCard.AfterHours(owner, phase, TimoAfterHoursGreeting(phase), null, null);
                 if (after == TimoCard.AfterHoursChoice.ReplaySession || after == TimoCard.AfterHoursChoice.ReplayDay) { TimoReplay(owner, after == TimoCard.AfterHoursChoice.ReplayDay); return; }
@@ -666,7 +666,7 @@ namespace EvvoTia
                 new[] { "Get in now - " + side,
                         "Let TIGmo pick the moment - " + side,
                         "Go " + other + " instead - now" },
-                ask.Advice != TimoPullback.Verdict.No ? 1 : 0);
+                ask.Advice == TimoAddWatch.Advice.Wait ? 1 : 0);
             if (act < 0) return;
             TimoAddWatch.AskedFor(symbol, pick);
             if (act == 2) TimoAddWatch.SetSide(symbol, !goShort);
@@ -715,7 +715,7 @@ namespace EvvoTia
                             long nowT = (long)(DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalSeconds;
                             decided = TimoPullback.JudgeLong(symbol, bars, now, gap ?? 3d, nowT, false);
                             // A refusal from the Go lane still asks the broader turn.
-                            if (decided.Verdict == TimoPullback.Verdict.No)
+                            if (decided.Verdict != TimoPullback.Verdict.Go)
                             {
                                 TimoPullback.Lane lane;
                                 var better = TimoPullback.Turn(symbol, bars, now, gap ?? 3d, nowT, false, out lane);
@@ -932,7 +932,7 @@ namespace EvvoTia
             string restartNote = CalrarelExitRules.Unwatched(
                 live ? BrokeragePlusV2View.TimoMineIn(account) : BrokeragePlusV2View.TimoOpenIn(account), account, live);
             var phase = BrokeragePlusV2View.TimoPhaseNow();
-            if (phase != TimoMarket.Phase.DuringTheSession)
+            if (phase != TimoMarket.Phase.Open)
             {
                 var pick = TimoCard.AfterHours(owner, phase, TimoAfterHoursGreeting(phase), resumeFrom, restartNote);
                 MmEntryMode parked;
@@ -1090,7 +1090,7 @@ namespace EvvoTia
                 .Where(o => o.Guarded || kept.Contains(o.Symbol, StringComparer.OrdinalIgnoreCase)).ToList(), account, false);
             if (null == said) return;
             var owner = _mainProgram as IWin32Window;
-            if (BrokeragePlusV2View.TimoPhaseNow() != TimoMarket.Phase.DuringTheSession)
+            if (BrokeragePlusV2View.TimoPhaseNow() != TimoMarket.Phase.Open)
             {
                 TimoCard.Tell(owner, "I'm not driving.", said + " Their stops are held by me, so nothing guards them until I start - start me and I'll take them back.");
                 return;

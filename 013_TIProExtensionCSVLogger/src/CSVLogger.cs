@@ -202,7 +202,7 @@ namespace TIProExtensionCSVLogger {
             // name under GUI_LIB/ROWDATA_LOGGER.
             string handleForXml = cleanWindowName.Replace(" ", "_");
             handleForXml = handleForXml.Replace("@", "_");
-            XmlNode xmlNode = XmlHelper.Node(XmlHelper.Node(
+            var xmlNode = XmlHelper.Node(XmlHelper.Node(
                   XmlHelper.Node(GuiEnvironment.AppConfig, "GUI_LIB"), 
                 this.GetId()), 
                 handleForXml);

@@ -9,8 +9,8 @@ using CyleNia.XML;
 namespace CyleNia.TIProData
 {
     /// <summary>
-    /// The IAiData of AiDataManager, on the first connection (ConnectionMaster.First); without one
-    /// nothing is sent. A request that gets no answer (a lost connection) is sent again.
+    /// The IAiData of AiDataManager, on the program's connection (the one the windows use,
+    /// registered under the empty name), else the first one made; without one nothing is sent. A request that gets no answer (a lost connection) is sent again.
     /// <para>On the wire, command ai_feed_command with subcommand
     /// ai_segments (answer &lt;API type="ai_segments"&gt; with SEGMENT CODE= NAME= children),
     /// ai_strategies and segment (answer &lt;API type="ai_strategies" segment= window_id=&gt; with
@@ -39,7 +39,7 @@ namespace CyleNia.TIProData
 
         private static ISendManager SendManager
         {
-            get { return ConnectionMaster.First?.SendManager; }
+            get { return (CyleNia.TIProGUI.GuiEnvironment.FindConnectionMaster("") ?? ConnectionMaster.First)?.SendManager; }
         }
 
         public void RequestSegments()

@@ -322,7 +322,7 @@ namespace CyleNia.TIProGUI
             _alertList.Items.Clear();
             if (HasAlerts)
             {
-                foreach (string code in _alertNames.Keys.Concat(_alertChecked.Keys).Distinct())
+                foreach (string code in _alertNames.Keys.Concat(_alertChecked.Keys).Distinct().ToList())
                 {
                     bool on = _alertChecked.ContainsKey(code) && _alertChecked[code];
                     if (all || on)
@@ -365,7 +365,7 @@ namespace CyleNia.TIProGUI
             _columnList.Items.Clear();
             if (HasColumns)
             {
-                foreach (string code in _columnNames.Keys.Concat(_columnChecked.Keys).Distinct())
+                foreach (string code in _columnNames.Keys.Concat(_columnChecked.Keys).Distinct().ToList())
                 {
                     bool on = _columnChecked.ContainsKey(code) && _columnChecked[code];
                     if (all || on)
@@ -458,6 +458,10 @@ namespace CyleNia.TIProGUI
                 _alertList.IntegralHeight = false;
                 _alertList.ItemCheck += (sender, e) =>
                 {
+                    if (_filling)
+                    {
+                        return;
+                    }
                     _alertChecked[((NamedCode)_alertList.Items[e.Index]).Code] = e.NewValue == CheckState.Checked;
                     Changed();
                 };
@@ -484,6 +488,10 @@ namespace CyleNia.TIProGUI
                 _columnList.IntegralHeight = false;
                 _columnList.ItemCheck += (sender, e) =>
                 {
+                    if (_filling)
+                    {
+                        return;
+                    }
                     _columnChecked[((NamedCode)_columnList.Items[e.Index]).Code] = e.NewValue == CheckState.Checked;
                     Changed();
                 };

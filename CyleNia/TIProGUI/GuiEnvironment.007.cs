@@ -108,6 +108,11 @@ namespace CyleNia.TIProGUI
 
         #region Symbol lists
 
+        /// <summary>
+        /// The symbol list window of the main program (one for the program, shown and hidden).
+        /// </summary>
+        public static SymbolListForm symbolListForm { get; set; }
+
         private static readonly Dictionary<IConnectionMaster, SymbolListsCacheManager> _symbolListsCacheManagers = new Dictionary<IConnectionMaster, SymbolListsCacheManager>();
 
         /// <summary>

@@ -70,6 +70,9 @@ namespace EvvoTia.BrokeragePlusV2
 
         public bool Pinned { get; set; }
 
+        /// <summary>Window pixels per device-independent pixel on the window's screen.</summary>
+        public double DipScale { get { return DeviceDpi / 96.0; } }
+
         public WindowIconCache WindowIconCache { get { return _windowIconCache; } }
 
         /// <summary>How many pane windows are open.</summary>

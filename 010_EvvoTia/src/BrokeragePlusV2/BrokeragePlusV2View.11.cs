@@ -45,6 +45,8 @@ using System.Windows.Threading;
 
 namespace EvvoTia.BrokeragePlusV2
 {
+    using ComboBoxItem = System.Windows.Controls.ComboBoxItem;
+
     /// <summary>The BrokeragePlus view, hosted in <see cref="BrokeragePlusV2Window"/>.</summary>
     public partial class BrokeragePlusV2View : UserControl, INotifyPropertyChanged
     {

@@ -15,6 +15,8 @@ using Newtonsoft.Json.Linq;
 
 namespace EvvoTia.BrokeragePlusV2
 {
+    using ComboBoxItem = System.Windows.Controls.ComboBoxItem;
+
     public partial class BrokeragePlusV2View : UserControl, INotifyPropertyChanged
     {
         #region Core plugin view behavior

@@ -6,7 +6,7 @@ namespace EvvoTia.BrokeragePlusV2
 {
     public partial class BrokeragePlusV2View
     {
-        private enum DockZone { Center, Left, Right, Top, Bottom }
+        private enum DockZone { Center, Left, Right, Top, Bottom, None }
         private interface IEquityAlertNotifier
         {
             void Notify(string heading, string body, bool good);

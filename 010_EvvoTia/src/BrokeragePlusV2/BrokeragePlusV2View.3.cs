@@ -263,7 +263,7 @@ namespace EvvoTia.BrokeragePlusV2
                 // than "take1" toggles the trail, so a new Off tile with its own target would land
                 // here as a trail toggle.
                 if ("Off" == value && "stop" != target)
-                    MmVisToggleExit("take1" == target ? MmExit.TakeProfit1 : MmExit.Trail);
+                    MmVisToggleExit("take1" == target ? MmExit.Take : MmExit.Trail);
                 else
                     MmVisOpenTarget(target, tile);
             };

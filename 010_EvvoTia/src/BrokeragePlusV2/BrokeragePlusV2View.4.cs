@@ -122,7 +122,7 @@ namespace EvvoTia.BrokeragePlusV2 {
             var replayMarks = replay.Events.Select(e => new RiskMark {
                 Bar = e.Bar, Price = (double)e.Price,
                 Text = e.Label + " " + MmVisPx(e.Price) + (dollars ? "  " + (e.Profit >= 0 ? "+" : "-") + MmRiskPlan.Cash(e.Profit) : ""),
-                Good = e.Profit >= 0, Final = e.Kind != MmRiskReplay.EventKind.Exit
+                Good = e.Profit >= 0, Final = e.Kind != MmRiskReplay.EventKind.Sold
             }).ToList();
             var exitEnd = replay.ExitBar;
             if (liveNow) {

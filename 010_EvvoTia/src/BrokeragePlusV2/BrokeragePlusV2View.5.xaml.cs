@@ -20,6 +20,8 @@ using static CyleNia.TIProGUI.SymbolListsCacheManager;
 
 namespace EvvoTia.BrokeragePlusV2
 {
+    using ComboBoxItem = System.Windows.Controls.ComboBoxItem;
+
     public partial class BrokeragePlusV2View : UserControl, INotifyPropertyChanged
     {
         /// <summary>

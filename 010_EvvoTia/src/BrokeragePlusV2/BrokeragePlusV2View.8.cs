@@ -164,7 +164,7 @@ namespace EvvoTia.BrokeragePlusV2 {
             // PreviewMouseDown fires for a press anywhere in the window before the content handles
             // it.
             chrome.PreviewMouseDown += (s2, e2) => {
-                if (instance.Kind == PaneKind.Chart) TrackEquityCurvePositions(instance.InstanceId);
+                if (instance.Kind == PaneKind.EquityCurve) TrackEquityCurvePositions(instance.InstanceId);
             };
             popped.Chrome = chrome;
             popped.ContentHost = host;

@@ -16,6 +16,8 @@ using CyleNia.TIProGUI.ModernTheme;
 
 namespace EvvoTia.BrokeragePlusV2
 {
+    using ComboBoxItem = System.Windows.Controls.ComboBoxItem;
+
     /// <summary>
     /// Brokerage Plus v2 — a modern rewrite of the stock Brokerage plus: accounts, positions, orders,
     /// executions and the settings that style them.

@@ -17,6 +17,8 @@ using CyleNia.TIProGUI;
 
 namespace EvvoTia.BrokeragePlusV2
 {
+    using ComboBoxItem = System.Windows.Controls.ComboBoxItem;
+
     public partial class BrokeragePlusV2View : UserControl, System.ComponentModel.INotifyPropertyChanged
     {
         private void GroupRoot_DragLeave(object sender, System.Windows.DragEventArgs e)

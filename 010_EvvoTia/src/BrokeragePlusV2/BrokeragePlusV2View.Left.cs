@@ -84,7 +84,7 @@ namespace EvvoTia.BrokeragePlusV2
                 if (!settings.ShowMarketMomentum)
                 {
                     settings.ShowMarketMomentum = true;
-                    BrokeragePlusV2Settings.Save();
+                    BrokeragePlusV2Settings.Instance.Save();
                     RebuildHeroBar();
                 }
             };
@@ -94,7 +94,7 @@ namespace EvvoTia.BrokeragePlusV2
                 if (settings.ShowMarketMomentum)
                 {
                     settings.ShowMarketMomentum = false;
-                    BrokeragePlusV2Settings.Save();
+                    BrokeragePlusV2Settings.Instance.Save();
                     RebuildHeroBar();
                 }
             };

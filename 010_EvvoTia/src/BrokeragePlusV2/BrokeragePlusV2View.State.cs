@@ -69,7 +69,7 @@ namespace EvvoTia.BrokeragePlusV2
         // Theme resources last applied.
         private ThemePalette _resourcesPalette;
         private System.Windows.Media.Color _resourcesAccent;
-        private object _resourcesPill;
+        private string _resourcesPill;
 
         // Settings panel.
         private bool _syncingSettingsControls;
@@ -101,8 +101,8 @@ namespace EvvoTia.BrokeragePlusV2
         private bool? _executionsSideFilter;
         private LimitOrderMatrixChart _ordersMatrix;
         private bool _ordersMatrixShowing;
-        private readonly Queue<OrderRowViewModel> _matrixMoves = new Queue<OrderRowViewModel>();
-        private Func<OrderRowViewModel, decimal, string, bool> _matrixMover;
+        private Queue<OrderRowViewModel> _matrixMoves = new Queue<OrderRowViewModel>();
+        private Func<TradeOrder, decimal, string, string> _matrixMover;
         private OrdersHeaderText.MatrixAction _matrixAction;
         private StackPanel _cancelAllBar;
         private TextBlock _cancelAllCaption;
@@ -113,7 +113,7 @@ namespace EvvoTia.BrokeragePlusV2
         private bool _activeChipsShown;
         private HoldToConfirmButton _flipButton;
         private Border _verbGroup;
-        private FillActionsWindow _fillActionsFloating;
+        private Window _fillActionsFloating;
 
         // Limit-out dialog and the stop editor.
         private PositionRowViewModel _limitOutSingle;
@@ -144,7 +144,7 @@ namespace EvvoTia.BrokeragePlusV2
         private double _ticketTapeWidthApplied;
         private BrokeragePlusV2PanelWindow _ticketWindow;
         private Grid _ticketFloatContent;
-        private TicketFloatFit _ticketFloatFit;
+        private CyleNia.TIProGUI.TradeTicket.TicketFloatFit _ticketFloatFit;
         private BrokeragePlusV2PanelWindow _ticketAboveHost;
         private Border _edgeTabSpacer;
 

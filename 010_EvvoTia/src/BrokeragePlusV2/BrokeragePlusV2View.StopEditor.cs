@@ -8,6 +8,8 @@ using CyleNia.TIProGUI;
 
 namespace EvvoTia.BrokeragePlusV2
 {
+    using ComboBoxItem = System.Windows.Controls.ComboBoxItem;
+
     /// <summary>
     /// The per-row stop editor: a popup for placing, changing, tightening or cancelling a position's
     /// stop. And the bulk stop popup, which tightens or cancels the stops of the listed positions, or

@@ -69,7 +69,7 @@ namespace EvvoTia.BrokeragePlusV2
                 .Where(s => s.TradesSoFarToday > 0 || s.SentOrders.Count > 0).ToList();
             if (countedToday.Count > 0)
                 AddButton(selected.Count > 0 ? "Reset Today's Counts (Selected)" : "Reset Today's Counts",
-                    () => countedToday.ForEach(s => s.ResetTodaysTradeCount()),
+                    () => countedToday.ForEach(s => s.ResetForNewDay()),
                     "Trades today, the daily maximum and one-trade-per-symbol start again");
 
             AddGroup();
@@ -153,7 +153,7 @@ namespace EvvoTia.BrokeragePlusV2
                 // This uses the same test as the list-wide reset, so the item appears only when
                 // there is something to reset.
                 if (strategy.TradesSoFarToday > 0 || strategy.SentOrders.Count > 0)
-                    AddItem("Reset Today's Counts", () => strategy.ResetTodaysTradeCount(), close: true);
+                    AddItem("Reset Today's Counts", () => strategy.ResetForNewDay(), close: true);
                 AddItem("Save Strategy as Default", () => SaveAsDefaultStrategy(strategy),
                     close: true);
                 // Go To Alert Window is offered only when the strategy has alerts, because the

@@ -117,25 +117,25 @@ namespace EvvoTia.BrokeragePlusV2
                 return lines;
             // Invariant culture keeps the weekday name in English whatever the machine's locale.
             var day = p.Day.HasValue ? p.Day.Value.ToString("dddd", CultureInfo.InvariantCulture) : "tomorrow";
-            lines.Add(new TimoShow.Line(TimoShow.Who.Calrarel,
+            lines.Add(new TimoShow.Line(TimoShow.Who.Host,
                 "Alright" + (string.IsNullOrEmpty(person) ? "" : " " + person) + " - here's the prep for " + day + ". " + (p.Headline ?? "").Trim()));
             // Compared exactly and case-sensitively: "Early" gets no warning line.
             if ("early" == p.Confidence)
-                lines.Add(new TimoShow.Line(TimoShow.Who.Model, "Quick word: this is an early read - not many days tested yet, so treat it as a scouting report."));
+                lines.Add(new TimoShow.Line(TimoShow.Who.Analyst, "Quick word: this is an early read - not many days tested yet, so treat it as a scouting report."));
             // Case-sensitive too; any other value, including null, adds no lean line.
             switch (p.Lean)
             {
-                case "short": lines.Add(new TimoShow.Line(TimoShow.Who.Model, "The lean tonight is to the short side - weakness has been paying.")); break;
-                case "long": lines.Add(new TimoShow.Line(TimoShow.Who.Model, "The lean tonight is long - the strength setups are the ones that have been working.")); break;
-                case "both": lines.Add(new TimoShow.Line(TimoShow.Who.Model, "No lean tonight - we play both sides and let the open tell us.")); break;
+                case "short": lines.Add(new TimoShow.Line(TimoShow.Who.Analyst, "The lean tonight is to the short side - weakness has been paying.")); break;
+                case "long": lines.Add(new TimoShow.Line(TimoShow.Who.Analyst, "The lean tonight is long - the strength setups are the ones that have been working.")); break;
+                case "both": lines.Add(new TimoShow.Line(TimoShow.Who.Analyst, "No lean tonight - we play both sides and let the open tell us.")); break;
             }
             // Blank overview lines are skipped before counting, so up to six non-empty lines are
             // spoken.
             foreach (var l in p.Lines.Where(l => !string.IsNullOrWhiteSpace(l)).Take(6))
-                lines.Add(new TimoShow.Line(TimoShow.Who.Calrarel, l.Trim()));
+                lines.Add(new TimoShow.Line(TimoShow.Who.Host, l.Trim()));
             if (p.Names.Count > 0)
             {
-                lines.Add(new TimoShow.Line(TimoShow.Who.Calrarel, "On the watch list:"));
+                lines.Add(new TimoShow.Line(TimoShow.Who.Host, "On the watch list:"));
                 foreach (var n in p.Names.Take(MaxNames))
                 {
                     // Anything but exactly "short", including a missing Side, is spoken as a long.
@@ -144,13 +144,13 @@ namespace EvvoTia.BrokeragePlusV2
                     var text = n.Symbol.ToUpperInvariant() + " as " + side + (string.IsNullOrWhiteSpace(n.Why) ? "." : " - " + n.Why.Trim().TrimEnd('.') + ".");
                     if (!string.IsNullOrWhiteSpace(n.Watch))
                         text += " Only if it " + n.Watch.Trim().TrimEnd('.') + ".";
-                    lines.Add(new TimoShow.Line(TimoShow.Who.Model, text));
+                    lines.Add(new TimoShow.Line(TimoShow.Who.Analyst, text));
                 }
             }
             // Only the first three valid rules are spoken; the rest stay in the document unread.
             foreach (var r in p.IfThen.Take(3))
-                lines.Add(new TimoShow.Line(TimoShow.Who.Calrarel, "If " + r.If.Trim().TrimEnd('.') + ", then " + r.Then.Trim().TrimEnd('.') + "."));
-            lines.Add(new TimoShow.Line(TimoShow.Who.Calrarel, "That's the prep. I'll be watching all of it at the open."));
+                lines.Add(new TimoShow.Line(TimoShow.Who.Host, "If " + r.If.Trim().TrimEnd('.') + ", then " + r.Then.Trim().TrimEnd('.') + "."));
+            lines.Add(new TimoShow.Line(TimoShow.Who.Host, "That's the prep. I'll be watching all of it at the open."));
             return lines;
         }
     }

@@ -243,8 +243,8 @@ namespace EvvoTia.BrokeragePlusV2
             // Nudges step from the pending limit if there is one, so repeated clicks accumulate.
             decimal basis = _newLimit ?? d.Limit;
             // A direction whose next step Nudge refuses is disabled, not hidden.
-            _closer.IsEnabled = LimitOrderMatrixMath.Nudge(d.IsBuy, basis, d.Last, towardMarket: true) != null;
-            _further.IsEnabled = LimitOrderMatrixMath.Nudge(d.IsBuy, basis, d.Last, towardMarket: false) != null;
+            _closer.IsEnabled = LimitOrderMatrixMath.Nudge(d.IsBuy, basis, d.Last, closer: true) != null;
+            _further.IsEnabled = LimitOrderMatrixMath.Nudge(d.IsBuy, basis, d.Last, closer: false) != null;
 
             _fillNow.Visibility = d.FillNowPrice.HasValue ? Visibility.Visible : Visibility.Collapsed;
             if (d.FillNowPrice.HasValue)

@@ -450,9 +450,9 @@ namespace EvvoTia.BrokeragePlusV2
                 case TimoPullback.Verdict.Go:
                     return new Ask { Head = symbol + ": this is my setup right now.", Lead = decision.Words, Advice = Advice.GetInNow };
 
-                case TimoPullback.Verdict.BuySignalButChase:
-                case TimoPullback.Verdict.TooExtended:
-                case TimoPullback.Verdict.WeakStructure:
+                case TimoPullback.Verdict.AtHigh:
+                case TimoPullback.Verdict.BelowVwap:
+                case TimoPullback.Verdict.Stalled:
                     return new Ask { Head = symbol + ": I'd wait for my setup.",
                         Lead = decision.Words + " I'll buy it the moment my setup comes - or you can get in now.",
                         Advice = Advice.Wait };

@@ -5,6 +5,7 @@ using EvvoTia.MoneyMachine.Adapters;
 using EvvoTia.MoneyMachine.Ports;
 using CyleNia.MiscSupport;
 using CyleNia.TIProGUI;
+using Guard = EvvoTia.BrokeragePlusV2.CalrarelExitRules.Guard;
 
 namespace EvvoTia.BrokeragePlusV2
 {

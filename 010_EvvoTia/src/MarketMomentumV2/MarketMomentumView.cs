@@ -44,7 +44,7 @@ namespace EvvoTia.MarketMomentumV2
         private bool _emptySaid;
         private MomentumState _state;
         private MomentumPlan _plan;
-        private MomentumArrangement _arrangement = MomentumArrangement.Bars;
+        private MomentumArrangement _arrangement = MomentumArrangement.Columns;
         private string _footerText = "";
         private string _footerTip;
         private string _footerTipShown;

@@ -1,3 +1,4 @@
+using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Interop;
 using WinForms = System.Windows.Forms;
@@ -5,14 +6,53 @@ using WinForms = System.Windows.Forms;
 namespace CyleNia.TIProGUI.ModernTheme
 {
     /// <summary>
-    /// Shows the modern windows and cards: gives them the theme and font resources and puts
-    /// them over their (WinForms) owner. A WinForms card is shown the same way.
+    /// Shows the modern windows and cards: a WPF window gets the theme and font resources and
+    /// is put over its (WinForms) owner; a WinForms card is shown over its owner. The windows
+    /// are taken as objects, so that a program where WPF cannot run can still show its
+    /// WinForms cards through here.
     /// </summary>
     public static class ModernWindowHost
     {
         /// <summary>Readies a WPF window: theme and font resources, owner.</summary>
-        public static void Prepare(Window window, WinForms.IWin32Window owner)
+        public static void Prepare(object window, WinForms.IWin32Window owner)
         {
+            if (window is WinForms.Form form)
+            {
+                if (owner == null)
+                {
+                    form.StartPosition = WinForms.FormStartPosition.CenterScreen;
+                }
+                return;
+            }
+            PrepareWpf(window, owner);
+        }
+
+        /// <summary>Shows the window modally; true when it closed with a positive answer (OK for a WinForms card).</summary>
+        public static bool ShowDialog(object window, WinForms.IWin32Window owner)
+        {
+            if (window is WinForms.Form form)
+            {
+                Prepare(form, owner);
+                return form.ShowDialog(owner) == WinForms.DialogResult.OK;
+            }
+            return ShowDialogWpf(window, owner);
+        }
+
+        public static void Show(object window, WinForms.IWin32Window owner)
+        {
+            if (window is WinForms.Form form)
+            {
+                Prepare(form, owner);
+                form.Show(owner);
+                return;
+            }
+            ShowWpf(window, owner);
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static void PrepareWpf(object card, WinForms.IWin32Window owner)
+        {
+            Window window = (Window)card;
             ModernThemeService.Register(window.Resources);
             ModernFontService.Register(window.Resources);
             window.Closed += (s, e) =>
@@ -31,27 +71,18 @@ namespace CyleNia.TIProGUI.ModernTheme
             }
         }
 
-        /// <summary>Shows the window modally; true when it closed with a positive answer.</summary>
-        public static bool ShowDialog(Window window, WinForms.IWin32Window owner)
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static bool ShowDialogWpf(object card, WinForms.IWin32Window owner)
         {
-            Prepare(window, owner);
-            return window.ShowDialog() == true;
+            PrepareWpf(card, owner);
+            return ((Window)card).ShowDialog() == true;
         }
 
-        public static void Show(Window window, WinForms.IWin32Window owner)
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static void ShowWpf(object card, WinForms.IWin32Window owner)
         {
-            Prepare(window, owner);
-            window.Show();
-        }
-
-        /// <summary>Shows a WinForms card modally; true when it closed with OK.</summary>
-        public static bool ShowDialog(WinForms.Form form, WinForms.IWin32Window owner)
-        {
-            if (owner == null)
-            {
-                form.StartPosition = WinForms.FormStartPosition.CenterScreen;
-            }
-            return form.ShowDialog(owner) == WinForms.DialogResult.OK;
+            PrepareWpf(card, owner);
+            ((Window)card).Show();
         }
     }
 }

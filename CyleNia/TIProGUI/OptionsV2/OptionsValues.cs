@@ -15,7 +15,7 @@ namespace CyleNia.TIProGUI.OptionsV2
     /// </summary>
     public class OptionsValues
     {
-        [Category("Font")] public string FontName { get; set; } = GuiEnvironment.DEFAULT_FONT;
+        [Category("Font")] [TypeConverter(typeof(OptionsChoiceConverter))] public string FontName { get; set; } = GuiEnvironment.DEFAULT_FONT;
         [Category("Font")] public int FontSize { get; set; } = 8;
         [Category("Font")] public bool FontBold { get; set; }
 
@@ -32,7 +32,7 @@ namespace CyleNia.TIProGUI.OptionsV2
         [Category("Application")] public bool EndOfDayCard { get; set; }
         [Category("Application")] public bool LiveQuotesInLists { get; set; }
 
-        [Category("Connection")] public string ConnectionName { get; set; } = "";
+        [Category("Connection")] [TypeConverter(typeof(OptionsChoiceConverter))] public string ConnectionName { get; set; } = "";
         [Category("Connection")] public int HttpTimeoutMs { get; set; }
         [Category("Connection")] public bool ProxySocks5 { get; set; }
         [Category("Connection")] public string ProxyHost { get; set; } = "";
@@ -50,12 +50,12 @@ namespace CyleNia.TIProGUI.OptionsV2
         [Category("Layouts")] public bool OpenClassicWindowsAsV2 { get; set; }
         [Category("Layouts")] public bool ShowLayoutConversionSummary { get; set; }
 
-        [Category("Time")] public string TimeZoneId { get; set; } = "";
+        [Category("Time")] [TypeConverter(typeof(OptionsChoiceConverter))] public string TimeZoneId { get; set; } = "";
         [Category("Time")] public bool MilitaryTime { get; set; }
 
         [Category("X (Twitter)")] public string HashtagsText { get; set; } = "";
 
-        [Category("On-screen messages")] public string NotificationMonitor { get; set; } = "";
+        [Category("On-screen messages")] [TypeConverter(typeof(OptionsChoiceConverter))] public string NotificationMonitor { get; set; } = "";
         [Category("On-screen messages")] public NotificationCorner NotificationCorner { get; set; }
 
         [Category("Advanced")] public bool ShowBetaUpgrades { get; set; }

@@ -22,6 +22,10 @@ namespace CyleNia.TIProGUI.OptionsV2
             _world = world;
             _before = world.Read();
             _after = _before.Clone();
+            OptionsChoiceConverter.Choices["ConnectionName"] = world.Connections.Select(c => c.Name).ToList();
+            OptionsChoiceConverter.Choices["TimeZoneId"] = world.TimeZones.Select(z => z.Id).ToList();
+            OptionsChoiceConverter.Choices["FontName"] = world.FontFamilies.ToList();
+            OptionsChoiceConverter.Choices["NotificationMonitor"] = world.NotificationMonitors.Select(m => m.Id).ToList();
 
             Text = world.Phrase("TITLE", "Options");
             StartPosition = FormStartPosition.CenterParent;

@@ -75,6 +75,5 @@ namespace CyleNia.TIProGUI.TradeTicket
             while (_prints.Items.Count > MaxPrints)
                 _prints.Items.RemoveAt(_prints.Items.Count - 1);
         }
-
     }
 }

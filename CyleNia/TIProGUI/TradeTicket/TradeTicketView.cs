@@ -31,7 +31,7 @@ namespace CyleNia.TIProGUI.TradeTicket
         private readonly Button _send = new Button { Content = "Send", Padding = new Thickness(12, 2, 12, 2) };
         private readonly TextBlock _quote = new TextBlock();
         private readonly TextBlock _position = new TextBlock();
-        private readonly ListBox _orders = new ListBox { MinHeight = 40 };
+        private readonly ListBox _orders = new ListBox { MinHeight = 40, SelectionMode = SelectionMode.Extended };
         private readonly Button _cancel = new Button { Content = "Cancel selected", Padding = new Thickness(8, 2, 8, 2) };
         private readonly TextBlock _status = new TextBlock { TextWrapping = TextWrapping.Wrap };
 
@@ -156,8 +156,6 @@ namespace CyleNia.TIProGUI.TradeTicket
             if (_backend == null)
                 return;
             List<string> ids = _orders.SelectedItems.OfType<ListBoxItem>().Select(i => i.Tag as string).Where(id => id != null).ToList();
-            if (ids.Count == 0)
-                ids = _orders.Items.OfType<ListBoxItem>().Where(i => i.IsSelected).Select(i => i.Tag as string).ToList();
             _backend.Cancel(ids);
             Refresh();
         }
