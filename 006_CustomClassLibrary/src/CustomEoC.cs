@@ -406,12 +406,22 @@ namespace CustomClassLibrary
                 {
                     // The symbol is forwarded only when row entry comes from arrow key navigation,
                     // not from a mouse click. Clicks go through CellClick and CellDoubleClick.
-                    if (Keyboard.IsKeyDown(Key.Down) || Keyboard.IsKeyDown(Key.Up))
+                    if (IsUpOrDownKeyDown())
                     {
                         GuiEnvironment.sendSymbolToExternalConnector(symbol, "NULL", "", this, rowData, false, "", false, _linkChannel, GuiEnvironment.GetDockWindowID(this));
                     }
                 }
             }
+        }
+
+        /// <summary>
+        /// The arrow keys' state, read through WPF's Keyboard in a method of its own, so that the
+        /// row handler needs the WPF assembly only when it asks (Mono has none).
+        /// </summary>
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        private static bool IsUpOrDownKeyDown()
+        {
+            return Keyboard.IsKeyDown(Key.Down) || Keyboard.IsKeyDown(Key.Up);
         }
 
         public static void RegisterLayout()

@@ -15,6 +15,9 @@ using CyleNia.TIProGUI.LimitAlerts;
 using CyleNia.TIProGUI.PriceAlertsV2;
 using CyleNia.TIProGUI.SingleStockV2;
 using CyleNia.XML;
+using IdeaSurfV2 = CyleNia.TIProGUI.IdeaSurfV2;
+using LoadFromCloudV2 = CyleNia.TIProGUI.LoadFromCloudV2;
+using ToolbarV2 = CyleNia.TIProGUI.ToolbarV2;
 
 namespace EldeLio
 {

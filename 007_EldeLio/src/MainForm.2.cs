@@ -31,6 +31,10 @@ using CyleNia.ServerConnection;
 using CyleNia.TIProData;
 using CyleNia.TIProGUI;
 using CyleNia.XML;
+using ExitDialogV2 = CyleNia.TIProGUI.ExitDialogV2;
+using FirstRunV2 = CyleNia.TIProGUI.FirstRunV2;
+using LayoutConversion = CyleNia.TIProGUI.LayoutConversion;
+using OptionsV2 = CyleNia.TIProGUI.OptionsV2;
 using WinFormsUI.ThemeVS2015;
 #if Net80
 using Windows.UI.ViewManagement;

@@ -13,6 +13,7 @@ using CyleNia.ServerConnection;
 using CyleNia.TIProData;
 using CyleNia.TIProData.Interfaces;
 using CyleNia.TIProGUI;
+using CyleNia.TIProGUI.ExitDialogV2;
 using CyleNia.TIProGUI.OptionsV2;
 using CyleNia.TIProGUI.ToolbarV2;
 using CyleNia.XML;

@@ -4,6 +4,7 @@ using System.Windows.Forms;
 using System.Xml;
 using CyleNia.ServerConnection;
 using CyleNia.TIProData;
+using CyleNia.TIProData.Interfaces;
 using CyleNia.TIProGUI;
 
 namespace EldeLio
@@ -60,7 +61,7 @@ namespace EldeLio
         /// <summary>Common.xml, then the command-line files, then the product file, then Custom4.xml.</summary>
         private readonly List<XmlNode> _appConfig = new List<XmlNode>();
         private XmlNode _customSettings;
-        private XmlNode _phrases;
+        private List<XmlNode> _phrases;
         private string _vendorId;
         private string _appNameInternal;
         private ConfigSettings _userConfigSettings;
@@ -76,7 +77,7 @@ namespace EldeLio
         // The server connection.
         private ConnectionMaster _connectionMaster;
         private ConnectionHelper _connectionHelper;
-        private SendManager _sendManager;
+        private ISendManager _sendManager;
 
         // Login and account state.
         private Logins loginWithStatus;
@@ -161,6 +162,8 @@ namespace EldeLio
         private CyleNia.TIProGUI.EndOfDayV2.EndOfDay _endOfDay;
         private CyleNia.TIProGUI.UserNotifications.UserNotificationsControl _userNotificationsControl;
         private CyleNia.TIProGUI.ToolbarV2.ToolbarV2Host _toolbarV2;
+        /// <summary>Speaks alerts; muted together with the sounds (the mute button).</summary>
+        private readonly SpeechManager _speechManager = new SpeechManager();
 
         // The coach tour and the V2 menu items it points at.
         private CyleNia.TIProGUI.FirstRunV2.CoachTour _coachTour;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
-using System.Windows.Forms.DataVisualization.Charting;
 using System.Xml;
 using CyleNia.MiscSupport;
 using CyleNia.TIProData.Interfaces;
@@ -29,9 +28,6 @@ namespace CyleNia.TIProGUI
     {
         public const string FORM_TYPE = "CHART_WINDOW";
 
-        private const string PRICE_AREA = "PRICE";
-        private const string CANDLES = "CANDLES";
-        private const string FILLS = "FILLS";
         private const int DEFAULT_BAR_COUNT = 200;
 
         private static readonly WindowIconCache _windowIconCache = new WindowIconCache(FORM_TYPE);
@@ -41,7 +37,7 @@ namespace CyleNia.TIProGUI
 
         private readonly IConnectionMaster _connectionMaster;
         private readonly ServerChartDataSource _dataSource;
-        private readonly Chart _chart = new Chart();
+        private readonly CandlePlot _plot = new CandlePlot();
         private readonly ToolStrip _strip = new ToolStrip();
         private readonly ToolStripTextBox _symbolBox = new ToolStripTextBox();
         private readonly ToolStripComboBox _barSizeBox = new ToolStripComboBox();
@@ -355,11 +351,11 @@ namespace CyleNia.TIProGUI
         /// </summary>
         public void RefreshChart()
         {
-            Series candles = _chart.Series[CANDLES];
             int request = ++_requestNumber;
             if (_symbol == "")
             {
-                candles.Points.Clear();
+                _plot.Candles.Clear();
+                _plot.Invalidate();
                 return;
             }
             int count = _primitiveSettings != null ? Math.Max(1, _primitiveSettings.TotalBarCount) : DEFAULT_BAR_COUNT;
@@ -380,29 +376,20 @@ namespace CyleNia.TIProGUI
 
         private void ShowBars(BarsResult result)
         {
-            Series candles = _chart.Series[CANDLES];
-            candles.Points.Clear();
-            if (result == null || result.Failed)
+            _plot.Candles.Clear();
+            if (result != null && !result.Failed)
             {
-                return;
-            }
-            foreach (ChartBar bar in result.Bars)
-            {
-                DateTime? time = ServerFormats.FromTimeT(bar.TimeT);
-                if (time.HasValue)
+                foreach (ChartBar bar in result.Bars)
                 {
-                    candles.Points.AddXY(time.Value, bar.High, bar.Low, bar.Open, bar.Close);
+                    DateTime? time = ServerFormats.FromTimeT(bar.TimeT);
+                    if (time.HasValue)
+                    {
+                        _plot.Candles.Add(new CandlePlot.Candle { Time = time.Value, Open = bar.Open, High = bar.High, Low = bar.Low, Close = bar.Close });
+                    }
                 }
             }
-            if (_primitiveSettings != null && _primitiveSettings.PaddingBarPercent > 0 && result.Bars.Count > 1)
-            {
-                // Empty room right of the last bar, as a part of the bars shown.
-                Axis x = _chart.ChartAreas[PRICE_AREA].AxisX;
-                double first = candles.Points[0].XValue;
-                double last = candles.Points[candles.Points.Count - 1].XValue;
-                x.Minimum = first;
-                x.Maximum = last + (last - first) * _primitiveSettings.PaddingBarPercent;
-            }
+            _plot.TimeFormat = _minutes == 0 ? "d" : "g";
+            _plot.PaddingPart = _primitiveSettings == null ? 0 : _primitiveSettings.PaddingBarPercent;
             RefreshOrders();
             RefreshTradeData();
             RefreshPositionPnL();
@@ -410,6 +397,23 @@ namespace CyleNia.TIProGUI
             {
                 PopulateAiDataToChart();
             }
+            _plot.Invalidate();
+        }
+
+        /// <summary>
+        /// The candles shown, oldest first.
+        /// </summary>
+        public IList<CandlePlot.Candle> Candles
+        {
+            get { return _plot.Candles.AsReadOnly(); }
+        }
+
+        /// <summary>
+        /// The lines across the chart: the working orders and the position's cost.
+        /// </summary>
+        public IList<CandlePlot.PriceLine> PriceLines
+        {
+            get { return _plot.PriceLines.AsReadOnly(); }
         }
 
         private void QuoteReceived(ChartQuote quote)
@@ -419,17 +423,16 @@ namespace CyleNia.TIProGUI
                 return;
             }
             _last = quote.Last;
-            Series candles = _chart.Series[CANDLES];
-            if (candles.Points.Count == 0)
+            if (_plot.Candles.Count == 0)
             {
                 return;
             }
-            // The live price moves the close of the newest bar, and stretches its range.
-            DataPoint point = candles.Points[candles.Points.Count - 1];
-            double high = Math.Max(point.YValues[0], _last);
-            double low = Math.Min(point.YValues[1], _last);
-            point.YValues = new[] { high, low, point.YValues[2], _last };
-            _chart.Invalidate();
+            // The live price moves the close of the newest candle, and stretches its range.
+            CandlePlot.Candle newest = _plot.Candles[_plot.Candles.Count - 1];
+            newest.High = Math.Max(newest.High, _last);
+            newest.Low = Math.Min(newest.Low, _last);
+            newest.Close = _last;
+            _plot.Invalidate();
         }
 
         #endregion
@@ -451,32 +454,14 @@ namespace CyleNia.TIProGUI
             return (GuiEnvironment.CurrentPositions ?? new List<RowData>()).FirstOrDefault(row => row.GetSymbol("") == symbol);
         }
 
-        private List<StripLine> OverlayLines(string name)
-        {
-            return _chart.ChartAreas[PRICE_AREA].AxisY.StripLines.Cast<StripLine>().Where(line => (string)line.Tag == name).ToList();
-        }
-
         private void ReplaceLines(string name, IEnumerable<Tuple<double, Color, string>> lines)
         {
-            StripLinesCollection strips = _chart.ChartAreas[PRICE_AREA].AxisY.StripLines;
-            foreach (StripLine old in OverlayLines(name))
-            {
-                strips.Remove(old);
-            }
+            _plot.PriceLines.RemoveAll(line => line.Group == name);
             foreach (Tuple<double, Color, string> line in lines)
             {
-                strips.Add(new StripLine
-                {
-                    IntervalOffset = line.Item1,
-                    StripWidth = 0,
-                    BorderColor = line.Item2,
-                    BorderWidth = 1,
-                    BorderDashStyle = ChartDashStyle.Dash,
-                    Text = line.Item3,
-                    ForeColor = line.Item2,
-                    Tag = name,
-                });
+                _plot.PriceLines.Add(new CandlePlot.PriceLine { Price = line.Item1, Color = line.Item2, Text = line.Item3, Group = name });
             }
+            _plot.Invalidate();
         }
 
         /// <summary>
@@ -513,8 +498,7 @@ namespace CyleNia.TIProGUI
         /// </summary>
         public void RefreshTradeData()
         {
-            Series fills = _chart.Series[FILLS];
-            fills.Points.Clear();
+            _plot.Marks.Clear();
             foreach (RowData fill in (GuiEnvironment.CurrentExecutions ?? new List<RowData>()).ToList())
             {
                 object time = fill.GetAsObject("FillTime");
@@ -523,11 +507,10 @@ namespace CyleNia.TIProGUI
                 {
                     continue;
                 }
-                int index = fills.Points.AddXY((DateTime)time, Convert.ToDouble(price));
                 bool buy = Equals(fill.GetAsObject("IsBuy"), true);
-                fills.Points[index].Color = buy ? Color.Green : Color.Red;
-                fills.Points[index].MarkerStyle = buy ? MarkerStyle.Triangle : MarkerStyle.Diamond;
+                _plot.Marks.Add(new CandlePlot.Mark { Time = (DateTime)time, Price = Convert.ToDouble(price), Color = buy ? Color.Green : Color.Red });
             }
+            _plot.Invalidate();
         }
 
         /// <summary>
@@ -558,7 +541,8 @@ namespace CyleNia.TIProGUI
         {
             ReplaceLines("ORDERS", Enumerable.Empty<Tuple<double, Color, string>>());
             ReplaceLines("POSITION", Enumerable.Empty<Tuple<double, Color, string>>());
-            _chart.Series[FILLS].Points.Clear();
+            _plot.Marks.Clear();
+            _plot.Invalidate();
             ShowTitle();
         }
 
@@ -568,26 +552,14 @@ namespace CyleNia.TIProGUI
         /// </summary>
         public void PopulateAiDataToChart()
         {
-            Axis x = _chart.ChartAreas[PRICE_AREA].AxisX;
-            foreach (StripLine old in x.StripLines.Cast<StripLine>().Where(line => (string)line.Tag == "AI").ToList())
-            {
-                x.StripLines.Remove(old);
-            }
+            _plot.TimeLines.Clear();
             object entry = _rowData?.GetAsObject("EntryTime");
-            if (_rowData == null || _rowData.GetAsObject("IS_AI_TRADE") == null || !(entry is DateTime))
+            if (_rowData != null && _rowData.GetAsObject("IS_AI_TRADE") != null && entry is DateTime)
             {
-                return;
+                bool isLong = Equals(_rowData.GetAsObject("IsLong"), true);
+                _plot.TimeLines.Add(new CandlePlot.TimeLine { Time = (DateTime)entry, Color = isLong ? Color.Green : Color.Red, Text = isLong ? "Long" : "Short" });
             }
-            bool isLong = Equals(_rowData.GetAsObject("IsLong"), true);
-            x.StripLines.Add(new StripLine
-            {
-                IntervalOffset = ((DateTime)entry).ToOADate(),
-                StripWidth = 0,
-                BorderColor = isLong ? Color.Green : Color.Red,
-                BorderWidth = 2,
-                Text = isLong ? "Long" : "Short",
-                Tag = "AI",
-            });
+            _plot.Invalidate();
         }
 
         /// <summary>
@@ -608,12 +580,8 @@ namespace CyleNia.TIProGUI
             Font font = GuiEnvironment.FontSettings ?? Font;
             Font = font;
             _strip.Font = font;
-            foreach (ChartArea area in _chart.ChartAreas)
-            {
-                area.AxisX.LabelStyle.Font = font;
-                area.AxisY.LabelStyle.Font = font;
-            }
-            _chart.Invalidate();
+            _plot.Font = font;
+            _plot.Invalidate();
         }
 
         private void QuantityChanged()
@@ -648,31 +616,8 @@ namespace CyleNia.TIProGUI
 
         private void BuildChart()
         {
-            _chart.Dock = DockStyle.Fill;
-            ChartArea area = new ChartArea(PRICE_AREA);
-            area.AxisX.MajorGrid.LineColor = Color.Gainsboro;
-            area.AxisY.MajorGrid.LineColor = Color.Gainsboro;
-            area.AxisY.IsStartedFromZero = false;
-            area.AxisX.LabelStyle.Format = "g";
-            _chart.ChartAreas.Add(area);
-            _chart.Series.Add(new Series(CANDLES)
-            {
-                ChartType = SeriesChartType.Candlestick,
-                ChartArea = PRICE_AREA,
-                XValueType = ChartValueType.DateTime,
-                YValuesPerPoint = 4,
-                Color = Color.Black,
-                ["PriceUpColor"] = "Green",
-                ["PriceDownColor"] = "Red",
-            });
-            _chart.Series.Add(new Series(FILLS)
-            {
-                ChartType = SeriesChartType.Point,
-                ChartArea = PRICE_AREA,
-                XValueType = ChartValueType.DateTime,
-                MarkerSize = 9,
-            });
-            Controls.Add(_chart);
+            _plot.Dock = DockStyle.Fill;
+            Controls.Add(_plot);
         }
 
         private void BuildStrip()

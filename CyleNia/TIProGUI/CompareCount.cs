@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
-using System.Windows.Forms.DataVisualization.Charting;
 using System.Xml;
 using CyleNia.MiscSupport;
 using CyleNia.TIProData;
@@ -25,7 +24,7 @@ namespace CyleNia.TIProGUI
         private static readonly WindowIconCache _windowIconCache = new WindowIconCache(FORM_TYPE);
 
         private readonly IConnectionMaster _connectionMaster;
-        private readonly Chart _chart = new Chart();
+        private readonly Panel _plot = new Panel();
         private readonly List<StreamingAlerts> _alerts = new List<StreamingAlerts>();
 
         /// <summary>
@@ -40,13 +39,12 @@ namespace CyleNia.TIProGUI
             Text = "Compare Count";
             Size = new Size(500, 350);
             _windowIconCache.SetIcon(this);
-            _chart.Dock = DockStyle.Fill;
-            ChartArea area = new ChartArea("COUNTS");
-            area.AxisX.LabelStyle.Format = "HH:mm";
-            area.AxisX.MajorGrid.Enabled = false;
-            _chart.ChartAreas.Add(area);
-            _chart.Legends.Add(new Legend("LEGEND") { Docking = Docking.Bottom });
-            Controls.Add(_chart);
+            _plot.Dock = DockStyle.Fill;
+            _plot.BackColor = Color.White;
+            _plot.Paint += (sender, e) => Draw(e.Graphics);
+            _plot.Resize += (sender, e) => _plot.Invalidate();
+            typeof(Panel).GetProperty("DoubleBuffered", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(_plot, true, null);
+            Controls.Add(_plot);
             ContextMenuStrip menu = new ContextMenuStrip();
             menu.Items.Add("Configure...", null, (sender, e) => Configure());
             ContextMenuStrip = menu;
@@ -114,20 +112,11 @@ namespace CyleNia.TIProGUI
         {
             StopAlerts();
             _counts.Clear();
-            _chart.Series.Clear();
+            _plot.Invalidate();
             for (int index = 0; index < Settings.AllSeries.Count; index++)
             {
                 Settings.Series settings = Settings.AllSeries[index];
                 _counts[index] = new SortedDictionary<DateTime, int>();
-                _chart.Series.Add(new Series(index + ":" + settings.Name)
-                {
-                    ChartType = SeriesChartType.Column,
-                    XValueType = ChartValueType.DateTime,
-                    Color = settings.Color,
-                    LegendText = settings.Name,
-                    ChartArea = "COUNTS",
-                    Legend = "LEGEND",
-                });
                 if (_connectionMaster?.StreamingAlertsManager == null)
                 {
                     continue;
@@ -157,7 +146,7 @@ namespace CyleNia.TIProGUI
                 int before;
                 counts.TryGetValue(stretch, out before);
                 counts[stretch] = before + rows.Count;
-                Redraw();
+                _plot.Invalidate();
             };
             if (IsHandleCreated)
             {
@@ -179,19 +168,65 @@ namespace CyleNia.TIProGUI
             return time.Date.AddMinutes(minuteOfDay - minuteOfDay % minutes);
         }
 
-        private void Redraw()
+        /// <summary>
+        /// The count of each strategy in each stretch so far: [strategy index][stretch start].
+        /// </summary>
+        public IDictionary<int, SortedDictionary<DateTime, int>> Counts
+        {
+            get { return _counts; }
+        }
+
+        /// <summary>
+        /// The bars: for each stretch, one bar a strategy, side by side; the names of the
+        /// strategies in their colours under them.
+        /// </summary>
+        private void Draw(Graphics graphics)
         {
             List<DateTime> stretches = _counts.Values.SelectMany(counts => counts.Keys).Distinct().OrderBy(time => time).ToList();
-            for (int index = 0; index < _chart.Series.Count; index++)
+            int legendHeight = Font.Height + 4;
+            Rectangle area = new Rectangle(30, 6, Math.Max(1, _plot.Width - 36), Math.Max(1, _plot.Height - 12 - legendHeight * 2));
+            using (Brush textBrush = new SolidBrush(ForeColor))
             {
-                Series series = _chart.Series[index];
-                series.Points.Clear();
-                SortedDictionary<DateTime, int> counts = _counts[index];
-                foreach (DateTime stretch in stretches)
+                float legendX = area.Left;
+                for (int index = 0; index < Settings.AllSeries.Count; index++)
                 {
-                    int count;
-                    counts.TryGetValue(stretch, out count);
-                    series.Points.AddXY(stretch, count);
+                    Settings.Series series = Settings.AllSeries[index];
+                    using (Brush brush = new SolidBrush(series.Color))
+                    {
+                        graphics.FillRectangle(brush, legendX, area.Bottom + legendHeight + 4, 10, 10);
+                    }
+                    graphics.DrawString(series.Name, Font, textBrush, legendX + 12, area.Bottom + legendHeight + 1);
+                    legendX += 24 + graphics.MeasureString(series.Name, Font).Width;
+                }
+                if (stretches.Count == 0 || _counts.Count == 0)
+                {
+                    return;
+                }
+                int most = Math.Max(1, _counts.Values.SelectMany(counts => counts.Values).DefaultIfEmpty(0).Max());
+                graphics.DrawString(most.ToString(), Font, textBrush, 0, area.Top);
+                float slot = (float)area.Width / stretches.Count;
+                float barWidth = Math.Max(1f, slot * 0.8f / Math.Max(1, _counts.Count));
+                for (int stretchIndex = 0; stretchIndex < stretches.Count; stretchIndex++)
+                {
+                    float left = area.Left + slot * stretchIndex + slot * 0.1f;
+                    for (int seriesIndex = 0; seriesIndex < Settings.AllSeries.Count; seriesIndex++)
+                    {
+                        SortedDictionary<DateTime, int> counts;
+                        int count = 0;
+                        if (_counts.TryGetValue(seriesIndex, out counts))
+                        {
+                            counts.TryGetValue(stretches[stretchIndex], out count);
+                        }
+                        float height = area.Height * count / (float)most;
+                        using (Brush brush = new SolidBrush(Settings.AllSeries[seriesIndex].Color))
+                        {
+                            graphics.FillRectangle(brush, left + barWidth * seriesIndex, area.Bottom - height, barWidth, height);
+                        }
+                    }
+                    if (stretchIndex == 0 || stretchIndex == stretches.Count - 1)
+                    {
+                        graphics.DrawString(stretches[stretchIndex].ToString("HH:mm"), Font, textBrush, left, area.Bottom + 1);
+                    }
                 }
             }
         }

@@ -20,5 +20,8 @@ namespace CyleNia.TIProGUI
 
         /// <summary>The level is switched off.</summary>
         public bool Off { get; set; }
+
+        /// <summary>Who keeps the level.</summary>
+        public MoneyMachineChartTargetSource Source { get; set; }
     }
 }

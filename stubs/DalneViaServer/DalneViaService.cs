@@ -70,7 +70,7 @@ namespace DalneViaServer
             if (Is(path, "/MarketData/snapshot"))
                 return Authorized(request, user => Snapshot(request));
             if (Is(path, "/MarketData/halts"))
-                return Authorized(request, user => StandInResponse.Json(new { Obj = new object[0], StatusCode = (int)HttpStatusCode.OK, Message = "" }));
+                return Authorized(request, user => Halts(request));
             if (Is(path, "/MarketData/throttled-marketdata"))
                 return Authorized(request, user => MarketDataSocket(request));
             if (Is(path, "/Settings/market-schedule"))
@@ -148,6 +148,42 @@ namespace DalneViaServer
                 }
             }
             return StandInResponse.Result(snapshots);
+        }
+
+        /// <summary>
+        /// The halt status of each symbol asked for that the market holds: one record a symbol,
+        /// its latest halt or resume, of the types asked for (types=, type ids; all when none
+        /// are named). The stand-in's market never halts, so each symbol's record is a resume
+        /// (type id 2, "Resumed") at the start of the day at its last price.
+        /// </summary>
+        private StandInResponse Halts(StandInRequest request)
+        {
+            var types = (request.Query["types"] ?? "").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(t => t.Trim()).ToList();
+            var records = new List<HaltResume>();
+            if (types.Count == 0 || types.Contains("2"))
+            {
+                foreach (var symbol in (request.Query["symbols"] ?? "").Split(','))
+                {
+                    var quote = _market.Find(symbol.Trim());
+                    if (quote == null)
+                        continue;
+                    lock (_market.Lock)
+                    {
+                        records.Add(new HaltResume
+                        {
+                            Id = records.Count + 1,
+                            Exchange = quote.Exchange,
+                            Symbol = quote.Symbol,
+                            TypeId = 2,
+                            Type = "Resumed",
+                            Reason = "",
+                            Price = quote.Last,
+                            Time = DateTime.UtcNow.Date
+                        });
+                    }
+                }
+            }
+            return StandInResponse.Json(new { Obj = records, StatusCode = (int)HttpStatusCode.OK, Message = "" });
         }
 
         private StandInResponse MarketDataSocket(StandInRequest request)

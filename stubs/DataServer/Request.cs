@@ -30,6 +30,12 @@ namespace DataServer
             get { return Session.IsCancelled(Id); }
         }
 
+        /// <summary>The names of the request's fields.</summary>
+        public IEnumerable<string> Keys
+        {
+            get { return _fields.Keys; }
+        }
+
         /// <summary>A field as UTF-8 text; the default when absent.</summary>
         public string Get(string key, string defaultValue = "")
         {

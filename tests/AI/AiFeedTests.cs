@@ -36,8 +36,12 @@ namespace Tests.AI
             _server.Start();
             _master.LoginManager.VendorId = "CyleNia";
             _master.ConnectionBase.ConnectionFactory = new TcpIpConnectionFactory("127.0.0.1", _server.Port);
+            BlockingCollection<AccountStatusArgs> statuses = new BlockingCollection<AccountStatusArgs>();
+            _master.LoginManager.AccountStatusUpdate += (source, args) => statuses.Add(args);
             _master.LoginManager.Username = "trader";
             _master.LoginManager.Password = "trader";
+            // The windows ask for AI data once the user is signed in.
+            Assert.Equal(AccountStatus.GoodAccount, Next(statuses).accountStatus);
             GuiEnvironment.Add("", _master);
         }
 

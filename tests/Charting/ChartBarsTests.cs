@@ -4,15 +4,18 @@ using System.IO;
 using System.Linq;
 using CyleNia.ServerConnection;
 using CyleNia.TIProData;
+using CyleNia.MiscSupport;
 using CyleNia.TIProGUI.ChartV2;
+using CyleNia.TIProGUI.RealTimeStockRace;
 using DataServer;
 using Xunit;
 
 namespace Tests.Charting
 {
     /// <summary>
-    /// The charts' bars come from the data server: ServerChartDataSource on a ConnectionMaster signed
-    /// in as the program does, against the stand-in with a bars file in its data folder.
+    /// The charts' bars and the race's racers come from the data server: ServerChartDataSource and
+    /// RealTimeStockRaceForm on a ConnectionMaster signed in as the program does, against the
+    /// stand-in with a bars file in its data folder.
     /// </summary>
     public class ChartBarsTests : IDisposable
     {
@@ -90,6 +93,26 @@ namespace Tests.Charting
 
             Assert.False(result.Failed);
             Assert.Empty(result.Bars);
+        }
+
+        [Fact]
+        public void ARunningRaceHandsTheMoneyMachineItsRacersInOrder()
+        {
+            using (var race = new RealTimeStockRaceForm(_master, "form=1&sort=MaxFCP&count=5", null, null, null, null, "FCP", null))
+            {
+                race.StartStopRaceClick();
+                Assert.True(race.RaceRunning);
+                var started = DateTime.Now;
+                while (race.GetSortedRaceData().Count == 0 && (DateTime.Now - started).TotalMilliseconds < WAIT_MS)
+                    System.Threading.Thread.Sleep(50);
+
+                var racers = race.GetSortedRaceData();
+                Assert.NotEmpty(racers);
+                var progress = racers.Select(r => (double)r.Data[RealTimeStockRaceForm.ProgressKey]).ToList();
+                Assert.Equal(progress.OrderByDescending(p => p).ToList(), progress);
+                race.StartStopRaceClick();
+                Assert.False(race.RaceRunning);
+            }
         }
     }
 }

@@ -115,10 +115,10 @@ namespace Tests.Shell
             Assert.False(holly.ShowsPromotions);
             Assert.True(holly.ShowsHolly);
 
-            // The switch shows everything, but only in development mode.
-            string[] all = { "EldeLio.exe", "ALL_MESSAGES" };
-            Assert.True(MessagePlans.Current(false, null, all, true).ShowsPromotions);
-            Assert.False(MessagePlans.Current(false, null, all, false).ShowsPromotions);
+            // A first-run sandbox sees what a new user sees, but only in development mode.
+            string[] sandbox = { "EldeLio.exe", "FIRST_RUN" };
+            Assert.True(MessagePlans.Current(false, null, sandbox, true).ShowsPromotions);
+            Assert.False(MessagePlans.Current(false, null, sandbox, false).ShowsPromotions);
         }
     }
 }

@@ -262,7 +262,7 @@ namespace EvvoTia.BrokeragePlusV2
             // outside the splitter.
             double firstStar = node.SplitRatio;
             double secondStar = 1d - node.SplitRatio;
-            if (node.Orientation == DockOrientation.Horizontal)
+            if (node.Orientation == Orientation.Horizontal)
             {
                 grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(firstStar, GridUnitType.Star), MinWidth = PaneMinWidth });
                 // The Auto middle column holds the 4-wide splitter, and ResizeBehavior
@@ -325,7 +325,7 @@ namespace EvvoTia.BrokeragePlusV2
             // (top) down to the leaf at the top-right corner; null when there is no root.
             DockNode node = _root;
             while (node != null && !node.IsLeaf)
-                node = node.Orientation == DockOrientation.Horizontal ? node.Second : node.First;
+                node = node.Orientation == Orientation.Horizontal ? node.Second : node.First;
             return node?.Leaf;
         }
 
@@ -577,7 +577,7 @@ namespace EvvoTia.BrokeragePlusV2
             var menuRoot = new StackPanel();
             AppendPaneContentActions(menuRoot, popup, instance);
             menuRoot.Children.Add(MakeMenuRow("Add Tab", () =>
-                ShowAddPaneMenu(heading, instance, group)));
+                ShowAddPaneMenu(heading, group)));
             menuRoot.Children.Add(MakeMenuRow("Move Panel", () => BeginPaneRelocation(instance, group)));
             // Pop-out is offered only for panes that allow it.
             if (CanPopOut(instance)) menuRoot.Children.Add(MakePopOutRow(popup, instance, group));

@@ -626,7 +626,7 @@ private class ExtraPositionsPane
   public double ClosedSplitStartMouseY;
   public double ClosedSplitStartOpenHeight;
   public double ClosedSplitStartClosedHeight;
-  public readonly List<(DataGridColumn Column, int SettingIndex, string Header)> ClosedToggleableColumns = new List<(DataGridColumn, int, string)>();
+  public readonly List<(DataGridColumn Column, int SettingIndex, string Label)> ClosedToggleableColumns = new List<(DataGridColumn, int, string)>();
   public readonly Dictionary<DataGridColumn, string> ClosedBaseHeaderByColumn = new Dictionary<DataGridColumn, string>();
   public Grid Stack;
   public Border OpenHeader;
@@ -650,6 +650,7 @@ private class ExtraPositionsPane
   public bool RapidIconMode;
   public double RapidFullWidth;
   public Grid RapidHandle;
+  public FrameworkElement RapidLabel;
   public Border DropOverlay;
   public readonly List<(Button Button, object Panel, object Content)> RapidContents = new List<(Button, object, object)>();
   public readonly List<(DataGridColumn Column, double ColumnsForSizing)> ColumnsForSizing = new List<(DataGridColumn, double)>();

@@ -115,7 +115,7 @@ namespace EvvoTia.BrokeragePlusV2
             => MmNumberField(property, label, help, step, 2, false);
 
         /// <summary>A whole-number setting, no decimals.</summary>
-        private FrameworkElement MmWhole(string property, string label, string help, double step, bool thousands = false, double floor = 0)
+        private FrameworkElement MmWhole(string property, string label, string help, double step = 1, bool thousands = false, double floor = 0)
             => MmNumberField(property, label, help, step, 0, thousands, floor);
 
         private FrameworkElement MmNumberField(string property, string label, string help, double step, int decimals, bool thousands, double floor = 0)

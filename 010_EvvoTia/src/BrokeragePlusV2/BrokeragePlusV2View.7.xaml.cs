@@ -358,7 +358,7 @@ namespace EvvoTia.BrokeragePlusV2
             grid.ColumnReordered += (sender, args) =>
             {
                 // Persist the user's arrangement.
-                IEnumerable<DataGridColumn> targets = (sender as DataGrid)?.Columns
+                IEnumerable<DataGridColumn> targets = (sender as DataGrid)?.Columns.ToArray()
                     ?? DeclaredColumns(grid);
                 // The order is stored as declared indexes looked up by header text, sorted by
                 // current DisplayIndex. Any header not found in DeclaredIndexByHeader is written

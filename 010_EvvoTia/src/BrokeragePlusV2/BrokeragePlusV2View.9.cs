@@ -108,12 +108,12 @@ namespace EvvoTia.BrokeragePlusV2
         {
             // With no active positions pane this hands back a fresh empty list on every read,
             // never null, so bindings always get an enumerable.
-            get { return ActivePositionsPane()?.Positions ?? new List<PositionRowViewModel>(); }
+            get { return ActivePositionsPane()?.Positions ?? new ObservableCollection<PositionRowViewModel>(); }
         }
 
         public IReadOnlyList<PositionRowViewModel> ClosedPositions
         {
-            get { return ActivePositionsPane()?.ClosedPositions ?? new List<PositionRowViewModel>(); }
+            get { return ActivePositionsPane()?.ClosedPositions ?? new ObservableCollection<PositionRowViewModel>(); }
         }
 
         // ---- orders ----

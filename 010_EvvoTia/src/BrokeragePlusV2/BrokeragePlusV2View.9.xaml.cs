@@ -213,7 +213,7 @@ namespace EvvoTia.BrokeragePlusV2
                         row.WorkingStopPrice = _robot.WorkingStops(row.Model).FirstOrDefault()?.StopPrice;
                     row.MoneyMachineStopPrice = MoneyMachineStopFor(row.Model);
                 }
-                if (pane.StatusMode != PositionStatusMode.HideClosed)
+                if (pane.StatusMode != PositionsStatusMode.Open)
                     foreach (var row in pane.ClosedPositions) row.RaiseAll();
             }
             // A second pass over the panes, so bars and chips see every row already raised.

@@ -141,10 +141,9 @@ namespace EvvoTia.BrokeragePlusV2
                 };
                 row.Click += (s, ev) =>
                 {
-                    // Position is set on the hosting window; if the view sits in some other window
-                    // the click does nothing.
-                    var w = System.Windows.Window.GetWindow(this) as BrokeragePlusV2Window;
-                    if (w != null) w.Edge = target;
+                    // The bar moves to the chosen edge, as the edge buttons in the settings do.
+                    SetAccountBarEdge(target);
+                    SyncHeroEdgeButtons();
                 };
                 panel.Children.Add(row);
             }

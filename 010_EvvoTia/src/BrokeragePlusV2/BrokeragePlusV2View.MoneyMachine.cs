@@ -338,7 +338,7 @@ namespace EvvoTia.BrokeragePlusV2
                     Padding = new Thickness(12, 6, 12, 7),
                     HorizontalContentAlignment = HorizontalAlignment.Left,
                     Background = Brushes.Transparent,
-                    Foreground = Brush("TextBrush"),
+                    Foreground = (Brush)FindResource("TextBrush"),
                     Cursor = System.Windows.Input.Cursors.Hand,
                 };
                 button.Click += (_, _) =>
@@ -407,7 +407,7 @@ namespace EvvoTia.BrokeragePlusV2
                     Padding = new Thickness(12, 6, 12, 7),
                     HorizontalContentAlignment = HorizontalAlignment.Left,
                     Background = Brushes.Transparent,
-                    Foreground = Brush("TextBrush"),
+                    Foreground = (Brush)FindResource("TextBrush"),
                     Cursor = System.Windows.Input.Cursors.Hand,
                 };
                 button.Click += (_, _) =>

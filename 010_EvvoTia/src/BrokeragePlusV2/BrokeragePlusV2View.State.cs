@@ -52,7 +52,7 @@ namespace EvvoTia.BrokeragePlusV2
         // Docking and pane hosting.
         private DockNode _root;
         private readonly Dictionary<string, FrameworkElement> _paneContent = new Dictionary<string, FrameworkElement>();
-        private readonly Dictionary<string, System.Drawing.Rectangle> _popBounds = new Dictionary<string, System.Drawing.Rectangle>();
+        private Dictionary<string, System.Drawing.Rectangle> _popBounds;
         private bool _tabDragCandidate;
         private Point _tabDragStart;
         private AccountRowViewModel _railDragCandidate;
@@ -81,14 +81,14 @@ namespace EvvoTia.BrokeragePlusV2
         private string _straysReportedFor;
 
         // Accounts and resets.
-        private string _accountsSortColumn;
+        private DataGridColumn _accountsSortColumn;
         private ListSortDirection _accountsSortDirection;
         private Account _clearing;
         private int? _resetting;
         private string _resetName;
         private int _resetValue;
         private DateTime _resetSince;
-        private string _detailAccount;
+        private Account _detailAccount;
         private string _detailSymbol;
         private PnlCurveChart _detailChart;
 
@@ -110,7 +110,7 @@ namespace EvvoTia.BrokeragePlusV2
         private string _cancelAllPillsShown;
         private string _cancelAllSent;
         private DateTime _cancelAllSentAt;
-        private bool _activeChipsShown;
+        private string _activeChipsShown;
         private HoldToConfirmButton _flipButton;
         private Border _verbGroup;
         private Window _fillActionsFloating;
@@ -211,7 +211,7 @@ namespace EvvoTia.BrokeragePlusV2
         private TextBox _mmHeroSymbol;
         private Grid _mmHeroSymbolBox;
         private TextBlock _mmHeroSymbolHint;
-        private string _mmHeroMode;
+        private MmEntryMode _mmHeroMode;
         private string _mmHeroSide;
         private string _mmHeroSay;
         private TextBlock _mmHeroSayText;
@@ -240,8 +240,8 @@ namespace EvvoTia.BrokeragePlusV2
         private FrameworkElement _mmVisSizeAsk;
         private int? _mmVisEntryPick;
         private MoneyMachineSettingsClass _mmVisPreview;
-        private double? _mmVisPreviewLevel;
-        private List<CyleNia.MiscSupport.Bar> _mmVisSymbolBars;
+        private MmLevel? _mmVisPreviewLevel;
+        private List<FocusCandle> _mmVisSymbolBars;
         private decimal _mmVisSymbolPrice;
         private bool _mmVisSymbolAsked;
         private int _mmVisSymbolRequest;

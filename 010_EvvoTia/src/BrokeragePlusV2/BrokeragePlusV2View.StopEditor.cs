@@ -565,10 +565,10 @@ namespace EvvoTia.BrokeragePlusV2
                 decimal price = _tightenNewStop.Value;
                 // A stop limit moves both figures by the same distance, not leaving the limit where
                 // it was.
-                decimal? limitPrice = stop.TradeType == TradeType.StopLimit && stop.LimitPrice != null && stop.StopPrice != null
+                decimal? movedLimit = stop.TradeType == TradeType.StopLimit && stop.LimitPrice != null && stop.StopPrice != null
                     ? stop.LimitPrice.Value + (price - stop.StopPrice.Value) : null;
                 var time = string.IsNullOrEmpty(stop.TimeInForce) ? "GTC" : stop.TimeInForce.ToUpperInvariant();
-                _robot.ModifyStop(stop, position, stop.TradeType, price, limitPrice, stop.Shares, time);
+                _robot.ModifyStop(stop, position, stop.TradeType, price, movedLimit, stop.Shares, time);
                 _stopEditorRow.WorkingStopPrice = price;
                 FinishStopEditor("✓ Stop tightened");
                 return;

@@ -60,7 +60,7 @@ namespace EvvoTia.BrokeragePlusV2
                     () => SelectedStrategies().Where(s => s.TradingEnabled).ToList().ForEach(s => s.TradingEnabled = false));
             if (enabled > 0)
                 AddButton("Stop All Strategies",
-                    () => _robot.StrategyRunner.DisableAll(), "Switch every strategy off");
+                    () => _robot.StrategyRunner.StopAll(), "Switch every strategy off");
 
             // Unlike the other actions, this list is captured when the menu is built, so the reset
             // applies to the strategies that had counts then. With no selection it covers every

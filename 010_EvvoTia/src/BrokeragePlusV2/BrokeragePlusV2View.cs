@@ -374,7 +374,7 @@ namespace EvvoTia.BrokeragePlusV2
             sessions.AddRange(TimoGuarding().Where(s => !ReferenceEquals(s, driving)));
             int orders = sessions.Sum(s => s.WorkingEntryCount);
             int positions = sessions.Sum(s => s.HeldPositionCount);
-            int guarded = rule == CalrarelExitRules.WhenIStop.Guard ? sessions.Sum(s => s.TimoGuardCount) : 0;
+            int guarded = rule == CalrarelExitRules.WhenIStop.Protect ? sessions.Sum(s => s.TimoGuardCount) : 0;
             bool flatten = CalrarelExitRules.FlattenWhenStopped(rule);
             foreach (MoneyMachineSessionClass session in sessions)
             {
@@ -389,7 +389,7 @@ namespace EvvoTia.BrokeragePlusV2
                 session.StopAutoTrading(false);
             }
             RefreshMoneyMachine();
-            if (rule == CalrarelExitRules.WhenIStop.Guard)
+            if (rule == CalrarelExitRules.WhenIStop.Protect)
             {
                 string left;
                 if (positions == 0)

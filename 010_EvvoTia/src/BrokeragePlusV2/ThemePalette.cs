@@ -206,7 +206,7 @@ namespace EvvoTia.BrokeragePlusV2
             {
                 Brush b;
                 var sb = pair.Value as SolidColorBrush;
-                if (sb != null) b = new SolidColorBrush(ModernTheme.ModernPalette.Soften(sb.Color));
+                if (sb != null) b = new SolidColorBrush(CyleNia.TIProGUI.ModernTheme.ModernPalette.Soften(sb.Color));
                 else
                 {
                     var gb = pair.Value as GradientBrush;
@@ -216,7 +216,7 @@ namespace EvvoTia.BrokeragePlusV2
                         // the zero-alpha end of the spark fills as Soften leaves it.
                         var g = gb.Clone();
                         foreach (var stop in g.GradientStops)
-                            stop.Color = ModernTheme.ModernPalette.Soften(stop.Color);
+                            stop.Color = CyleNia.TIProGUI.ModernTheme.ModernPalette.Soften(stop.Color);
                         b = g;
                     }
                     else b = pair.Value.Clone();

@@ -7,8 +7,8 @@ namespace CyleNia.TIProGUI.ModernConfig
 {
     /// <summary>
     /// The configuration window of the v2 windows. It lists every alert and filter, as the
-    /// traditional window does; OpenOnStart means the window was asked for because a new
-    /// window has no strategy yet (it is logged so).
+    /// traditional window does; OpenOnStart tells that the window was asked for because a new
+    /// window has no strategy yet.
     /// </summary>
     public class ModernConfigWindowWrapper : ConfigWindowWrapper
     {

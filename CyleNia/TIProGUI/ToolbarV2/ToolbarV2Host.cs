@@ -6,8 +6,8 @@ namespace CyleNia.TIProGUI.ToolbarV2
     /// <summary>
     /// The v2 toolbar of the main window. When it is offered, Tools gets a "Toolbar v2" switch;
     /// the user's choice is kept. While it is on, the main window's menu strip is the toolbar
-    /// (View), the window's moves are published to the form snapper, and its bounds are saved
-    /// when it closes.
+    /// (View) and the window's moves are published to the form snapper. With saveBoundsOnClose
+    /// the window's bounds at closing are written to the support log.
     /// </summary>
     public sealed class ToolbarV2Host
     {

@@ -51,7 +51,7 @@ namespace CyleNia.TIProGUI.WelcomeV2
         {
             _connectionMaster = connectionMaster;
             Name = "WelcomeWindowV2";
-            ClientSize = ScaledDefaultClientSize;
+            ClientSize = OptionsV2.WindowSizing.Pixels(DefaultClientSize);
             Font = GuiEnvironment.FontSettings ?? Font;
             SetOwnName("Welcome");
             WelcomeIcon.SetIcon(this);

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
@@ -39,12 +40,22 @@ namespace DataServer
             request.Reply(first);
             Thread stream = new Thread(() =>
             {
-                while (!request.IsCancelled)
+                try
                 {
-                    Thread.Sleep(TopListHandler.STREAMING_INTERVAL_MS);
-                    XmlDocument next = Answer(config, columns, firing);
-                    if (next.DocumentElement.SelectNodes("DATA/ROW").Count > 0)
-                        request.Reply(next);
+                    while (!request.IsCancelled)
+                    {
+                        Thread.Sleep(TopListHandler.STREAMING_INTERVAL_MS);
+                        if (request.IsCancelled)
+                            break;
+                        XmlDocument next = Answer(config, columns, firing);
+                        if (next.DocumentElement.SelectNodes("DATA/ROW").Count > 0)
+                            request.Reply(next);
+                    }
+                }
+                catch (Exception ex)
+                {
+                    // A stream whose data went away ends; the rest of the server goes on.
+                    Console.WriteLine("alerts stream ended: " + ex.Message);
                 }
             });
             stream.IsBackground = true;

@@ -9,7 +9,8 @@ namespace DataServer
     /// folder as LIST elements (ID, NAME, the symbols as the text, separated by spaces).
     /// set_name (list_id, name), set_symbols (list_id, symbols: a list separated by spaces) and
     /// add_symbol (list_id, symbol) change a list, making it when there is none with that id, and
-    /// answer it; get_lists answers every list. Answers are API type="symbol_list" with a LIST for
+    /// answer it; delete (list_id) removes the list and answers the lists left; get_lists answers
+    /// every list. Answers are API type="symbol_list" with a LIST for
     /// each list. Without a signed-in user the answer is an error.
     /// </summary>
     public class SymbolListHandler : ICommandHandler
@@ -46,6 +47,20 @@ namespace DataServer
                 {
                     foreach (XmlElement stored in store.DocumentElement.SelectNodes("LIST"))
                         answer.DocumentElement.AppendChild(answer.ImportNode(stored, true));
+                    request.Reply(answer);
+                    return;
+                }
+                if (subcommand == "delete")
+                {
+                    string deleted = request.Get("list_id");
+                    foreach (XmlElement stored in store.DocumentElement.SelectNodes("LIST").Cast<XmlElement>().ToList())
+                    {
+                        if (stored.GetAttribute("ID") == deleted)
+                            store.DocumentElement.RemoveChild(stored);
+                        else
+                            answer.DocumentElement.AppendChild(answer.ImportNode(stored, true));
+                    }
+                    MoneyMachineProfileHandler.Save(store, path);
                     request.Reply(answer);
                     return;
                 }

@@ -48,10 +48,19 @@ namespace DataServer
                 return;
             Thread stream = new Thread(() =>
             {
-                while (!request.IsCancelled)
+                try
                 {
-                    Thread.Sleep(STREAMING_INTERVAL_MS);
-                    request.Reply(Answer(config, singleSymbol, columns, count, false));
+                    while (!request.IsCancelled)
+                    {
+                        Thread.Sleep(STREAMING_INTERVAL_MS);
+                        if (!request.IsCancelled)
+                            request.Reply(Answer(config, singleSymbol, columns, count, false));
+                    }
+                }
+                catch (Exception ex)
+                {
+                    // A stream whose data went away ends; the rest of the server goes on.
+                    Console.WriteLine("top_list stream ended: " + ex.Message);
                 }
             });
             stream.IsBackground = true;

@@ -93,6 +93,30 @@ namespace DataServer
             return null;
         }
 
+        /// <summary>The length of one swing of PriceAt, trough to trough.</summary>
+        public static readonly TimeSpan SWING_PERIOD = TimeSpan.FromMinutes(30);
+
+        /// <summary>
+        /// The symbol's last price at a time (UTC), to the cent; null for a symbol the file does
+        /// not hold. Prices move plainly over time: each swings around the file's Price in a
+        /// wave of SWING_PERIOD, rising or falling by the size of its 15-minute change (PUp15,
+        /// percent) in each half swing, and each symbol at its own point of the wave. A symbol
+        /// whose 15-minute change is 0 keeps the file's price.
+        /// </summary>
+        public double? PriceAt(string symbol, DateTime utc)
+        {
+            Dictionary<string, string> values = Find(symbol);
+            double? price = values == null ? null : Number(values, "Price");
+            if (price == null)
+                return null;
+            double amplitude = Math.Abs(Number(values, "PUp15") ?? 0) / 200;
+            int phase = 0;
+            foreach (char c in values["D_Symbol"].ToUpperInvariant())
+                phase = phase * 31 + c;
+            double turn = (utc.Ticks % SWING_PERIOD.Ticks) / (double)SWING_PERIOD.Ticks + (phase & 0xff) / 256.0;
+            return Math.Round(price.Value * (1 + amplitude * Math.Sin(2 * Math.PI * turn)), 2);
+        }
+
         /// <summary>
         /// The alerts of a config that fire now: each alert type turned on (Sh_T=on) whose condition
         /// a symbol's data meet, for the symbols that pass the config's filters.
