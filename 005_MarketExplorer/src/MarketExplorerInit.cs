@@ -44,6 +44,7 @@ namespace MarketExplorer
             {
                 clickEvent(_mainProgram.DockPanelMode, _mainProgram.MainDockPanelName, _mainProgram.MainDockPanelTitle);
             }).Image = MarketExplorer.WINDOW_ICON_CACHE.MenuImage;
+            _mainProgram.AddToToolsMenu("All Market Explorer Windows", clickEventAllWindows);
 
             // Runs once, when the host initialises the add-on.
             MarketExplorer.RegisterLayout();

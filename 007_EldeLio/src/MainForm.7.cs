@@ -161,7 +161,7 @@ namespace EldeLio
         private void windowsToolStripMenuItem_DropDownOpening(object sender, EventArgs e)
         {
             windowsToolStripMenuItem.DropDown.Items.Clear();
-            XmlNode phrases = XmlHelper.Node(XmlHelper.Node(_appConfig, "WINDOWS_MENU"), "PHRASES");
+            List<XmlNode> phrases = XmlHelper.Node(XmlHelper.Node(_appConfig, "WINDOWS_MENU"), "PHRASES");
 
             if (GuiEnvironment.DevelopmentMode)
             {

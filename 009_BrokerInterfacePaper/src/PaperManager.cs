@@ -2007,7 +2007,7 @@ namespace BrokerInterfacePaper
 																	// so the last chosen day is included.
 																	var end = dtpEnd.Value.ToString("yyyy-MM-dd") + " 23:59:59";
 
-																	string url = $"https://{reportUrl}/BrokersWebService/v1/Reporting/trading-history?userName={TIUserSession.UserName}&startDate={Uri.EscapeDataString(start)}&endDate={Uri.EscapeDataString(end)}&TI-Target-Group=DistributedServices&access_token={TIUserSession.Token}";
+																	string url = $"{(reportUrl.StartsWith("http://") ? "http" : "https")}://{reportUrl.Replace("http://", "").Replace("https://", "")}/BrokersWebService/v1/Reporting/trading-history?userName={TIUserSession.UserName}&startDate={Uri.EscapeDataString(start)}&endDate={Uri.EscapeDataString(end)}&TI-Target-Group=DistributedServices&access_token={TIUserSession.Token}";
 																	string tempFolder = Path.GetTempPath();
 
 																	using (var client = new WebClient())

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using CyleNia.MiscSupport;
+using CyleNia.TIProData;
 using CyleNia.TIProGUI;
 
 namespace EvvoTia

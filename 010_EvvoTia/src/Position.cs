@@ -5,6 +5,7 @@ using System.Linq;
 using System.Xml;
 using System.ComponentModel;
 using CyleNia.MiscSupport;
+using CyleNia.TIProData;
 using CyleNia.TIProGUI;
 using CyleNia.XML;
 using System.Diagnostics;

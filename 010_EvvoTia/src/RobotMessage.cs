@@ -1,5 +1,6 @@
 using System;
 using CyleNia.MiscSupport;
+using CyleNia.TIProData;
 using CyleNia.TIProGUI;
 
 namespace EvvoTia

@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel;
 using CyleNia.MiscSupport;
+using CyleNia.TIProData;
 using CyleNia.TIProGUI;
 using CyleNia.XML;
 

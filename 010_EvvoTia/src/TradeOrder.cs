@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Xml;
 using CyleNia.MiscSupport;
+using CyleNia.TIProData;
 using CyleNia.TIProGUI;
 using CyleNia.XML;
 

@@ -1487,7 +1487,7 @@ namespace BrokerInterfaceIB
                     {
                         entryOrder.AuxPrice = (double)stopPrice.Value;
                         entryOrder.LmtPrice = (double)limitPrice.Value;
-                        entryOrder.OrderType = "STPLMT";
+                        entryOrder.OrderType = "STP LMT";
                         entryOrder.Tif = "GTD";
                     }
 

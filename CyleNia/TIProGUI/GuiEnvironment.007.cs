@@ -106,6 +106,16 @@ namespace CyleNia.TIProGUI
 
         #endregion
 
+        #region External linking
+
+        /// <summary>
+        /// The External Linking window of the main program (one for the program, shown and
+        /// hidden); it sends the linked symbols on to the user's outside programs.
+        /// </summary>
+        public static ExternalLinking externalLinking;
+
+        #endregion
+
         #region Symbol lists
 
         /// <summary>

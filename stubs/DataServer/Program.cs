@@ -12,10 +12,12 @@ namespace DataServer
     /// granted), download, misc_command (get_default_layout), user_file_load, cloud_export and
     /// cloud_import, record_use_case, general_info, get_holidays, image, symbol_list,
     /// auth_token_command, top_list, alerts, alert_history, traditional_alerts, config_window,
-    /// market_snapshot, chart_bars, oddsmaker, money_machine_profile, journal, performance,
-    /// ai_feed_command, trade_wave, and paper_command and paper_trading_command (simulated
-    /// trading). Market data comes from Data/MarketData.xml; simulated trading and trade_wave take
-    /// prices from it that move over time (MarketData.PriceAt). Other commands get an error reply.
+    /// market_snapshot, chart_bars, oddsmaker, money_machine_profile, journal and journal_command,
+    /// performance and performance_command, ai_feed_command, trade_wave, candles_command
+    /// (make_and_show), execution_message, market_explorer, and paper_command and
+    /// paper_trading_command (simulated trading). Market data comes from Data/MarketData.xml;
+    /// simulated trading, candles and trade_wave take prices from it that move over time
+    /// (MarketData.PriceAt). Other commands get an error reply.
     /// Usage: DataServer.exe [--port N] [--data FOLDER] [--grant USER:SERVICE]...
     /// Defaults: port 7500 (0 picks a free one), the DataServerData folder beside the exe, no grants.
     /// Prints "listening on 127.0.0.1:PORT" once it accepts connections.

@@ -147,7 +147,17 @@ namespace Tests.Extensions
             DataGridView grid = form.Controls.OfType<DataGridView>().Single();
             Stopwatch watch = Stopwatch.StartNew();
             // The list comes again every second: wait for one written with the window's columns.
-            Func<bool> logged = () => grid.Rows.Count > 0 && File.Exists(path) && Lines(path)[0].Contains("\"Symbol\"");
+            Func<bool> logged = () =>
+            {
+                try
+                {
+                    return grid.Rows.Count > 0 && Lines(path)[0].Contains("\"Symbol\"");
+                }
+                catch (Exception e) when (e is IOException || e is IndexOutOfRangeException)
+                {
+                    return false;
+                }
+            };
             while (!logged() && watch.ElapsedMilliseconds < WAIT_MS)
             {
                 Application.DoEvents();
@@ -155,6 +165,16 @@ namespace Tests.Extensions
             }
             Assert.True(logged(), "no log file");
 
+            XmlDocument document = new XmlDocument();
+            XmlElement root = document.CreateElement("LAYOUT");
+            document.AppendChild(root);
+            form.SaveLayout(root);
+            Assert.Equal("True", root.SelectSingleNode("//ROWDATA_LOGGER/@ENABLED")?.Value);
+
+            // Switched off, the layout says so, and the file keeps the last list.
+            item = form.ContextMenuStrip.Items.OfType<ToolStripMenuItem>().Single(i => i.Text == "Alert Logging");
+            item.PerformClick();
+            System.Threading.Thread.Sleep(200);
             // A header, then one line for each row of the latest list: the file starts again with
             // every list.
             string[] lines = Lines(path);
@@ -163,15 +183,6 @@ namespace Tests.Extensions
             List<string> symbols = grid.Rows.Cast<DataGridViewRow>().Select(r => ((RowData)r.DataBoundItem).GetSymbol("")).ToList();
             Assert.All(symbols, s => Assert.Contains(lines, l => l.Contains("\"" + s + "\"")));
 
-            XmlDocument document = new XmlDocument();
-            XmlElement root = document.CreateElement("LAYOUT");
-            document.AppendChild(root);
-            form.SaveLayout(root);
-            Assert.Equal("True", root.SelectSingleNode("//ROWDATA_LOGGER/@ENABLED")?.Value);
-
-            // Switched off, the layout says so.
-            item = form.ContextMenuStrip.Items.OfType<ToolStripMenuItem>().Single(i => i.Text == "Alert Logging");
-            item.PerformClick();
             root.RemoveAll();
             form.SaveLayout(root);
             Assert.Equal("False", root.SelectSingleNode("//ROWDATA_LOGGER/@ENABLED")?.Value);

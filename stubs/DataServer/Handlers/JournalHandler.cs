@@ -11,6 +11,12 @@ namespace DataServer
     /// type="journal_update" UPDATE_TYPE="monthly_stats" whose MESSAGE has the month (this_month,
     /// this_year), first_date 0 and no days (count 0, dayconfig_count 0), and then stays open with no
     /// updates. PerformanceHandler answers "performance" the same way with its own update.
+    /// The Robot's journal and performance windows (010's JournalData, JournalCalendarDay) ask the
+    /// same under "journal_command" and "performance_command" (JournalCommandHandler,
+    /// PerformanceCommandHandler): get_accounts answers an empty accounts list; subscribe gives the
+    /// month as year and month numbers, and the MESSAGE carries the update's type, epoch and account
+    /// too; unsubscribe is not answered; journal_get_stats_for_day answers a day with no position and
+    /// no execution columns or rows.
     /// </summary>
     public class JournalHandler : ICommandHandler
     {
@@ -44,7 +50,9 @@ namespace DataServer
             switch (request.Get("subcommand"))
             {
                 case "accounts":
+                case "get_accounts":
                     api.SetAttribute("type", "journal_accounts");
+                    api.SetAttribute("accounts", "");
                     break;
                 case "subscribe":
                     api.SetAttribute("type", "journal_update");
@@ -52,7 +60,20 @@ namespace DataServer
                     api.SetAttribute("ACCOUNT", request.Get("account"));
                     XmlElement message = answer.CreateElement("MESSAGE");
                     api.AppendChild(message);
-                    api.SetAttribute("UPDATE_TYPE", Update(message, request));
+                    string updateType = Update(message, request);
+                    api.SetAttribute("UPDATE_TYPE", updateType);
+                    message.SetAttribute("type", updateType);
+                    message.SetAttribute("epoch", "0");
+                    message.SetAttribute("account", request.Get("account"));
+                    break;
+                case "unsubscribe":
+                    return;
+                case "journal_get_stats_for_day":
+                    api.SetAttribute("type", "journal_day_stats");
+                    api.SetAttribute("position_column_count", "0");
+                    api.SetAttribute("execution_column_count", "0");
+                    api.SetAttribute("position_count", "0");
+                    api.SetAttribute("execution_count", "0");
                     break;
                 default:
                     request.ReplyError("unknown subcommand: " + request.Get("subcommand"));
@@ -65,7 +86,12 @@ namespace DataServer
         protected virtual string Update(XmlElement message, Request request)
         {
             DateTime month;
-            if (!DateTime.TryParseExact(request.Get("month"), "yyyy-MM", CultureInfo.InvariantCulture, DateTimeStyles.None, out month))
+            int year, monthNumber;
+            if (int.TryParse(request.Get("year"), NumberStyles.Integer, CultureInfo.InvariantCulture, out year)
+                && int.TryParse(request.Get("month"), NumberStyles.Integer, CultureInfo.InvariantCulture, out monthNumber)
+                && year > 0 && monthNumber >= 1 && monthNumber <= 12)
+                month = new DateTime(year, monthNumber, 1);
+            else if (!DateTime.TryParseExact(request.Get("month"), "yyyy-MM", CultureInfo.InvariantCulture, DateTimeStyles.None, out month))
                 month = DateTime.Today;
             message.SetAttribute("this_month", month.Month.ToString(CultureInfo.InvariantCulture));
             message.SetAttribute("this_year", month.Year.ToString(CultureInfo.InvariantCulture));

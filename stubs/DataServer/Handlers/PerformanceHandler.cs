@@ -14,6 +14,11 @@ namespace DataServer
         {
         }
 
+        protected PerformanceHandler(string command)
+            : base(command)
+        {
+        }
+
         protected override string Update(XmlElement message, Request request)
         {
             message.SetAttribute("perfconfig_headers", "0");

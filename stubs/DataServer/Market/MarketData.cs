@@ -101,7 +101,9 @@ namespace DataServer
         /// not hold. Prices move plainly over time: each swings around the file's Price in a
         /// wave of SWING_PERIOD, rising or falling by the size of its 15-minute change (PUp15,
         /// percent) in each half swing, and each symbol at its own point of the wave. A symbol
-        /// whose 15-minute change is 0 keeps the file's price.
+        /// whose 15-minute change is 0 keeps the file's price. Before today (in New York) the
+        /// wave swings around the previous close instead: Price less the change from the close
+        /// (FCD).
         /// </summary>
         public double? PriceAt(string symbol, DateTime utc)
         {
@@ -109,6 +111,8 @@ namespace DataServer
             double? price = values == null ? null : Number(values, "Price");
             if (price == null)
                 return null;
+            if (PaperBook.MarketTime(utc).Date < PaperBook.MarketTime(DateTime.UtcNow).Date)
+                price -= Number(values, "FCD") ?? 0;
             double amplitude = Math.Abs(Number(values, "PUp15") ?? 0) / 200;
             int phase = 0;
             foreach (char c in values["D_Symbol"].ToUpperInvariant())

@@ -1,0 +1,316 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Drawing;
+using System.Linq;
+using System.Windows.Forms;
+using System.Xml;
+using CyleNia.MiscSupport;
+using CyleNia.TIProData;
+using CyleNia.TIProData.Interfaces;
+using CyleNia.TIProGUI;
+using CyleNia.XML;
+
+namespace MarketExplorer
+{
+    /// <summary>
+    /// The Market Explorer window: the symbols that its strategy (a config string) finds, with
+    /// the strategy's columns, kept up to date by the server while the window is open. A window
+    /// kept on the server (All Market Explorer Windows) comes back through LoadFromLayout with
+    /// its server id; any window comes back from a saved layout. A double click sends the row's
+    /// symbol to the window's link channel.
+    /// </summary>
+    public class MarketExplorer : Form, ISaveLayout, IFont, ISymbolLinkingChannel, TopListRequest.Listener
+    {
+        public const string FORM_TYPE = "MARKET_EXPLORER";
+
+        private const int RECONNECT_MS = 5000;
+
+        /// <summary>
+        /// The icon of Market Explorer windows, and of the menu item that opens one.
+        /// </summary>
+        public static readonly WindowIconCache WINDOW_ICON_CACHE = new WindowIconCache(FORM_TYPE);
+
+        private readonly IConnectionMaster _connectionMaster;
+        private readonly DataGridView _grid = new DataGridView();
+        private readonly ContextMenuStrip _menu = new ContextMenuStrip();
+        private readonly BindingList<RowData> _rows = new BindingList<RowData>();
+        private readonly Timer _reconnectTimer = new Timer { Interval = RECONNECT_MS };
+        private List<ColumnInfo> _columns = new List<ColumnInfo>();
+        private TopListRequest.Token _token;
+        private string _config = "";
+        private string _linkChannel = SymbolLinkChannels.DefaultLinkChannel;
+
+        public MarketExplorer()
+        {
+            _connectionMaster = GuiEnvironment.FindConnectionMaster("");
+            Text = "Market Explorer";
+            Size = new Size(600, 400);
+            WINDOW_ICON_CACHE.SetIcon(this);
+
+            _grid.Dock = DockStyle.Fill;
+            _grid.SetGridDefaults();
+            _grid.DataSource = _rows;
+            _grid.ContextMenuStrip = _menu;
+            _grid.CellDoubleClick += Grid_CellDoubleClick;
+            Controls.Add(_grid);
+            ContextMenuStrip = _menu;
+            _reconnectTimer.Tick += (sender, e) =>
+            {
+                _reconnectTimer.Stop();
+                Start();
+            };
+            selectTheFont();
+        }
+
+        /// <summary>
+        /// The server's id of the window kept there; empty for a window that is not.
+        /// </summary>
+        public string WindowId { get; private set; } = "";
+
+        /// <summary>
+        /// The strategy whose symbols the window shows.
+        /// </summary>
+        public string Config
+        {
+            get { return _config; }
+            set
+            {
+                _config = value ?? "";
+                string name = GuiEnvironment.GetWindowName(_config);
+                if (!string.IsNullOrEmpty(name))
+                {
+                    Text = name;
+                }
+                Start();
+            }
+        }
+
+        /// <summary>
+        /// The candles of the charts opened from this window.
+        /// </summary>
+        public CandleSize CandleSize { get; set; } = CandleSize.Day;
+
+        public bool Pinned { get; set; }
+
+        WindowIconCache ISaveLayout.WindowIconCache
+        {
+            get { return WINDOW_ICON_CACHE; }
+        }
+
+        /// <summary>
+        /// Makes Market Explorer windows come back from layouts.
+        /// </summary>
+        public static void RegisterLayout()
+        {
+            LayoutManager.Instance().AddRestoreRule(FORM_TYPE, delegate (XmlNode description, bool ignorePosition, bool cascadePosition, bool dockPanelMode, string mainDockPanelName, string mainDockPanelTitle, string dockPanelID)
+            {
+                MarketExplorer window = new MarketExplorer();
+                window.Restore(description);
+                LayoutManager.RestoreBase(description, window, ignorePosition, cascadePosition, null, false, dockPanelMode, mainDockPanelName, mainDockPanelTitle, dockPanelID);
+            });
+        }
+
+        /// <summary>
+        /// Opens the window kept on the server under this id, from the layout the server keeps
+        /// for it: a layout file's text, or one window's description.
+        /// </summary>
+        public void LoadFromLayout(string id, string layout)
+        {
+            WindowId = id ?? "";
+            XmlDocument document = new XmlDocument();
+            document.LoadXml(layout);
+            XmlNode description = document.DocumentElement;
+            if (XmlHelper.Property(description, "FORM_TYPE", "") != FORM_TYPE)
+            {
+                description = document.SelectSingleNode("//*[@FORM_TYPE='" + FORM_TYPE + "']") ?? description;
+            }
+            Restore(description);
+            LayoutManager.RestoreBase(description, this, false, true);
+            if (!Visible)
+            {
+                Show();
+            }
+        }
+
+        private void Restore(XmlNode description)
+        {
+            Pinned = XmlHelper.Property(description, "PINNED", false);
+            CandleSize = XmlHelper.PropertyEnum(description, "CANDLE_SIZE", CandleSize.Day);
+            SetLinkChannel(XmlHelper.Property(description, "LINK_CHANNEL", SymbolLinkChannels.DefaultLinkChannel));
+            if (WindowId == "")
+            {
+                WindowId = XmlHelper.Property(description, "WINDOW_ID", "");
+            }
+            Config = XmlHelper.Property(description, "CONFIG", "");
+        }
+
+        public void SaveLayout(XmlNode parent)
+        {
+            XmlNode description = LayoutManager.SaveBase(parent, this, FORM_TYPE);
+            XmlHelper.SetProperty(description, "CONFIG", _config);
+            XmlHelper.SetProperty(description, "WINDOW_ID", WindowId);
+            XmlHelper.SetProperty(description, "CANDLE_SIZE", CandleSize);
+            XmlHelper.SetProperty(description, "PINNED", Pinned);
+            XmlHelper.SetProperty(description, "LINK_CHANNEL", _linkChannel);
+        }
+
+        /// <summary>
+        /// A column that holds a time as time_t text ("1700000000"), as a time on the server's
+        /// clock; null for empty text, text that is not a whole number, or zero and below.
+        /// </summary>
+        public static DateTime? ConvertUnixTimeColumnToNullableDateTime(string value)
+        {
+            long timeT;
+            if (value.DoesNotHaveValue() || !long.TryParse(value.Trim(), out timeT) || timeT <= 0)
+            {
+                return null;
+            }
+            return ServerFormats.FromTimeT(timeT);
+        }
+
+        public void selectTheFont()
+        {
+            Font = GuiEnvironment.FontSettings;
+            _grid.Font = GuiEnvironment.FontSettings;
+        }
+
+        public string GetLinkChannel()
+        {
+            return _linkChannel;
+        }
+
+        public void SetLinkChannel(string linkChannel)
+        {
+            _linkChannel = string.IsNullOrEmpty(linkChannel) ? SymbolLinkChannels.DefaultLinkChannel : linkChannel;
+            SymbolLinkingChannelsHelper.SetFormIcon(this, "ME", _linkChannel);
+        }
+
+        #region The list from the server
+
+        private void Start()
+        {
+            _token?.Cancel();
+            _token = null;
+            if (IsDisposed || _config == "" || _connectionMaster == null || _connectionMaster.SendManager == null)
+            {
+                return;
+            }
+            TopListRequest request = new TopListRequest
+            {
+                Collaborate = _config,
+                Streaming = true,
+                SkipMetaData = false
+            };
+            request.AddStandardRowDataColumns();
+            _token = request.Send(_connectionMaster.SendManager, this, null);
+        }
+
+        public void OnMetaData(TopListRequest.Token token)
+        {
+            TopListInfo info = token.GetMetaData();
+            if (info == null || token != _token)
+            {
+                return;
+            }
+            List<ColumnInfo> columns = info.Columns.ToList();
+            OnUiThread(() =>
+            {
+                _columns = columns;
+                if (!string.IsNullOrEmpty(info.WindowName))
+                {
+                    Text = info.WindowName;
+                }
+                _grid.Columns.Clear();
+                using (Graphics graphics = _grid.CreateGraphics())
+                {
+                    foreach (ColumnInfo column in _columns)
+                    {
+                        Column gridColumn = DataCell.GetColumn(column, _connectionMaster, this, null, false, graphics, _grid.Font);
+                        RowDataHelper.SetHeaderCellDefaults(gridColumn.HeaderCell);
+                        _grid.Columns.Add(gridColumn);
+                    }
+                }
+            });
+        }
+
+        public void OnRowData(List<RowData> rows, DateTime? start, DateTime? end, TopListRequest.Token token)
+        {
+            if (token != _token)
+            {
+                return;
+            }
+            OnUiThread(() =>
+            {
+                // Every list is the whole set of symbols found now.
+                _rows.RaiseListChangedEvents = false;
+                _rows.Clear();
+                foreach (RowData row in rows)
+                {
+                    _rows.Add(row);
+                }
+                _rows.RaiseListChangedEvents = true;
+                _rows.ResetBindings();
+            });
+        }
+
+        public void OnDisconnect(TopListRequest.Token token)
+        {
+            if (token == _token)
+            {
+                // The list starts again once the connection is back.
+                OnUiThread(() => _reconnectTimer.Start());
+            }
+        }
+
+        private void OnUiThread(MethodInvoker code)
+        {
+            if (IsDisposed || Disposing)
+            {
+                return;
+            }
+            if (IsHandleCreated)
+            {
+                this.BeginInvokeIfRequired(code);
+            }
+            else
+            {
+                code();
+            }
+        }
+
+        #endregion
+
+        private void Grid_CellDoubleClick(object sender, DataGridViewCellEventArgs e)
+        {
+            if (e.RowIndex < 0 || e.RowIndex >= _rows.Count)
+            {
+                return;
+            }
+            RowData row = _rows[e.RowIndex];
+            string symbol = row.GetSymbol("");
+            if (symbol != "")
+            {
+                GuiEnvironment.sendSymbolToExternalConnector(symbol, "", "", this, row, false, Text, false, _linkChannel, GuiEnvironment.GetDockWindowID(this));
+            }
+        }
+
+        protected override void OnFormClosed(FormClosedEventArgs e)
+        {
+            _reconnectTimer.Stop();
+            _token?.Cancel();
+            _token = null;
+            base.OnFormClosed(e);
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                _reconnectTimer.Dispose();
+                _menu.Dispose();
+            }
+            base.Dispose(disposing);
+        }
+    }
+}

@@ -1,0 +1,189 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Security;
+using System.Windows.Forms;
+using System.Xml;
+using CyleNia.Extensions;
+using CyleNia.MiscSupport;
+using CyleNia.ServerConnection;
+using CyleNia.TIProData;
+using CyleNia.TIProData.Interfaces;
+using CyleNia.TIProGUI;
+using DataServer;
+using MarketExplorer;
+using MarketExplorer.Menu;
+using Xunit;
+
+namespace Tests.Extensions
+{
+    /// <summary>
+    /// Market Explorer (005): from the extension's menu, the windows the user keeps on the server
+    /// are listed, shared, deleted and loaded; a loaded window shows its strategy's symbols.
+    /// </summary>
+    [Collection("Windows")]
+    public class MarketExplorerTests : IDisposable
+    {
+        private const int WAIT_MS = 15000;
+
+        private readonly string _folder = Path.Combine(Path.GetTempPath(), "marketexplorer-" + Guid.NewGuid().ToString("N"));
+        private readonly Server _server;
+        private readonly ConnectionMaster _master = new ConnectionMaster();
+        private readonly Dictionary<string, Action> _items = new Dictionary<string, Action>();
+
+        private class Host : IMainProgram
+        {
+            private readonly MarketExplorerTests _test;
+            public Host(MarketExplorerTests test) { _test = test; }
+            public ToolStripMenuItem AddToToolsMenu(string name, Action callback) { _test._items[name] = callback; return new ToolStripMenuItem(name); }
+            public ToolStripMenuItem AddToRealToolsMenu(string name, Action callback) { return new ToolStripMenuItem(name); }
+            public ToolStripControlHost AddPanelToToolBar(Action liveCallback, Action simCallback) { return null; }
+            public void AddMonitorControl(Control control) { }
+            public IConnectionMaster ConnectionMaster { get { return _test._master; } }
+            public string AppNameInternal { get { return "Test"; } }
+            public bool DockPanelMode { get { return false; } }
+            public string MainDockPanelName { get { return ""; } }
+            public string MainDockPanelTitle { get { return ""; } }
+            public LayoutManager LayoutManager { get { return LayoutManager.Instance(); } }
+        }
+
+        public MarketExplorerTests()
+        {
+            string source = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "DataServerData");
+            foreach (string file in Directory.GetFiles(source, "*", SearchOption.AllDirectories))
+            {
+                string target = Path.Combine(_folder, file.Substring(source.Length + 1));
+                Directory.CreateDirectory(Path.GetDirectoryName(target));
+                File.Copy(file, target);
+            }
+            // Two windows kept on the server for the user.
+            string layout = "<LAYOUT><WINDOW FORM_TYPE=\"MARKET_EXPLORER\" CONFIG=\"form=1&amp;sort=MaxFCP&amp;count=3&amp;WN=Gappers\" /></LAYOUT>";
+            Directory.CreateDirectory(Path.Combine(_folder, "MarketExplorer"));
+            File.WriteAllText(Path.Combine(_folder, "MarketExplorer", "trader.xml"),
+                "<WINDOWS><WINDOW ID=\"7\" NAME=\"Gappers\" DESCRIPTION=\"Up on the day\" SHARED=\"0\" SYMBOLS=\"3\" ROW_COUNT=\"3\" STARTED=\"1700000000\">"
+                + SecurityElement.Escape(layout) + "</WINDOW>"
+                + "<WINDOW ID=\"8\" NAME=\"Old\" SHARED=\"1\" SYMBOLS=\"0\" ROW_COUNT=\"0\" STARTED=\"0\" /></WINDOWS>");
+
+            _server = new Server(new ServerData(_folder), 0);
+            _server.Start();
+            _master.LoginManager.VendorId = "CyleNia";
+            _master.ConnectionBase.ConnectionFactory = new TcpIpConnectionFactory("127.0.0.1", _server.Port);
+            _master.LoginManager.Username = "trader";
+            _master.LoginManager.Password = "trader";
+            GuiEnvironment.Add("", _master);
+        }
+
+        public void Dispose()
+        {
+            foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => f is MarketExplorer.MarketExplorer || f is AllWindows).ToList())
+            {
+                form.Close();
+            }
+            _master.ConnectionBase.Reset();
+            _server.Stop();
+            try
+            {
+                Directory.Delete(_folder, true);
+            }
+            catch (IOException)
+            {
+            }
+        }
+
+        private static void WaitFor(Func<bool> done, string what)
+        {
+            Stopwatch watch = Stopwatch.StartNew();
+            while (!done() && watch.ElapsedMilliseconds < WAIT_MS)
+            {
+                Application.DoEvents();
+                System.Threading.Thread.Sleep(20);
+            }
+            Assert.True(done(), what);
+        }
+
+        private static IEnumerable<Control> All(Control parent)
+        {
+            foreach (Control child in parent.Controls)
+            {
+                yield return child;
+                foreach (Control grandChild in All(child))
+                {
+                    yield return grandChild;
+                }
+            }
+        }
+
+        [Fact]
+        public void TheKeptWindowsAreListedSharedDeletedAndLoaded()
+        {
+            ExtensionHelper helper = new ExtensionHelper(new Host(this), "MarketExplorerExtension.DLL", "GetExtensions");
+            helper.GetExtensions<IMainInit>().Single().MainInit();
+
+            _items["All Market Explorer Windows"]();
+            AllWindows dialog = Application.OpenForms.OfType<AllWindows>().Single();
+            ListView list = All(dialog).OfType<ListView>().Single();
+            WaitFor(() => list.Items.Count == 2, "no window list");
+            Assert.Equal(new[] { "Gappers", "Old" }, list.Items.Cast<ListViewItem>().Select(i => i.Text));
+            Assert.Equal("True", list.Items[1].SubItems[1].Text);
+            Button Button(string text) => All(dialog).OfType<Button>().Single(b => b.Text == text);
+
+            // Sharing the first: the server keeps it, and the list shows it.
+            list.Items[0].Selected = true;
+            Button("Share").PerformClick();
+            WaitFor(() => list.Items[0].SubItems[1].Text == "True", "not shared");
+            Assert.Contains("SHARED=\"1\"", File.ReadAllText(Path.Combine(_folder, "MarketExplorer", "trader.xml")));
+
+            // Loading it opens its window, which shows the symbols of its strategy.
+            Button("Load").PerformClick();
+            WaitFor(() => Application.OpenForms.OfType<MarketExplorer.MarketExplorer>().Any(), "no window loaded");
+            MarketExplorer.MarketExplorer window = Application.OpenForms.OfType<MarketExplorer.MarketExplorer>().Single();
+            Assert.Equal("7", window.WindowId);
+            Assert.Equal("Gappers", window.Text);
+            DataGridView grid = window.Controls.OfType<DataGridView>().Single();
+            WaitFor(() => grid.Rows.Count > 0, "no symbols");
+
+            // Deleting the second: gone from the list and from the server.
+            list.Items[0].Selected = false;
+            list.Items[1].Selected = true;
+            Button("Delete").PerformClick();
+            WaitFor(() => list.Items.Count == 1, "not deleted");
+            Assert.DoesNotContain("ID=\"8\"", File.ReadAllText(Path.Combine(_folder, "MarketExplorer", "trader.xml")));
+        }
+
+        [Fact]
+        public void AvwapColumnsFindTheirStartTimesAsTimeT()
+        {
+            RowData row = new RowData();
+            row.Data["AVWAP_DYNAMIC start"] = "12.5";
+            row.Data["start_time"] = "1700000000";
+            row.Data["AVWAP_DYNAMIC LOW_TIME"] = "11.0";
+            row.Data["low_time"] = "";
+            row.Data["AVWAP_DYNAMIC"] = "10";
+
+            List<AvwapColumnMap> maps = new FindAvwapDynamicDateTimesForRowCommand().Go(row);
+
+            // A key without its column's name is no AVWAP column; an empty time gives no date.
+            Assert.Equal(new[] { "start", "LOW_TIME" }, maps.Select(m => m.AvwapDateParemterColumnName));
+            Assert.Equal(ServerFormats.FromTimeT(1700000000), maps[0].AvwapDate);
+            Assert.Null(maps[1].AvwapDate);
+            Assert.Equal(new[] { ServerFormats.FromTimeT(1700000000).Value }, FindAvwapDynamicDateTimesForRowCommand.GetValidAvwapDateTimes(maps));
+            Assert.Null(MarketExplorer.MarketExplorer.ConvertUnixTimeColumnToNullableDateTime("soon"));
+        }
+
+        [Fact]
+        public void SavedWindowsFormATreeOfTheirCategories()
+        {
+            string xml = "<API type=\"windows\" cnt=\"3\" NAME1=\"Gappers\" ID1=\"1\" CATEGORY1=\"Scans|Morning\" LAYOUT1=\"a\""
+                + " NAME2=\"Faders\" ID2=\"2\" CATEGORY2=\"Scans\" NAME3=\"Mine\" ID3=\"3\" />";
+            List<MarketExplorer.Menu.Models.MenuItem> tree = new MarketExplorerMenuTreeGeneratorCommand(System.Text.Encoding.UTF8.GetBytes(xml)).Execute();
+
+            MarketExplorer.Menu.Models.MenuItem scans = tree.Single(m => m.Name == "Scans");
+            Assert.Equal(new[] { "Scans", "Mine" }, tree.Select(m => m.Name));
+            Assert.Equal(new[] { "Morning", "Faders" }, scans.Children.Select(m => m.Name));
+            Assert.Equal("Gappers", scans.Children[0].Children.Single().Name);
+            Assert.Equal("a", scans.Children[0].Children.Single().Layout);
+        }
+    }
+}
