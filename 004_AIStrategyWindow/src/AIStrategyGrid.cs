@@ -1324,7 +1324,7 @@ namespace AIStrategyWindow {
             Control p = (Parent.Parent.Parent as Control);
             if (p is AIStrategyForm) {
                 AIStrategyForm grid = (AIStrategyForm)p;
-                LayoutManager.Instance().Duplicate(grid, false, "", "", "");
+                LayoutManager.Instance().Duplicate(grid);
             }
         }
 

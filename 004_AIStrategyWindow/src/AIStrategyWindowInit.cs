@@ -184,7 +184,7 @@ namespace AIStrategyWindow
                 // The flag is raised only on the restore path. The fresh form in the else branch
                 // opens without it.
                 GuiEnvironment.CLICKED_MAIN_FORM_MENU = true;
-                _layoutManager.Restore(mainNode, false, false, dockPanelMode, mainDockPanelName, mainDockPanelTitle);
+                _layoutManager.Restore(mainNode, false, false, dockPanelMode, mainDockPanelName, mainDockPanelTitle, 0);
             }
             else
             {

@@ -209,7 +209,7 @@ namespace AIStrategyWindow
                 symbolLinkingMenu.DropDownOpening += SymbolLinkingToolStripMenuItem_DropDownOpening;
                 _longTermStrategyTradesControl.MyContextMenuStrip.Items.Add(symbolLinkingMenu);
 
-                ToolStripMenuItem duplicateMenuItem = new ToolStripMenuItem("Duplicate", null, (o, ev) => { _layoutManager.Duplicate(this, false); });
+                ToolStripMenuItem duplicateMenuItem = new ToolStripMenuItem("Duplicate", null, (o, ev) => { _layoutManager.Duplicate(this); });
                 _longTermStrategyTradesControl.MyContextMenuStrip.Items.Add(duplicateMenuItem);
 
                 // CheckOnClick updates the check mark itself, while the handler flips _pinned, so

@@ -197,7 +197,7 @@ namespace AIStrategyWindow
         private void duplicateToolStripMenuItem_Click(object sender, EventArgs e)
         {
             _currentlyDuplicating = true;
-            LayoutManager.Instance().Duplicate(this, false, "", "", "");
+            LayoutManager.Instance().Duplicate(this);
         }
 
         private void sendSymbolToToolStripMenuItem_MouseEnter(object sender, EventArgs e)

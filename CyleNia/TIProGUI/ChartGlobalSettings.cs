@@ -32,7 +32,7 @@ namespace CyleNia.TIProGUI
         /// </summary>
         public static void Initialize()
         {
-            XmlNode charts = XmlHelper.Node(GuiEnvironment.GlobalSettings, "CHARTS");
+            var charts = XmlHelper.Node(GuiEnvironment.GlobalSettings, "CHARTS");
             Charts = new ChartSettings
             {
                 CHART_PNL_REFRESH_THROTTLE_MS = XmlHelper.Property(XmlHelper.Node(charts, "CHART_PNL_REFRESH_THROTTLE_MS"), "VALUE", 0),

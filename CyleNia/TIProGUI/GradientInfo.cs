@@ -15,6 +15,14 @@ namespace CyleNia.TIProGUI
         private readonly SortedDictionary<double, Color> _stops = new SortedDictionary<double, Color>();
 
         /// <summary>
+        /// The colour stops by value (empty until Add).
+        /// </summary>
+        public IReadOnlyDictionary<double, Color> Map
+        {
+            get { return _stops; }
+        }
+
+        /// <summary>
         /// A colour stop; a second stop at the same value replaces the first.
         /// </summary>
         public void Add(double value, Color color)

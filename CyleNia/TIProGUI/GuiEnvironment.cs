@@ -35,10 +35,10 @@ namespace CyleNia.TIProGUI
         public static List<XmlNode> XmlConfig { get; set; } = new List<XmlNode>();
 
         /// <summary>
-        /// The settings document the server sends after login (get_tipro_settings). Empty
+        /// The settings documents the server sent after login (get_tipro_settings), newest last. Empty
         /// until ReceivedGlobalSettings.
         /// </summary>
-        public static XmlNode GlobalSettings { get; set; }
+        public static List<XmlNode> GlobalSettings { get; set; } = new List<XmlNode>();
 
         /// <summary>
         /// True once GlobalSettings holds the server's answer.

@@ -28,6 +28,11 @@ namespace CyleNia.TIProGUI
         {
             public int Id { get; set; }
             public string Name { get; set; } = "";
+
+            /// <summary>
+            /// The symbols of the list, as the server last sent them.
+            /// </summary>
+            public List<string> Symbols { get; set; } = new List<string>();
         }
 
         private readonly IConnectionMaster _connectionMaster;
@@ -74,7 +79,7 @@ namespace CyleNia.TIProGUI
                     int id;
                     if (int.TryParse(list.GetAttribute("ID"), NumberStyles.Integer, CultureInfo.InvariantCulture, out id))
                     {
-                        lists.Add(new SymbolListInfo { Id = id, Name = list.GetAttribute("NAME") });
+                        lists.Add(new SymbolListInfo { Id = id, Name = list.GetAttribute("NAME"), Symbols = list.InnerText.Split(new[] { ' ', '\t', '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries).ToList() });
                     }
                 }
                 lock (_lock)
@@ -100,7 +105,7 @@ namespace CyleNia.TIProGUI
         {
             lock (_lock)
             {
-                return _lists.Select(list => new SymbolListInfo { Id = list.Id, Name = list.Name }).ToList();
+                return _lists.Select(list => new SymbolListInfo { Id = list.Id, Name = list.Name, Symbols = list.Symbols.ToList() }).ToList();
             }
         }
 
@@ -157,9 +162,18 @@ namespace CyleNia.TIProGUI
         /// </summary>
         public void SetAllSymbols(int id, IEnumerable<string> symbols)
         {
+            symbols = (symbols ?? Enumerable.Empty<string>()).ToList();
+            lock (_lock)
+            {
+                SymbolListInfo list = _lists.FirstOrDefault(l => l.Id == id);
+                if (list != null)
+                {
+                    list.Symbols = symbols.ToList();
+                }
+            }
             if (_connectionMaster != null && _connectionMaster.ListManager != null)
             {
-                _connectionMaster.ListManager.Find(id).SetAllSymbols(symbols ?? Enumerable.Empty<string>());
+                _connectionMaster.ListManager.Find(id).SetAllSymbols(symbols);
             }
         }
     }

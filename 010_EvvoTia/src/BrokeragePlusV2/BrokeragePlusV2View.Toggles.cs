@@ -51,5 +51,22 @@ namespace EvvoTia.BrokeragePlusV2
                 pane.RapidBar.Visibility = pane.RapidVisible ? Visibility.Visible : Visibility.Collapsed;
             SaveDockLayout();
         }
+
+        /// <summary>
+        /// Makes every grid read its rows again, so cells whose colour or text comes through a
+        /// converter (P&L colours, money with or without cents) follow a theme or format change.
+        /// </summary>
+        private void RefreshConverterBindings()
+        {
+            foreach (ExtraPositionsPane pane in _extraPositionsPanes.Values)
+            {
+                pane.Grid?.Items.Refresh();
+                pane.ClosedGrid?.Items.Refresh();
+            }
+            accountsGrid?.Items.Refresh();
+            _strategiesGrid?.Items.Refresh();
+            foreach (AccountRowViewModel account in Accounts)
+                account.RaiseAll();
+        }
     }
 }
