@@ -1,6 +1,7 @@
 using System;
 using CyleNia.MiscSupport;
 using CyleNia.TIProGUI;
+using CyleNia.TIProData;
 
 namespace EvvoTia
 {

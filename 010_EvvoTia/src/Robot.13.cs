@@ -333,7 +333,7 @@ namespace EvvoTia
 			{
 				// Quotes are subscribed under the "order-entry" key only when the market data
 				// client already exists, so nothing is created here.
-				MarketDataClient.Instance.SubscribeTradeQuote("order-entry", symbol, DalneVia.Models.MarketDataType.K);
+				MarketDataClient.Instance.SubscribeTradeQuote("order-entry", symbol, DalneVia.Models.MarketDataType.TradeQuotes);
 			}
 
 			orderEntry.Instrument = instrument;
@@ -351,7 +351,7 @@ namespace EvvoTia
 
 			if (MarketDataClient.Created)
 			{
-				MarketDataClient.Instance.SubscribeTradeQuote("order-entry", symbol, DalneVia.Models.MarketDataType.K);
+				MarketDataClient.Instance.SubscribeTradeQuote("order-entry", symbol, DalneVia.Models.MarketDataType.TradeQuotes);
 			}
 
 			orderEntryControl.Instrument = instrument;

@@ -729,7 +729,7 @@ namespace EvvoTia {
                         MarketDataClient.Instance.SubscribeTradeQuote(
                             broker.Name(),
                             position.Instrument.Symbol,
-                            MarketDataType.Streaming);
+                            MarketDataType.TradeQuotes);
                     }
                     _startedMarketFeed[broker].Add(position.Instrument);
                 }

@@ -955,7 +955,7 @@ namespace EvvoTia
             // Answering the restart card for a live account counts as typing LIVE.
             if (live && (TimoCard.RestartChoice.PickUp == choice || TimoCard.RestartChoice.Fresh == choice))
                 TimoLiveTyped(account);
-            if (TimoCard.RestartChoice.Cancel == choice) return;
+            if (TimoCard.RestartChoice.TakeOver == choice) return;
             if (TimoCard.RestartChoice.CloseThem == choice) { TimoCard.Tell(owner, "Closing them.", BrokeragePlusV2View.TimoCloseAllIn(account)); return; }
             MmEntryMode mode;
             if (!Enum.TryParse(s.TimoDrivingMode, out mode)) mode = MmEntryMode.Black;
@@ -1096,7 +1096,7 @@ namespace EvvoTia
                 return;
             }
             var choice = TimoCard.AfterRestart(owner, account, null, said, "I'm not driving.", false);
-            if (TimoCard.RestartChoice.Cancel == choice) return;
+            if (TimoCard.RestartChoice.TakeOver == choice) return;
             if (TimoCard.RestartChoice.CloseThem == choice)
             { TimoCard.Tell(owner, "Closing them.", BrokeragePlusV2View.TimoCloseAllIn(account)); return; }
             int size = BrokeragePlusV2Settings.Instance.TimoDrivingSize;

@@ -98,7 +98,7 @@ namespace EvvoTia
 
       // The fixed label groups this feature's quote subscriptions; StopTopListDataFeed
       // unsubscribes under the same label.
-      MarketDataClient.Instance.SubscribeTradeQuote(_tradeQuoteLabel, Symbol, DalneVia.Models.MarketDataType.traderealtime);
+      MarketDataClient.Instance.SubscribeTradeQuote(_tradeQuoteLabel, Symbol, DalneVia.Models.MarketDataType.Trades);
     }
 
     /// <summary>

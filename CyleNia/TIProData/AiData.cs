@@ -61,7 +61,7 @@ namespace CyleNia.TIProData
                     List<AiSegment> segments = new List<AiSegment>();
                     foreach (XmlElement segment in api.Enum())
                         segments.Add(new AiSegment(segment.Property("NAME", ""), segment.Property("CODE", "")));
-                    AiSegmentsReceived?.Invoke(segments);
+                    Each(AiSegmentsReceived, handler => handler(segments));
                 });
         }
 
@@ -82,7 +82,7 @@ namespace CyleNia.TIProData
                     XmlNode api = XmlHelper.Get(body)?.DocumentElement;
                     if (null == api || api.Property("type", "") != "ai_strategies")
                         return;
-                    AiStrategiesReceived?.Invoke(this, api.OuterXml, api.Property("segment", segmentCode), api.Property("window_id", _windowId));
+                    Each(AiStrategiesReceived, handler => handler(this, api.OuterXml, api.Property("segment", segmentCode), api.Property("window_id", _windowId)));
                 });
         }
 
@@ -121,6 +121,28 @@ namespace CyleNia.TIProData
                 SendManager?.CancelMessage(cancelToken);
         }
 
+        /// <summary>
+        /// Calls each listener of a shared feed in turn: one that fails (a window closed while it
+        /// still listened) does not keep the others from the news.
+        /// </summary>
+        private static void Each<T>(T handlers, Action<T> call) where T : class
+        {
+            Delegate all = handlers as Delegate;
+            if (null == all)
+                return;
+            foreach (Delegate handler in all.GetInvocationList())
+            {
+                try
+                {
+                    call((T)(object)handler);
+                }
+                catch (Exception exception)
+                {
+                    CyleNia.TIProGUI.SupportUploadLogger.Log("AI feed: a listener failed: " + exception.Message);
+                }
+            }
+        }
+
         private void Subscribe(ISendManager sendManager, string segmentCode, TalkWithServer.CancelToken cancelToken)
         {
             sendManager.SendMessage(TalkWithServer.CreateMessage("command", COMMAND, "subcommand", "ai_subscribe",
@@ -147,14 +169,14 @@ namespace CyleNia.TIProData
                     string type = api?.Property("type", "") ?? "";
                     if (type == "ai_refresh")
                     {
-                        AiRefreshReceived?.Invoke();
+                        Each(AiRefreshReceived, handler => handler());
                     }
                     else if (type == "ai_update")
                     {
-                        updateReceived(this, api.InnerText, api.Property("epoch", 0), api.Property("segment", segmentCode),
-                            api.Property("window_id", _windowId));
+                        Each(updateReceived, handler => handler(this, api.InnerText, api.Property("epoch", 0), api.Property("segment", segmentCode),
+                            api.Property("window_id", _windowId)));
                         if (api.Property("historic", 0) == 1)
-                            AiUpdateIfHistoric?.Invoke();
+                            Each(AiUpdateIfHistoric, handler => handler());
                     }
                 }, true, null, cancelToken);
         }

@@ -159,6 +159,8 @@ namespace CyleNia.TIProGUI
             {
                 _speaker = new System.Speech.Synthesis.SpeechSynthesizer();
             }
+            // The voice, speed and volume chosen in the Speech Manager.
+            SpeechManager.Apply(_speaker);
             ((System.Speech.Synthesis.SpeechSynthesizer)_speaker).SpeakAsync(text);
         }
 

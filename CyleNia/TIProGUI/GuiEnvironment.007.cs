@@ -106,6 +106,21 @@ namespace CyleNia.TIProGUI
 
         #endregion
 
+        #region Chart drawings
+
+        /// <summary>
+        /// The annotations drawn on charts (saved in ANNOTATION_CACHE.xml of the data folder).
+        /// </summary>
+        public static readonly ChartDrawingCache ChartAnnotationCache = new ChartDrawingCache("ANNOTATIONS");
+
+        /// <summary>
+        /// The drawing tools of the browser charts (saved in
+        /// BROWSER_CHARTS_DRAWING_TOOLS_CACHE.xml of the data folder).
+        /// </summary>
+        public static readonly ChartDrawingCache BrowserChartDrawingToolsCache = new ChartDrawingCache("DRAWING_TOOLS");
+
+        #endregion
+
         #region External linking
 
         /// <summary>

@@ -33,7 +33,7 @@ namespace CyleNia.TIProGUI
         private readonly Dictionary<string, IndicesData> _found = new Dictionary<string, IndicesData>(StringComparer.OrdinalIgnoreCase);
         private IConnectionMaster _connectionMaster;
         private Timer _settingsWait;
-        private int _pending;
+        private readonly HashSet<IndicesData> _waiting = new HashSet<IndicesData>();
 
         private IndexManager()
         {
@@ -96,7 +96,7 @@ namespace CyleNia.TIProGUI
                 tokens = _tokens.ToList();
                 _tokens.Clear();
                 _found.Clear();
-                _pending = 0;
+                _waiting.Clear();
             }
             foreach (TopListRequest.Token token in tokens)
             {
@@ -122,7 +122,7 @@ namespace CyleNia.TIProGUI
                 _settingsWait.Dispose();
                 _settingsWait = null;
                 indices = IndicesFromSettings();
-                _pending = indices.Count;
+                _waiting.UnionWith(indices);
             }
             foreach (IndicesData index in indices)
             {
@@ -155,16 +155,12 @@ namespace CyleNia.TIProGUI
             IndicesData index = (IndicesData)token.GetClientInfo();
             lock (_lock)
             {
-                if (!_tokens.Contains(token))
-                {
-                    return;
-                }
-                if (rows != null && rows.Count > 0)
+                if (_waiting.Contains(index) && rows != null && rows.Count > 0)
                 {
                     _found[index.Symbol] = index;
                 }
             }
-            Answered(token);
+            Answered(index);
         }
 
         void TopListRequest.Listener.OnMetaData(TopListRequest.Token token)
@@ -173,23 +169,24 @@ namespace CyleNia.TIProGUI
 
         void TopListRequest.Listener.OnDisconnect(TopListRequest.Token token)
         {
-            Answered(token);
+            Answered((IndicesData)token.GetClientInfo());
         }
 
         /// <summary>
         /// One index has its answer; after the last one the indices found go to the listeners.
         /// </summary>
-        private void Answered(TopListRequest.Token token)
+        private void Answered(IndicesData index)
         {
             List<IndicesData> found;
             lock (_lock)
             {
-                if (!_tokens.Remove(token) || --_pending > 0)
+                if (!_waiting.Remove(index) || _waiting.Count > 0)
                 {
                     return;
                 }
-                found = _found.Values.OrderBy(index => index.Order).ToList();
+                found = _found.Values.OrderBy(i => i.Order).ToList();
                 _found.Clear();
+                _tokens.Clear();
             }
             receiveIndexEvent?.Invoke(found);
         }

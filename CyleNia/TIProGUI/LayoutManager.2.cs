@@ -30,7 +30,15 @@ namespace CyleNia.TIProGUI
         /// </summary>
         public MainDockForm CreateDockPanelForm(string name, string title)
         {
-            MainDockForm form = new MainDockForm(name, title);
+            return CreateDockPanelForm(name, title, DockV2.DockLook.Classic);
+        }
+
+        /// <summary>
+        /// Opens a new dock window drawn in the given look, which becomes the focused one.
+        /// </summary>
+        public MainDockForm CreateDockPanelForm(string name, string title, DockV2.DockLook look)
+        {
+            MainDockForm form = new MainDockForm(name, title, look);
             GuiEnvironment.SetWindowOpeningPosition(form, null);
             form.Show();
             DockPanelFormFocused = form;

@@ -262,7 +262,7 @@ namespace CyleNia.TIProGUI
         /// <param name="windowOffset">Kept for the callers; windows are placed from the file.</param>
         /// <param name="wholeLayout">Kept for the callers; clearPrevious decides whether open windows close.</param>
         /// <param name="visible">Kept for the callers; restored windows are shown.</param>
-        /// <param name="asV2">Kept for the callers; windows come back as the kind they were saved as.</param>
+        /// <param name="asV2">Open the classic windows as their v2 kinds (LayoutConverter).</param>
         public XmlNode Restore(string fileName, bool clearPrevious, bool dockPanelMode, string mainDockPanelName, string mainDockPanelTitle, int windowOffset, bool wholeLayout, bool visible, bool asV2)
         {
             XmlNode layout = GetXmlFromFile(fileName);
@@ -278,7 +278,8 @@ namespace CyleNia.TIProGUI
         /// </summary>
         /// <param name="fillScreen">Afterwards, spread the windows over the screens (ScreenFiller).</param>
         /// <param name="windowOffset">Kept for the callers; windows are placed from the layout.</param>
-        /// <param name="asV2">Kept for the callers; windows come back as the kind they were saved as.</param>
+        /// <param name="asV2">Open the classic windows as their v2 kinds (LayoutConverter); the
+        /// report goes to LayoutV2Option.Publish once the windows are restored.</param>
         public void Restore(XmlNode layout, bool clearPrevious, bool fillScreen, bool dockPanelMode, string mainDockPanelName, string mainDockPanelTitle, int windowOffset, bool asV2 = false)
         {
             if (layout == null)
@@ -286,6 +287,11 @@ namespace CyleNia.TIProGUI
                 return;
             }
             XmlNode root = layout is XmlDocument ? ((XmlDocument)layout).DocumentElement : layout;
+            LayoutConversion.LayoutConversionReport report = null;
+            if (asV2 && root != null)
+            {
+                root = LayoutConversion.LayoutConverter.ToV2(root, formType => FindRestoreRule(formType) != null, out report);
+            }
             if (clearPrevious)
             {
                 foreach (Form form in GuiEnvironment.OpenForms())
@@ -317,6 +323,10 @@ namespace CyleNia.TIProGUI
             if (fillScreen)
             {
                 ScreenFiller.FillScreens();
+            }
+            if (report != null)
+            {
+                LayoutConversion.LayoutV2Option.Publish(report);
             }
             LayoutRestoreComplete?.Invoke(clearPrevious);
         }

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Windows.Forms;
 using System.Xml;
 using CyleNia.TIProData.Interfaces;
+using CyleNia.TIProGUI.DockV2;
 using CyleNia.XML;
 using WeifenLuo.WinFormsUI.Docking;
 using WinFormsUI.ThemeVS2015;
@@ -14,7 +15,9 @@ namespace CyleNia.TIProGUI
     /// A dock window: a window of its own whose dock panel holds other windows of the program as
     /// tabs (WindowDocumentDock). LayoutManager makes them (CreateDockPanelForm) and puts windows
     /// in them (AddFormToDockPanelForm); a layout saves the dock window itself, and each window
-    /// in it saves itself with the dock window's name, so a restore puts it back.
+    /// in it saves itself with the dock window's name, so a restore puts it back. A dock window
+    /// of the v2 look (DockLook.Style2k) has an Add menu with the windows registered in
+    /// DockAddMenu.
     /// </summary>
     public class MainDockForm : Form, ISaveLayout
     {
@@ -33,9 +36,11 @@ namespace CyleNia.TIProGUI
 
         /// <param name="name">The name that windows of a layout find the dock window by.</param>
         /// <param name="title">The title of the dock window.</param>
-        public MainDockForm(string name, string title)
+        /// <param name="look">How the dock window is drawn.</param>
+        public MainDockForm(string name, string title, DockLook look = DockLook.Classic)
         {
             Name = name;
+            Look = look;
             _title = title ?? "";
             Text = _title;
             IsMdiContainer = true;
@@ -46,8 +51,37 @@ namespace CyleNia.TIProGUI
                 Theme = new VS2015BlueTheme()
             };
             Controls.Add(DockPanel);
+            if (look == DockLook.Style2k)
+            {
+                AddMenu();
+            }
             DockPanel.ActiveDocumentChanged += (sender, e) => ChangeWindowTitle();
             _windowIconCache.SetIcon(this);
+        }
+
+        /// <summary>
+        /// How the dock window is drawn.
+        /// </summary>
+        public DockLook Look { get; }
+
+        /// <summary>
+        /// The Add menu: filled with the registered windows each time it opens, so that entries
+        /// registered later (extensions) and texts that change show.
+        /// </summary>
+        private void AddMenu()
+        {
+            MenuStrip strip = new MenuStrip { Dock = DockStyle.Top };
+            ToolStripMenuItem add = new ToolStripMenuItem("Add");
+            // A placeholder item lets the menu open before it is filled.
+            add.DropDownItems.Add(new ToolStripMenuItem(""));
+            add.DropDownOpening += (sender, e) =>
+            {
+                add.DropDownItems.Clear();
+                DockAddMenu.Fill(add.DropDownItems, this);
+            };
+            strip.Items.Add(add);
+            Controls.Add(strip);
+            MainMenuStrip = strip;
         }
 
         /// <summary>
@@ -187,6 +221,7 @@ namespace CyleNia.TIProGUI
             XmlHelper.SetProperty(description, "NAME", Name);
             XmlHelper.SetProperty(description, "TITLE", _title);
             XmlHelper.SetProperty(description, "PINNED", Pinned);
+            XmlHelper.SetProperty(description, "LOOK", Look);
         }
 
         /// <summary>
@@ -197,7 +232,8 @@ namespace CyleNia.TIProGUI
         {
             string name = XmlHelper.Property(description, "NAME", mainDockPanelName);
             string title = XmlHelper.Property(description, "TITLE", mainDockPanelTitle);
-            MainDockForm form = LayoutManager.Instance().FindDockPanelForm(name) ?? LayoutManager.Instance().CreateDockPanelForm(name, title);
+            DockLook look = XmlHelper.PropertyEnum(description, "LOOK", DockLook.Classic);
+            MainDockForm form = LayoutManager.Instance().FindDockPanelForm(name) ?? LayoutManager.Instance().CreateDockPanelForm(name, title, look);
             form.Pinned = XmlHelper.Property(description, "PINNED", false);
             LayoutManager.RestoreBase(description, form, ignorePosition, cascadePosition);
         }

@@ -151,7 +151,7 @@ namespace CyleNia.TIProGUI
         /// <summary>
         /// Column headers are centred and wrap.
         /// </summary>
-        public static void SetHeaderCellDefaults(DataGridViewColumnHeaderCell headerCell)
+        public static void SetHeaderCellDefaults(this DataGridViewColumnHeaderCell headerCell)
         {
             headerCell.Style.Alignment = DataGridViewContentAlignment.MiddleCenter;
             headerCell.Style.WrapMode = DataGridViewTriState.True;
@@ -382,7 +382,7 @@ namespace CyleNia.TIProGUI
         /// <summary>
         /// The columns of a grid that are shown.
         /// </summary>
-        public static List<ColumnInfo> GetVisibleColumns(Dictionary<ColumnInfo, DataGridViewColumn> gridColumns)
+        public static List<ColumnInfo> GetVisibleColumns(this Dictionary<ColumnInfo, DataGridViewColumn> gridColumns)
         {
             return gridColumns.Where(pair => pair.Value.Visible).Select(pair => pair.Key).ToList();
         }
@@ -390,7 +390,7 @@ namespace CyleNia.TIProGUI
         /// <summary>
         /// All the columns of a grid.
         /// </summary>
-        public static List<ColumnInfo> GetAllColumns(Dictionary<ColumnInfo, DataGridViewColumn> gridColumns)
+        public static List<ColumnInfo> GetAllColumns(this Dictionary<ColumnInfo, DataGridViewColumn> gridColumns)
         {
             return gridColumns.Keys.ToList();
         }

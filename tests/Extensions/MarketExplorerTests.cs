@@ -73,6 +73,8 @@ namespace Tests.Extensions
             _master.LoginManager.Username = "trader";
             _master.LoginManager.Password = "trader";
             GuiEnvironment.Add("", _master);
+            // The program offers its menus once signed in.
+            WaitFor(() => _master.LoginManager.AccountStatus == AccountStatus.GoodAccount, "no login");
         }
 
         public void Dispose()

@@ -8,6 +8,8 @@ using System.Net.Http.Headers;
 using System.Security.Cryptography;
 using System.Text;
 using System.Web;
+using CyleNia.TIProGUI;
+using CyleNia.XML;
 
 namespace BrokerInterfaceMibeVio.Api
 {
@@ -34,11 +36,16 @@ namespace BrokerInterfaceMibeVio.Api
     {
         private HttpClient _httpClient;
 
+        // The hosts come from the MIBEVIO global setting (a stand-in on this machine names itself
+        // there), with the broker's own hosts otherwise.
         private readonly List<string> _apiServers = new List<string>() {
-            "https://apisb.mibevio.com",
-            "https://api.mibevio.com"
+            HostSetting( "API_HOST_SANDBOX", "https://apisb.mibevio.com" ),
+            HostSetting( "API_HOST_PRODUCTION", "https://api.mibevio.com" )
         };
-        private readonly string _authorizationEndpoint = "https://us.mibevio.com/e/t/etws/authorize";
+        private readonly string _authorizationEndpoint = HostSetting( "AUTHORIZATION_URL", "https://us.mibevio.com/e/t/etws/authorize" );
+
+        private static string HostSetting( string name, string defaultValue ) =>
+            XmlHelper.Text( XmlHelper.Node( XmlHelper.Node( GuiEnvironment.GlobalSettings, "MIBEVIO" ), name ), defaultValue );
         private readonly string _requestTokenPath = "/oauth/request_token";
         private readonly string _accessTokenPath = "/oauth/access_token";
         private readonly string _renewAccessTokenPath = "/oauth/renew_access_token";

@@ -460,7 +460,7 @@ namespace EvvoTia.BrokeragePlusV2
             // Subscriptions are tracked per broker, so each broker subscribes to a symbol only
             // once.
             if (!_startedMarketFeed.TryGetValue(broker, out started)) { started = new HashSet<string>(); _startedMarketFeed[broker] = started; }
-            if (started.Add(instrument.Symbol)) MarketDataClient.Instance.SubscribeTradeQuote(broker.Name(), instrument.Symbol, MarketDataType.Trade);
+            if (started.Add(instrument.Symbol)) MarketDataClient.Instance.SubscribeTradeQuote(broker.Name(), instrument.Symbol, MarketDataType.Trades);
         }
 
         internal TradeQuote LatestQuote(string symbol)

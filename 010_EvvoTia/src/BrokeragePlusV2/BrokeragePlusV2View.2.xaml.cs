@@ -131,7 +131,7 @@ namespace EvvoTia.BrokeragePlusV2
             // HashSet.Add returns true only the first time, so each symbol is subscribed once
             // until StopOrdersMatrix clears the set.
             if (MarketDataClient.Created && _matrixQuoteSymbols.Add(symbol))
-                MarketDataClient.Instance.SubscribeTradeQuote(MatrixQuoteSource, symbol, MarketDataType.Stocks);
+                MarketDataClient.Instance.SubscribeTradeQuote(MatrixQuoteSource, symbol, MarketDataType.TradeQuotes);
             var quote = _robot?.LatestQuote(symbol);
             // A positive trade price from the live quote wins. Otherwise the held position's
             // instrument Last is used. A missing or non-positive value gives null, which means no
@@ -148,7 +148,7 @@ namespace EvvoTia.BrokeragePlusV2
             var symbol = order?.Symbol;
             if (string.IsNullOrEmpty(symbol)) return null;
             if (MarketDataClient.Created && _matrixQuoteSymbols.Add(symbol))
-                MarketDataClient.Instance.SubscribeTradeQuote(MatrixQuoteSource, symbol, MarketDataType.Stocks);
+                MarketDataClient.Instance.SubscribeTradeQuote(MatrixQuoteSource, symbol, MarketDataType.TradeQuotes);
             var quote = _robot?.LatestQuote(symbol);
             if (quote != null && quote.TradePrice > 0) return quote.TradePrice;
             // This works like MatrixSymbolPrice, except the fallback is the order's own instrument

@@ -93,5 +93,8 @@ namespace EvvoTia.BrokeragePlusV2
 
         /// <summary>True while the momentum card is drawn in its tight (small) form.</summary>
         private bool TightTitle { get; set; }
+
+        /// <summary>The momentum bars carry their captions unless the card is in its tight form.</summary>
+        private bool ShowsCaptions { get { return !TightTitle; } }
     }
 }

@@ -1,5 +1,7 @@
 using System;
 using System.Windows;
+using System.Windows.Controls.Primitives;
+using CyleNia.TIProGUI.SymbolPlus;
 using System.Windows.Controls;
 using System.Windows.Interop;
 using System.Windows.Media;
@@ -90,6 +92,69 @@ namespace EvvoTia.BrokeragePlusV2
             };
             window.Loaded += (s, e) => card.FocusFirst();
             window.Show();
+        }
+
+        /// <summary>A row with a check mark when it is the current choice.</summary>
+        private Button CheckRow(string label, string tip, bool chosen)
+        {
+            var row = new Button { Content = (chosen ? "✓  " : "     ") + label, Style = (Style)FindResource("MenuRow") };
+            if (!string.IsNullOrEmpty(tip))
+                row.ToolTip = tip;
+            return row;
+        }
+
+        /// <summary>An account (or a mode: following the Positions tab, all accounts) of the orders account menu.</summary>
+        private void AddAccountMenuItem(StackPanel list, string label, string tip, string value, string current, Popup popup)
+        {
+            Button row = CheckRow(label, tip, value == current);
+            row.Click += (s, e) =>
+            {
+                popup.IsOpen = false;
+                ordersAccountCombo.SelectedItem = value;
+            };
+            list.Children.Add(row);
+        }
+
+        /// <summary>A way of showing a positions tab (table, cards, tiles, bars); the choice is kept with the tab.</summary>
+        private void AddPositionsViewRow(StackPanel list, Popup popup, ExtraPositionsPane pane, string label, PositionsView view, string tip)
+        {
+            Button row = CheckRow(label, tip, pane.View == view);
+            row.Click += (s, e) =>
+            {
+                popup.IsOpen = false;
+                if (pane.View == view)
+                    return;
+                pane.View = view;
+                ApplyPositionsViewMode(pane);
+                SaveDockLayout();
+            };
+            list.Children.Add(row);
+        }
+
+        /// <summary>How the symbol cell of the positions grids is drawn.</summary>
+        private void AddSymbolLayoutRow(StackPanel list, Popup popup, string label, SymbolPlusLayout layout, string tip)
+        {
+            Button row = CheckRow(label, tip, SymbolLayout == layout);
+            row.Click += (s, e) =>
+            {
+                popup.IsOpen = false;
+                SetSymbolLayout(layout);
+            };
+            list.Children.Add(row);
+        }
+
+        /// <summary>Shows the one of a positions tab's four views (table, cards, tiles, bars) the tab is set to.</summary>
+        private static void ApplyPositionsViewMode(ExtraPositionsPane pane)
+        {
+            void Show(UIElement element, PositionsView view)
+            {
+                if (element != null)
+                    element.Visibility = pane.View == view ? Visibility.Visible : Visibility.Collapsed;
+            }
+            Show(pane.Grid, PositionsView.Table);
+            Show(pane.Cards, PositionsView.Cards);
+            Show(pane.Tiles, PositionsView.Tiles);
+            Show(pane.BarsHost, PositionsView.Bars);
         }
     }
 }

@@ -244,6 +244,8 @@ namespace EvvoTia.BrokeragePlusV2
         private List<FocusCandle> _mmVisSymbolBars;
         private decimal _mmVisSymbolPrice;
         private bool _mmVisSymbolAsked;
+        private int _mmVisSymbolEntry;
+        private LatestOnly<Action> _followLatest;
         private int _mmVisSymbolRequest;
 
         // Money Machine journal.

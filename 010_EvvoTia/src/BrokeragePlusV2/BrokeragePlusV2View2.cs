@@ -61,6 +61,21 @@ namespace EvvoTia.BrokeragePlusV2
             // The "»" button only shows while the chart is scrolled away from the newest candles.
             pane.Chart.ScrolledBackChanged += () => pane.Now.Visibility = pane.Chart.ScrolledBack ? Visibility.Visible : Visibility.Collapsed;
             var candleRow = new StackPanel { Orientation = Orientation.Horizontal, HorizontalAlignment = HorizontalAlignment.Left, VerticalAlignment = VerticalAlignment.Center, Margin = new Thickness(2, 0, 0, 0) };
+            // An overlay switch on the tool bar: lit while on, and saved with the pane.
+            void AddOverlayToggle(string key, string label, string tip, Func<bool> isOn, Action<bool> set)
+            {
+                var toggle = new Button { Content = label, Style = (Style)FindResource("ChartTfButton"), Margin = new Thickness(0, 0, 3, 0), ToolTip = tip };
+                toggle.Click += (_, e) =>
+                {
+                    set(!isOn());
+                    SaveAsSeed(pane);
+                    SaveDockLayout();
+                    UpdateFocusControls(pane);
+                    DrawFocusChart(pane);
+                };
+                pane.OverlayButtons[key] = toggle;
+                candleRow.Children.Add(toggle);
+            }
             foreach (string choice in FocusCandleSizes)
             {
                 string candleSize = choice;

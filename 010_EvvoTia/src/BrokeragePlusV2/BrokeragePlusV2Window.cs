@@ -18,6 +18,8 @@ using System.Reflection;
 
 namespace EvvoTia.BrokeragePlusV2
 {
+    using WindowDocumentDock = CyleNia.TIProGUI.WindowDocumentDock;
+
 	public class BrokeragePlusV2Window : Form
         , IAcceptSymbolLinking
         , ISymbolLinkingChannel

@@ -129,7 +129,7 @@ namespace EvvoTia.BrokeragePlusV2
 
             // One SubscribeTradeQuote per symbol, so two tickets on the same symbol share it.
             if (count == 0 && MarketDataClient.Created)
-                MarketDataClient.Instance.SubscribeTradeQuote(QuoteSource, symbol, MarketDataType.All);
+                MarketDataClient.Instance.SubscribeTradeQuote(QuoteSource, symbol, MarketDataType.TradeQuotesPlus);
 
             Instrument instrument = engine.GetInstrument(symbol, "STK");
             void OnData(Instrument i) => onQuote(QuoteOf(engine, i));

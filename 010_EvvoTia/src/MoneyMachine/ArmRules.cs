@@ -1,3 +1,6 @@
+using System.Collections.Generic;
+using EvvoTia.BrokeragePlusV2;
+
 namespace EvvoTia.MoneyMachine
 {
     /// <summary>
@@ -73,6 +76,48 @@ namespace EvvoTia.MoneyMachine
                 return "it trades " + (sessionShort ? "long" : "short") + " and this session trades " + (sessionShort ? "short" : "long");
             }
             return null;
+        }
+
+        /// <summary>
+        /// Whether arming another saved profile on the session ("Arm another…") is put away by
+        /// default, as the trade-wave panel is (<see cref="TradeWavePlan.PanelPutAway"/>).
+        /// </summary>
+        public static readonly bool ArmAnotherPutAway = true;
+
+        /// <summary>
+        /// The saved armed strategies that ride along when a session starts, using
+        /// <see cref="ArmAnotherPutAway"/>.
+        /// </summary>
+        public static List<MoneyMachineSettingsClass> SavedArmsThatStart(List<MoneyMachineSettingsClass> saved)
+        {
+            return SavedArmsThatStart(ArmAnotherPutAway, saved);
+        }
+
+        /// <summary>
+        /// While arming another is put away the saved arms can be neither seen nor removed, so
+        /// none of them starts; otherwise all of them do.
+        /// </summary>
+        public static List<MoneyMachineSettingsClass> SavedArmsThatStart(bool putAway, List<MoneyMachineSettingsClass> saved)
+        {
+            if (putAway || saved == null) return new List<MoneyMachineSettingsClass>();
+            return saved;
+        }
+
+        /// <summary>
+        /// Whether the "Also armed" row shows, using <see cref="ArmAnotherPutAway"/>.
+        /// </summary>
+        public static bool AlsoArmedRowShows(int liveArms, int savedArms)
+        {
+            return AlsoArmedRowShows(ArmAnotherPutAway, liveArms, savedArms);
+        }
+
+        /// <summary>
+        /// The row shows when arming another is not put away, or when something is armed (live
+        /// arms from a window's strip, or saved ones) so that what trades is always visible.
+        /// </summary>
+        public static bool AlsoArmedRowShows(bool putAway, int liveArms, int savedArms)
+        {
+            return !putAway || liveArms > 0 || savedArms > 0;
         }
     }
 }

@@ -77,6 +77,8 @@ namespace CyleNia.TIProGUI.EndOfDayV2
         private void Offer(Form owner, bool closing)
         {
             EodStore.LastOffered = GuiEnvironment.GetNowInMarketTimeZone().Date;
+            // The day's movers go to the listeners of the review (EodMoverFinder.Found) once a day.
+            EodMoverFinder.Find(_connectionMaster, TopListConfig);
             string text = closing
                 ? "The market has closed. Before you go: see today's biggest movers?"
                 : "The market has closed. See today's biggest movers?";

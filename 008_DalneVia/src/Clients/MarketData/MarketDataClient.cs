@@ -357,6 +357,23 @@ namespace DalneVia.Clients.MarketData
             }
         }
 
+        /// <summary>
+        /// Whether an exit of <paramref name="shares"/> of <paramref name="symbol"/> may go now,
+        /// given the halt and resume records that GetHaltsResumes returned: it may unless the
+        /// newest record for the symbol says it is halted. A symbol with no records trades.
+        /// </summary>
+        public static bool CheckHaltResume(string symbol, bool isShort, double shares, IEnumerable<HaltResume> halts)
+        {
+            var latest = (halts ?? Enumerable.Empty<HaltResume>())
+                .Where(h => h != null && (string.IsNullOrEmpty(h.Symbol) || string.Equals(h.Symbol, symbol, StringComparison.OrdinalIgnoreCase)))
+                .OrderByDescending(h => h.Time)
+                .FirstOrDefault();
+            bool halted = latest != null && latest.Type == "Halted";
+            if (halted)
+                log.Info("Exit held: " + symbol + " " + (isShort ? "short " : "long ") + shares + " shares, halted since " + latest.Time);
+            return !halted;
+        }
+
         public void GetHaltsResumes(string symbol, bool notifyOnResume, Action<IEnumerable<HaltResume>> onHalts)
         {
             Task.Run(async () =>
