@@ -86,11 +86,6 @@ namespace MarketExplorer
             }
         }
 
-        /// <summary>
-        /// The candles of the charts opened from this window.
-        /// </summary>
-        public CandleSize CandleSize { get; set; } = CandleSize.Day;
-
         public bool Pinned { get; set; }
 
         WindowIconCache ISaveLayout.WindowIconCache
@@ -136,7 +131,6 @@ namespace MarketExplorer
         private void Restore(XmlNode description)
         {
             Pinned = XmlHelper.Property(description, "PINNED", false);
-            CandleSize = XmlHelper.PropertyEnum(description, "CANDLE_SIZE", CandleSize.Day);
             SetLinkChannel(XmlHelper.Property(description, "LINK_CHANNEL", SymbolLinkChannels.DefaultLinkChannel));
             if (WindowId == "")
             {
@@ -150,7 +144,6 @@ namespace MarketExplorer
             XmlNode description = LayoutManager.SaveBase(parent, this, FORM_TYPE);
             XmlHelper.SetProperty(description, "CONFIG", _config);
             XmlHelper.SetProperty(description, "WINDOW_ID", WindowId);
-            XmlHelper.SetProperty(description, "CANDLE_SIZE", CandleSize);
             XmlHelper.SetProperty(description, "PINNED", Pinned);
             XmlHelper.SetProperty(description, "LINK_CHANNEL", _linkChannel);
         }

@@ -154,15 +154,15 @@ namespace CyleNia.TIProData
                         if (!ReferenceEquals(cancelToken, _cancelToken))
                             return;
                     }
-                    if (null == body)
-                    {
-                        Subscribe(sendManager, segmentCode, cancelToken);
-                        return;
-                    }
                     Action<IAiData, string, int, string, string> updateReceived = AiUpdateReceived;
                     if (null == updateReceived)
                     {
                         Stop();
+                        return;
+                    }
+                    if (null == body)
+                    {
+                        Subscribe(sendManager, segmentCode, cancelToken);
                         return;
                     }
                     XmlNode api = XmlHelper.Get(body)?.DocumentElement;
