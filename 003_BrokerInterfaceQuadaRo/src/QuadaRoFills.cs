@@ -143,8 +143,8 @@ namespace BrokerInterfaceQuadaRo
         {
             if (string.IsNullOrEmpty(brokerOrder?.OrderNumber) || !HasFillPrice(brokerOrder)) return false;
             lock (_gate)
-                return !_counted.TryGetValue(brokerOrder.OrderNumber, out var counted) ||
-                       brokerOrder.QuantityExecuted > counted.Shares;
+                return brokerOrder.QuantityExecuted >
+                       (_counted.TryGetValue(brokerOrder.OrderNumber, out var counted) ? counted.Shares : 0);
         }
 
         public void Clear()

@@ -57,6 +57,7 @@ namespace CyleNia.TIProGUI
         private readonly Label _statusLabel = new Label();
         private readonly Button _okButton = new Button();
         private ConfigurationWindowManager _manager;
+        private volatile ConfigurationWindowManager _pendingManager;
         private bool _filling;
 
         public ConfigWindow(ConfigurationType configurationType, IConnectionMaster connectionMaster, string initialConfig, bool advanced, List<DisplayOnlyField> extraColumns)
@@ -271,9 +272,12 @@ namespace CyleNia.TIProGUI
             }
             ConfigurationWindowManager manager = Definitions(_connectionMaster, _configurationType, loaded =>
             {
+                // This runs on the connection's thread: the lists are filled on the window's
+                // thread, now if its handle is there, else once OnHandleCreated finds them.
+                _pendingManager = loaded;
                 if (!IsDisposed && IsHandleCreated)
                 {
-                    this.BeginInvokeIfRequired(() => DefinitionsLoaded(loaded));
+                    BeginInvoke((MethodInvoker)ShowPendingDefinitions);
                 }
             });
             if (manager != null)
@@ -283,6 +287,21 @@ namespace CyleNia.TIProGUI
             else
             {
                 _statusLabel.Text = "Loading the alerts and filters...";
+            }
+        }
+
+        protected override void OnHandleCreated(EventArgs e)
+        {
+            base.OnHandleCreated(e);
+            ShowPendingDefinitions();
+        }
+
+        private void ShowPendingDefinitions()
+        {
+            ConfigurationWindowManager pending = _pendingManager;
+            if (pending != null)
+            {
+                DefinitionsLoaded(pending);
             }
         }
 

@@ -14,7 +14,7 @@ namespace CyleNia.TIProGUI
     /// The indices on the main window's strip. The global settings name them (TOOLBAR_INDICES:
     /// one INDEX element an index, its SYMBOL and HIDDEN, in strip order); once they have
     /// arrived, SubscribeToUpdates asks the server's market data for each of them (a one-row
-    /// top-list request) and hands the indices the market knows to receiveIndexEvent. The panels
+    /// top-list request) and hands the indices the market has a price for to receiveIndexEvent. The panels
     /// then follow their quotes themselves (IndexPanel). One manager for the program.
     /// </summary>
     public class IndexManager : TopListRequest.Listener
@@ -155,7 +155,8 @@ namespace CyleNia.TIProGUI
             IndicesData index = (IndicesData)token.GetClientInfo();
             lock (_lock)
             {
-                if (_waiting.Contains(index) && rows != null && rows.Count > 0)
+                // A symbol the market has no price for is not shown.
+                if (_waiting.Contains(index) && rows != null && rows.Any(row => row.GetAsDouble("c_Price").HasValue))
                 {
                     _found[index.Symbol] = index;
                 }
