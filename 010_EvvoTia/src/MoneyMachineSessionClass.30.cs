@@ -408,7 +408,7 @@ namespace EvvoTia
         /// The time decay exit: when the symbol is not halted, prompts the user (or, with no
         /// prompt time set, exits at once).
         /// </summary>
-        private void ExitPrompt(string symbol, bool shortPosition, decimal shares, double lastPrice, decimal percentGainLoss,
+        private void ExitPrompt(string symbol, bool shortPosition, decimal shares, double lastPrice, decimal? percentGainLoss,
             double entryPrice, DateTime entryTime, OutageExitKind exitKind, bool exitPrompt, IEnumerable<HaltResume> haltResumes)
         {
             var decay = new TimeDecayContext

@@ -57,7 +57,6 @@ namespace CyleNia.TIProGUI
         private readonly Label _statusLabel = new Label();
         private readonly Button _okButton = new Button();
         private ConfigurationWindowManager _manager;
-        private volatile ConfigurationWindowManager _pendingManager;
         private bool _filling;
 
         public ConfigWindow(ConfigurationType configurationType, IConnectionMaster connectionMaster, string initialConfig, bool advanced, List<DisplayOnlyField> extraColumns)
@@ -70,6 +69,15 @@ namespace CyleNia.TIProGUI
             BuildWindow();
             ReadInitialConfig();
             FillLists();
+        }
+
+        /// <summary>
+        /// The definitions are asked for once the window has its handle, so that their answer,
+        /// which comes on the connection's thread, is always passed to the window's thread.
+        /// </summary>
+        protected override void OnLoad(EventArgs e)
+        {
+            base.OnLoad(e);
             LoadDefinitions();
         }
 
@@ -272,12 +280,9 @@ namespace CyleNia.TIProGUI
             }
             ConfigurationWindowManager manager = Definitions(_connectionMaster, _configurationType, loaded =>
             {
-                // This runs on the connection's thread: the lists are filled on the window's
-                // thread, now if its handle is there, else once OnHandleCreated finds them.
-                _pendingManager = loaded;
                 if (!IsDisposed && IsHandleCreated)
                 {
-                    BeginInvoke((MethodInvoker)ShowPendingDefinitions);
+                    BeginInvoke((MethodInvoker)(() => DefinitionsLoaded(loaded)));
                 }
             });
             if (manager != null)
@@ -287,21 +292,6 @@ namespace CyleNia.TIProGUI
             else
             {
                 _statusLabel.Text = "Loading the alerts and filters...";
-            }
-        }
-
-        protected override void OnHandleCreated(EventArgs e)
-        {
-            base.OnHandleCreated(e);
-            ShowPendingDefinitions();
-        }
-
-        private void ShowPendingDefinitions()
-        {
-            ConfigurationWindowManager pending = _pendingManager;
-            if (pending != null)
-            {
-                DefinitionsLoaded(pending);
             }
         }
 

@@ -115,5 +115,36 @@ namespace EvvoTia.BrokeragePlusV2
             ShowEntryRowsFor(orderType);
             UpdateMoneyMachineStartEnabled();
         }
+
+        /// <summary>
+        /// The stop cap: the largest stop percent a Money Machine order is placed with, whatever
+        /// the stop source asks for. Zero is no cap; text that is not a number, or is negative,
+        /// keeps the saved cap.
+        /// </summary>
+        private FrameworkElement BuildMoneyMachineStopCapField()
+        {
+            const string help = "The widest a stop may be, in percent from the entry, whatever the stop source asks for: a Smart Stop or a column wider than this is cut to it. Zero is no cap.";
+            var box = new SpinnerBox
+            {
+                Width = 92,
+                Step = 0.5,
+                Minimum = 0,
+                Decimals = 2,
+                VerticalAlignment = VerticalAlignment.Center,
+                ToolTip = help,
+                Text = BrokeragePlusV2Settings.Instance.MmMaxStopPercent.ToString("0.##", CultureInfo.CurrentCulture)
+            };
+            box.ValueChanged += (s, e) =>
+            {
+                bool rejected;
+                decimal stored = BrokeragePlusV2Settings.Instance.MmMaxStopPercent;
+                decimal cap = MoneyMachineStops.ReadCap(box.Text, stored, out rejected);
+                if (rejected || cap == stored) return;
+                BrokeragePlusV2Settings.Instance.MmMaxStopPercent = cap;
+                BrokeragePlusV2Settings.Instance.Save();
+                MmUpdateGroupValues(Ver2MoneyMachineSettingsOrDefaults);
+            };
+            return MmFieldRow("Stop no wider than (%)", help, box);
+        }
     }
 }
