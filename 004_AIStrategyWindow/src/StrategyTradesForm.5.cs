@@ -552,6 +552,8 @@ namespace AIStrategyWindow
             _refreshTimer.Dispose();
             MyContextMenuStrip.Opening -= LayoutManager.Instance().contextMenuStrip_Opening;
             ClearAiConnections();
+            if (_aiDataMain != null)
+                _aiDataMain.AiSegmentsReceived -= AiData_AiSegmentsReceived;
             dataGridView1.Columns.Clear();
             _gwtColumnDictionary.Clear();
             _dataGridViewColumns.Clear();

@@ -16,7 +16,6 @@ using CyleNia.TIProGUI.PriceAlertsV2;
 using CyleNia.TIProGUI.SingleStockV2;
 using CyleNia.XML;
 using IdeaSurfV2 = CyleNia.TIProGUI.IdeaSurfV2;
-using LoadFromCloudV2 = CyleNia.TIProGUI.LoadFromCloudV2;
 using ToolbarV2 = CyleNia.TIProGUI.ToolbarV2;
 
 namespace EldeLio
@@ -215,7 +214,11 @@ namespace EldeLio
     private void loadFromCloudToolStripMenuItem_Click(object sender, EventArgs e)
     {
       GuiEnvironment.RecordUseCase("Main.File.LoadFromCloud", _sendManager);
-      LoadFromCloudV2.LoadFromCloudWindowV2.DoIt(_connectionMaster.SendManager, false, _dockPanelMode, null, this);
+      using (LoadFromCloud loadFromCloud = new LoadFromCloud(_connectionMaster.SendManager, false, _dockPanelMode, null))
+      {
+        loadFromCloud.StartPosition = FormStartPosition.CenterParent;
+        loadFromCloud.ShowDialog(this);
+      }
     }
     #endregion Cloud menu
 

@@ -746,6 +746,12 @@ namespace EldeLio
             GuiEnvironment.externalLinking = new ExternalLinking(_appConfig);
             GuiEnvironment.externalLinking.ExternalLinksFromXml(_userConfigSettings.ExternalLinks);
             GuiEnvironment.QuoteFeedManager = new QuoteFeedManager();
+            // The market-data client is created at the first layout restore or sign-in, against the
+            // broker services named in the global settings.
+            GuiEnvironment.MarketDataClientCreator = () => DalneVia.Clients.MarketData.MarketDataClient.Create(
+                XmlHelper.Text(XmlHelper.Node(XmlHelper.Node(GuiEnvironment.GlobalSettings, "BROKER_SERVICES"), "SERVICE_ENDPOINT"), "broker-services.example"),
+                XmlHelper.Text(XmlHelper.Node(XmlHelper.Node(GuiEnvironment.GlobalSettings, "BROKER_SERVICES"), "TARGET_GROUP"), ""),
+                "", 0, 0, GuiEnvironment.DevelopmentMode, GuiEnvironment.DevelopmentMode);
 
             // Show Splash screen
             SupportUploadLogger.Log("MainForm.MainForm — showing splash screen...");

@@ -4,6 +4,7 @@ using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
 using CyleNia.MiscSupport;
+using CyleNia.TIProData;
 using CyleNia.TIProGUI;
 using CyleNia.TIProGUI.AI;
 

@@ -15,7 +15,7 @@ using System.IO;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using CyleNia.TIProGUI.OddsMakerConfiguration;
-using static CyleNia.TIProGUI.OddsMaker;
+using static CyleNia.TIProData.OddsMaker;
 
 namespace EvvoTia
 {

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 
 namespace CyleNia.MiscSupport
 {
@@ -70,5 +71,11 @@ namespace CyleNia.MiscSupport
 
         /// <summary>The smart stop distance for the symbol, when known.</summary>
         public double? SmartStop { get; set; }
+
+        /// <summary>
+        /// The profit bars back-filled for the premarket of today's session (one flat bar a
+        /// minute at the adjusted close); empty until they arrive.
+        /// </summary>
+        public List<Bar> ProfitBarsPremarket { get; set; } = new List<Bar>();
     }
 }

@@ -16,6 +16,14 @@ namespace CyleNia.MiscSupport
         }
 
         /// <summary>
+        /// The Saturday on or after the date, which ends its week (the time of day is dropped).
+        /// </summary>
+        public static DateTime SaturdayOfWeek(this DateTime date)
+        {
+            return date.Date.AddDays(DayOfWeek.Saturday - date.DayOfWeek);
+        }
+
+        /// <summary>
         /// The Saturday that ends the last week of the date's month: the month's last day when
         /// that is a Saturday, else the Saturday after it.
         /// </summary>

@@ -25,6 +25,7 @@ namespace CyleNia.TIProData
         private readonly string _windowId = Guid.NewGuid().ToString();
         private readonly object _lock = new object();
         private TalkWithServer.CancelToken _cancelToken;
+        private Action<Action<IAiData, string, int, string, string>> _lastUpdate;
 
         internal AiData(string segmentCode)
         {
@@ -122,6 +123,26 @@ namespace CyleNia.TIProData
         }
 
         /// <summary>
+        /// Hands the last update to the windows again (a new trade size changes what they show).
+        /// </summary>
+        internal void ResendLastUpdate()
+        {
+            Action<Action<IAiData, string, int, string, string>> update;
+            lock (_lock)
+                update = _lastUpdate;
+            if (null != update)
+                Each(AiUpdateReceived, update);
+        }
+
+        /// <summary>
+        /// Tells the windows that show historical trades to load them again.
+        /// </summary>
+        internal void ReloadIfHistorical()
+        {
+            Each(AiUpdateIfHistoric, handler => handler());
+        }
+
+        /// <summary>
         /// Calls each listener of a shared feed in turn: one that fails (a window closed while it
         /// still listened) does not keep the others from the news.
         /// </summary>
@@ -173,8 +194,14 @@ namespace CyleNia.TIProData
                     }
                     else if (type == "ai_update")
                     {
-                        Each(updateReceived, handler => handler(this, api.InnerText, api.Property("epoch", 0), api.Property("segment", segmentCode),
-                            api.Property("window_id", _windowId)));
+                        string csv = api.InnerText;
+                        int epoch = api.Property("epoch", 0);
+                        string segment = api.Property("segment", segmentCode);
+                        string windowId = api.Property("window_id", _windowId);
+                        Action<Action<IAiData, string, int, string, string>> update = handler => handler(this, csv, epoch, segment, windowId);
+                        lock (_lock)
+                            _lastUpdate = update;
+                        Each(updateReceived, update);
                         if (api.Property("historic", 0) == 1)
                             Each(AiUpdateIfHistoric, handler => handler());
                     }

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 
 namespace CyleNia.TIProData
 {
@@ -38,6 +39,32 @@ namespace CyleNia.TIProData
                 }
                 return feed;
             }
+        }
+
+        /// <summary>
+        /// Hands each feed's last update to its windows again, so that they size their trades by
+        /// the settings just changed.
+        /// </summary>
+        public void ResendLastUpdates()
+        {
+            foreach (AiData feed in Feeds())
+                feed.ResendLastUpdate();
+        }
+
+        /// <summary>
+        /// Has the windows that show historical trades load them again, with the settings just
+        /// changed.
+        /// </summary>
+        public void ReloadIfHistorical()
+        {
+            foreach (AiData feed in Feeds())
+                feed.ReloadIfHistorical();
+        }
+
+        private List<AiData> Feeds()
+        {
+            lock (_feeds)
+                return _feeds.Values.OfType<AiData>().ToList();
         }
     }
 }

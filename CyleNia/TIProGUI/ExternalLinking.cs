@@ -40,7 +40,15 @@ namespace CyleNia.TIProGUI
         private readonly List<ExternalLink> _links = new List<ExternalLink>();
         private bool _showingLinks;
 
-        public ExternalLinking(XmlNode appConfig)
+        public ExternalLinking(XmlNode appConfig) : this(new List<XmlNode> { appConfig })
+        {
+        }
+
+        /// <summary>
+        /// The window for the program's configuration files (the main form's list, later files first
+        /// in precedence).
+        /// </summary>
+        public ExternalLinking(List<XmlNode> appConfig)
         {
             // The title is the Tools menu's name for the window.
             Text = XmlHelper.PropertyForCulture(XmlHelper.Node(XmlHelper.Node(XmlHelper.Node(appConfig, "TOOLS_MENU"), "PHRASES"), "EXTERNAL_LINKING"), "TEXT", "External Linking");

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using CyleNia.TIProData;
+using CyleNia.TIProGUI.LimitAlerts;
 
 namespace CyleNia.TIProGUI
 {

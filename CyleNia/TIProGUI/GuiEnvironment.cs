@@ -203,18 +203,13 @@ namespace CyleNia.TIProGUI
         /// <summary>
         /// Windows 10 draws an invisible border around windows. Sizes saved in a layout leave
         /// it out, and restoring adds it back, so that a layout keeps its look on every system.
+        /// The main program sets it at start (on Windows 10 and later, unless the configuration
+        /// turns the fix off), with the border's size from the configuration.
         /// </summary>
-        public static bool RunningWin10
-        {
-            get
-            {
-                OperatingSystem os = Environment.OSVersion;
-                return os.Platform == PlatformID.Win32NT && os.Version >= new Version(6, 2);
-            }
-        }
+        public static bool RunningWin10 { get; set; }
 
-        public const int WIDTH_INCREASE = 14;
-        public const int HEIGHT_INCREASE = 7;
+        public static int WIDTH_INCREASE { get; set; } = 14;
+        public static int HEIGHT_INCREASE { get; set; } = 7;
 
         /// <summary>
         /// How far each newly opened window is moved from its parent.

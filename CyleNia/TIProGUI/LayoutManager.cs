@@ -280,7 +280,7 @@ namespace CyleNia.TIProGUI
         /// <param name="windowOffset">Kept for the callers; windows are placed from the layout.</param>
         /// <param name="asV2">Open the classic windows as their v2 kinds (LayoutConverter); the
         /// report goes to LayoutV2Option.Publish once the windows are restored.</param>
-        public void Restore(XmlNode layout, bool clearPrevious, bool fillScreen, bool dockPanelMode, string mainDockPanelName, string mainDockPanelTitle, int windowOffset, bool asV2 = false)
+        public void Restore(XmlNode layout, bool clearPrevious, bool fillScreen, bool dockPanelMode, string mainDockPanelName, string mainDockPanelTitle, int windowOffset = 0, bool asV2 = false)
         {
             if (layout == null)
             {

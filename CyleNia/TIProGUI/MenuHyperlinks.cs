@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.Windows.Forms;
 using System.Xml;
@@ -38,6 +39,14 @@ namespace CyleNia.TIProGUI
             item.Tag = open;
             item.Click += open;
             return true;
+        }
+
+        /// <summary>
+        /// The same for a node looked up in the list of configuration files: the one that is used.
+        /// </summary>
+        public static bool MakeHyperlink(this ToolStripMenuItem item, List<XmlNode> nodes)
+        {
+            return MakeHyperlink(item, XmlHelper.Select(nodes));
         }
 
         private static void Open(string url)

@@ -33,5 +33,19 @@ namespace CyleNia.TIProGUI
                 form.Icon = (Icon)Icon.FromHandle(handle).Clone();
             }
         }
+
+        /// <summary>
+        /// Sets a window's icon to one made by the caller for its channel.
+        /// </summary>
+        /// <param name="form">The window.</param>
+        /// <param name="icon">The icon; null leaves the window's icon as it is.</param>
+        public static void SetFormIcon(Form form, Icon icon)
+        {
+            if (form == null || form.IsDisposed || icon == null)
+            {
+                return;
+            }
+            form.Icon = icon;
+        }
     }
 }

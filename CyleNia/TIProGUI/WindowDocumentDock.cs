@@ -11,7 +11,7 @@ namespace CyleNia.TIProGUI
     /// </summary>
     public class WindowDocumentDock : DockContent
     {
-        private readonly Form _childForm;
+        private Form _childForm;
 
         /// <param name="childForm">The window to hold.</param>
         /// <param name="id">The id of the window's place in its dock window.</param>
@@ -33,11 +33,26 @@ namespace CyleNia.TIProGUI
         }
 
         /// <summary>
-        /// The window the tab holds.
+        /// The window the tab holds. Setting it (null to let the window go before the tab closes)
+        /// moves the tab's ties to the new window, so closing the tab no longer closes the old one.
         /// </summary>
         public Form ChildForm
         {
             get { return _childForm; }
+            set
+            {
+                if (_childForm != null)
+                {
+                    _childForm.TextChanged -= ChildForm_TextChanged;
+                    _childForm.FormClosed -= ChildForm_FormClosed;
+                }
+                _childForm = value;
+                if (_childForm != null)
+                {
+                    _childForm.TextChanged += ChildForm_TextChanged;
+                    _childForm.FormClosed += ChildForm_FormClosed;
+                }
+            }
         }
 
         /// <summary>
@@ -60,7 +75,7 @@ namespace CyleNia.TIProGUI
 
         protected override void OnFormClosing(FormClosingEventArgs e)
         {
-            if (!_childForm.IsDisposed && !_childForm.Disposing)
+            if (_childForm != null && !_childForm.IsDisposed && !_childForm.Disposing)
             {
                 _childForm.FormClosed -= ChildForm_FormClosed;
                 _childForm.Close();

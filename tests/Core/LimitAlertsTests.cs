@@ -6,6 +6,7 @@ using System.Threading;
 using System.Xml;
 using CyleNia.ServerConnection;
 using CyleNia.TIProData;
+using CyleNia.TIProGUI.LimitAlerts;
 using DataServer;
 using Xunit;
 

@@ -7,6 +7,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Threading;
 using CyleNia.TIProGUI.ModernTheme;
+using CyleNia.TIProGUI.WatchlistV2;
 
 namespace EvvoTia.AddPositionV2
 {

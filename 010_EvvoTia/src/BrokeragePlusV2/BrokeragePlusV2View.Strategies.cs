@@ -4,6 +4,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
+using CyleNia.TIProData;
 using CyleNia.TIProGUI;
 using CyleNia.TIProGUI.AlertV2;
 

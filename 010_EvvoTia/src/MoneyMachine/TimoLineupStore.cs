@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using CyleNia.TIProGUI;
+using ModernConfig = CyleNia.TIProGUI.ModernConfig;
 using EvvoTia.BrokeragePlusV2;
 
 namespace EvvoTia.MoneyMachine

@@ -1,6 +1,7 @@
 using System;
 using System.Threading.Tasks;
 using CyleNia.MiscSupport;
+using CyleNia.ServerConnection;
 using CyleNia.TIProGUI.AIAssistant;
 
 namespace EvvoTia.MoneyMachine

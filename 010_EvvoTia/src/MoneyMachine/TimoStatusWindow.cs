@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using CyleNia.TIProGUI;
+using ModernTheme = CyleNia.TIProGUI.ModernTheme;
 using EvvoTia.BrokeragePlusV2;
 using MenuItem = System.Windows.Controls.MenuItem;
 namespace EvvoTia.MoneyMachine

@@ -225,7 +225,6 @@ namespace CyleNia.TIProGUI.AlertV2
         /// </summary>
         protected void ApplyDockChoice(DockMenuItem item)
         {
-            MainDockForm current = CurrentDock;
             MainDockForm target = null;
             if (item.Action == "new")
             {
@@ -242,6 +241,15 @@ namespace CyleNia.TIProGUI.AlertV2
             {
                 throw new ArgumentException("Unknown dock choice: " + item.Action);
             }
+            MoveToDock(target);
+        }
+
+        /// <summary>
+        /// The window leaves its dock window, if any, and goes into that one; with null it floats.
+        /// </summary>
+        public void MoveToDock(MainDockForm target)
+        {
+            MainDockForm current = CurrentDock;
             if (null != current)
             {
                 current.ChildForms.Remove(this);

@@ -2,7 +2,6 @@ using System.Drawing;
 using System.Globalization;
 using System.Windows.Forms;
 using System.Xml;
-using CyleNia.TIProData;
 using CyleNia.TIProData.Interfaces;
 using CyleNia.XML;
 

@@ -4,7 +4,6 @@ using System.Globalization;
 using System.Linq;
 using System.Windows.Forms;
 using System.Xml;
-using CyleNia.TIProData;
 using CyleNia.XML;
 
 namespace CyleNia.TIProGUI.LimitAlerts

@@ -6,7 +6,7 @@ using CyleNia.ServerConnection;
 using CyleNia.TIProData.Interfaces;
 using CyleNia.XML;
 
-namespace CyleNia.TIProData
+namespace CyleNia.TIProGUI.LimitAlerts
 {
     /// <summary>
     /// The user's price alerts, kept on the server. Add, Delete and RequestList change or ask for

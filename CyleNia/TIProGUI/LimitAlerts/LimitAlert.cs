@@ -3,7 +3,7 @@ using System.Globalization;
 using System.Xml;
 using CyleNia.XML;
 
-namespace CyleNia.TIProData
+namespace CyleNia.TIProGUI.LimitAlerts
 {
     /// <summary>
     /// One price alert kept on the server: a symbol, a price and a direction. A long alert goes off

@@ -1,6 +1,6 @@
 using System.Xml;
 
-namespace CyleNia.TIProData
+namespace CyleNia.TIProGUI.LimitAlerts
 {
     /// <summary>
     /// A message about price alerts (LimitAlertsManager): its type ("alert" when alerts went off,
