@@ -21,7 +21,8 @@ namespace MarketExplorer
             // The connection master is looked up with an empty name and used for every request the
             // dialog sends.
             _connectionMaster = GuiEnvironment.FindConnectionMaster("");
-            SendWindowListRequest();
+            // Asked once the dialog has its handle, so the answer can always be passed to its thread.
+            Load += (sender, e) => SendWindowListRequest();
         }
 
         IConnectionMaster _connectionMaster;

@@ -185,7 +185,9 @@ namespace MarketExplorer
         {
             _token?.Cancel();
             _token = null;
-            if (IsDisposed || _config == "" || _connectionMaster == null || _connectionMaster.SendManager == null)
+            // The list is asked for once the window has its handle (OnLoad), so that every answer
+            // can be passed to the window's thread.
+            if (IsDisposed || !IsHandleCreated || _config == "" || _connectionMaster == null || _connectionMaster.SendManager == null)
             {
                 return;
             }
@@ -199,16 +201,27 @@ namespace MarketExplorer
             _token = request.Send(_connectionMaster.SendManager, this, null);
         }
 
+        protected override void OnLoad(EventArgs e)
+        {
+            base.OnLoad(e);
+            Start();
+        }
+
         public void OnMetaData(TopListRequest.Token token)
         {
             TopListInfo info = token.GetMetaData();
-            if (info == null || token != _token)
+            if (info == null)
             {
                 return;
             }
             List<ColumnInfo> columns = info.Columns.ToList();
+            // The token is compared on the window's thread, where Start has already kept it.
             OnUiThread(() =>
             {
+                if (token != _token)
+                {
+                    return;
+                }
                 _columns = columns;
                 if (!string.IsNullOrEmpty(info.WindowName))
                 {
@@ -229,12 +242,12 @@ namespace MarketExplorer
 
         public void OnRowData(List<RowData> rows, DateTime? start, DateTime? end, TopListRequest.Token token)
         {
-            if (token != _token)
-            {
-                return;
-            }
             OnUiThread(() =>
             {
+                if (token != _token)
+                {
+                    return;
+                }
                 // Every list is the whole set of symbols found now.
                 _rows.RaiseListChangedEvents = false;
                 _rows.Clear();
@@ -249,11 +262,14 @@ namespace MarketExplorer
 
         public void OnDisconnect(TopListRequest.Token token)
         {
-            if (token == _token)
+            // The list starts again once the connection is back.
+            OnUiThread(() =>
             {
-                // The list starts again once the connection is back.
-                OnUiThread(() => _reconnectTimer.Start());
-            }
+                if (token == _token)
+                {
+                    _reconnectTimer.Start();
+                }
+            });
         }
 
         private void OnUiThread(MethodInvoker code)
@@ -264,7 +280,7 @@ namespace MarketExplorer
             }
             if (IsHandleCreated)
             {
-                this.BeginInvokeIfRequired(code);
+                BeginInvoke(code);
             }
             else
             {

@@ -74,7 +74,9 @@ namespace EldeLio
             setStaticImageSplashScreen();
 		}
 
-        System.Windows.Forms.Integration.ElementHost _host = new System.Windows.Forms.Integration.ElementHost();
+        // Held as a Control, so that the form's type loads where WPF's interop assembly is missing
+        // (Mono); the constructor then fails inside CreateAndShow, which starts without a splash.
+        System.Windows.Forms.Control _host = new System.Windows.Forms.Integration.ElementHost();
 
         string _layoutFile;
 

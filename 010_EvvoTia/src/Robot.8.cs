@@ -596,7 +596,7 @@ namespace EvvoTia
                 {
                     _historicalOrders[broker].Clear();
                 }
-                foreach (var account in All.Data.OfType<TdAmeritradeAccount>().ToList())
+                foreach (var account in _accounts.OfType<TdAmeritradeAccount>().ToList())
                 {
                     if (account.Broker == broker)
                     {

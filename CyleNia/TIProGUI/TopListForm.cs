@@ -38,6 +38,7 @@ namespace CyleNia.TIProGUI
         private readonly Timer _reconnectTimer = new Timer { Interval = RECONNECT_MS };
         private List<ColumnInfo> _columns = new List<ColumnInfo>();
         private TopListRequest.Token _token;
+        private TopListRequest _request;
         private string _linkChannel = SymbolLinkChannels.DefaultLinkChannel;
 
         /// <summary>
@@ -228,13 +229,15 @@ namespace CyleNia.TIProGUI
                 SaveToMru = true
             };
             request.AddStandardRowDataColumns();
+            // Kept before sending: the first answer may come before Send returns the token.
+            _request = request;
             _token = request.Send(_connectionMaster.SendManager, this, null);
         }
 
         public void OnMetaData(TopListRequest.Token token)
         {
             TopListInfo info = token.GetMetaData();
-            if (info == null || token != _token)
+            if (info == null || token.GetRequest() != _request)
             {
                 return;
             }
@@ -266,7 +269,7 @@ namespace CyleNia.TIProGUI
 
         public void OnRowData(List<RowData> rows, DateTime? start, DateTime? end, TopListRequest.Token token)
         {
-            if (token != _token)
+            if (token.GetRequest() != _request)
             {
                 return;
             }
@@ -293,7 +296,7 @@ namespace CyleNia.TIProGUI
 
         public void OnDisconnect(TopListRequest.Token token)
         {
-            if (token != _token)
+            if (token.GetRequest() != _request)
             {
                 return;
             }

@@ -14,7 +14,8 @@ namespace DataServer
     /// auth_token_command, top_list, alerts, alert_history, traditional_alerts, config_window,
     /// market_snapshot, chart_bars, oddsmaker, money_machine_profile, journal and journal_command,
     /// performance and performance_command, ai_feed_command, trade_wave, candles_command
-    /// (make_and_show), execution_message, market_explorer, and paper_command and
+    /// (make_and_show), execution_message, market_explorer, quadaro_command, limit_alert_command,
+    /// ai_long_term, and paper_command and
     /// paper_trading_command (simulated trading). Market data comes from Data/MarketData.xml;
     /// simulated trading, candles and trade_wave take prices from it that move over time
     /// (MarketData.PriceAt). Other commands get an error reply.

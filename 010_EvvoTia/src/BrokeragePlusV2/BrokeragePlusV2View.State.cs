@@ -113,7 +113,7 @@ namespace EvvoTia.BrokeragePlusV2
         private string _activeChipsShown;
         private HoldToConfirmButton _flipButton;
         private Border _verbGroup;
-        private Window _fillActionsFloating;
+        private FillActionsWindow _fillActionsFloating;
 
         // Limit-out dialog and the stop editor.
         private PositionRowViewModel _limitOutSingle;

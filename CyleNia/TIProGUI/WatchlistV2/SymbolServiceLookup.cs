@@ -56,10 +56,12 @@ namespace CyleNia.TIProGUI.WatchlistV2
                 List<SymbolSuggestion> found = new List<SymbolSuggestion>();
                 foreach (RowData row in rows ?? new List<RowData>())
                 {
+                    // A symbol the server does not know still gets a row, one without values.
                     string symbol = row.GetSymbol("");
-                    if (symbol != "")
+                    string name = row.GetCompanyName("");
+                    if (symbol != "" && (name != "" || row.GetAsString("c_Price", "") != ""))
                     {
-                        found.Add(new SymbolSuggestion(symbol, row.GetCompanyName("")));
+                        found.Add(new SymbolSuggestion(symbol, name));
                     }
                 }
                 _answer(_text, found.Count == 0 ? null : found);
