@@ -345,7 +345,7 @@ namespace EldeLio
                 GuiEnvironment.MMPositionSizingMode = originalMMPositionSizingMode;
                 // Showing an empty tooltip for zero milliseconds clears any risk tooltip still
                 // visible on the text box.
-                toolTip1.Show(string.Empty, textBoxRiskBased, 0);
+                toolTip1.Hide(textBoxRiskBased);
                 // The message filter is removed on both close paths; leaving it registered would
                 // keep this form receiving application messages after it closes.
                 Application.RemoveMessageFilter((IMessageFilter)this);
@@ -703,7 +703,7 @@ namespace EldeLio
         private void Options_Resize(object sender, EventArgs e)
         {
             lblSample.Location = new System.Drawing.Point((grpSample.Width - lblSample.Width) / 2, (grpSample.Height - lblSample.Height) / 2);
-            toolTip1.Show(string.Empty, textBoxRiskBased, 0);
+            toolTip1.Hide(textBoxRiskBased);
         }
 
         /// <summary>

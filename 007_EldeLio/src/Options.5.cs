@@ -126,10 +126,10 @@ namespace EldeLio
                 textBoxSharesPerTrade.Enabled = false;
                 textBoxRiskBased.Enabled = true;
             }
-            // Showing empty text with a duration of 0 hides the risk help balloon. The same call
+            // Hiding the risk help balloon. The same call
             // follows each page change, move or click, so the balloon never stays behind once the
             // user moves on.
-            toolTip1.Show(string.Empty, textBoxRiskBased, 0);
+            toolTip1.Hide(textBoxRiskBased);
         }
 
         /// <summary>
@@ -145,13 +145,13 @@ namespace EldeLio
             textBoxDollarsPerTrade.Text = defaultAiDollarsPerTrade.ToString();
             textBoxSharesPerTrade.Text = defaultAiSharesPerTrade.ToString();
             textBoxRiskBased.Text = defaultAiRiskDollars.ToString();
-            toolTip1.Show(string.Empty, textBoxRiskBased, 0);
+            toolTip1.Hide(textBoxRiskBased);
         }
 
         private void buttonApplyAITradeSize_Click(object sender, EventArgs e)
         {
             ApplyAITradeSize();
-            toolTip1.Show(string.Empty, textBoxRiskBased, 0);
+            toolTip1.Hide(textBoxRiskBased);
         }
 
         /// <summary>
@@ -196,7 +196,7 @@ namespace EldeLio
 
         private void AITradeSizeTabSheet_Click(object sender, EventArgs e)
         {
-            toolTip1.Show(string.Empty, textBoxRiskBased, 0);
+            toolTip1.Hide(textBoxRiskBased);
         }
 
         private void btnCancel_Click(object sender, EventArgs e)
@@ -208,18 +208,18 @@ namespace EldeLio
             // 10000 ms keeps the help balloon up for 10 seconds.
             int MaxDisplayTime = 10000;
             // Hiding first makes a repeated click restart the balloon and its 10-second timeout.
-            toolTip1.Show(string.Empty, textBoxRiskBased, 0);
+            toolTip1.Hide(textBoxRiskBased);
             toolTip1.Show(riskHelpText, textBoxRiskBased, MaxDisplayTime);
         }
 
         private void Options_Move(object sender, EventArgs e)
         {
-            toolTip1.Show(string.Empty, textBoxRiskBased, 0);
+            toolTip1.Hide(textBoxRiskBased);
         }
 
         private void OptionsTabs_SelectedIndexChanged(object sender, EventArgs e)
         {
-            toolTip1.Show(string.Empty, textBoxRiskBased, 0);
+            toolTip1.Hide(textBoxRiskBased);
         }
 
         private void upgradeNowButton_Click(object sender, EventArgs e)

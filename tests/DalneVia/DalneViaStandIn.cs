@@ -16,8 +16,11 @@ namespace Tests.DalneVia
     /// </summary>
     public sealed class DalneViaStandIn : IDisposable
     {
-        public const string USER = "dalnevia-tester";
-        public const string PASSWORD = "secret";
+        // The program signs in to both services as one user, and every LoginManager login writes
+        // the session's user (TIUserSession), also the late login of another test's connection.
+        // So the stand-in knows the user the data-server tests sign in with.
+        public const string USER = "trader";
+        public const string PASSWORD = "trader";
 
         public DalneViaStandIn()
         {

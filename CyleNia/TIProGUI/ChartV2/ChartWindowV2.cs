@@ -18,19 +18,27 @@ namespace CyleNia.TIProGUI.ChartV2
 
         private static readonly WindowIconCache _windowIconCache = new WindowIconCache(FORM_TYPE);
 
-        private readonly ChartV2View _view;
+        // Typed object so that the class loads under Mono, which has no WPF: only the members
+        // that touch the view need it.
+        private readonly object _view;
+
+        private ChartV2View View
+        {
+            get { return (ChartV2View)_view; }
+        }
 
         public ChartWindowV2(IConnectionMaster connectionMaster, string symbol)
         {
             ClientSize = ScaledDefaultClientSize;
             MinimumSize = FloatingMinimum;
-            _view = new ChartV2View(new ServerChartDataSource(connectionMaster, this), this);
-            Controls.Add(new ElementHost { Dock = DockStyle.Fill, Child = _view });
+            ChartV2View view = new ChartV2View(new ServerChartDataSource(connectionMaster, this), this);
+            _view = view;
+            Controls.Add(new ElementHost { Dock = DockStyle.Fill, Child = view });
             _windowIconCache.SetIcon(this);
             SetOwnName("Chart");
             if (!string.IsNullOrWhiteSpace(symbol))
                 SetSymbol(symbol);
-            FormClosed += (s, e) => _view.Dispose();
+            FormClosed += (s, e) => View.Dispose();
         }
 
         public override WindowIconCache WindowIconCache
@@ -45,14 +53,14 @@ namespace CyleNia.TIProGUI.ChartV2
 
         public string Symbol
         {
-            get { return _view.Symbol; }
+            get { return View.Symbol; }
         }
 
         /// <summary>Shows a symbol, with it in the caption.</summary>
         public void SetSymbol(string symbol)
         {
-            _view.SetSymbol(symbol);
-            SetCaptionNote(_view.Symbol);
+            View.SetSymbol(symbol);
+            SetCaptionNote(View.Symbol);
         }
 
         /// <summary>Makes chart windows come back from layouts.</summary>
