@@ -1,16 +1,30 @@
 #!/usr/bin/env bash
 # Builds the solution into bin/ and runs the tests under Mono and Xvfb; prints "N passed, N failed".
+# Each namespace of tests/ runs in its own process (the program's statics, windows and connections stay
+# with the process), one after the other; a group that ends without its results counts as failed.
 set -e
 cd "$(dirname "$0")"
 dotnet build Main.slnx -c Release -nologo -v q -clp:NoSummary
-cd bin
+rm -rf TestResults && mkdir TestResults
 set +e
-MONO_IOMAP=all xvfb-run -a mono xunit.console.exe Tests.dll -noappdomain -parallel none -xml ../TestResults.xml
-status=$?
-cd ..
+status=0
+groups=$(grep -rhoE "^namespace Tests\.[A-Za-z0-9]+" tests --include=*.cs | cut -d' ' -f2 | sort -u)
+echo "$groups" > TestResults/groups.txt
+for group in $groups; do
+  (cd bin && MONO_IOMAP=all timeout 1200 xvfb-run -a mono xunit.console.exe Tests.dll -noappdomain -parallel none \
+    -namespace "$group" -xml "../TestResults/$group.xml") || status=1
+done
 python3 - <<'PY'
-import xml.etree.ElementTree as ET
-a = ET.parse("TestResults.xml").getroot().find("assembly")
-print(f"{a.get('passed')} passed, {a.get('failed')} failed, {a.get('skipped')} skipped")
+import os, xml.etree.ElementTree as ET
+passed = failed = skipped = 0
+for group in open("TestResults/groups.txt").read().split():
+    path = os.path.join("TestResults", group + ".xml")
+    if not os.path.exists(path):
+        print(f"{group}: no results (the run ended early)")
+        failed += 1
+        continue
+    a = ET.parse(path).getroot().find("assembly")
+    passed += int(a.get("passed")); failed += int(a.get("failed")); skipped += int(a.get("skipped"))
+print(f"{passed} passed, {failed} failed, {skipped} skipped")
 PY
 exit $status

@@ -8,7 +8,9 @@ mono DataServer.exe --port "$port" &
 server=$!
 mono DalneViaServer.exe --port 5090 &
 services=$!
-trap 'kill $server $services 2>/dev/null' EXIT
+mono MibeVioServer.exe --port 5095 &
+mibevio=$!
+trap 'kill $server $services $mibevio 2>/dev/null' EXIT
 sleep 1
 if [ -n "$DISPLAY" ]; then
   mono EldeLio.exe "$@"

@@ -530,6 +530,8 @@ namespace AIStrategyWindow {
                 _refreshTimer.Tick -= _refreshTimer_Tick;
             }
             ClearAiConnections();
+            if (_aiDataMain != null)
+                _aiDataMain.AiSegmentsReceived -= _aiManager_AiSegmentsReceived;
             ClearAllData();
             _dataGridViewColumns.Clear();
             _dataGridViewColumnsNames.Clear();
@@ -750,10 +752,16 @@ namespace AIStrategyWindow {
             try {
                 _configWindowManager = null;
                 bool needConfig = false;
-                // Removes only this segment's strategies, so in "all" mode the other segments keep
-                // their rows while this one is reloaded.
+                // Removes only this segment's strategies and their rows, so in "all" mode the other
+                // segments keep their rows while this one is reloaded.
                 foreach (AIStrategy thisStrategy in _strategies.ToList().Where(x => x.SegmentCode == segment)) {
                     _strategies.Remove(thisStrategy);
+                    RowData oldRow;
+                    if (_strategyToRowData.TryGetValue(thisStrategy, out oldRow)) {
+                        _rowDatas.Remove(oldRow);
+                        _strategyToRowData.Remove(thisStrategy);
+                    }
+                    _aiStrats.Remove(thisStrategy);
                 }
                 foreach (AIStrategy strategy in AiUtils.GetStrategiesFromResponse(xml, segment, _availableSegments)) {
                     strategy.onNewStrategyTradeReceived += strategy_onNewStrategyTradeReceived;

@@ -48,13 +48,7 @@ namespace MarketExplorer
             Size = new Size(600, 400);
             WINDOW_ICON_CACHE.SetIcon(this);
 
-            _grid.Dock = DockStyle.Fill;
-            _grid.SetGridDefaults();
-            _grid.DataSource = _rows;
-            _grid.ContextMenuStrip = _menu;
-            _grid.CellDoubleClick += Grid_CellDoubleClick;
-            Controls.Add(_grid);
-            ContextMenuStrip = _menu;
+            RowDataGrid.SetUp(this, _grid, _rows, _menu, () => _linkChannel);
             _reconnectTimer.Tick += (sender, e) =>
             {
                 _reconnectTimer.Stop();
@@ -227,16 +221,7 @@ namespace MarketExplorer
                 {
                     Text = info.WindowName;
                 }
-                _grid.Columns.Clear();
-                using (Graphics graphics = _grid.CreateGraphics())
-                {
-                    foreach (ColumnInfo column in _columns)
-                    {
-                        Column gridColumn = DataCell.GetColumn(column, _connectionMaster, this, null, false, graphics, _grid.Font);
-                        RowDataHelper.SetHeaderCellDefaults(gridColumn.HeaderCell);
-                        _grid.Columns.Add(gridColumn);
-                    }
-                }
+                RowDataGrid.ShowColumns(this, _grid, _columns, _connectionMaster);
             });
         }
 
@@ -249,14 +234,7 @@ namespace MarketExplorer
                     return;
                 }
                 // Every list is the whole set of symbols found now.
-                _rows.RaiseListChangedEvents = false;
-                _rows.Clear();
-                foreach (RowData row in rows)
-                {
-                    _rows.Add(row);
-                }
-                _rows.RaiseListChangedEvents = true;
-                _rows.ResetBindings();
+                RowDataGrid.ShowRows(_rows, rows);
             });
         }
 
@@ -274,35 +252,10 @@ namespace MarketExplorer
 
         private void OnUiThread(MethodInvoker code)
         {
-            if (IsDisposed || Disposing)
-            {
-                return;
-            }
-            if (IsHandleCreated)
-            {
-                BeginInvoke(code);
-            }
-            else
-            {
-                code();
-            }
+            RowDataGrid.OnUiThread(this, code);
         }
 
         #endregion
-
-        private void Grid_CellDoubleClick(object sender, DataGridViewCellEventArgs e)
-        {
-            if (e.RowIndex < 0 || e.RowIndex >= _rows.Count)
-            {
-                return;
-            }
-            RowData row = _rows[e.RowIndex];
-            string symbol = row.GetSymbol("");
-            if (symbol != "")
-            {
-                GuiEnvironment.sendSymbolToExternalConnector(symbol, "", "", this, row, false, Text, false, _linkChannel, GuiEnvironment.GetDockWindowID(this));
-            }
-        }
 
         protected override void OnFormClosed(FormClosedEventArgs e)
         {

@@ -1488,9 +1488,11 @@ namespace BrokerInterfacePaper
                 DebugTextLogger.Log(this, $"paper NOT SENDING order {order?.Symbol} local_id={order?.LocalOrderId} - simulated trading is not connected");
                 return;
             }
-            // The entry method is sent only for unentered-orders submissions. Every other source
-            // sends an empty value.
-            var entryMethodValue = order.Source == TradeOrderSource.CYLENIA_UNENTERED_ORDERS
+            // The entry method is sent for Money Machine orders (the server's code, which comes
+            // back as "Money Machine") and unentered-orders submissions. Every other source sends
+            // an empty value.
+            var entryMethodValue = order.Source == TradeOrderSource.MoneyMachine ? "money_machine"
+         : order.Source == TradeOrderSource.CYLENIA_UNENTERED_ORDERS
          ? TradeOrderSource.CYLENIA_UNENTERED_ORDERS.ToString() : "";
 
             // Prices go out as nullable doubles, so unset prices are sent as null. outside_rth is

@@ -689,7 +689,7 @@ namespace EvvoTia
         private static bool TooEarlyForStrategy(TradingStrategy strategy, DateTime? referenceDate)
         {
             // Falls back to the current Eastern time when the alert has no time.
-            var currentTime = TimeZoneInfo.ConvertTimeBySystemTimeZoneId(DateTime.UtcNow, "Eastern Standard Time");
+            var currentTime = TimeZoneInfo.ConvertTime(DateTime.UtcNow, TimeZoneConverter.TZConvert.GetTimeZoneInfo("Eastern Standard Time"));
             if (referenceDate != null)
             {
                 currentTime = GuiEnvironment.ConvertTimeCheckingKindProperty((DateTime)referenceDate, ServerFormats.CurrentTimeZone, GuiEnvironment.GetMarketTimeZone());
@@ -701,7 +701,7 @@ namespace EvvoTia
 
         private static bool TooLateForStrategy(TradingStrategy strategy, DateTime? referenceDate)
         {
-            var currentTime = TimeZoneInfo.ConvertTimeBySystemTimeZoneId(DateTime.UtcNow, "Eastern Standard Time");
+            var currentTime = TimeZoneInfo.ConvertTime(DateTime.UtcNow, TimeZoneConverter.TZConvert.GetTimeZoneInfo("Eastern Standard Time"));
             if (referenceDate != null)
             {
                 currentTime = GuiEnvironment.ConvertTimeCheckingKindProperty((DateTime)referenceDate, ServerFormats.CurrentTimeZone, GuiEnvironment.GetMarketTimeZone());

@@ -624,6 +624,10 @@ namespace EvvoTia
                                     _enteringSymbolPositions.RemoveAll(s => s.Equals(symbol));
                                     _haltedSymbols.RemoveAll(s => s.Equals(symbol));
                                 }
+                                else
+                                {
+                                    EnterAfterHaltCheck(symbol, rank, shares, lastPrice, strategy, reEntryAllowed && !strategy.UseTradeWave, "Top List");
+                                }
                             });
                         }
                         else if (_haltedSymbols.Contains(symbol))

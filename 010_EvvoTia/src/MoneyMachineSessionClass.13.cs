@@ -59,11 +59,24 @@ namespace EvvoTia
         #endregion
 
         /// <summary>
-        /// Adopts the window, journal, positions, orders and accounts of a complete environment.
+        /// Adopts the window, journal, positions, orders and accounts of a complete environment;
+        /// without one, those of the classic Robot window that is open now (none when it is not).
         /// </summary>
         public void AdoptEnvironment(EvvoTia.MoneyMachine.Ports.MoneyMachineEnvironment environment)
         {
-            if (environment == null || !environment.IsComplete) return;
+            if (environment == null || !environment.IsComplete)
+            {
+                _robot = RobotUtils.FindExistingRobotForm();
+                if (_robot == null) return;
+                environment = new EvvoTia.MoneyMachine.Ports.MoneyMachineEnvironment
+                {
+                    Window = new EvvoTia.MoneyMachine.Adapters.RobotWindow(_robot),
+                    Positions = new EvvoTia.MoneyMachine.Adapters.RobotPositionBook(_robot),
+                    Orders = new EvvoTia.MoneyMachine.Adapters.RobotOrderBook(_robot),
+                    Accounts = new EvvoTia.MoneyMachine.Adapters.RobotAccountBook(_robot),
+                    Journal = new EvvoTia.MoneyMachine.Adapters.RobotJournal(_robot)
+                };
+            }
             _window = environment.Window;
             _journal = environment.Journal;
             _positions = environment.Positions;

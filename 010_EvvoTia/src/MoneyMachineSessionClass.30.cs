@@ -23,7 +23,7 @@ namespace EvvoTia
         /// <summary>
         /// A session for the account of the settings. The environment joins it to the window it
         /// trades through (Brokerage Plus v2, an alert or race window); without a complete one the
-        /// session works through the classic Robot window.
+        /// session works through the classic Robot window (AdoptEnvironment).
         /// </summary>
         public MoneyMachineSessionClass(IConnectionMaster connectionMaster, IMoneyMachineHost host,
             MoneyMachineSettingsClass moneyMachineSettings, MoneyMachineEnvironment environment)
@@ -32,25 +32,10 @@ namespace EvvoTia
             _sendManager = connectionMaster?.SendManager;
             _host = host;
             _moneyMachineSettings = moneyMachineSettings;
-            if (environment != null && environment.IsComplete)
-            {
-                AdoptEnvironment(environment);
-            }
-            else
-            {
-                _robot = RobotUtils.FindExistingRobotForm();
-                if (_robot != null)
-                {
-                    AdoptEnvironment(new MoneyMachineEnvironment
-                    {
-                        Window = new RobotWindow(_robot),
-                        Positions = new RobotPositionBook(_robot),
-                        Orders = new RobotOrderBook(_robot),
-                        Accounts = new RobotAccountBook(_robot),
-                        Journal = new RobotJournal(_robot)
-                    });
-                }
-            }
+            // Refreshes the treemap while it is shown; StartAutoTradingOnAccount turns it on.
+            _treemapTimer = new System.Timers.Timer(5000) { AutoReset = true };
+            _treemapTimer.Elapsed += _treemapTimer_Elapsed;
+            AdoptEnvironment(environment);
         }
 
         #region Account and capacity
@@ -191,6 +176,39 @@ namespace EvvoTia
                 }
             }
             _window.Submit(symbol, _account, options != null && options.Limit ? TradeType.Limit : TradeType.Market, buy, shares, options);
+        }
+
+        /// <summary>
+        /// The entry once the halt check found the symbol trading: with a seat free (the symbol's
+        /// own entering mark takes none), or a re-entry allowed past the maximum, the position is
+        /// created and its price feed started; otherwise it is declined. Either way the symbol no
+        /// longer counts as entering.
+        /// </summary>
+        private void EnterAfterHaltCheck(string symbol, int rank, decimal shares, double price, MoneyMachineSettingsClass strategy,
+            bool allowReEntryExceedingMax, string from)
+        {
+            try
+            {
+                int taken = CommittedPositionCount - (HoldsOpen(symbol) ? 0 : 1);
+                if (taken < SessionMaxPositions || allowReEntryExceedingMax)
+                {
+                    _journal?.Write(_account, "Entering " + symbol + " from " + from + (_armed.Count > 1 ? " for " + ArmName(strategy) : "") + ".");
+                    CreateSymbolPosition(symbol, rank, shares, price, strategy.UseTradeWave, strategy);
+                    CreateSymbolTopListDataFeed(symbol, price);
+                }
+                else
+                {
+                    DeclinedNoFreeSlot();
+                }
+            }
+            catch (Exception ex)
+            {
+                TILogger.Error(ex.Message, ex, "MoneyMachineSessionClass.EnterAfterHaltCheck", _account?.Broker?.Name(), strategy);
+            }
+            finally
+            {
+                _enteringSymbolPositions.RemoveAll(x => x == symbol);
+            }
         }
 
         /// <summary>

@@ -427,6 +427,10 @@ namespace EvvoTia
                                                     {
                                                         _enteringSymbolPositions.RemoveAll(x => x != null && x.Equals(limitAlert.Symbol));
                                                     }
+                                                    else
+                                                    {
+                                                        EnterAfterHaltCheck(limitAlert.Symbol, 0, shares, (double)limitAlert.CurrentPrice.Value, _moneyMachineSettings, allowReEntryExceedingMax, "Price Alert");
+                                                    }
                                                 });
                                         }
                                         else if (_haltedSymbols.Contains(limitAlert.Symbol))
@@ -603,6 +607,10 @@ namespace EvvoTia
                                             {
                                                 _enteringSymbolPositions.RemoveAll(x => x != null && x.Equals(alertSymbol));
                                             }
+                                            else
+                                            {
+                                                EnterAfterHaltCheck(alertSymbol, 0, shares, alertPrice, strategy, allowReEntryExceedingMax, "Alert");
+                                            }
                                         });
                                 }
                                 else if (_haltedSymbols.Contains(alertSymbol))
@@ -704,6 +712,7 @@ namespace EvvoTia
                                         && !EntryBackedOff(symbol))
                                     {
                                         _enteringSymbolPositions.Add(symbol);
+                                        int raceRank = idx + 1;
                                         MarketDataClient.Instance.GetHaltsResumes(symbol, true, haltsResumes =>
                                             {
                                                 if (haltsResumes != null)
@@ -717,6 +726,10 @@ namespace EvvoTia
                                                 if (_haltedSymbols.Contains(symbol))
                                                 {
                                                     _enteringSymbolPositions.RemoveAll(x => x != null && x.Equals(symbol));
+                                                }
+                                                else
+                                                {
+                                                    EnterAfterHaltCheck(symbol, raceRank, shares, lastPrice, strategy, allowReEntryExceedingMax, "Race");
                                                 }
                                             });
                                     }

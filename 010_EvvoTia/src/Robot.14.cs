@@ -166,7 +166,10 @@ namespace EvvoTia
                     return;
                 }
                 if (!limitPrice.HasValue)
+                {
                     AddMessage("[Money Machine] No last price for " + symbol + " - sending a market entry instead of a limit.", "Auto Trading", true);
+                    tradeType = TradeType.Market;
+                }
             }
             // The order's good-until time is the entry's active seconds plus
             // BrokerBackstopSlackSeconds, so the broker's expiry falls after the entry's own

@@ -753,6 +753,8 @@ namespace EvvoTia
         private void ExecuteRefreshOrdersFollowUp(string symbol)
         {
             RobotPerfLog.Log(this, $"[RefreshChartsOrders] FOLLOW-UP symbol={symbol}");
+            // The timer outlives a closed window, which can no longer be invoked on.
+            if (IsDisposed) return;
             MiscHelper.InvokeIfRequired(this, () =>
             {
                 var charts = Charts.GetAllOpenCharts().Where(x => x.Symbol == symbol);

@@ -164,6 +164,7 @@ namespace EvvoTia
             {
                 Window = form,
                 Title = form.Text,
+                Config = (form as RealTimeStockRaceForm)?.Config,
                 Kind = SourceKind.Race,
             };
             return null;
@@ -1287,6 +1288,8 @@ namespace EvvoTia
                 toolsMenu.Items.Remove(panelItem);
                 toolsMenu.Items.Insert(toolsMenu.Items.IndexOf(brokeragePlusV2Item) + 1, panelItem);
             }
+            // TIGmo's own start: the chart buttons and the status window only reach a TIGmo that is already on.
+            _mainProgram.AddToToolsMenu("TIGmo Full Auto", () => TimoFullAutoClicked());
             var accountsMenu = _mainProgram.AddToRealToolsMenu("Trading Accounts", null);
             accountsMenu.DropDownItems.Add(new ToolStripMenuItem("..."));
             accountsMenu.DropDownOpening += (a, b) => FillTradingAccountsMenu(accountsMenu);

@@ -1321,7 +1321,7 @@ namespace EvvoTia
             }
             else
             {
-                strategy.StopLossType = TradeStopLossType.NoStop;
+                strategy.StopLossType = TradeStopLossType.None;
             }
 
             if (XmlHelper.Property(oddsmaker, "CHK_PROFIT_TARGET", false))
@@ -1345,7 +1345,7 @@ namespace EvvoTia
             }
             else
             {
-                strategy.TargetType = TradeStopLossType.NoStop;
+                strategy.TargetType = TradeStopLossType.None;
             }
 
             if (XmlHelper.Property(oddsmaker, "RDO_EXIT_COND_ANOTHER_ALERT", false))

@@ -290,9 +290,11 @@ namespace BrokerInterfaceAlpaca
 			{
                 TILogger.Information("Disconnecting", "", BROKER, null);
 
+                // The client is taken now: _client is cleared below, before the task runs.
+                var client = _client;
                 Task.Run(() =>
                 {
-                    _client.Disconnect();
+                    client.Disconnect();
                 });
 
                 _connected = false;

@@ -77,13 +77,7 @@ namespace CyleNia.TIProGUI
             Size = new Size(500, 400);
             _windowIconCache.SetIcon(this);
 
-            _grid.Dock = DockStyle.Fill;
-            _grid.SetGridDefaults();
-            _grid.DataSource = _rows;
-            _grid.ContextMenuStrip = _menu;
-            _grid.CellDoubleClick += Grid_CellDoubleClick;
-            Controls.Add(_grid);
-            ContextMenuStrip = _menu;
+            RowDataGrid.SetUp(this, _grid, _rows, _menu, () => _linkChannel);
 
             _menu.Items.Add("Configure...", null, (sender, e) => Configure());
             _menu.Items.Add("Clear", null, (sender, e) => _rows.Clear());
@@ -268,16 +262,7 @@ namespace CyleNia.TIProGUI
             _columns = shown;
             OnUiThread(() =>
             {
-                _grid.Columns.Clear();
-                using (Graphics graphics = _grid.CreateGraphics())
-                {
-                    foreach (ColumnInfo column in _columns)
-                    {
-                        Column gridColumn = DataCell.GetColumn(column, _connectionMaster, this, null, false, graphics, _grid.Font);
-                        RowDataHelper.SetHeaderCellDefaults(gridColumn.HeaderCell);
-                        _grid.Columns.Add(gridColumn);
-                    }
-                }
+                RowDataGrid.ShowColumns(this, _grid, _columns, _connectionMaster);
             });
         }
 
@@ -313,35 +298,10 @@ namespace CyleNia.TIProGUI
 
         private void OnUiThread(MethodInvoker code)
         {
-            if (IsDisposed || Disposing)
-            {
-                return;
-            }
-            if (IsHandleCreated)
-            {
-                this.BeginInvokeIfRequired(code);
-            }
-            else
-            {
-                code();
-            }
+            RowDataGrid.OnUiThread(this, code);
         }
 
         #endregion
-
-        private void Grid_CellDoubleClick(object sender, DataGridViewCellEventArgs e)
-        {
-            if (e.RowIndex < 0 || e.RowIndex >= _rows.Count)
-            {
-                return;
-            }
-            RowData row = _rows[e.RowIndex];
-            string symbol = row.GetSymbol("");
-            if (symbol != "")
-            {
-                GuiEnvironment.sendSymbolToExternalConnector(symbol, "", "", this, row, false, Text, false, _linkChannel, GuiEnvironment.GetDockWindowID(this));
-            }
-        }
 
         protected override void OnFormClosed(FormClosedEventArgs e)
         {

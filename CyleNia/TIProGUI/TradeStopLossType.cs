@@ -9,7 +9,6 @@ namespace CyleNia.TIProGUI
     {
         /// <summary>No stop.</summary>
         None = 0,
-        NoStop = None,
 
         /// <summary>An offset in dollars from the reference price, or an absolute price.</summary>
         Dollars = 1,

@@ -7,10 +7,11 @@ namespace DalneViaServer
 {
     /// <summary>
     /// Stand-in for the DalneVia broker and market-data services, on 127.0.0.1.
-    /// Usage: DalneViaServer.exe [--port N] [--user NAME:PASSWORD]... [--entitle NAME]...
+    /// Usage: DalneViaServer.exe [--port N] [--user NAME:PASSWORD]...
     ///        [--data market-data.csv] [--step-ms N]
     /// Defaults: port 5090, the users trader:trader and DEMO:DEMO (those of the data-server
-    /// stand-in) with no market-data entitlement, the market file beside the exe, a market step
+    /// stand-in) with no market-data entitlement (a paid service: only a test's own call to
+    /// DalneViaService entitles a user), the market file beside the exe, a market step
     /// every 500 ms. The program's BROKER_SERVICES/SERVICE_ENDPOINT setting names it as
     /// http://127.0.0.1:5090 (the http:// tells the clients to use http and ws, not TLS).
     /// </summary>
@@ -34,9 +35,6 @@ namespace DalneViaServer
                     case "--user":
                         var user = args[i + 1].Split(new[] { ':' }, 2);
                         passwords[user[0]] = user.Length > 1 ? user[1] : "";
-                        break;
-                    case "--entitle":
-                        entitled.Add(args[i + 1]);
                         break;
                     case "--data":
                         dataFile = args[i + 1];

@@ -19,8 +19,9 @@ namespace DataServer
     /// paper_trading_command (simulated trading). Market data comes from Data/MarketData.xml;
     /// simulated trading, candles and trade_wave take prices from it that move over time
     /// (MarketData.PriceAt). Other commands get an error reply.
-    /// Usage: DataServer.exe [--port N] [--data FOLDER] [--grant USER:SERVICE]...
-    /// Defaults: port 7500 (0 picks a free one), the DataServerData folder beside the exe, no grants.
+    /// Usage: DataServer.exe [--port N] [--data FOLDER]
+    /// Defaults: port 7500 (0 picks a free one), the DataServerData folder beside the exe. No paid service is granted:
+    /// only a test's own call to ServerData.Grant grants one.
     /// Prints "listening on 127.0.0.1:PORT" once it accepts connections.
     /// </summary>
     public static class Program
@@ -42,22 +43,12 @@ namespace DataServer
                     case "--data":
                         dataFolder = args[i + 1];
                         break;
-                    case "--grant":
-                        break;
                     default:
                         Console.Error.WriteLine("Unknown option " + args[i]);
                         return 2;
                 }
             }
             data = new ServerData(dataFolder);
-            for (int i = 0; i + 1 < args.Length; i += 2)
-            {
-                if (args[i] == "--grant")
-                {
-                    string[] grant = args[i + 1].Split(new[] { ':' }, 2);
-                    data.Grant(grant[0], grant.Length > 1 ? grant[1] : "");
-                }
-            }
             Server server = new Server(data, port);
             server.Start();
             Console.WriteLine("listening on 127.0.0.1:" + server.Port);

@@ -9,7 +9,7 @@ namespace DataServer
     /// <summary>
     /// What the stand-in answers from: the data folder, and in it DataServer.xml with the users,
     /// the services that permissions are asked about, and the share code of the default layout.
-    /// No service is granted to anyone unless Grant says so (a test's own call, or --grant).
+    /// No service is granted to anyone unless Grant says so (a test's own call).
     /// </summary>
     public class ServerData
     {
@@ -19,6 +19,11 @@ namespace DataServer
             public string Name;
             public string Password;
             public int Id;
+            /// <summary>
+            /// When a paid account's next payment is due (UTC); null for an account that is not
+            /// a paid one. No user has one unless a test's own call sets it.
+            /// </summary>
+            public DateTime? NextPaymentUtc;
         }
 
         private readonly Dictionary<string, User> _users = new Dictionary<string, User>(StringComparer.OrdinalIgnoreCase);

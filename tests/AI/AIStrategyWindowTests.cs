@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
+using System.Xml;
 using AIStrategyWindow;
 using CyleNia.Extensions;
 using CyleNia.MiscSupport;
@@ -11,6 +12,8 @@ using CyleNia.ServerConnection;
 using CyleNia.TIProData;
 using CyleNia.TIProData.Interfaces;
 using CyleNia.TIProGUI;
+using CyleNia.TIProGUI.AI;
+using CyleNia.XML;
 using DataServer;
 using Xunit;
 
@@ -60,7 +63,7 @@ namespace Tests.AI
 
         public void Dispose()
         {
-            foreach (Form form in Application.OpenForms.OfType<StrategyTradesForm>().ToList())
+            foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => f is StrategyTradesForm || f is LongTermStrategyTradesForm || f is AIStrategyForm).ToList())
             {
                 form.Close();
             }
@@ -109,6 +112,126 @@ namespace Tests.AI
             Assert.True(window.DataGrids.Single().Parent.Parent.Parent.Visible);
             // NVDA is at a new high and running up (main); TSLA runs down (the second segment).
             WaitFor(() => Symbols(window).Contains("NVDA") && Symbols(window).Contains("TSLA"), "no AI trades");
+        }
+
+        /// <summary>Lets the window work for a while (answers that should not change it).</summary>
+        private static void Pump(int milliseconds)
+        {
+            Stopwatch watch = Stopwatch.StartNew();
+            while (watch.ElapsedMilliseconds < milliseconds)
+            {
+                Application.DoEvents();
+                System.Threading.Thread.Sleep(20);
+            }
+        }
+
+        private static IEnumerable<Control> All(Control parent)
+        {
+            foreach (Control child in parent.Controls)
+            {
+                yield return child;
+                foreach (Control grandChild in All(child))
+                {
+                    yield return grandChild;
+                }
+            }
+        }
+
+        private static ToolStripMenuItem Item(ToolStripItemCollection items, string name)
+        {
+            foreach (ToolStripMenuItem item in items.OfType<ToolStripMenuItem>())
+            {
+                ToolStripMenuItem found = item.Name == name ? item : Item(item.DropDownItems, name);
+                if (found != null)
+                {
+                    return found;
+                }
+            }
+            return null;
+        }
+
+        [Fact]
+        public void InHistoryModeTheWindowShowsTheDaysTradesNotTheLiveOnesUntilLive()
+        {
+            _server.Data.Grant("trader", "ai");
+            GuiEnvironment.Authorizations["ai"] = true;
+            StrategyTradesForm window = OpenTradesWindow();
+            WaitFor(() => Symbols(window).Count > 0, "no AI trades");
+
+            // History: All Signals > Yesterday. The stand-in's trades are all of today, so the
+            // previous trading day has none, and the live trades must not come in meanwhile.
+            ToolStripMenuItem yesterday = Item(window.MyContextMenuStrip.Items, "historyAllYesterdayToolStripMenuItem1");
+            yesterday.PerformClick();
+            Assert.True(yesterday.Checked);
+            WaitFor(() => Symbols(window).Count == 0, "live trades in history mode");
+            Pump(2000);
+            Assert.Empty(Symbols(window));
+
+            // Live again: the live trades come back.
+            Item(window.MyContextMenuStrip.Items, "historyAllLiveToolStripMenuItem1").PerformClick();
+            Assert.False(yesterday.Checked);
+            WaitFor(() => Symbols(window).Count > 0, "no live trades");
+        }
+
+        [Fact]
+        public void TheLongTermWindowShowsTheHeldTradesAsRowsAndTiles()
+        {
+            _server.Data.Grant("trader", "ai");
+            GuiEnvironment.Authorizations["ai"] = true;
+            // The long-term feed goes through the program's one connection, the first made
+            // (ConnectionMaster.First): in this process that may be an earlier test's, so it is
+            // pointed at this test's stand-in (it signs in again with its own user, "trader").
+            ConnectionMaster first = ConnectionMaster.First;
+            first.ConnectionBase.ConnectionFactory = new TcpIpConnectionFactory("127.0.0.1", _server.Port);
+            first.ConnectionBase.Reset();
+            ExtensionHelper helper = new ExtensionHelper(new Host(this), "AIStrategyWindowExtension.DLL", "GetExtensions");
+            helper.GetExtensions<IMainInit>().Single().MainInit();
+            _menu["Premium AI &Long Term Strategy Trades Window"]();
+            LongTermStrategyTradesForm window = Application.OpenForms.OfType<LongTermStrategyTradesForm>().Single();
+            DataGridView grid = All(window).OfType<DataGridView>().Single();
+
+            // The stand-in holds every symbol that moved since the close: AAPL long, MSFT short.
+            Func<List<RowData>> rows = () => grid.Rows.Cast<DataGridViewRow>().Select(r => (RowData)r.DataBoundItem).ToList();
+            WaitFor(() => rows().Any(r => r.GetSymbol("") == "MSFT"), "no long-term trades");
+            Assert.Equal("true", rows().Single(r => r.GetSymbol("") == "AAPL").GetAsString("Long", ""));
+            WaitFor(() => All(window).OfType<LongTermStrategyTradeTileControl>().Any(t => t.Symbol == "AAPL"), "no tiles");
+        }
+
+        [Fact]
+        public void TheStrategyWindowListsEverySegmentsStrategiesAndLetsTheFeedGoWhenClosed()
+        {
+            _server.Data.Grant("trader", "ai");
+            GuiEnvironment.Authorizations["ai"] = true;
+            ExtensionHelper helper = new ExtensionHelper(new Host(this), "AIStrategyWindowExtension.DLL", "GetExtensions");
+            helper.GetExtensions<IMainInit>().Single().MainInit();
+            _menu["Premium A&I Strategy Window"]();
+            AIStrategyForm window = Application.OpenForms.OfType<AIStrategyForm>().Single();
+            AIStrategyGrid strategyGrid = All(window).OfType<AIStrategyGrid>().Single();
+            DataGridView grid = All(strategyGrid).OfType<DataGridView>().Single();
+            // The stand-in's strategies: three in "Main", two in "Momentum".
+            WaitFor(() => grid.RowCount == 5, "no strategies");
+            Pump(1000);
+            Assert.Equal(5, grid.RowCount);
+            Assert.Contains(strategyGrid.getAIStrategies(), strategy => strategy.Strategy == "Volume Surge");
+
+            // Closed, it answers no later list of segments (another window asks for one).
+            window.Close();
+            Assert.Empty(strategyGrid.getAIStrategies());
+            bool answered = false;
+            Action<List<AiSegment>> onSegments = segments => answered = true;
+            IAiData main = AiDataManager.Instance().GetAiData("main");
+            main.AiSegmentsReceived += onSegments;
+            try
+            {
+                main.RequestSegments();
+                WaitFor(() => answered, "no segments");
+                Pump(2000);
+                Assert.Empty(strategyGrid.getAIStrategies());
+            }
+            finally
+            {
+                main.AiSegmentsReceived -= onSegments;
+            }
         }
 
         [Fact]

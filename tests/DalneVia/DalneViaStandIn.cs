@@ -31,6 +31,12 @@ namespace Tests.DalneVia
 
             TIUserSession.UserName = USER;
             TIUserSession.Password = PASSWORD;
+            if (MarketDataClient.Created)
+            {
+                // A main-form test ran first and its client (one a process) reaches another endpoint.
+                MarketDataClient.Instance.Disconnect();
+                typeof(MarketDataClient).GetField("_instance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
+            }
             MarketDataClient.Create(Endpoint, "", "test-api-key", 0, 0, false, false);
         }
 

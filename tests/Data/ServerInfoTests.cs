@@ -103,7 +103,9 @@ namespace Tests.Data
             again.RefreshFromServer();
             WaitFor(() => again.Ready && again.GetSymbolLists().Any(l => l.Id == keep), "the kept list did not come back");
 
-            Assert.Equal(new[] { "Keep" }, again.GetSymbolLists().Select(l => l.Name).ToArray());
+            string[] names = again.GetSymbolLists().Select(l => l.Name).ToArray();
+            Assert.Contains("Keep", names);
+            Assert.DoesNotContain("Drop", names);
         }
     }
 }

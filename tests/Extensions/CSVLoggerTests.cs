@@ -171,6 +171,13 @@ namespace Tests.Extensions
             form.SaveLayout(root);
             Assert.Equal("True", root.SelectSingleNode("//ROWDATA_LOGGER/@ENABLED")?.Value);
 
+            // The window restored from that layout has its logging on too.
+            TopListForm.RegisterLayout();
+            LayoutManager.Instance().Restore(root, false, false, false, "", "", 0);
+            TopListForm restored = Application.OpenForms.OfType<TopListForm>().Single(f => f != form);
+            Assert.True(restored.ContextMenuStrip.Items.OfType<ToolStripMenuItem>().Single(i => i.Text == "Alert Logging").Checked);
+            restored.Close();
+
             // Switched off, the layout says so, and the file keeps the last list.
             item = form.ContextMenuStrip.Items.OfType<ToolStripMenuItem>().Single(i => i.Text == "Alert Logging");
             item.PerformClick();

@@ -12,6 +12,7 @@ using CyleNia.ServerConnection;
 using CyleNia.TIProData;
 using CyleNia.TIProData.Interfaces;
 using CyleNia.TIProGUI;
+using CyleNia.XML;
 using DataServer;
 using Xunit;
 
@@ -127,12 +128,15 @@ namespace Tests.Extensions
         }
 
         /// <summary>
-        /// Loads the extension as the program does and clicks an item of its menu.
+        /// Loads the extension as the program does (once) and clicks an item of its menu.
         /// </summary>
         private CustomEoC Open(params string[] path)
         {
-            ExtensionHelper helper = new ExtensionHelper(new Host(this), "CustomClassLibraryExtension.DLL", "GetExtensions");
-            helper.GetExtensions<IMainInit>().Single().MainInit();
+            if (_menu.DropDownItems.Count == 0)
+            {
+                ExtensionHelper helper = new ExtensionHelper(new Host(this), "CustomClassLibraryExtension.DLL", "GetExtensions");
+                helper.GetExtensions<IMainInit>().Single().MainInit();
+            }
             ToolStripItemCollection items = _menu.DropDownItems;
             ToolStripMenuItem item = null;
             foreach (string text in path)
@@ -189,6 +193,69 @@ namespace Tests.Extensions
             Assert.Equal("RBI5", window.Text);
             Assert.Equal("tipro-preview_RBI5", window.Category);
             Assert.Equal(0, window.Controls.GetChildIndex(window.Controls.OfType<CustomPanel>().Single()));
+        }
+
+        /// <summary>
+        /// The window's "Customize..." item, with the dialog's boxes (name, min and max price,
+        /// volume today, average volume, volume percent, min and max position in range) filled.
+        /// </summary>
+        private static void Customize(CustomEoC window, params string[] boxes)
+        {
+            Timer answer = new Timer { Interval = 50 };
+            answer.Tick += (s, e) =>
+            {
+                RBIGBIConfig dialog = Application.OpenForms.OfType<RBIGBIConfig>().FirstOrDefault(f => f.Visible);
+                if (dialog != null)
+                {
+                    answer.Stop();
+                    List<TextBox> textBoxes = All(dialog).OfType<TextBox>().ToList();
+                    for (int i = 0; i < boxes.Length; i++)
+                    {
+                        textBoxes[i].Text = boxes[i];
+                    }
+                    All(dialog).OfType<Button>().Single(b => b.Text == "OK").PerformClick();
+                }
+            };
+            answer.Start();
+            window.MyContextMenuStrip.Items.OfType<ToolStripMenuItem>().Single(i => i.Text == "Customize...").PerformClick();
+            answer.Dispose();
+        }
+
+        private static IEnumerable<Control> All(Control parent)
+        {
+            foreach (Control child in parent.Controls)
+            {
+                yield return child;
+                foreach (Control grandChild in All(child))
+                {
+                    yield return grandChild;
+                }
+            }
+        }
+
+        private static XmlElement Saved(CustomEoC window)
+        {
+            XmlDocument layout = new XmlDocument();
+            XmlElement root = layout.CreateElement("LAYOUT");
+            layout.AppendChild(root);
+            window.SaveLayout(root);
+            return (XmlElement)root.FirstChild;
+        }
+
+        [Fact]
+        public void CustomizeRenamesTheWindowAndSetsItsFilters()
+        {
+            CustomEoC confirmed = Open("&Confirmed", "&RBI 5");
+            Customize(confirmed, "Mine", "150", "", "", "", "", "20");
+            Assert.Equal("Mine", confirmed.Text);
+            Assert.Equal("150", Saved(confirmed).GetAttribute("MIN_PRICE"));
+            Assert.Equal("20", Saved(confirmed).GetAttribute("MIN_POSITION_IN_RANGE"));
+
+            // A preview window has no range limits, and a blank name gives back the category's.
+            CustomEoC preview = Open("&RBI 5");
+            Customize(preview, "", "", "", "", "", "", "20");
+            Assert.Equal("RBI5", preview.Text);
+            Assert.True(double.IsNaN(XmlHelper.Property(Saved(preview), "MIN_POSITION_IN_RANGE", 0.0)));
         }
 
         private static RowData Alert(string price, string tvol, string volPercent, string range)

@@ -25,7 +25,25 @@ namespace BrokerInterfaceMibeVio.Api
         public Double AvailableFunds { get; private set; }
         public Double RealizedProfitLoss { get; set; }
         public Double UnRealizedProfitLoss { get; set; }
-        public BalanceResponse BalanceDetail { get; set; }
+        /// <summary>
+        /// The last balance read. The account value, the buying power (the margin one for a
+        /// margin account, the cash one otherwise) and the funds available are taken from it.
+        /// </summary>
+        public BalanceResponse BalanceDetail
+        {
+            get { return _balanceDetail; }
+            set
+            {
+                _balanceDetail = value;
+                var computed = value?.Computed;
+                if (computed == null)
+                    return;
+                AccountValue = computed.RealTimeValues?.totalAccountValue ?? AccountValue;
+                BuyingPower = value.accountMode == "MARGIN" ? computed.marginBuyingPower : computed.cashBuyingPower;
+                AvailableFunds = computed.cashAvailableForInvestment;
+            }
+        }
+        private BalanceResponse _balanceDetail;
         public List<ePosition> Positions { get; private set; }
         public Boolean ListedWhole { get; private set; }
         public DateTime? RefreshAfter { get; set; }

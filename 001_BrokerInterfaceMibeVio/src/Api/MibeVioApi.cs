@@ -171,7 +171,8 @@ namespace BrokerInterfaceMibeVio.Api
             _cultureInfo = new CultureInfo( "en-US" );
             // Set process-wide: every ServicePoint connection in the process uses TLS 1.2.
             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
-            _timeZoneInfo = TimeZoneInfo.FindSystemTimeZoneById( "Eastern Standard Time" );
+            // The zone is named as Windows names it; TZConvert finds it on any system.
+            _timeZoneInfo = TimeZoneConverter.TZConvert.GetTimeZoneInfo( "Eastern Standard Time" );
         }
 
         public bool NeedsSignIn { get; private set; }
@@ -562,11 +563,12 @@ namespace BrokerInterfaceMibeVio.Api
                 // Saving now rewrites the stored list without the orders dropped above.
                 saveLocalOrdersDetails();
 
+                // Set before the workers are queued, so that none of them finds it false and
+                // ends at once.
+                _running = true;
                 ThreadPool.QueueUserWorkItem( portfolioWorker );
                 ThreadPool.QueueUserWorkItem( executionWorker );
-                // Set after the workers are queued. A worker that starts first sees false and
-                // exits at once.
-                _running = true;
+                ThreadPool.QueueUserWorkItem( quoteWorker );
 
                 sw.Stop();
 

@@ -160,6 +160,10 @@ namespace EvvoTia.BrokeragePlusV2
                     var window = new BrokeragePlusV2PanelWindow(instanceId, XmlHelper.Property(XmlHelper.Node(description, InstanceNode), "TITLE", ""));
                     LayoutManager.RestoreBase(description, window, ignorePosition, cascadePosition, null, false, dockPanelMode, mainDockPanelName, mainDockPanelTitle, dockPanelID);
                     Restored?.Invoke(window);
+                    // Without a ver2 view yet (the layout holds the panels alone), the shared view is
+                    // built; it fills the window as it attaches. Not while the classic window holds the accounts.
+                    if (BrokeragePlusV2View.Existing == null && !Application.OpenForms.OfType<Robot>().Any(f => !f.IsDisposed))
+                        BrokeragePlusV2View.Shared(BrokeragePlusV2Engine.Shared(GuiEnvironment.FindConnectionMaster(string.Empty)));
                 });
         }
 

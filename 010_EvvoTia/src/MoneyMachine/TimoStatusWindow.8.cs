@@ -159,7 +159,10 @@ namespace EvvoTia.MoneyMachine
 
             var top = new DockPanel();
             var buttons = new StackPanel { Orientation = Orientation.Horizontal };
-            foreach (Button b in new[] { _listen, _hedge, _pause, _corner }) buttons.Children.Add(b);
+            // The matrix window answers "what am I looking at": the names in play, let go, and on the bench.
+            var looking = new Button { Padding = new Thickness(10, 3, 10, 3), Margin = new Thickness(6, 0, 0, 0), Content = "👁 Looking at", ToolTip = "What am I looking at?" };
+            looking.Click += (s, e) => TimoMatrixWindow.ShowFor(this, _session);
+            foreach (Button b in new[] { looking, _listen, _hedge, _pause, _corner }) buttons.Children.Add(b);
             DockPanel.SetDock(buttons, Dock.Right);
             top.Children.Add(buttons);
             var name = new StackPanel { Orientation = Orientation.Horizontal };

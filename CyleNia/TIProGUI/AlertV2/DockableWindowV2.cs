@@ -58,7 +58,10 @@ namespace CyleNia.TIProGUI.AlertV2
         {
             get
             {
-                double scale = Math.Max(96, DeviceDpi) / 96.0;
+                // The screen's DPI; Control.DeviceDpi (.NET 4.7) is missing under Mono.
+                double scale;
+                using (Graphics screen = Graphics.FromHwnd(IntPtr.Zero))
+                    scale = Math.Max(96, screen.DpiX) / 96.0;
                 return new Size((int)(DefaultClientSize.Width * scale), (int)(DefaultClientSize.Height * scale));
             }
         }

@@ -5,8 +5,8 @@ namespace DataServer
     /// <summary>
     /// "login" (username, password, vendor_id): answers with the account status on an API
     /// element: GoodAccount for a known user with the right password, PasswordNotMatch for a
-    /// wrong password, UsernameNotMatch for an unknown user. A signed-in account is never a paid
-    /// one: no next payment, no OddsMaker runs. The answer stays open as a stream, as the client
+    /// wrong password, UsernameNotMatch for an unknown user. A signed-in account is not a paid
+    /// one (no next payment) unless a test set the user's next payment; no OddsMaker runs. The answer stays open as a stream, as the client
     /// expects of a login.
     /// </summary>
     public class LoginHandler : ICommandHandler
@@ -42,6 +42,8 @@ namespace DataServer
             if (status == "GoodAccount")
             {
                 api.SetAttribute("user_id", user.Id.ToString());
+                if (user.NextPaymentUtc.HasValue)
+                    api.SetAttribute("next_payment", ((long)(user.NextPaymentUtc.Value - new System.DateTime(1970, 1, 1, 0, 0, 0, System.DateTimeKind.Utc)).TotalSeconds).ToString());
                 api.SetAttribute("oddsmaker_available", "0");
                 api.SetAttribute("read_count", "0");
                 api.SetAttribute("unread_count", "0");

@@ -20,3 +20,24 @@ namespace System.Windows.Media
         }
     }
 }
+
+namespace System.Windows.Media.Effects
+{
+    public partial class BlurEffect
+    {
+        public double Radius { get; set; }
+        public KernelType KernelType { get; set; }
+    }
+}
+
+namespace System.Windows.Input
+{
+    public partial class Keyboard
+    {
+        /// <summary>No WPF keyboard here (a device, not rebuilt): no key is reported held.</summary>
+        public static bool IsKeyDown(Key key)
+        {
+            return false;
+        }
+    }
+}

@@ -1,0 +1,58 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows.Forms;
+using CyleNia.Extensions;
+using CyleNia.TIProData;
+using CyleNia.TIProData.Interfaces;
+using CyleNia.TIProGUI;
+using CyleNia.TIProGUI.TradeTicket;
+using EvvoTia;
+using Xunit;
+
+namespace Tests.BrokeragePlusV2
+{
+    /// <summary>
+    /// How the program reaches Brokerage Plus ver2, its panels, Market Momentum v2 and the trade
+    /// ticket: what the Robot's MainInit hands the main program. The windows themselves are WPF
+    /// and do not open under Mono.
+    /// </summary>
+    public class EntryPointsTests
+    {
+        private sealed class Host : IMainProgram
+        {
+            public readonly Dictionary<string, ToolStripMenuItem> Items = new Dictionary<string, ToolStripMenuItem>();
+            private readonly ConnectionMaster _master = new ConnectionMaster();
+            public ToolStripMenuItem AddToToolsMenu(string name, Action callback) { return Items[name] = new ToolStripMenuItem(name); }
+            public ToolStripMenuItem AddToRealToolsMenu(string name, Action callback) { return Items[name] = new ToolStripMenuItem(name); }
+            public ToolStripControlHost AddPanelToToolBar(Action liveCallback, Action simCallback) { return null; }
+            public void AddMonitorControl(Control control) { }
+            public IConnectionMaster ConnectionMaster { get { return _master; } }
+            public string AppNameInternal { get { return "Test"; } }
+            public bool DockPanelMode { get { return false; } }
+            public string MainDockPanelName { get { return ""; } }
+            public string MainDockPanelTitle { get { return ""; } }
+            public LayoutManager LayoutManager { get { return LayoutManager.Instance(); } }
+        }
+
+        [Fact]
+        public void TheRobotAddsTheVer2PanelsMomentumTigmoAndTheTicketsBackend()
+        {
+            var host = new Host();
+            ((IMainInit)RobotInit.GetExtensions(host).Single()).MainInit();
+
+            Assert.Contains("New Market Momentum Window v2", host.Items.Keys);
+            Assert.Contains("TIGmo Full Auto", host.Items.Keys);
+            Assert.Equal(new[] { "Positions", "Orders", "Focus Chart", "Equity Curve", "Money Machine", "Journal" },
+                host.Items["Brokerage Panel"].DropDownItems.Cast<ToolStripItem>().Select(i => i.Text).ToArray());
+
+            Assert.NotNull(GuiEnvironment.ShowBrokeragePlusV2);
+            Assert.False(GuiEnvironment.BrokeragePlusV2Running());
+            // Until ver2 runs, the ticket's backend has no accounts and sends nothing.
+            ITradingBackend backend = TradingBackend.Current;
+            Assert.IsType<EvvoTia.BrokeragePlusV2.EngineTradingBackend>(backend);
+            Assert.Empty(backend.Accounts);
+            Assert.Equal("No broker connected", backend.Send(new TicketOrderRequest()).Message);
+        }
+    }
+}

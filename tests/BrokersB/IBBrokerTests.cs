@@ -1,0 +1,168 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Xml;
+using BrokerInterfaceIB;
+using CyleNia.MiscSupport;
+using CyleNia.TIProGUI;
+using EvvoTia;
+using Xunit;
+
+namespace Tests.BrokersB
+{
+    /// <summary>
+    /// The Interactive Brokers part (012) as the Robot loads it (GetBrokerExtensions) and listens
+    /// to it, against the workstation that stubs/IBApi simulates in this process. The workstation
+    /// is reached at the host and port of the ROBOT_IB settings, which point at this machine; the
+    /// connection type and client id are the ones a former session saved.
+    /// </summary>
+    public class IBBrokerTests : IDisposable
+    {
+        private const int PaperPort = 7497;
+        private const int LivePort = 7496;
+
+        private readonly List<XmlNode> _xmlConfig = GuiEnvironment.XmlConfig;
+        private readonly BrokerHost _host = new BrokerHost();
+
+        public IBBrokerTests()
+        {
+            var document = new XmlDocument();
+            document.LoadXml($"<CONFIG><ROBOT_IB HOSTNAME=\"127.0.0.1\" TWS_PAPER_PORT=\"{PaperPort}\" TWS_LIVE_PORT=\"{LivePort}\" /></CONFIG>");
+            GuiEnvironment.XmlConfig = new List<XmlNode> { document.DocumentElement };
+        }
+
+        public void Dispose()
+        {
+            _host.Dispose();
+            GuiEnvironment.XmlConfig = _xmlConfig;
+        }
+
+        /// <summary>
+        /// Loads the broker the way the Robot does and connects it with the saved connection
+        /// type (the ConnectForm's choice of an earlier session).
+        /// </summary>
+        private IBroker Connect(TwsConnectionType connectionType, int clientId)
+        {
+            var broker = (IBroker)Assert.Single(IBManager.GetBrokerExtensions(null));
+            SaveSetting("ibLoginType", ((int)connectionType).ToString());
+            SaveSetting("ibClientId", clientId.ToString());
+            _host.Attach(broker);
+            Assert.True(broker.Connect());
+            Assert.True(BrokerHost.WaitFor(() => broker.IsConnected() && _host.PositionsEndCount > 0 && _host.Accounts.Count > 0, TimeSpan.FromSeconds(20)));
+            return broker;
+        }
+
+        private static void SaveSetting(string name, string value)
+        {
+            var settings = typeof(IBManager).Assembly.GetType("BrokerInterfaceIB.Properties.Settings");
+            var current = settings.GetProperty("Default").GetValue(null);
+            settings.GetProperty(name).SetValue(current, value);
+        }
+
+        [Fact]
+        public void MarketOrderIsFilledAndReportedBack()
+        {
+            var broker = Connect(TwsConnectionType.TwsPaperTrading, 11);
+            var account = Assert.Single(_host.Accounts);
+            Assert.StartsWith("DU", account.Name);
+            Assert.Same(broker, account.Broker);
+            Assert.True(BrokerHost.WaitFor(() => _host.AccountUpdates.Any(u => u.Type == AccountUpdateType.NetLiquidation), TimeSpan.FromSeconds(5)));
+            var held = _host.GetPosition("IBFILL", broker, account).Shares;
+
+            broker.SubmitOrder(account, "IBFILL", true, TradeType.Market, 100, source: TradeOrderSource.button);
+
+            var created = Assert.Single(_host.CreatedOrders);
+            Assert.True(BrokerHost.WaitFor(() => _host.Executions.Any(e => e.Order == created) && _host.OrderUpdates.Any(u => u.Status == TradeOrderStatus.Filled), TimeSpan.FromSeconds(10)));
+            var (execution, order) = _host.Executions.Single(e => e.Order == created);
+            Assert.Same(created, order);
+            Assert.True(execution.IsBuy);
+            Assert.Equal(100m, execution.Shares);
+            Assert.True(execution.Price > 0);
+            Assert.Equal(account, execution.Account);
+            Assert.Equal((decimal)execution.Price, order.FilledPrice);
+            Assert.Equal(held + 100, _host.GetPosition("IBFILL", broker, account).Shares);
+        }
+
+        [Fact]
+        public void ReconnectDownloadsThePositionsHeld()
+        {
+            var first = Connect(TwsConnectionType.TwsPaperTrading, 12);
+            var account = Assert.Single(_host.Accounts);
+            first.SubmitOrder(account, "IBHOLD", false, TradeType.Market, 50, source: TradeOrderSource.button);
+            Assert.True(BrokerHost.WaitFor(() => _host.Executions.Any(e => e.Execution.Symbol == "IBHOLD"), TimeSpan.FromSeconds(10)));
+            Assert.True(first.Disconnect());
+            Assert.False(first.IsConnected());
+
+            using (var host = new BrokerHost())
+            {
+                var broker = (IBroker)Assert.Single(IBManager.GetBrokerExtensions(null));
+                host.Attach(broker);
+                Assert.True(((IReconnectsQuietly)broker).ReconnectQuietly(out var needsSignIn));
+                Assert.False(needsSignIn);
+                Assert.True(BrokerHost.WaitFor(() => host.PositionsEndCount > 0, TimeSpan.FromSeconds(20)));
+                var position = host.PositionUpdates.Last(p => p.Symbol == "IBHOLD");
+                Assert.True(position.Shares <= -50);
+                Assert.Equal(account.Name, position.Account.Name);
+                Assert.Same(broker, position.Broker);
+                broker.Disconnect();
+            }
+        }
+
+        [Fact]
+        public void WorkingOrderIsCancelled()
+        {
+            var broker = Connect(TwsConnectionType.TwsPaperTrading, 13);
+            var account = Assert.Single(_host.Accounts);
+
+            // A buy limit at a cent cannot fill at the simulated prices (10 dollars and up).
+            broker.SubmitOrder(account, "IBCANCEL", true, TradeType.Limit, 10, limitPrice: 0.01m, source: TradeOrderSource.button);
+            var order = Assert.Single(_host.CreatedOrders);
+            Assert.True(BrokerHost.WaitFor(() => _host.OrderUpdates.Any(u => u.Order == order && u.Status == TradeOrderStatus.Placed), TimeSpan.FromSeconds(10)));
+
+            broker.CancelOrder(order, TradeOrderSource.button);
+
+            Assert.True(BrokerHost.WaitFor(() => _host.OrderUpdates.Any(u => u.Order == order && u.Status == TradeOrderStatus.Cancelled), TimeSpan.FromSeconds(10)));
+            Assert.DoesNotContain(_host.Executions, e => e.Execution.Symbol == "IBCANCEL");
+        }
+
+        [Fact]
+        public void PriceOffTheTickIsRejected()
+        {
+            var broker = Connect(TwsConnectionType.TwsPaperTrading, 14);
+            var account = Assert.Single(_host.Accounts);
+
+            broker.SubmitOrder(account, "IBTICK", true, TradeType.Limit, 10, limitPrice: 12.345m, source: TradeOrderSource.button);
+
+            var order = Assert.Single(_host.CreatedOrders);
+            Assert.True(BrokerHost.WaitFor(() => order.Status == TradeOrderStatus.Rejected, TimeSpan.FromSeconds(10)));
+            Assert.Contains("minimum price variation", order.ErrorReason);
+        }
+
+        [Fact]
+        public void MarketFeedTicksTheRobot()
+        {
+            var broker = Connect(TwsConnectionType.TwsPaperTrading, 15);
+
+            broker.StartMarketFeed(_host.GetInstrument("IBFEED"));
+
+            Assert.True(BrokerHost.WaitFor(() => _host.Ticks.Count(t => t.Symbol == "IBFEED") >= 6, TimeSpan.FromSeconds(10)));
+            var ticks = _host.Ticks.Where(t => t.Symbol == "IBFEED").ToList();
+            var bid = ticks.First(t => t.Type == Robot.PriceType.Bid).Price;
+            var ask = ticks.First(t => t.Type == Robot.PriceType.Ask).Price;
+            Assert.True(bid < ask);
+        }
+
+        [Fact]
+        public void LiveAccountOrdersAreRefusedInATestBuild()
+        {
+            var broker = Connect(TwsConnectionType.TwsProduction, 16);
+            var account = Assert.Single(_host.Accounts);
+            Assert.False(TestBuildGuard.IsIbPaperAccount(account.Name));
+
+            broker.SubmitOrder(account, "IBLIVE", true, TradeType.Market, 10, source: TradeOrderSource.button);
+
+            Assert.Contains(TestBuildGuard.RefusalLine, _host.Messages);
+            Assert.Empty(_host.CreatedOrders);
+        }
+    }
+}
