@@ -7,15 +7,26 @@ cd "$(dirname "$0")"
 dotnet build Main.slnx -c Release -nologo -v q -clp:NoSummary
 rm -rf TestResults && mkdir TestResults
 set +e
-status=0
 groups=$(grep -rhoE "^namespace Tests\.[A-Za-z0-9]+" tests --include=*.cs | cut -d' ' -f2 | sort -u)
 echo "$groups" > TestResults/groups.txt
 for group in $groups; do
-  (cd bin && MONO_IOMAP=all timeout 1200 xvfb-run -a mono xunit.console.exe Tests.dll -noappdomain -parallel none \
-    -namespace "$group" -xml "../TestResults/$group.xml") || status=1
+  # Some parts leave foreground threads (reconnecting clients) behind, so the process is ended once
+  # it has written its results.
+  setsid bash -c "cd bin && MONO_IOMAP=all exec timeout 1200 xvfb-run -a mono xunit.console.exe Tests.dll \
+    -noappdomain -parallel none -namespace $group -xml ../TestResults/$group.xml" &
+  runner=$!
+  while kill -0 $runner 2>/dev/null; do
+    if [ -s "TestResults/$group.xml" ]; then
+      sleep 2
+      kill -- -$runner 2>/dev/null
+      break
+    fi
+    sleep 1
+  done
+  wait $runner 2>/dev/null
 done
 python3 - <<'PY'
-import os, xml.etree.ElementTree as ET
+import os, sys, xml.etree.ElementTree as ET
 passed = failed = skipped = 0
 for group in open("TestResults/groups.txt").read().split():
     path = os.path.join("TestResults", group + ".xml")
@@ -26,5 +37,5 @@ for group in open("TestResults/groups.txt").read().split():
     a = ET.parse(path).getroot().find("assembly")
     passed += int(a.get("passed")); failed += int(a.get("failed")); skipped += int(a.get("skipped"))
 print(f"{passed} passed, {failed} failed, {skipped} skipped")
+sys.exit(1 if failed else 0)
 PY
-exit $status

@@ -190,6 +190,22 @@ namespace CyleNia.TIProGUI
             }
         }
 
+        /// <summary>
+        /// Puts the items that other parts added for a kind of window into a window's menu each time it
+        /// opens (an item stands in one menu at a time, so it moves to the menu being opened).
+        /// </summary>
+        public static void ShowExtraMenuItems(ContextMenuStrip menu, TIFormType formType)
+        {
+            menu.Opening += (sender, e) =>
+            {
+                foreach (TIToolStripMenuItem item in GetExtraMenuItems(formType))
+                {
+                    item.Enabled = item.EnabledInLimitedMode || !LimitedMode;
+                    menu.Items.Add(item);
+                }
+            };
+        }
+
         #endregion
 
         #region Market data

@@ -54,5 +54,24 @@ namespace Tests.BrokeragePlusV2
             Assert.Empty(backend.Accounts);
             Assert.Equal("No broker connected", backend.Send(new TicketOrderRequest()).Message);
         }
+
+        [Fact]
+        public void TheMoneyMachineStripItemIsInTheMenusOfAlertAndRaceWindows()
+        {
+            var host = new Host();
+            ((IMainInit)RobotInit.GetExtensions(host).Single()).MainInit();
+
+            using (var alerts = new CyleNia.TIProGUI.AlertV2.AlertWindowV2(host.ConnectionMaster, ""))
+            using (var race = new CyleNia.TIProGUI.RealTimeStockRace.RealTimeStockRaceForm(host.ConnectionMaster, "", "Race", "", null, TopListSortType.Max, "c_D_Change", ""))
+            {
+                foreach (Form window in new Form[] { alerts, race })
+                {
+                    ContextMenuStrip menu = window.Controls.OfType<DataGridView>().Single().ContextMenuStrip;
+                    typeof(ToolStripDropDown).GetMethod("OnOpening", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                        .Invoke(menu, new object[] { new System.ComponentModel.CancelEventArgs() });
+                    Assert.Contains("Money Machine strip", menu.Items.Cast<ToolStripItem>().Select(i => i.Text));
+                }
+            }
+        }
     }
 }

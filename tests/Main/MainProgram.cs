@@ -28,6 +28,7 @@ namespace Tests.Main
         private readonly ProductIdentity _identity;
         private readonly string _dataDirectory = GuiEnvironment.DataDirectory;
         private CyleNia.TIProData.Interfaces.IConnectionMaster _master;
+        private readonly List<IRowDataExtension> _rowDataExtensions = GuiEnvironment.RowDataExtensions.ToList();
         private readonly string _serverFolder = Path.Combine(Path.GetTempPath(), "MainProgram." + Guid.NewGuid().ToString("N"));
 
         public MainProgram(string user = "trader", string password = "trader")
@@ -259,6 +260,17 @@ namespace Tests.Main
             return true;
         }
 
+        private static void Unhook(object source, object target)
+        {
+            foreach (FieldInfo field in source.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic).Where(f => typeof(Delegate).IsAssignableFrom(f.FieldType)))
+            {
+                Delegate handlers = (Delegate)field.GetValue(source);
+                foreach (Delegate handler in handlers?.GetInvocationList().Where(h => h.Target == target) ?? Enumerable.Empty<Delegate>())
+                    handlers = Delegate.Remove(handlers, handler);
+                field.SetValue(source, handlers);
+            }
+        }
+
         private static void SetIdentity(ProductIdentity identity)
         {
             typeof(ProductIdentity).GetProperty("Current").SetValue(null, identity);
@@ -276,7 +288,16 @@ namespace Tests.Main
             {
                 foreach (Form form in Application.OpenForms.Cast<Form>().Where(form => form != Form).ToList())
                     form.Close();
-                Form?.Dispose();
+                if (Form != null)
+                {
+                    Form.Dispose();
+                    // A process runs one main form; the layout manager, one a process too, keeps
+                    // its handlers, which are taken off here for the next test's program.
+                    Unhook(LayoutManager.Instance(), Form);
+                    // The extensions it loaded leave with it.
+                    foreach (IRowDataExtension extension in GuiEnvironment.RowDataExtensions.Except(_rowDataExtensions).ToList())
+                        GuiEnvironment.RowDataExtensions.Remove(extension);
+                }
                 (_master as CyleNia.TIProData.ConnectionMaster)?.ConnectionBase.Reset();
             }
             finally

@@ -111,7 +111,9 @@ namespace Tests.Main
                 {
                     Assert.True(MainProgram.PumpUntil(() => OpenAlertWindow() != null));
                     Assert.Equal("Sh_NLP=on&WN=Kept", OpenAlertWindow().GetConfigString());
-                    string backup = Directory.GetFiles(Path.Combine(program.DataDirectory, "Backups"), "*.LTI").Single();
+                    string backups = Path.Combine(program.DataDirectory, "Backups");
+                    Assert.True(MainProgram.PumpUntil(() => Directory.Exists(backups) && Directory.GetFiles(backups, "*.LTI").Any()));
+                    string backup = Directory.GetFiles(backups, "*.LTI").Single();
                     Assert.Contains("Sh_NLP=on&amp;WN=Kept", File.ReadAllText(backup));
                 });
             }

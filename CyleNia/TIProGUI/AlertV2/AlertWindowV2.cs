@@ -38,6 +38,7 @@ namespace CyleNia.TIProGUI.AlertV2
             ContextMenuStrip menu = new ContextMenuStrip();
             menu.Items.Add("Configure...", null, (sender, e) => Configure());
             menu.Items.Add("Clear", null, (sender, e) => _rows.Clear());
+            GuiEnvironment.ShowExtraMenuItems(menu, TIFormType.Type_Alert_V2);
             _grid.ContextMenuStrip = menu;
             Controls.Add(_grid);
             AlertIcon.SetIcon(this);

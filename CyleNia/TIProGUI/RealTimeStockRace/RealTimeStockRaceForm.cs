@@ -65,6 +65,8 @@ namespace CyleNia.TIProGUI.RealTimeStockRace
             buttons.Controls.Add(_launchMoneyMachine);
             Controls.Add(_grid);
             Controls.Add(buttons);
+            _grid.ContextMenuStrip = new ContextMenuStrip();
+            GuiEnvironment.ShowExtraMenuItems(_grid.ContextMenuStrip, TIFormType.Race);
             _startStop.Click += (s, e) => StartStopRaceClick();
             _launchMoneyMachine.Click += (s, e) => GuiEnvironment.LaunchMoneyMachineFromRace?.Invoke(this);
             _launchMoneyMachine.Visible = GuiEnvironment.LaunchMoneyMachineFromRace != null;

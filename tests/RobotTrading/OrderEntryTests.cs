@@ -1,0 +1,108 @@
+using System;
+using System.Linq;
+using System.Windows.Forms;
+using System.Xml;
+using CyleNia.TIProGUI;
+using CyleNia.TIProGUI.Surfer;
+using EvvoTia;
+using Xunit;
+
+namespace Tests.RobotTrading
+{
+    /// <summary>
+    /// The order-entry ticket, the trade entry window and the price and limit-out dialogs, as the
+    /// Robot window opens them, with orders going to the paper broker.
+    /// </summary>
+    [Collection("DalneVia")]
+    public class OrderEntryTests : IDisposable
+    {
+        private readonly RobotSession _session = new RobotSession();
+
+        public void Dispose()
+        {
+            _session.Dispose();
+        }
+
+        private ToolStripMenuItem RobotMenuItem(string name)
+        {
+            return RobotSession.Field<ToolStripMenuItem>(_session.Robot, name);
+        }
+
+        [Fact]
+        public void TheOrderEntryTicketSendsABuyToThePaperBroker()
+        {
+            Robot robot = _session.OpenRobot();
+            IBroker paper = _session.ConnectPaper();
+            OrdersGrid orders = _session.OpenWidget<OrdersGrid>(BrokerManagerWidget.Orders);
+
+            RobotMenuItem("orderEntryNewToolStripMenuItem").PerformClick();
+            OrderEntryForm window = Application.OpenForms.OfType<OrderEntryForm>().Single();
+            OrderEntryControl ticket = window.ShowNewOrderEntryControl ? window.OrderEntryControl : window.OrderEntry;
+            RobotSession.Field<SymbolLookupCombo>(ticket, "_symbolLookup").SetSymbol("F", true, false);
+            RobotSession.Field<TextBox>(ticket, "txtQuantity").Text = "300";
+            ticket.OrderAccount = robot.GetSimulatedAccount;
+            RobotSession.Field<Button>(ticket, "btnBuy").PerformClick();
+            // The ticket asks before it places an order.
+            _session.Answer<YesNoForm>("Yes");
+            RobotSession.Field<Button>(ticket, "btnSend").PerformClick();
+
+            RobotSession.WaitFor(() => orders.Orders.Any(o => o.Symbol == "F"), "no order from the ticket");
+            TradeOrder order = orders.Orders.Single(o => o.Symbol == "F");
+            Assert.True(order.Buy);
+            Assert.Equal(300, order.Shares);
+            Assert.Same(paper, order.Broker);
+        }
+
+        [Fact]
+        public void AnOrderConfirmationAnsweredNoSendsNothing()
+        {
+            Robot robot = _session.OpenRobot();
+            _session.ConnectPaper();
+            OrdersGrid orders = _session.OpenWidget<OrdersGrid>(BrokerManagerWidget.Orders);
+            RobotMenuItem("orderEntryNewToolStripMenuItem").PerformClick();
+            OrderEntryForm window = Application.OpenForms.OfType<OrderEntryForm>().Single();
+            OrderEntryControl ticket = window.ShowNewOrderEntryControl ? window.OrderEntryControl : window.OrderEntry;
+            RobotSession.Field<SymbolLookupCombo>(ticket, "_symbolLookup").SetSymbol("F", true, false);
+            ticket.OrderAccount = robot.GetSimulatedAccount;
+            RobotSession.Field<Button>(ticket, "btnSell").PerformClick();
+
+            _session.Answer<YesNoForm>("No");
+            RobotSession.Field<Button>(ticket, "btnSend").PerformClick();
+            RobotSession.Pump(1500);
+            Assert.Empty(orders.Orders);
+        }
+
+        [Fact]
+        public void ARestoredTradeEntryWindowSendsItsOrderToThePaperBroker()
+        {
+            Robot robot = _session.OpenRobot();
+            IBroker paper = _session.ConnectPaper();
+            OrdersGrid orders = _session.OpenWidget<OrdersGrid>(BrokerManagerWidget.Orders);
+
+            // The window comes back from a saved layout (the Robot's menus do not open it); its
+            // restore rule is the one RobotInit.MainInit registers.
+            TradeEntry.RegisterLayout();
+            XmlDocument layout = new XmlDocument();
+            layout.AppendChild(layout.CreateElement("LAYOUT"));
+            using (TradeEntry saved = new TradeEntry())
+            {
+                saved.SaveLayout(layout.DocumentElement);
+            }
+            LayoutManager.Instance().Restore(layout, false, false, false, "", "");
+            TradeEntry window = Application.OpenForms.OfType<TradeEntry>().Single();
+
+            RobotSession.Field<TextBox>(window, "textBoxSymbol").Text = "XOM";
+            RobotSession.Field<ComboBox>(window, "comboBoxBuySell").Text = "Sell";
+            RobotSession.Field<NumericUpDown>(window, "numericUpDownShares").Value = 60;
+            RobotSession.Field<ComboBox>(window, "comboBoxAccount").SelectedItem = robot.GetSimulatedAccount;
+            RobotSession.Field<Button>(window, "buttonSubmit").PerformClick();
+
+            RobotSession.WaitFor(() => orders.Orders.Any(o => o.Symbol == "XOM"), "no order from the trade entry window");
+            TradeOrder order = orders.Orders.Single(o => o.Symbol == "XOM");
+            Assert.False(order.Buy);
+            Assert.Equal(60, order.OriginalShares);
+            Assert.Equal(TradeType.Market, order.TradeType);
+            Assert.Same(paper, order.Broker);
+        }
+    }
+}

@@ -1,0 +1,167 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using EvvoTia;
+using Xunit;
+
+namespace Tests.RobotTrading
+{
+    /// <summary>
+    /// The positions grid's quick buttons and its Add Position item, on the paper broker. The grid
+    /// is opened from the Robot, which handles its ModifyPosition, ModifyPositionQuickButton,
+    /// LimitOut and PositionSubmited events; positions are added through the grid's menu item.
+    /// The grid shows the quick buttons of the options (GuiEnvironment.BPlusActiveButtons) in place
+    /// of its default ones, and enables their market orders only while the market is open, so the
+    /// tests raise the grid's events with the values its default buttons pass (Flatten -100,
+    /// 1/2 -50, Double 100, Reverse -200, Limit Out with the offset of its dialog).
+    /// </summary>
+    [Collection("DalneVia")]
+    public class PositionButtonsTests : IDisposable
+    {
+        private readonly RobotSession _session = new RobotSession();
+        private PositionsGrid _grid;
+
+        public void Dispose()
+        {
+            _session.Dispose();
+        }
+
+        private void Grid(string handler, params object[] args)
+        {
+            typeof(Robot).GetMethod(handler, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(_session.Robot, args);
+        }
+
+        private Position Position(string symbol)
+        {
+            return _grid.Positions.FirstOrDefault(p => p.Symbol == symbol);
+        }
+
+        private void WaitForShares(string symbol, decimal shares)
+        {
+            RobotSession.WaitFor(() => Position(symbol) != null && Position(symbol).Shares == shares, symbol + " did not reach " + shares + " shares");
+        }
+
+        /// <summary>
+        /// The grid's Add Position item: the dialog (the classic form here, as Add Position v2 is
+        /// WPF), then the Robot adds the position to the paper account.
+        /// </summary>
+        private void AddPosition(string symbol, string shares, string price)
+        {
+            _session.WhenShown<AddPositionCreateForm>(form =>
+            {
+                TextBox[] boxes = RobotSession.AllControls(form).OfType<TextBox>().ToArray();
+                boxes[0].Text = symbol;
+                boxes[1].Text = shares;
+                boxes[2].Text = price;
+                RobotSession.AllControls(form).OfType<Button>().First(b => b.Text == "OK").PerformClick();
+            });
+            RobotSession.Field<ToolStripMenuItem>(_grid, "addPositiontoolStripMenuItem1").PerformClick();
+        }
+
+        private void Open()
+        {
+            _session.OpenRobot();
+            _session.ConnectPaper();
+            _grid = _session.OpenWidget<PositionsGrid>(BrokerManagerWidget.Positions);
+        }
+
+        [Fact]
+        public void AnAddedPositionIsFlattened()
+        {
+            Open();
+            AddPosition("AAPL", "100", "188.50");
+            WaitForShares("AAPL", 100);
+            Assert.Equal(188.50m, Position("AAPL").AverageCost);
+
+            Grid("positionsGrid_ModifyPosition", Position("AAPL"), -100d, CyleNia.TIProGUI.TradeOrderSource.ButtonFlatten);
+            WaitForShares("AAPL", 0);
+        }
+
+        [Fact]
+        public void HalfDoubleAndReverseSendMarketOrdersSizedFromThePosition()
+        {
+            Open();
+            OrdersGrid orders = _session.OpenWidget<OrdersGrid>(BrokerManagerWidget.Orders);
+            AddPosition("MSFT", "200", "410.00");
+            AddPosition("AMD", "300", "");
+            AddPosition("TSLA", "100", "");
+            WaitForShares("MSFT", 200);
+            WaitForShares("AMD", 300);
+            WaitForShares("TSLA", 100);
+
+            Grid("positionsGrid_ModifyPosition", Position("MSFT"), -50d, CyleNia.TIProGUI.TradeOrderSource.ButtonHalf);
+            Grid("positionsGrid_ModifyPosition", Position("AMD"), 100d, CyleNia.TIProGUI.TradeOrderSource.ButtonDouble);
+            Grid("positionsGrid_ModifyPosition", Position("TSLA"), -200d, CyleNia.TIProGUI.TradeOrderSource.ButtonReverse);
+
+            RobotSession.WaitFor(() => orders.Orders.Count(o => o.TradeType == TradeType.Market) == 3, "the three orders did not arrive");
+            Assert.Equal("False 100", Describe(orders, "MSFT"));
+            Assert.Equal("True 300", Describe(orders, "AMD"));
+            Assert.Equal("False 200", Describe(orders, "TSLA"));
+        }
+
+        private static string Describe(OrdersGrid orders, string symbol)
+        {
+            TradeOrder order = orders.Orders.Single(o => o.Symbol == symbol);
+            return order.Buy + " " + order.OriginalShares.ToString("0");
+        }
+
+        [Fact]
+        public void LimitOutSellsALongAtTheOffsetFromTheQuote()
+        {
+            Open();
+            OrdersGrid orders = _session.OpenWidget<OrdersGrid>(BrokerManagerWidget.Orders);
+            AddPosition("XOM", "50", "");
+            WaitForShares("XOM", 50);
+            Position xom = Position("XOM");
+            RobotSession.WaitFor(() => xom.Instrument.Last > 0, "no quote for XOM");
+
+            _session.WhenShown<LimitOutForm>(form =>
+            {
+                RobotSession.Field<TextBox>(form, "textBoxLimitOffset").Text = "0.25";
+                RobotSession.Field<Button>(form, "buttonSubmit").PerformClick();
+            });
+            LimitOutForm dialog = new LimitOutForm(1);
+            Assert.Equal(DialogResult.OK, dialog.ShowDialog());
+            decimal quote = xom.Instrument.Ask != 0 ? xom.Instrument.Ask : xom.Instrument.Last;
+            Grid("positionsGrid_LimitOut", xom, dialog.LimitOffset);
+
+            RobotSession.WaitFor(() => orders.Orders.Any(o => o.Symbol == "XOM" && o.TradeType == TradeType.Limit), "no limit-out order");
+            TradeOrder order = orders.Orders.Single(o => o.Symbol == "XOM" && o.TradeType == TradeType.Limit);
+            Assert.False(order.Buy);
+            Assert.Equal(50, order.Shares);
+            Assert.Equal(quote + 0.25m, order.LimitPrice);
+        }
+
+        [Fact]
+        public void AQuickButtonThatPromptsTakesItsPriceFromThePriceDialog()
+        {
+            Open();
+            OrdersGrid orders = _session.OpenWidget<OrdersGrid>(BrokerManagerWidget.Orders);
+            AddPosition("F", "400", "12.00");
+            WaitForShares("F", 400);
+
+            CyleNia.TIProGUI.QuickButtonSetup target = new CyleNia.TIProGUI.QuickButtonSetup
+            {
+                ButtonName = "Target",
+                OrderSide = "Sell",
+                OrderType = "Limit",
+                OrderQuantity = 1,
+                OrderQuantityUnits = "1/4 Pos.",
+                OrderDefaultPrice = "Prompt",
+            };
+            _session.WhenShown<OrderPriceForm>(form =>
+            {
+                RobotSession.AllControls(form).OfType<NumericUpDown>().Single().Value = 13.40m;
+                RobotSession.AllControls(form).OfType<Button>().First(b => b.Text == "OK").PerformClick();
+            });
+            Grid("positionsGrid_ModifyPositionQuickButton", Position("F"), target, CyleNia.TIProGUI.TradeOrderSource.SOURCE_UNKNOWN);
+
+            RobotSession.WaitFor(() => orders.Orders.Any(o => o.Symbol == "F" && o.TradeType == TradeType.Limit), "no quick button order");
+            TradeOrder order = orders.Orders.Single(o => o.Symbol == "F" && o.TradeType == TradeType.Limit);
+            Assert.False(order.Buy);
+            Assert.Equal(100, order.Shares);
+            Assert.Equal(13.40m, order.LimitPrice);
+        }
+    }
+}

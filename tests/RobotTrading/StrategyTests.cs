@@ -1,0 +1,112 @@
+using System;
+using System.Linq;
+using System.Windows.Forms;
+using System.Xml;
+using CyleNia.MiscSupport;
+using EvvoTia;
+using Xunit;
+
+namespace Tests.RobotTrading
+{
+    /// <summary>
+    /// The strategy list (StrategyGrid) and the strategy editor (TradingStrategyForm) in the
+    /// Robot window: a strategy added through "New Trading Strategy...", edited through "Edit
+    /// Trading Strategy...", saved with the window's layout and loaded back by a new window.
+    /// </summary>
+    [Collection("DalneVia")]
+    public class StrategyTests : IDisposable
+    {
+        private readonly RobotSession _session = new RobotSession();
+
+        public void Dispose()
+        {
+            _session.Dispose();
+        }
+
+        private static ToolStripMenuItem MenuItem(StrategyGrid grid, string text)
+        {
+            return RobotSession.Field<ContextMenuStrip>(grid, "contextMenuStrip1").Items
+                .OfType<ToolStripMenuItem>().Single(i => i.Text == text);
+        }
+
+        /// <summary>The mouse over the row of a strategy, as the grid's menu items expect.</summary>
+        private static void Hover(StrategyGrid grid, string name)
+        {
+            DataGridView view = RobotSession.Field<DataGridView>(grid, "dataGridView1");
+            int row = view.Rows.Cast<DataGridViewRow>()
+                .Single(r => ((TradingStrategy)((RowData)r.DataBoundItem).Data["object"]).Name == name).Index;
+            RobotSession.Raise(view, "OnCellMouseEnter", new DataGridViewCellEventArgs(0, row));
+        }
+
+        [Fact]
+        public void AStrategyIsAddedEditedSavedAndLoadedBack()
+        {
+            Robot robot = _session.OpenRobot();
+            StrategyGrid grid = _session.OpenWidget<StrategyGrid>(BrokerManagerWidget.Strategies);
+
+            _session.WhenShown<TradingStrategyForm>(form =>
+            {
+                RobotSession.Field<TextBox>(form, "textBoxName").Text = "Gap up";
+                RobotSession.Field<RadioButton>(form, "radioButtonGoShort").Checked = true;
+                RobotSession.Field<NumericUpDown>(form, "numericUpDownRiskUnits").Value = 250;
+                RobotSession.Field<Button>(form, "buttonOk").PerformClick();
+            });
+            MenuItem(grid, "New Trading Strategy...").PerformClick();
+            TradingStrategy added = robot.UserStrategies.Single();
+            Assert.Equal("Gap up", added.Name);
+            Assert.False(added.Long);
+            Assert.Equal(250, added.PositionSizeValue);
+
+            Hover(grid, "Gap up");
+            _session.WhenShown<TradingStrategyForm>(form =>
+            {
+                Assert.Equal("Gap up", RobotSession.Field<TextBox>(form, "textBoxName").Text);
+                RobotSession.Field<TextBox>(form, "textBoxName").Text = "Gap up, edited";
+                RobotSession.Field<Button>(form, "buttonOk").PerformClick();
+            });
+            MenuItem(grid, "Edit Trading Strategy...").PerformClick();
+            Assert.Equal("Gap up, edited", robot.UserStrategies.Single().Name);
+
+            XmlDocument layout = new XmlDocument();
+            layout.AppendChild(layout.CreateElement("LAYOUT"));
+            robot.SaveLayout(layout.DocumentElement);
+            // The two discretionary strategies the window makes for itself are not saved.
+            Assert.Single(layout.SelectNodes("//TRADING_STRATEGIES/TRADING_STRATEGY"));
+            robot.Dispose();
+
+            Robot loaded = new Robot(_session.Master);
+            _session.Robot = loaded;
+            loaded.Restore(layout.DocumentElement.FirstChild, true, false);
+            TradingStrategy back = loaded.UserStrategies.Single();
+            Assert.Equal("Gap up, edited", back.Name);
+            Assert.Equal(added.Id, back.Id);
+            Assert.False(back.Long);
+            Assert.Equal(250, back.PositionSizeValue);
+        }
+
+        [Fact]
+        public void AZeroStopLossOffsetIsQuestionedAndTheEditorStaysOpen()
+        {
+            Robot robot = _session.OpenRobot();
+            StrategyGrid grid = _session.OpenWidget<StrategyGrid>(BrokerManagerWidget.Strategies);
+            string question = null;
+            bool stillOpen = false;
+            _session.WhenShown<TradingStrategyForm>(form =>
+            {
+                RobotSession.Field<TextBox>(form, "textBoxName").Text = "Fade";
+                RobotSession.Field<ComboBox>(form, "comboBoxStopLoss").SelectedIndex = 2;
+                RobotSession.Field<NumericUpDown>(form, "numericUpDownStopOffset").Value = 0;
+                // Asked whether to change the zero offset: yes, so the editor stays open.
+                _session.AnswerMessageBox("Yes", text => question = text);
+                RobotSession.Field<Button>(form, "buttonOk").PerformClick();
+                stillOpen = form.Visible;
+                form.Close();
+            });
+            MenuItem(grid, "New Trading Strategy...").PerformClick();
+
+            Assert.Equal("Stop Loss Offset Is Zero", question);
+            Assert.True(stillOpen);
+            Assert.Empty(robot.UserStrategies);
+        }
+    }
+}
