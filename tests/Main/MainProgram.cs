@@ -294,6 +294,8 @@ namespace Tests.Main
                     // A process runs one main form; the layout manager, one a process too, keeps
                     // its handlers, which are taken off here for the next test's program.
                     Unhook(LayoutManager.Instance(), Form);
+                    // As its closing does: the index strip stops listening.
+                    IndexManager.Instance.UnsubscribeToUpdates();
                     // The extensions it loaded leave with it.
                     foreach (IRowDataExtension extension in GuiEnvironment.RowDataExtensions.Except(_rowDataExtensions).ToList())
                         GuiEnvironment.RowDataExtensions.Remove(extension);
