@@ -2,6 +2,8 @@
 # Builds the solution into bin/ and runs the tests under Mono and Xvfb; prints "N passed, N failed".
 # Each namespace of tests/ runs in its own process (the program's statics, windows and connections stay
 # with the process), one after the other; a group that ends without its results counts as failed.
+# A namespace ending in "OpenMarket" runs with the clock (libfaketime) at 15:30 UTC of the next weekday after
+# today, while the New York market is open: never a date earlier than the real one.
 set -e
 cd "$(dirname "$0")"
 dotnet build Main.slnx -c Release -nologo -v q -clp:NoSummary
@@ -9,10 +11,16 @@ rm -rf TestResults && mkdir TestResults
 set +e
 groups=$(grep -rhoE "^namespace Tests\.[A-Za-z0-9]+" tests --include=*.cs | cut -d' ' -f2 | sort -u)
 echo "$groups" > TestResults/groups.txt
+openday=$(python3 -c 'import datetime as d
+t = d.date.today() + d.timedelta(1)
+while t.weekday() > 4 or (t.month, t.day) in ((12, 25), (1, 1)): t += d.timedelta(1)
+print(t.isoformat())')
 for group in $groups; do
+  clock=""
+  case $group in *OpenMarket) clock="env FAKETIME_DONT_FAKE_MONOTONIC=1 faketime -f '@$openday 15:30:00'" ;; esac
   # Some parts leave foreground threads (reconnecting clients) behind, so the process is ended once
   # it has written its results.
-  setsid bash -c "cd bin && MONO_IOMAP=all exec timeout 1200 xvfb-run -a mono xunit.console.exe Tests.dll \
+  setsid bash -c "cd bin && MONO_IOMAP=all exec timeout 1200 xvfb-run -a $clock mono xunit.console.exe Tests.dll \
     -noappdomain -parallel none -namespace $group -xml ../TestResults/$group.xml" &
   runner=$!
   while kill -0 $runner 2>/dev/null; do
