@@ -47,8 +47,8 @@ namespace CandleTrader
             var ls = new System.Collections.Generic.List<ICandleDataHandler>();
             var longs = new TradeCandleLong();
             // Both handlers feed the same TradeCandleRowData, so subscribers of
-            // CandleTrader.TradeSignal get one stream and cannot tell a long signal from a short
-            // one by the event alone.
+            // CandleTrader.TradeSignal get one stream; the row's IsLong tells a long signal from
+            // a short one.
             longs.TradeSignal += TradeCandleRowData;
             ls.Add(longs);
             var shorts = new TradeCandleShort();
@@ -65,6 +65,18 @@ namespace CandleTrader
         private void TradeCandleRowData(CyleNia.MiscSupport.RowData rowData) {
             // Trigger our TradeSignal
             TradeSignal?.Invoke(rowData);
+        }
+
+        /// <summary>
+        /// The signal for a click-to-trade on a candle, with what the robot reads from it: the
+        /// candle's symbol, its close as the price and the direction.
+        /// </summary>
+        internal static CyleNia.MiscSupport.RowData CandleRowData(TIDataPoint candle, bool isLong) {
+            var rowData = new CyleNia.MiscSupport.RowData();
+            rowData.Data["SYMBOL"] = candle.Symbol;
+            rowData.Data["PRICE"] = candle.Close;
+            rowData.Data["IsLong"] = isLong;
+            return rowData;
         }
 
         /// <summary>
@@ -104,9 +116,7 @@ namespace CandleTrader
         /// <param name="candleData">The candle generated.</param>
         /// <param name="candles">All of the candles in the chart, including ones from before.</param>
         public void HandleCandleData(TIDataPoint candleData, System.Collections.Generic.List<TIDataPoint> candles) {
-            // The RowData raised is always a new, empty one: neither candleData nor candles is
-            // read, so nothing about the clicked candle reaches the handler.
-            TradeSignal?.Invoke(new CyleNia.MiscSupport.RowData());
+            TradeSignal?.Invoke(CandleTrader.CandleRowData(candleData, true));
         }
         /// <summary>
         /// Called when a candle is completed.  Nothing to do here.
@@ -123,7 +133,7 @@ namespace CandleTrader
     }
 
     /// <summary>
-    /// Mirrors TradeCandleLong and differs only in the description text.
+    /// Mirrors TradeCandleLong and differs only in the description text and the direction.
     /// </summary>
     public class TradeCandleShort : ICandleDataHandler
     {
@@ -131,9 +141,7 @@ namespace CandleTrader
             return "Go Short using this candle";
         }
         public void HandleCandleData(TIDataPoint candleData, System.Collections.Generic.List<TIDataPoint> candles) {
-            // Same as the long handler, a new empty RowData is raised; only which handler fired
-            // tells long from short.
-            TradeSignal?.Invoke(new CyleNia.MiscSupport.RowData());
+            TradeSignal?.Invoke(CandleTrader.CandleRowData(candleData, false));
         }
         public void HandleCompletedCandle(TIDataPoint comletedCandle, System.Collections.Generic.List<TIDataPoint> candles) {
         }

@@ -560,10 +560,27 @@ namespace EvvoTia {
                         string s = ex.ToString();
                     }
                 }
+                // Chart candles offer the handlers' click-to-trade choices.
+                Charts.CandleMenuItems = CandleMenuItems;
             }
             catch (Exception ex) {
                 string s = ex.ToString();
             }
+        }
+        /// <summary>
+        /// The click-to-trade choices of the candle handlers for a candle of a chart: an item a
+        /// handler, which hands it the candle and the chart's candles when chosen. None once
+        /// this window is gone.
+        /// </summary>
+        private IEnumerable<ToolStripItem> CandleMenuItems(Charts.TIDataPoint point, List<Charts.TIDataPoint> candles) {
+            if (IsDisposed) {
+                return new ToolStripItem[0];
+            }
+            return CandleDataHandlers.Select(h => {
+                ToolStripMenuItem item = new ToolStripMenuItem(h.GetHandlerDescription(point, true));
+                item.Click += (sender, e) => h.HandleCandleData(point, candles);
+                return item;
+            }).ToList();
         }
         /// <summary>
         /// Trade signals from extensions are handled as alerts with no strategy.

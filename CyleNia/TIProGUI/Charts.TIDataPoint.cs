@@ -6,10 +6,11 @@ namespace CyleNia.TIProGUI
     {
         /// <summary>
         /// One candle of a candle chart, as the chart hands it to the click-to-trade handlers
-        /// (EvvoTia.ICandleDataHandler): its start time and its prices and volume.
+        /// (EvvoTia.ICandleDataHandler): the chart's symbol, its start time and its prices and volume.
         /// </summary>
         public class TIDataPoint
         {
+            public string Symbol { get; set; }
             public DateTime Time { get; set; }
             public double Open { get; set; }
             public double High { get; set; }

@@ -21,7 +21,8 @@ namespace CyleNia.TIProGUI
     /// Its strip holds the symbol, the bar size and the trade size with Buy and Sell, which hand
     /// the order to the trading window (GuiEnvironment.ChartManualTradeInitiated). A chart can also
     /// sit in a tile (TopLevel false) with PrimitiveChartSettings: a fixed view of a trade, with
-    /// the AI trade of its row data marked. Windows follow symbol links, save their layout, and
+    /// the AI trade of its row data marked. A right click on a candle offers the click-to-trade
+    /// choices of CandleMenuItems for it. Windows follow symbol links, save their layout, and
     /// are limited in number (GuiEnvironment.MaxLimitCharts).
     /// </summary>
     public partial class Charts : Form, ISaveLayout, ISnapToGrid, IAcceptSymbolLinking
@@ -29,6 +30,11 @@ namespace CyleNia.TIProGUI
         public const string FORM_TYPE = "CHART_WINDOW";
 
         private const int DEFAULT_BAR_COUNT = 200;
+
+        /// <summary>
+        /// The width of CandlePlot's price scale, right of the candles.
+        /// </summary>
+        private const int PLOT_SCALE_WIDTH = 60;
 
         private static readonly WindowIconCache _windowIconCache = new WindowIconCache(FORM_TYPE);
         private static readonly List<Charts> _openCharts = new List<Charts>();
@@ -44,6 +50,9 @@ namespace CyleNia.TIProGUI
         private readonly ToolStripTextBox _quantityBox = new ToolStripTextBox();
         private readonly ToolStripLabel _unitsLabel = new ToolStripLabel();
         private readonly FormSnapper _formSnapper = new FormSnapper();
+        private readonly ContextMenuStrip _candleMenu = new ContextMenuStrip();
+        private readonly Dictionary<DateTime, long> _volumes = new Dictionary<DateTime, long>();
+        private Point _candleMenuPoint;
         private PrimitiveChartSettings _primitiveSettings;
         private IDisposable _quotes;
         private RowData _rowData;
@@ -97,6 +106,13 @@ namespace CyleNia.TIProGUI
         /// The user is signed in with the demo account; charts say so in their title.
         /// </summary>
         public static bool InDemoMode { get; set; }
+
+        /// <summary>
+        /// The click-to-trade choices for a candle, set by the Robot from its candle handlers:
+        /// given the candle under the mouse and all the chart's candles (oldest first), the items
+        /// of the candle's menu. Without any, candles have no menu.
+        /// </summary>
+        public static Func<TIDataPoint, List<TIDataPoint>, IEnumerable<ToolStripItem>> CandleMenuItems { get; set; }
 
         /// <summary>
         /// Every chart open now, windows and tiles.
@@ -377,6 +393,7 @@ namespace CyleNia.TIProGUI
         private void ShowBars(BarsResult result)
         {
             _plot.Candles.Clear();
+            _volumes.Clear();
             if (result != null && !result.Failed)
             {
                 foreach (ChartBar bar in result.Bars)
@@ -385,6 +402,7 @@ namespace CyleNia.TIProGUI
                     if (time.HasValue)
                     {
                         _plot.Candles.Add(new CandlePlot.Candle { Time = time.Value, Open = bar.Open, High = bar.High, Low = bar.Low, Close = bar.Close });
+                        _volumes[time.Value] = bar.Volume;
                     }
                 }
             }
@@ -433,6 +451,39 @@ namespace CyleNia.TIProGUI
             newest.Low = Math.Min(newest.Low, _last);
             newest.Close = _last;
             _plot.Invalidate();
+        }
+
+        /// <summary>
+        /// Fills the candle menu with the click-to-trade choices (CandleMenuItems) for the candle
+        /// where the mouse was pressed; false when there are none.
+        /// </summary>
+        private bool FillCandleMenu()
+        {
+            _candleMenu.Items.Clear();
+            int index = CandleIndexAt(_candleMenuPoint.X);
+            if (CandleMenuItems == null || index < 0)
+            {
+                return false;
+            }
+            List<TIDataPoint> candles = _plot.Candles.Select(candle => new TIDataPoint
+            {
+                Symbol = _symbol, Time = candle.Time, Open = candle.Open, High = candle.High, Low = candle.Low, Close = candle.Close,
+                Volume = _volumes.ContainsKey(candle.Time) ? _volumes[candle.Time] : 0,
+            }).ToList();
+            _candleMenu.Items.AddRange(CandleMenuItems(candles[index], candles).ToArray());
+            return _candleMenu.Items.Count > 0;
+        }
+
+        /// <summary>
+        /// The index of the candle at x on the plot, as CandlePlot lays them out: equal slots
+        /// from the left, PaddingPart of room after the last, the price scale on the right; -1
+        /// where there is none.
+        /// </summary>
+        private int CandleIndexAt(int x)
+        {
+            double slot = Math.Max(1, _plot.Width - PLOT_SCALE_WIDTH) / (_plot.Candles.Count * (1 + Math.Max(0, _plot.PaddingPart)));
+            int index = (int)Math.Floor(x / slot);
+            return index >= 0 && index < _plot.Candles.Count ? index : -1;
         }
 
         #endregion
@@ -617,6 +668,9 @@ namespace CyleNia.TIProGUI
         private void BuildChart()
         {
             _plot.Dock = DockStyle.Fill;
+            _plot.MouseDown += (sender, e) => _candleMenuPoint = e.Location;
+            _candleMenu.Opening += (sender, e) => e.Cancel = !FillCandleMenu();
+            _plot.ContextMenuStrip = _candleMenu;
             Controls.Add(_plot);
         }
 
@@ -696,6 +750,7 @@ namespace CyleNia.TIProGUI
                 _quotes = null;
                 _dataSource.Dispose();
                 _formSnapper.Dispose();
+                _candleMenu.Dispose();
             }
             base.Dispose(disposing);
         }
