@@ -2,7 +2,7 @@
 # Builds the solution into bin/ and runs the tests under Mono and Xvfb; prints "N passed, N failed".
 # Each namespace of tests/ runs in its own process (the program's statics, windows and connections stay
 # with the process), one after the other; a group that ends without its results counts as failed.
-# A namespace ending in "OpenMarket" runs with the clock (libfaketime) at 15:30 UTC of the next weekday after
+# A namespace ending in "OpenMarket" runs with the clock (datefudge) at 15:30 UTC of the next weekday after
 # today, while the New York market is open: never a date earlier than the real one.
 set -e
 cd "$(dirname "$0")"
@@ -17,7 +17,7 @@ while t.weekday() > 4 or (t.month, t.day) in ((12, 25), (1, 1)): t += d.timedelt
 print(t.isoformat())')
 for group in $groups; do
   clock=""
-  case $group in *OpenMarket) clock="env FAKETIME_DONT_FAKE_MONOTONIC=1 faketime -f '@$openday 15:30:00'" ;; esac
+  case $group in *OpenMarket) clock="datefudge '$openday 15:30:00 UTC'" ;; esac
   # Some parts leave foreground threads (reconnecting clients) behind, so the process is ended once
   # it has written its results.
   setsid bash -c "cd bin && MONO_IOMAP=all exec timeout 1200 xvfb-run -a $clock mono xunit.console.exe Tests.dll \

@@ -298,7 +298,9 @@ namespace EvvoTia
                 numericUpDownEntrySymbolPositions.Value = _moneyMachineSettings.EntrySymbolPositions;
                 numericUpDownMaxSymbolPositions.Value = _moneyMachineSettings.MaxSymbolPositions;
                 numericUpDownManualExitReentryTimeoutMinutes.Value = _moneyMachineSettings.ManualExitReentryTimeoutMinutes;
-                comboBoxPositionSizing.SelectedItem = _moneyMachineSettings.PositionSizingMode.ToString();
+                // The item is picked by value: each sizing choice has several names (those its
+                // windows use), so the mode's name need not be the item's text.
+                comboBoxPositionSizing.SelectedItem = _moneyMachineSettings.PositionSizingMode == GuiEnvironment.MMPositionSizing.Shares ? "Shares" : "Dollars";
                 numericUpDownPositionSize.Value = _moneyMachineSettings.PositionSize;
                 // Runs after textBoxConfig is filled, so a "Strategy" direction is inferred from
                 // the loaded text.

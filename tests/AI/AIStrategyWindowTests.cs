@@ -10,7 +10,6 @@ using CyleNia.Extensions;
 using CyleNia.MiscSupport;
 using CyleNia.ServerConnection;
 using CyleNia.TIProData;
-using CyleNia.TIProData.Interfaces;
 using CyleNia.TIProGUI;
 using CyleNia.TIProGUI.AI;
 using CyleNia.XML;
@@ -31,26 +30,11 @@ namespace Tests.AI
 
         private readonly Server _server;
         private readonly ConnectionMaster _master = new ConnectionMaster();
-        private readonly Dictionary<string, Action> _menu = new Dictionary<string, Action>();
-
-        private class Host : IMainProgram
-        {
-            private readonly AIStrategyWindowTests _test;
-            public Host(AIStrategyWindowTests test) { _test = test; }
-            public ToolStripMenuItem AddToToolsMenu(string name, Action callback) { _test._menu[name] = callback; return new ToolStripMenuItem(name); }
-            public ToolStripMenuItem AddToRealToolsMenu(string name, Action callback) { return new ToolStripMenuItem(name); }
-            public ToolStripControlHost AddPanelToToolBar(Action liveCallback, Action simCallback) { return null; }
-            public void AddMonitorControl(Control control) { }
-            public IConnectionMaster ConnectionMaster { get { return _test._master; } }
-            public string AppNameInternal { get { return "Test"; } }
-            public bool DockPanelMode { get { return false; } }
-            public string MainDockPanelName { get { return ""; } }
-            public string MainDockPanelTitle { get { return ""; } }
-            public LayoutManager LayoutManager { get { return LayoutManager.Instance(); } }
-        }
+        private readonly RecordingHost _host;
 
         public AIStrategyWindowTests()
         {
+            _host = new RecordingHost(_master);
             _server = new Server(new ServerData(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "DataServerData")), 0);
             _server.Start();
             _master.LoginManager.VendorId = "CyleNia";
@@ -88,11 +72,11 @@ namespace Tests.AI
         /// </summary>
         private StrategyTradesForm OpenTradesWindow()
         {
-            ExtensionHelper helper = new ExtensionHelper(new Host(this), "AIStrategyWindowExtension.DLL", "GetExtensions");
+            ExtensionHelper helper = new ExtensionHelper(_host, "AIStrategyWindowExtension.DLL", "GetExtensions");
             helper.GetExtensions<IMainInit>().Single().MainInit();
-            Assert.Equal(3, _menu.Count);
+            Assert.Equal(3, _host.ToolsMenu.Count);
             List<StrategyTradesForm> before = Application.OpenForms.OfType<StrategyTradesForm>().ToList();
-            _menu["Premium AI Strateg&y Trades Window"]();
+            _host.ToolsMenu["Premium AI Strateg&y Trades Window"]();
             return Application.OpenForms.OfType<StrategyTradesForm>().Except(before).Single();
         }
 
@@ -184,9 +168,9 @@ namespace Tests.AI
             ConnectionMaster first = ConnectionMaster.First;
             first.ConnectionBase.ConnectionFactory = new TcpIpConnectionFactory("127.0.0.1", _server.Port);
             first.ConnectionBase.Reset();
-            ExtensionHelper helper = new ExtensionHelper(new Host(this), "AIStrategyWindowExtension.DLL", "GetExtensions");
+            ExtensionHelper helper = new ExtensionHelper(_host, "AIStrategyWindowExtension.DLL", "GetExtensions");
             helper.GetExtensions<IMainInit>().Single().MainInit();
-            _menu["Premium AI &Long Term Strategy Trades Window"]();
+            _host.ToolsMenu["Premium AI &Long Term Strategy Trades Window"]();
             LongTermStrategyTradesForm window = Application.OpenForms.OfType<LongTermStrategyTradesForm>().Single();
             DataGridView grid = All(window).OfType<DataGridView>().Single();
 
@@ -202,9 +186,9 @@ namespace Tests.AI
         {
             _server.Data.Grant("trader", "ai");
             GuiEnvironment.Authorizations["ai"] = true;
-            ExtensionHelper helper = new ExtensionHelper(new Host(this), "AIStrategyWindowExtension.DLL", "GetExtensions");
+            ExtensionHelper helper = new ExtensionHelper(_host, "AIStrategyWindowExtension.DLL", "GetExtensions");
             helper.GetExtensions<IMainInit>().Single().MainInit();
-            _menu["Premium A&I Strategy Window"]();
+            _host.ToolsMenu["Premium A&I Strategy Window"]();
             AIStrategyForm window = Application.OpenForms.OfType<AIStrategyForm>().Single();
             AIStrategyGrid strategyGrid = All(window).OfType<AIStrategyGrid>().Single();
             DataGridView grid = All(strategyGrid).OfType<DataGridView>().Single();

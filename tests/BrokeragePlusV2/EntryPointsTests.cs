@@ -4,7 +4,6 @@ using System.Linq;
 using System.Windows.Forms;
 using CyleNia.Extensions;
 using CyleNia.TIProData;
-using CyleNia.TIProData.Interfaces;
 using CyleNia.TIProGUI;
 using CyleNia.TIProGUI.TradeTicket;
 using EvvoTia;
@@ -19,32 +18,16 @@ namespace Tests.BrokeragePlusV2
     /// </summary>
     public class EntryPointsTests
     {
-        private sealed class Host : IMainProgram
-        {
-            public readonly Dictionary<string, ToolStripMenuItem> Items = new Dictionary<string, ToolStripMenuItem>();
-            private readonly ConnectionMaster _master = new ConnectionMaster();
-            public ToolStripMenuItem AddToToolsMenu(string name, Action callback) { return Items[name] = new ToolStripMenuItem(name); }
-            public ToolStripMenuItem AddToRealToolsMenu(string name, Action callback) { return Items[name] = new ToolStripMenuItem(name); }
-            public ToolStripControlHost AddPanelToToolBar(Action liveCallback, Action simCallback) { return null; }
-            public void AddMonitorControl(Control control) { }
-            public IConnectionMaster ConnectionMaster { get { return _master; } }
-            public string AppNameInternal { get { return "Test"; } }
-            public bool DockPanelMode { get { return false; } }
-            public string MainDockPanelName { get { return ""; } }
-            public string MainDockPanelTitle { get { return ""; } }
-            public LayoutManager LayoutManager { get { return LayoutManager.Instance(); } }
-        }
-
         [Fact]
         public void TheRobotAddsTheVer2PanelsMomentumTigmoAndTheTicketsBackend()
         {
-            var host = new Host();
+            var host = new RecordingHost(new ConnectionMaster());
             ((IMainInit)RobotInit.GetExtensions(host).Single()).MainInit();
 
-            Assert.Contains("New Market Momentum Window v2", host.Items.Keys);
-            Assert.Contains("TIGmo Full Auto", host.Items.Keys);
+            Assert.Contains("New Market Momentum Window v2", host.MenuItems.Keys);
+            Assert.Contains("TIGmo Full Auto", host.MenuItems.Keys);
             Assert.Equal(new[] { "Positions", "Orders", "Focus Chart", "Equity Curve", "Money Machine", "Journal" },
-                host.Items["Brokerage Panel"].DropDownItems.Cast<ToolStripItem>().Select(i => i.Text).ToArray());
+                host.MenuItems["Brokerage Panel"].DropDownItems.Cast<ToolStripItem>().Select(i => i.Text).ToArray());
 
             Assert.NotNull(GuiEnvironment.ShowBrokeragePlusV2);
             Assert.False(GuiEnvironment.BrokeragePlusV2Running());
@@ -58,7 +41,7 @@ namespace Tests.BrokeragePlusV2
         [Fact]
         public void TheMoneyMachineStripItemIsInTheMenusOfAlertAndRaceWindows()
         {
-            var host = new Host();
+            var host = new RecordingHost(new ConnectionMaster());
             ((IMainInit)RobotInit.GetExtensions(host).Single()).MainInit();
 
             using (var alerts = new CyleNia.TIProGUI.AlertV2.AlertWindowV2(host.ConnectionMaster, ""))

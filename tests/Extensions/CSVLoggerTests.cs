@@ -9,7 +9,6 @@ using CyleNia.Extensions;
 using CyleNia.MiscSupport;
 using CyleNia.ServerConnection;
 using CyleNia.TIProData;
-using CyleNia.TIProData.Interfaces;
 using CyleNia.TIProGUI;
 using DataServer;
 using Xunit;
@@ -31,20 +30,6 @@ namespace Tests.Extensions
         private readonly string _folder = Path.Combine(Path.GetTempPath(), "csvlogger-" + Guid.NewGuid().ToString("N"));
         private readonly string _oldDataDirectory = GuiEnvironment.DataDirectory;
         private readonly List<IRowDataExtension> _added = new List<IRowDataExtension>();
-
-        private class Host : IMainProgram
-        {
-            public ToolStripMenuItem AddToToolsMenu(string name, Action callback) { return new ToolStripMenuItem(name); }
-            public ToolStripMenuItem AddToRealToolsMenu(string name, Action callback) { return new ToolStripMenuItem(name); }
-            public ToolStripControlHost AddPanelToToolBar(Action liveCallback, Action simCallback) { return null; }
-            public void AddMonitorControl(Control control) { }
-            public IConnectionMaster ConnectionMaster { get { return GuiEnvironment.FindConnectionMaster(""); } }
-            public string AppNameInternal { get { return "Test"; } }
-            public bool DockPanelMode { get { return false; } }
-            public string MainDockPanelName { get { return ""; } }
-            public string MainDockPanelTitle { get { return ""; } }
-            public LayoutManager LayoutManager { get { return LayoutManager.Instance(); } }
-        }
 
         public CSVLoggerTests()
         {
@@ -87,7 +72,7 @@ namespace Tests.Extensions
         /// </summary>
         private IRowDataExtension LoadLogger()
         {
-            ExtensionHelper helper = new ExtensionHelper(new Host(), "CSVLoggerExtension.DLL", "GetExtensions");
+            ExtensionHelper helper = new ExtensionHelper(new RecordingHost(GuiEnvironment.FindConnectionMaster("")), "CSVLoggerExtension.DLL", "GetExtensions");
             foreach (IMainInit init in helper.GetExtensions<IMainInit>())
             {
                 init.MainInit();

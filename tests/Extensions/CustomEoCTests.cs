@@ -10,7 +10,6 @@ using CyleNia.Extensions;
 using CyleNia.MiscSupport;
 using CyleNia.ServerConnection;
 using CyleNia.TIProData;
-using CyleNia.TIProData.Interfaces;
 using CyleNia.TIProGUI;
 using CyleNia.XML;
 using DataServer;
@@ -31,26 +30,11 @@ namespace Tests.Extensions
         private readonly string _folder = Path.Combine(Path.GetTempPath(), "customeoc-" + Guid.NewGuid().ToString("N"));
         private readonly Server _server;
         private readonly ConnectionMaster _master = new ConnectionMaster();
-        private readonly ToolStripMenuItem _menu = new ToolStripMenuItem();
-
-        private class Host : IMainProgram
-        {
-            private readonly CustomEoCTests _test;
-            public Host(CustomEoCTests test) { _test = test; }
-            public ToolStripMenuItem AddToToolsMenu(string name, Action callback) { _test._menu.Text = name; return _test._menu; }
-            public ToolStripMenuItem AddToRealToolsMenu(string name, Action callback) { return new ToolStripMenuItem(name); }
-            public ToolStripControlHost AddPanelToToolBar(Action liveCallback, Action simCallback) { return null; }
-            public void AddMonitorControl(Control control) { }
-            public IConnectionMaster ConnectionMaster { get { return _test._master; } }
-            public string AppNameInternal { get { return "Test"; } }
-            public bool DockPanelMode { get { return false; } }
-            public string MainDockPanelName { get { return ""; } }
-            public string MainDockPanelTitle { get { return ""; } }
-            public LayoutManager LayoutManager { get { return LayoutManager.Instance(); } }
-        }
+        private readonly RecordingHost _host;
 
         public CustomEoCTests()
         {
+            _host = new RecordingHost(_master);
             // The stand-in's market, with a "RBI5" alert type that no symbol meets yet (the
             // shipped market defines none); SetRbi5Minimum makes symbols start to meet it.
             string source = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "DataServerData");
@@ -132,12 +116,12 @@ namespace Tests.Extensions
         /// </summary>
         private CustomEoC Open(params string[] path)
         {
-            if (_menu.DropDownItems.Count == 0)
+            if (_host.MenuItems.Count == 0)
             {
-                ExtensionHelper helper = new ExtensionHelper(new Host(this), "CustomClassLibraryExtension.DLL", "GetExtensions");
+                ExtensionHelper helper = new ExtensionHelper(_host, "CustomClassLibraryExtension.DLL", "GetExtensions");
                 helper.GetExtensions<IMainInit>().Single().MainInit();
             }
-            ToolStripItemCollection items = _menu.DropDownItems;
+            ToolStripItemCollection items = _host.MenuItems["Premium RBI and GBI"].DropDownItems;
             ToolStripMenuItem item = null;
             foreach (string text in path)
             {

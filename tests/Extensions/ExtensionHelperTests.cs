@@ -1,9 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.Windows.Forms;
 using CyleNia.Extensions;
-using CyleNia.TIProData.Interfaces;
-using CyleNia.TIProGUI;
 using Xunit;
 
 namespace Tests.Extensions
@@ -26,24 +23,10 @@ namespace Tests.Extensions
 
     public class ExtensionHelperTests
     {
-        private class Host : IMainProgram
-        {
-            public ToolStripMenuItem AddToToolsMenu(string name, Action callback) { return null; }
-            public ToolStripMenuItem AddToRealToolsMenu(string name, Action callback) { return null; }
-            public ToolStripControlHost AddPanelToToolBar(Action liveCallback, Action simCallback) { return null; }
-            public void AddMonitorControl(Control control) { }
-            public IConnectionMaster ConnectionMaster { get { return null; } }
-            public string AppNameInternal { get { return "Test"; } }
-            public bool DockPanelMode { get { return false; } }
-            public string MainDockPanelName { get { return ""; } }
-            public string MainDockPanelTitle { get { return ""; } }
-            public LayoutManager LayoutManager { get { return LayoutManager.Instance(); } }
-        }
-
         [Fact]
         public void FactoryInTheEntryFolderIsCalledWithTheMainProgram()
         {
-            var host = new Host();
+            var host = new RecordingHost(null);
             var helper = new ExtensionHelper(host, "Tests.dll", "GetTestExtensions");
             Assert.Equal(2, helper.Extensions.Count);
             Assert.Same(host, helper.Extensions[1]);
@@ -53,7 +36,7 @@ namespace Tests.Extensions
         [Fact]
         public void FactoryThatReturnsAnotherListTypeAddsNothing()
         {
-            var helper = new ExtensionHelper(new Host(), "Tests.dll", "GetWrongTypedExtensions");
+            var helper = new ExtensionHelper(new RecordingHost(null), "Tests.dll", "GetWrongTypedExtensions");
             Assert.Empty(helper.Extensions);
         }
     }

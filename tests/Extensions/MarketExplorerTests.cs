@@ -10,7 +10,6 @@ using CyleNia.Extensions;
 using CyleNia.MiscSupport;
 using CyleNia.ServerConnection;
 using CyleNia.TIProData;
-using CyleNia.TIProData.Interfaces;
 using CyleNia.TIProGUI;
 using DataServer;
 using MarketExplorer;
@@ -31,26 +30,11 @@ namespace Tests.Extensions
         private readonly string _folder = Path.Combine(Path.GetTempPath(), "marketexplorer-" + Guid.NewGuid().ToString("N"));
         private readonly Server _server;
         private readonly ConnectionMaster _master = new ConnectionMaster();
-        private readonly Dictionary<string, Action> _items = new Dictionary<string, Action>();
-
-        private class Host : IMainProgram
-        {
-            private readonly MarketExplorerTests _test;
-            public Host(MarketExplorerTests test) { _test = test; }
-            public ToolStripMenuItem AddToToolsMenu(string name, Action callback) { _test._items[name] = callback; return new ToolStripMenuItem(name); }
-            public ToolStripMenuItem AddToRealToolsMenu(string name, Action callback) { return new ToolStripMenuItem(name); }
-            public ToolStripControlHost AddPanelToToolBar(Action liveCallback, Action simCallback) { return null; }
-            public void AddMonitorControl(Control control) { }
-            public IConnectionMaster ConnectionMaster { get { return _test._master; } }
-            public string AppNameInternal { get { return "Test"; } }
-            public bool DockPanelMode { get { return false; } }
-            public string MainDockPanelName { get { return ""; } }
-            public string MainDockPanelTitle { get { return ""; } }
-            public LayoutManager LayoutManager { get { return LayoutManager.Instance(); } }
-        }
+        private readonly RecordingHost _host;
 
         public MarketExplorerTests()
         {
+            _host = new RecordingHost(_master);
             string source = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "DataServerData");
             foreach (string file in Directory.GetFiles(source, "*", SearchOption.AllDirectories))
             {
@@ -120,10 +104,10 @@ namespace Tests.Extensions
         [Fact]
         public void TheKeptWindowsAreListedSharedDeletedAndLoaded()
         {
-            ExtensionHelper helper = new ExtensionHelper(new Host(this), "MarketExplorerExtension.DLL", "GetExtensions");
+            ExtensionHelper helper = new ExtensionHelper(_host, "MarketExplorerExtension.DLL", "GetExtensions");
             helper.GetExtensions<IMainInit>().Single().MainInit();
 
-            _items["All Market Explorer Windows"]();
+            _host.ToolsMenu["All Market Explorer Windows"]();
             AllWindows dialog = Application.OpenForms.OfType<AllWindows>().Single();
             ListView list = All(dialog).OfType<ListView>().Single();
             WaitFor(() => list.Items.Count == 2, "no window list");

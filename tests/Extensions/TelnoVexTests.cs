@@ -10,7 +10,6 @@ using AIStrategyWindow;
 using CyleNia.Extensions;
 using CyleNia.ServerConnection;
 using CyleNia.TIProData;
-using CyleNia.TIProData.Interfaces;
 using CyleNia.TIProGUI;
 using CyleNia.TIProGUI.PerformanceMonitorV2;
 using DataServer;
@@ -30,28 +29,11 @@ namespace Tests.Extensions
 
         private readonly Server _server;
         private readonly ConnectionMaster _master = new ConnectionMaster();
-        private readonly Dictionary<string, Action> _items = new Dictionary<string, Action>();
-        private readonly Dictionary<string, Action> _realItems = new Dictionary<string, Action>();
-        private readonly List<Control> _monitorControls = new List<Control>();
-
-        private class Host : IMainProgram
-        {
-            private readonly TelnoVexTests _test;
-            public Host(TelnoVexTests test) { _test = test; }
-            public ToolStripMenuItem AddToToolsMenu(string name, Action callback) { _test._items[name] = callback; return new ToolStripMenuItem(name); }
-            public ToolStripMenuItem AddToRealToolsMenu(string name, Action callback) { _test._realItems[name] = callback; return new ToolStripMenuItem(name); }
-            public ToolStripControlHost AddPanelToToolBar(Action liveCallback, Action simCallback) { return null; }
-            public void AddMonitorControl(Control control) { _test._monitorControls.Add(control); }
-            public IConnectionMaster ConnectionMaster { get { return _test._master; } }
-            public string AppNameInternal { get { return "Test"; } }
-            public bool DockPanelMode { get { return false; } }
-            public string MainDockPanelName { get { return ""; } }
-            public string MainDockPanelTitle { get { return ""; } }
-            public LayoutManager LayoutManager { get { return LayoutManager.Instance(); } }
-        }
+        private readonly RecordingHost _host;
 
         public TelnoVexTests()
         {
+            _host = new RecordingHost(_master);
             _server = new Server(new ServerData(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "DataServerData")), 0);
             _server.Start();
             _master.LoginManager.VendorId = "CyleNia";
@@ -68,7 +50,7 @@ namespace Tests.Extensions
             {
                 form.Close();
             }
-            foreach (Control control in _monitorControls)
+            foreach (Control control in _host.MonitorControls)
             {
                 control.Dispose();
             }
@@ -104,7 +86,7 @@ namespace Tests.Extensions
         /// <summary>Loads an extension as the program does (ExtensionHelper, then MainInit).</summary>
         private void Load(string fileName)
         {
-            ExtensionHelper helper = new ExtensionHelper(new Host(this), fileName, "GetExtensions");
+            ExtensionHelper helper = new ExtensionHelper(_host, fileName, "GetExtensions");
             helper.GetExtensions<IMainInit>().Single().MainInit();
         }
 
@@ -130,13 +112,13 @@ namespace Tests.Extensions
         {
             Load("TelnoVexExtension.DLL");
             Assert.True(PerformanceMonitorService.Running);
-            Control light = _monitorControls.Single();
+            Control light = _host.MonitorControls.Single();
 
             // An AI strategy trades window (004) with the stand-in's trades, as the program opens it.
             _server.Data.Grant("trader", "ai");
             GuiEnvironment.Authorizations["ai"] = true;
             Load("AIStrategyWindowExtension.DLL");
-            _items["Premium AI Strateg&y Trades Window"]();
+            _host.ToolsMenu["Premium AI Strateg&y Trades Window"]();
             StrategyTradesForm trades = Application.OpenForms.OfType<StrategyTradesForm>().Single();
             DataGridView grid = trades.DataGrids.Single();
             WaitFor(() => grid.RowCount > 0, "no AI trades");
@@ -151,7 +133,7 @@ namespace Tests.Extensions
             light.Show();
             typeof(Control).GetMethod("OnClick", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(light, new object[] { EventArgs.Empty });
             PerformanceMonitorWindowV2 monitor = Application.OpenForms.OfType<PerformanceMonitorWindowV2>().Single();
-            _realItems["&Performance Monitor"]();
+            _host.RealToolsMenu["&Performance Monitor"]();
             Assert.Same(monitor, Application.OpenForms.OfType<PerformanceMonitorWindowV2>().Single());
 
             // After the next reading the window lists the AI windows, and the light shows the health.
@@ -171,7 +153,7 @@ namespace Tests.Extensions
         public void TheMonitorWindowIsKeptInTheLayout()
         {
             Load("TelnoVexExtension.DLL");
-            _realItems["&Performance Monitor"]();
+            _host.RealToolsMenu["&Performance Monitor"]();
             PerformanceMonitorWindowV2 monitor = Application.OpenForms.OfType<PerformanceMonitorWindowV2>().Single();
             XmlDocument layout = new XmlDocument();
             XmlElement root = layout.CreateElement("LAYOUT");

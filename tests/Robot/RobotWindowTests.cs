@@ -8,7 +8,6 @@ using System.Windows.Forms;
 using CyleNia.Extensions;
 using CyleNia.ServerConnection;
 using CyleNia.TIProData;
-using CyleNia.TIProData.Interfaces;
 using CyleNia.TIProGUI;
 using DataServer;
 using EvvoTia;
@@ -33,34 +32,15 @@ namespace Tests.RobotCore
 
         private readonly Server _server;
         private readonly ConnectionMaster _master = new ConnectionMaster();
-        private readonly Dictionary<string, Action> _toolsMenu = new Dictionary<string, Action>();
-        private Action _toolbarSimulatedTrading;
+        private readonly RecordingHost _host;
         private readonly Dictionary<string, bool> _oldAuthorizations = new Dictionary<string, bool>(GuiEnvironment.Authorizations);
         private readonly string _oldLayoutDirectory = LayoutManager.Instance().Directory;
         private readonly string _oldDataDirectory = GuiEnvironment.DataDirectory;
         private readonly string _folder = Path.Combine(Path.GetTempPath(), "robot-" + Guid.NewGuid().ToString("N"));
 
-        /// <summary>
-        /// The main program's side of IMainProgram: it keeps the menu items that the Robot adds.
-        /// </summary>
-        private class Host : IMainProgram
-        {
-            private readonly RobotWindowTests _test;
-            public Host(RobotWindowTests test) { _test = test; }
-            public ToolStripMenuItem AddToToolsMenu(string name, Action callback) { _test._toolsMenu[name] = callback; return new ToolStripMenuItem(name); }
-            public ToolStripMenuItem AddToRealToolsMenu(string name, Action callback) { _test._toolsMenu[name] = callback; return new ToolStripMenuItem(name); }
-            public ToolStripControlHost AddPanelToToolBar(Action liveCallback, Action simCallback) { _test._toolbarSimulatedTrading = simCallback; return new ToolStripControlHost(new Panel()); }
-            public void AddMonitorControl(Control control) { }
-            public IConnectionMaster ConnectionMaster { get { return _test._master; } }
-            public string AppNameInternal { get { return "Test"; } }
-            public bool DockPanelMode { get { return false; } }
-            public string MainDockPanelName { get { return ""; } }
-            public string MainDockPanelTitle { get { return ""; } }
-            public LayoutManager LayoutManager { get { return LayoutManager.Instance(); } }
-        }
-
         public RobotWindowTests()
         {
+            _host = new RecordingHost(_master);
             Directory.CreateDirectory(_folder);
             LayoutManager.Instance().Directory = _folder;
             // The Robot writes its message log under the data directory.
@@ -156,9 +136,9 @@ namespace Tests.RobotCore
         /// </summary>
         private EvvoTia.Robot OpenBrokeragePlus()
         {
-            IMainInit init = (IMainInit)RobotInit.GetExtensions(new Host(this)).Single();
+            IMainInit init = (IMainInit)RobotInit.GetExtensions(_host).Single();
             init.MainInit();
-            _toolsMenu["&Brokerage Plus"]();
+            _host.ToolsMenu["&Brokerage Plus"]();
             EvvoTia.Robot robot = Application.OpenForms.OfType<EvvoTia.Robot>().Single(x => !x.IsDisposed);
             Application.DoEvents();
             return robot;
@@ -171,7 +151,7 @@ namespace Tests.RobotCore
         {
             GuiEnvironment.Authorizations["robot"] = true;
             EvvoTia.Robot robot = OpenBrokeragePlus();
-            _toolbarSimulatedTrading();
+            _host.SimulatedToolbarCallback();
             Pump(() => robot.SimulatedTradingConnected && robot.GetSimulatedAccount != null);
             Assert.NotNull(robot.GetSimulatedAccount);
             return robot;
@@ -184,9 +164,9 @@ namespace Tests.RobotCore
             GuiEnvironment.ChartTradeInitiated = null;
             EvvoTia.Robot robot = OpenBrokeragePlus();
 
-            Assert.Contains("Brokerage Plus ver2", _toolsMenu.Keys);
-            Assert.Contains("Brokerage Panel", _toolsMenu.Keys);
-            Assert.Contains("Trading Accounts", _toolsMenu.Keys);
+            Assert.Contains("Brokerage Plus ver2", _host.ToolsMenu.Keys);
+            Assert.Contains("Brokerage Panel", _host.ToolsMenu.Keys);
+            Assert.Contains("Trading Accounts", _host.RealToolsMenu.Keys);
             Assert.NotNull(GuiEnvironment.ChartTradeInitiated);
             Assert.Same(robot, RobotUtils.Current);
 
@@ -349,7 +329,7 @@ namespace Tests.RobotCore
             robot.Close();
             Application.DoEvents();
 
-            _toolsMenu["&Brokerage Plus"]();
+            _host.ToolsMenu["&Brokerage Plus"]();
             EvvoTia.Robot restored = Application.OpenForms.OfType<EvvoTia.Robot>().Single(x => !x.IsDisposed);
             Assert.NotSame(robot, restored);
             Assert.Equal(new[] { BrokerManagerWidget.Orders, BrokerManagerWidget.Accounts }, Tabs(restored).Select(x => x.WidgetType).ToArray());

@@ -8,7 +8,6 @@ using System.Windows.Forms;
 using CyleNia.Extensions;
 using CyleNia.ServerConnection;
 using CyleNia.TIProData;
-using CyleNia.TIProData.Interfaces;
 using CyleNia.TIProGUI;
 using DataServer;
 using EvvoTia;
@@ -28,24 +27,8 @@ namespace Tests.RobotTrading
         public readonly Server Server;
         public readonly ConnectionMaster Master = new ConnectionMaster();
         public Robot Robot;
-        private readonly Dictionary<string, Action> _menu = new Dictionary<string, Action>();
+        private readonly RecordingHost _host;
         private readonly List<Timer> _timers = new List<Timer>();
-
-        private class Host : IMainProgram
-        {
-            private readonly RobotSession _session;
-            public Host(RobotSession session) { _session = session; }
-            public ToolStripMenuItem AddToToolsMenu(string name, Action callback) { _session._menu[name] = callback; return new ToolStripMenuItem(name); }
-            public ToolStripMenuItem AddToRealToolsMenu(string name, Action callback) { return new ToolStripMenuItem(name); }
-            public ToolStripControlHost AddPanelToToolBar(Action liveCallback, Action simCallback) { return null; }
-            public void AddMonitorControl(Control control) { }
-            public IConnectionMaster ConnectionMaster { get { return _session.Master; } }
-            public string AppNameInternal { get { return "Test"; } }
-            public bool DockPanelMode { get { return false; } }
-            public string MainDockPanelName { get { return ""; } }
-            public string MainDockPanelTitle { get { return ""; } }
-            public LayoutManager LayoutManager { get { return LayoutManager.Instance(); } }
-        }
 
         /// <summary>
         /// The stand-in's data, a copy of its own for each session, so that a test may change
@@ -55,6 +38,7 @@ namespace Tests.RobotTrading
 
         public RobotSession()
         {
+            _host = new RecordingHost(Master);
             CopyFolder(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "DataServerData"), DataFolder);
             Server = new Server(new ServerData(DataFolder), 0);
             Server.Start();
@@ -74,7 +58,7 @@ namespace Tests.RobotTrading
         /// </summary>
         public Robot OpenRobot()
         {
-            IMainInit init = (IMainInit)RobotInit.GetExtensions(new Host(this)).Single();
+            IMainInit init = (IMainInit)RobotInit.GetExtensions(_host).Single();
             try
             {
                 init.MainInit();
@@ -85,9 +69,9 @@ namespace Tests.RobotTrading
                 // adds its menu items, and Mono cannot load those types; the window is then
                 // built as the menu item's callback builds it (FindOrCreateRobotInstance).
             }
-            if (_menu.ContainsKey("&Brokerage Plus"))
+            if (_host.ToolsMenu.ContainsKey("&Brokerage Plus"))
             {
-                _menu["&Brokerage Plus"]();
+                _host.ToolsMenu["&Brokerage Plus"]();
                 Robot = Application.OpenForms.OfType<Robot>().Single(f => !f.IsDisposed);
             }
             else

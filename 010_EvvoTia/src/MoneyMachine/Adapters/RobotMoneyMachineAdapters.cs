@@ -153,7 +153,10 @@ namespace EvvoTia.MoneyMachine.Adapters
             }
         }
 
-        public void SetRunning(bool running) { if (IsAlive) _grid.StartStopMoneyMachine(running); }
+        // The grid's start/stop toggle takes a forced stop, not the running state: a session that
+        // runs on (a broker disconnect) leaves the grid showing it running; a stopped one is
+        // toggled off there.
+        public void SetRunning(bool running) { if (IsAlive && !running) _grid.StartStopMoneyMachine(); }
         public void PendingStatusChanged() { if (IsAlive) _grid.UpdateMoneyMachinePendingStatus(); }
         public void StartCountdown() { if (IsAlive) _grid.StartMoneyMachineCountdownTimer(); }
         public bool RaceLoadAborted { get { return IsAlive && _grid.RaceCloudLinkLoadAborted; } }
