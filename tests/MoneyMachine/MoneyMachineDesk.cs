@@ -37,6 +37,7 @@ namespace Tests.MoneyMachine
         public readonly Robot Robot;
         public readonly Account Account;
         public readonly List<LossCheckRequest> LossChecks = new List<LossCheckRequest>();
+        public readonly List<ExitPromptRequest> ExitPrompts = new List<ExitPromptRequest>();
 
         /// <summary>The window's alert stream the session is armed on.</summary>
         private sealed class AlertStream : IMoneyMachineAlertSource
@@ -62,7 +63,7 @@ namespace Tests.MoneyMachine
             public void StartCountdown() { }
             public bool RaceLoadAborted => false;
             public void CloseExitPrompts(string symbol) { }
-            public void ShowExitPrompt(ExitPromptRequest request) { }
+            public void ShowExitPrompt(ExitPromptRequest request) { lock (_desk.ExitPrompts) _desk.ExitPrompts.Add(request); }
             public void ShowLossCheckPrompt(LossCheckRequest request) { lock (_desk.LossChecks) _desk.LossChecks.Add(request); }
         }
 
@@ -206,6 +207,20 @@ namespace Tests.MoneyMachine
             File.SetLastWriteTimeUtc(path, DateTime.UtcNow.AddSeconds(_saves++));
         }
         private int _saves = 1;
+
+        /// <summary>
+        /// One more value of the test symbol in the data server's market (its alerts fire on
+        /// these: RD 100 is a new high).
+        /// </summary>
+        public void SetValue(string code, string value)
+        {
+            string path = Path.Combine(_folder, "MarketData.xml");
+            XmlDocument document = new XmlDocument();
+            document.Load(path);
+            ((XmlElement)document.SelectSingleNode("//SYMBOLS/SYMBOL[@D_Symbol='" + SYMBOL + "']")).SetAttribute(code, value);
+            document.Save(path);
+            File.SetLastWriteTimeUtc(path, DateTime.UtcNow.AddSeconds(_saves++));
+        }
 
         /// <summary>The session's journal lines since the desk opened.</summary>
         public List<string> Journal => MoneyMachineJournalLog.Since(_journalMark).Select(l => l.Text).ToList();

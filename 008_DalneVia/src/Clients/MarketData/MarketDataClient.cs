@@ -358,8 +358,8 @@ namespace DalneVia.Clients.MarketData
         }
 
         /// <summary>
-        /// Whether an exit of <paramref name="shares"/> of <paramref name="symbol"/> may go now,
-        /// given the halt and resume records that GetHaltsResumes returned: it may unless the
+        /// Whether an exit of <paramref name="shares"/> of <paramref name="symbol"/> is held by a
+        /// halt, given the halt and resume records that GetHaltsResumes returned: true when the
         /// newest record for the symbol says it is halted. A symbol with no records trades.
         /// </summary>
         public static bool CheckHaltResume(string symbol, bool isShort, double shares, IEnumerable<HaltResume> halts)
@@ -371,7 +371,7 @@ namespace DalneVia.Clients.MarketData
             bool halted = latest != null && latest.Type == "Halted";
             if (halted)
                 log.Info("Exit held: " + symbol + " " + (isShort ? "short " : "long ") + shares + " shares, halted since " + latest.Time);
-            return !halted;
+            return halted;
         }
 
         public void GetHaltsResumes(string symbol, bool notifyOnResume, Action<IEnumerable<HaltResume>> onHalts)
