@@ -678,6 +678,8 @@ namespace CyleNia.TIProGUI
         {
             _strip.Dock = DockStyle.Top;
             _symbolBox.Width = 70;
+            // Mono lays a tool strip text box out at its text's width (none while empty): keep the widths.
+            _symbolBox.TextBox.MinimumSize = new Size(70, 0);
             _symbolBox.KeyDown += (sender, e) =>
             {
                 if (e.KeyCode == Keys.Enter)
@@ -702,6 +704,7 @@ namespace CyleNia.TIProGUI
                 }
             };
             _quantityBox.Width = 60;
+            _quantityBox.TextBox.MinimumSize = new Size(60, 0);
             _quantityBox.Leave += (sender, e) => QuantityChanged();
             ToolStripButton buy = new ToolStripButton("Buy") { ForeColor = Color.Green };
             buy.Click += (sender, e) => Trade(true);
