@@ -570,10 +570,10 @@ namespace EvvoTia {
         /// <summary>
         /// The click-to-trade choices of the candle handlers for a candle of a chart: an item a
         /// handler, which hands it the candle and the chart's candles when chosen. None once
-        /// this window is gone.
+        /// this window is gone, or while it holds no strategy to trade the signal with.
         /// </summary>
         private IEnumerable<ToolStripItem> CandleMenuItems(Charts.TIDataPoint point, List<Charts.TIDataPoint> candles) {
-            if (IsDisposed) {
+            if (IsDisposed || _strategies.Count == 0) {
                 return new ToolStripItem[0];
             }
             return CandleDataHandlers.Select(h => {
