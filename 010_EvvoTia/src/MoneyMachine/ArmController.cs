@@ -218,7 +218,13 @@ namespace EvvoTia.MoneyMachine
                 return "cancelled";
             // Through the engine - never constructed here.
             var race = SourceKind.Race == source.Kind ? source.Window as IMoneyMachineRace : null;
-            string status = MoneyMachineEngineClass.Shared(GuiEnvironment.FindConnectionMaster("")).StartMoneyMachineSession(strategy, new ArmWindowHost(source.Window), race, ArmSurface.Environment(), null);
+            // The session reads its alert source as it starts: the account's stopped session is
+            // handed this window's stream first, so it does not start on the last window's.
+            var engine = MoneyMachineEngineClass.Shared(GuiEnvironment.FindConnectionMaster(""));
+            var stopped = engine.GetSessionByUserAccountID(strategy.UserAccountId, strategy.BrokerInternalCode);
+            if (stopped != null && !stopped.AutoTradingRunning)
+                stopped.AlertSource = SourceFor(source);
+            string status = engine.StartMoneyMachineSession(strategy, new ArmWindowHost(source.Window), race, ArmSurface.Environment(), null);
             var session = ArmSurface.SessionFor(account);
             // A start that reports "armed" is taken to have just appended its arm, so the newest
             // entry in Armed is the one tied to this window.
@@ -236,8 +242,7 @@ namespace EvvoTia.MoneyMachine
             if (session == null || !session.AutoTradingRunning)
                 return "it did not start: " + ArmController.StartStatusInWords(status);
             // Running without an "armed" report means the session was started rather than armed.
-            // The window's alert stream is attached here, and the first arm, if any, is recorded.
-            session.AlertSource = SourceFor(source);
+            // The first arm, if any, is recorded.
             ArmedWindows.Add(source.Window, session, session.Armed.Count > 0 ? session.Armed[0] : null, strategy);
             return null;
         }

@@ -28,6 +28,8 @@ namespace EvvoTia.MoneyMachine
         private readonly Label _status = new Label { AutoSize = true, Padding = new Padding(0, 6, 0, 0) };
         private readonly Timer _refresh = new Timer { Interval = 2000 };
         private List<Account> _accounts = new List<Account>();
+        /// <summary>The saved account, kept until the accounts it is among are there.</summary>
+        private string _savedAccount;
 
         private MmStrip(ArmableWindow source)
         {
@@ -83,7 +85,7 @@ namespace EvvoTia.MoneyMachine
             MmStrip strip = window?.Controls.OfType<MmStrip>().FirstOrDefault();
             if (strip == null || description == null) return;
             XmlElement node = description.NewNode(NodeName);
-            node.SetProperty("ACCOUNT", strip._account.SelectedItem as string ?? "");
+            node.SetProperty("ACCOUNT", strip._account.SelectedItem as string ?? strip._savedAccount ?? "");
             node.SetProperty("SIZE", strip._size.Value.ToString(CultureInfo.InvariantCulture));
             node.SetProperty("SHARES", strip.Shares ? "1" : "0");
             node.SetProperty("SIDE", strip._side.SelectedItem as string ?? "Long");
@@ -104,7 +106,8 @@ namespace EvvoTia.MoneyMachine
             if (side >= 0) strip._side.SelectedIndex = side;
             if (decimal.TryParse(node.Property("STOP", ""), NumberStyles.Float, CultureInfo.InvariantCulture, out value))
                 strip._stop.Value = Math.Max(strip._stop.Minimum, Math.Min(strip._stop.Maximum, value));
-            int account = strip._account.Items.IndexOf(node.Property("ACCOUNT", ""));
+            strip._savedAccount = node.Property("ACCOUNT", "");
+            int account = strip._account.Items.IndexOf(strip._savedAccount);
             if (account >= 0) strip._account.SelectedIndex = account;
             source.Window.Controls.Add(strip);
         }
@@ -127,7 +130,7 @@ namespace EvvoTia.MoneyMachine
                 _accounts = robot == null ? new List<Account>()
                     : robot.AccountsList.ToList().Where(a => a?.Broker != null && MoneyMachineLiveAccess.Offer(a)).ToList();
             }
-            string chosen = _account.SelectedItem as string;
+            string chosen = _account.SelectedItem as string ?? _savedAccount;
             _account.Items.Clear();
             foreach (Account a in _accounts) _account.Items.Add(a.Name);
             int index = chosen == null ? -1 : _account.Items.IndexOf(chosen);

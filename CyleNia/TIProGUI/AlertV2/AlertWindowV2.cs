@@ -93,6 +93,7 @@ namespace CyleNia.TIProGUI.AlertV2
                 AlertWindowV2 window = new AlertWindowV2(connectionMaster, description.Property("CONFIG", ""));
                 window.Pinned = description.Property("PINNED", false);
                 LayoutManager.RestoreBase(description, window, ignorePosition, cascadePosition, null, false, dockPanelMode, dockName, dockTitle, dockPanelID);
+                GuiEnvironment.RestoreMoneyMachineStrip?.Invoke(window, description);
             });
         }
 
@@ -101,6 +102,8 @@ namespace CyleNia.TIProGUI.AlertV2
             XmlNode description = LayoutManager.SaveBase(parent, this, FORM_TYPE, ActualSize, null);
             description.SetProperty("CONFIG", Config);
             description.SetProperty("PINNED", Pinned);
+            if (GuiEnvironment.HasMoneyMachineStrip?.Invoke(this) == true)
+                GuiEnvironment.SaveMoneyMachineStrip(this, description);
         }
 
         private void Configure()

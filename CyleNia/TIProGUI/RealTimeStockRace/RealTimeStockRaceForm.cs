@@ -129,6 +129,7 @@ namespace CyleNia.TIProGUI.RealTimeStockRace
                 XmlHelper.Property(description, "INITIAL_BASEDON_COLUMN_WIRENAME", null));
             form.Pinned = XmlHelper.Property(description, "PINNED", false);
             LayoutManager.RestoreBase(description, form, ignorePosition, cascadePosition, null, false, dockPanelMode, mainDockPanelName, mainDockPanelTitle, dockPanelID);
+            GuiEnvironment.RestoreMoneyMachineStrip?.Invoke(form, description);
             if (XmlHelper.Property(description, "RUNNING", false))
                 form.StartRace();
         }
@@ -142,6 +143,8 @@ namespace CyleNia.TIProGUI.RealTimeStockRace
             XmlHelper.SetProperty(description, "INITIAL_BASEDON_COLUMN_WIRENAME", BasedOnColumn);
             XmlHelper.SetProperty(description, "RUNNING", RaceRunning);
             XmlHelper.SetProperty(description, "PINNED", Pinned);
+            if (GuiEnvironment.HasMoneyMachineStrip?.Invoke(this) == true)
+                GuiEnvironment.SaveMoneyMachineStrip(this, description);
         }
 
         public void StartStopRaceClick()
