@@ -1,7 +1,8 @@
 #!/usr/bin/env bash
 # Builds the solution into bin/ and runs the tests under Mono and Xvfb; prints "N passed, N failed".
 # Each namespace of tests/ runs in its own process (the program's statics, windows and connections stay
-# with the process), one after the other; a group that ends without its results counts as failed.
+# with the process) and its own empty HOME (the program keeps the day's plays and settings there), one after
+# the other; a group that ends without its results counts as failed.
 # A namespace ending in "OpenMarket" runs with the clock (datefudge) at 15:30 UTC of the next weekday after
 # today, while the New York market is open: never a date earlier than the real one.
 set -e
@@ -20,7 +21,8 @@ for group in $groups; do
   case $group in *OpenMarket) clock="datefudge '$openday 15:30:00 UTC'" ;; esac
   # Some parts leave foreground threads (reconnecting clients) behind, so the process is ended once
   # it has written its results.
-  setsid bash -c "cd bin && MONO_IOMAP=all exec timeout 1200 xvfb-run -a $clock mono xunit.console.exe Tests.dll \
+  home=$(mktemp -d)
+  setsid bash -c "cd bin && MONO_IOMAP=all HOME=$home exec timeout 1200 xvfb-run -a $clock mono xunit.console.exe Tests.dll \
     -noappdomain -parallel none -namespace $group -xml ../TestResults/$group.xml" &
   runner=$!
   while kill -0 $runner 2>/dev/null; do
@@ -32,6 +34,7 @@ for group in $groups; do
     sleep 1
   done
   wait $runner 2>/dev/null
+  rm -rf "$home"
 done
 python3 - <<'PY'
 import os, sys, xml.etree.ElementTree as ET
