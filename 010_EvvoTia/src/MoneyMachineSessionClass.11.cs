@@ -105,11 +105,15 @@ namespace EvvoTia
                                     // at 50.00 with last price 49.00 gives -2.
                                     percentGainLoss = openSymbolPosition.ShortPosition ? (decimal)((openSymbolPosition.EntryPrice - (double)lastPrice.Value) / openSymbolPosition.EntryPrice * 100) : (decimal)(((double)lastPrice.Value - openSymbolPosition.EntryPrice) / openSymbolPosition.EntryPrice * 100);
 
+                                    DateTime judgedEntryTime = openSymbolPosition.EntryTime;
                                     MarketDataClient.Instance.GetHaltsResumes(symbol, true, haltResumes =>
                                     {
                                         // Prompt mode always prompts. Otherwise the halt/resume
                                         // check decides whether the exit is triggered directly.
-                                        ExitPrompt(symbol, openSymbolPosition.ShortPosition, openSymbolPosition.Shares, lastPrice.Value, percentGainLoss, openSymbolPosition.EntryPrice, openSymbolPosition.EntryTime, BrokeragePlusV2.OutageExitKind.TimeDecay, exitPrompt || MarketDataClient.CheckHaltResume(symbol, openSymbolPosition.ShortPosition, (double)openSymbolPosition.Shares, haltResumes), haltResumes);
+                                        // A late answer acts only on the trade judged here: not on a
+                                        // later entry in the symbol or a session started since.
+                                        if (_moneyMachineSymbolPositions.Find(e => e != null && e.Open && e.Symbol == symbol) == openSymbolPosition && openSymbolPosition.EntryTime == judgedEntryTime)
+                                            ExitPrompt(symbol, openSymbolPosition.ShortPosition, openSymbolPosition.Shares, lastPrice.Value, percentGainLoss, openSymbolPosition.EntryPrice, openSymbolPosition.EntryTime, BrokeragePlusV2.OutageExitKind.TimeDecay, exitPrompt || MarketDataClient.CheckHaltResume(symbol, openSymbolPosition.ShortPosition, (double)openSymbolPosition.Shares, haltResumes), haltResumes);
                                         _timeDecayExitingPositions.Remove(symbol);
                                     });
                                 }

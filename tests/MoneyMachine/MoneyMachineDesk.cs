@@ -169,6 +169,17 @@ namespace Tests.MoneyMachine
             return session;
         }
 
+        /// <summary>Starts the session, sends one alert at 50 and waits for the paper fill and its report.</summary>
+        public MoneyMachineSessionClass Enter(MoneyMachineSettingsClass settings)
+        {
+            MoneyMachineSessionClass session = Start(settings);
+            Alert(50.0);
+            string journal() => string.Join("\n", Journal);
+            Xunit.Assert.True(Wait(() => PaperShares == 100, 20000), "no fill: " + journal());
+            Xunit.Assert.True(JournalHas(SYMBOL + " filled: Long 100 share(s) at 50.00."), journal());
+            return session;
+        }
+
         /// <summary>An alert row of the window the session is armed on.</summary>
         public void Alert(double price)
         {

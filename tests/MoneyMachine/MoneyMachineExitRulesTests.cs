@@ -20,10 +20,12 @@ namespace Tests.MoneyMachineOpenMarket
         private const double ENTRY = 50.0;
         private const string SYMBOL = MoneyMachineDesk.SYMBOL;
         private readonly MoneyMachineDesk _desk;
+        private readonly Tests.DalneVia.DalneViaStandIn _dalneVia;
 
         public MoneyMachineExitRulesTests(Tests.DalneVia.DalneViaStandIn dalneVia)
         {
             Assert.True(GuiEnvironment.IsMarketOpenNow(), "this group runs with the clock inside market hours");
+            _dalneVia = dalneVia;
             _desk = new MoneyMachineDesk(dalneVia, ENTRY);
         }
 
@@ -34,14 +36,10 @@ namespace Tests.MoneyMachineOpenMarket
 
         private string JournalText => string.Join("\n", _desk.Journal);
 
-        /// <summary>Starts the session, sends one alert and waits for the paper fill and its report.</summary>
+        /// <summary>The open position of an entry from one alert.</summary>
         private MoneyMachineSymbolPositionClass Enter(MoneyMachineSettingsClass settings)
         {
-            MoneyMachineSessionClass session = _desk.Start(settings);
-            _desk.Alert(ENTRY);
-            Assert.True(MoneyMachineDesk.Wait(() => _desk.PaperShares == 100, 20000), "no fill: " + JournalText);
-            Assert.True(_desk.JournalHas(SYMBOL + " filled: Long 100 share(s) at 50.00."), JournalText);
-            return session.MoneyMachineSymbolPositions.First(p => p != null && p.Symbol == SYMBOL && p.Open);
+            return _desk.Enter(settings).MoneyMachineSymbolPositions.First(p => p != null && p.Symbol == SYMBOL && p.Open);
         }
 
         [Fact]
@@ -63,6 +61,32 @@ namespace Tests.MoneyMachineOpenMarket
             Assert.True(MoneyMachineDesk.Wait(() => _desk.PaperShares == 0, 20000), JournalText);
             Assert.Contains(_desk.Journal, l => l == SYMBOL + " Long market position exited on Time Decay with 100 share(s).");
             Assert.True(position.TimeDecayExit);
+        }
+
+        [Fact]
+        public void ALateHaltCheckOfAnOlderTradeLeavesTheNewerOneAlone()
+        {
+            MoneyMachineSettingsClass settings = _desk.Settings();
+            settings.TimeDecayExitAfterMinutes = 2;
+            settings.TimeDecayExitRequiredGainPercent = 2;
+            settings.TimeDecayExitPromptTimeoutSeconds = 30;
+            MoneyMachineSymbolPositionClass position = Enter(settings);
+
+            // The halt check of a trade past its time is held up (the DalneVia market is busy).
+            var release = new System.Threading.ManualResetEventSlim();
+            var held = new System.Threading.ManualResetEventSlim();
+            new System.Threading.Thread(() => { lock (_dalneVia.Market.Lock) { held.Set(); release.Wait(); } }) { IsBackground = true }.Start();
+            held.Wait();
+            position.EntryTime = GuiEnvironment.GetNowInMarketTimeZone().AddMinutes(-3);
+            Assert.True(_desk.JournalHas("Processing 1 Open Positions for Time Decay exits."), JournalText);
+            MoneyMachineDesk.Wait(() => false, 3000);
+
+            // Its answer comes after a newer trade began, under settings that exit without asking.
+            position.EntryTime = GuiEnvironment.GetNowInMarketTimeZone();
+            settings.TimeDecayExitPromptTimeoutSeconds = 0;
+            release.Set();
+            Assert.False(MoneyMachineDesk.Wait(() => _desk.PaperShares != 100, 5000), JournalText);
+            Assert.Empty(_desk.ExitPrompts);
         }
 
         [Fact]

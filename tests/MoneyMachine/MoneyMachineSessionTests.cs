@@ -24,16 +24,6 @@ namespace Tests.MoneyMachine
             _desk.Dispose();
         }
 
-        /// <summary>Starts the session, sends one alert and waits for the paper fill and its report.</summary>
-        private MoneyMachineSessionClass Enter(MoneyMachineSettingsClass settings)
-        {
-            MoneyMachineSessionClass session = _desk.Start(settings);
-            _desk.Alert(ENTRY);
-            Assert.True(MoneyMachineDesk.Wait(() => _desk.PaperShares == 100, 20000), "no fill: " + string.Join("\n", _desk.Journal));
-            Assert.True(_desk.JournalHas(MoneyMachineDesk.SYMBOL + " filled: Long 100 share(s) at 50.00."), string.Join("\n", _desk.Journal));
-            return session;
-        }
-
         [Fact]
         public void AnAlertRowEntersAPositionOnThePaperBroker()
         {
@@ -50,7 +40,7 @@ namespace Tests.MoneyMachine
         {
             MoneyMachineSettingsClass settings = _desk.Settings();
             settings.ForcedPriceDropBufferPercent = 2;
-            Enter(settings);
+            _desk.Enter(settings);
 
             // 1% down stays above the 2% stop.
             _desk.SetPrice(ENTRY * 0.99);
@@ -70,7 +60,7 @@ namespace Tests.MoneyMachine
             // A symbol off the ranks (an alert symbol has none) also exits on a 5% pullback from
             // its last price.
             settings.TrailingStopPullbackPercent = 5;
-            Enter(settings);
+            _desk.Enter(settings);
 
             // 4% up activates the trail; the position stays while the price holds there.
             _desk.SetPrice(ENTRY * 1.04);
@@ -87,7 +77,7 @@ namespace Tests.MoneyMachine
         {
             MoneyMachineSettingsClass settings = _desk.Settings();
             settings.DailyLossCheckDollars = 100;
-            MoneyMachineSessionClass session = Enter(settings);
+            MoneyMachineSessionClass session = _desk.Enter(settings);
 
             // 100 shares 3% down is $150 lost, past the $100 check.
             _desk.SetPrice(ENTRY * 0.97);

@@ -243,6 +243,11 @@ namespace Tests.RobotTrading
                 timer.Dispose();
             foreach (IBroker broker in Robot.BROKERS.Where(b => b.IsConnected()).ToList())
                 broker.Disconnect();
+            // The window's own close cleanup (its FormClosing runs it; the tests dispose instead of
+            // closing, see Dispose below) cancels the pending yesterday-close request, whose failed
+            // answer would otherwise send it again and reach the disposed window from the reading
+            // thread, which ends the process under Mono.
+            typeof(Robot).GetMethod("PreCloseCleanup", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(Robot, null);
             // The connection goes first, and its last answers (null bodies) are handled while the
             // windows they report to are still there: under Mono a control that is gone cannot
             // be invoked on from another thread.
