@@ -1,8 +1,9 @@
 using System.Collections.Generic;
 using EvvoTia;
+using Tests.MoneyMachine;
 using Xunit;
 
-namespace Tests.MoneyMachine
+namespace Tests.Windows
 {
     /// <summary>
     /// The exit-position prompt of the time decay exit: when nobody answers before its countdown
