@@ -101,7 +101,8 @@ namespace Tests.MoneyMachineOpenMarket
 
             position.EntryTime = GuiEnvironment.GetNowInMarketTimeZone().AddMinutes(-3);
             Assert.True(MoneyMachineDesk.Wait(() => _desk.ExitPrompts.Count > 0, 20000), JournalText);
-            ExitPromptRequest prompt = _desk.ExitPrompts[0];
+            ExitPromptRequest prompt;
+            lock (_desk.ExitPrompts) prompt = _desk.ExitPrompts[0];
             Assert.Equal(SYMBOL, prompt.Symbol);
             Assert.True(prompt.IsLong);
             Assert.Equal(100, prompt.Shares);
