@@ -31,11 +31,6 @@ namespace CyleNia.TIProGUI
 
         private const int DEFAULT_BAR_COUNT = 200;
 
-        /// <summary>
-        /// The width of CandlePlot's price scale, right of the candles.
-        /// </summary>
-        private const int PLOT_SCALE_WIDTH = 60;
-
         private static readonly WindowIconCache _windowIconCache = new WindowIconCache(FORM_TYPE);
         private static readonly List<Charts> _openCharts = new List<Charts>();
         private static readonly int[] BAR_MINUTES = { 1, 2, 5, 15, 30, 60, 0 };
@@ -460,7 +455,7 @@ namespace CyleNia.TIProGUI
         private bool FillCandleMenu()
         {
             _candleMenu.Items.Clear();
-            int index = CandleIndexAt(_candleMenuPoint.X);
+            int index = _plot.CandleAt(_candleMenuPoint.X);
             if (CandleMenuItems == null || index < 0)
             {
                 return false;
@@ -472,18 +467,6 @@ namespace CyleNia.TIProGUI
             }).ToList();
             _candleMenu.Items.AddRange(CandleMenuItems(candles[index], candles).ToArray());
             return _candleMenu.Items.Count > 0;
-        }
-
-        /// <summary>
-        /// The index of the candle at x on the plot, as CandlePlot lays them out: equal slots
-        /// from the left, PaddingPart of room after the last, the price scale on the right; -1
-        /// where there is none.
-        /// </summary>
-        private int CandleIndexAt(int x)
-        {
-            double slot = Math.Max(1, _plot.Width - PLOT_SCALE_WIDTH) / (_plot.Candles.Count * (1 + Math.Max(0, _plot.PaddingPart)));
-            int index = (int)Math.Floor(x / slot);
-            return index >= 0 && index < _plot.Candles.Count ? index : -1;
         }
 
         #endregion
