@@ -6,10 +6,13 @@ using System.Linq;
 using System.Windows.Forms;
 using System.Xml;
 using CyleNia.MiscSupport;
+using CyleNia.ServerConnection;
 using CyleNia.TIProData;
 using CyleNia.TIProData.Interfaces;
 using CyleNia.TIProGUI;
 using CyleNia.XML;
+using MarketExplorer.Menu;
+using StrategyItem = MarketExplorer.Menu.Models.MenuItem;
 
 namespace MarketExplorer
 {
@@ -17,8 +20,9 @@ namespace MarketExplorer
     /// The Market Explorer window: the symbols that its strategy (a config string) finds, with
     /// the strategy's columns, kept up to date by the server while the window is open. A window
     /// kept on the server (All Market Explorer Windows) comes back through LoadFromLayout with
-    /// its server id; any window comes back from a saved layout. A double click sends the row's
-    /// symbol to the window's link channel.
+    /// its server id; any window comes back from a saved layout. The window's menu offers the
+    /// server's strategies by category, and a choice runs that strategy in the window. A double
+    /// click sends the row's symbol to the window's link channel.
     /// </summary>
     public class MarketExplorer : Form, ISaveLayout, IFont, ISymbolLinkingChannel, TopListRequest.Listener
     {
@@ -38,6 +42,7 @@ namespace MarketExplorer
         private readonly Timer _reconnectTimer = new Timer { Interval = RECONNECT_MS };
         private List<ColumnInfo> _columns = new List<ColumnInfo>();
         private TopListRequest.Token _token;
+        private TalkWithServer.CancelToken _strategiesCancelToken;
         private string _config = "";
         private string _linkChannel = SymbolLinkChannels.DefaultLinkChannel;
 
@@ -107,6 +112,20 @@ namespace MarketExplorer
         public void LoadFromLayout(string id, string layout)
         {
             WindowId = id ?? "";
+            XmlNode description = WindowDescription(layout);
+            Restore(description);
+            LayoutManager.RestoreBase(description, this, false, true);
+            if (!Visible)
+            {
+                Show();
+            }
+        }
+
+        /// <summary>
+        /// The window's description in a layout: a layout file's text, or one window's description.
+        /// </summary>
+        private static XmlNode WindowDescription(string layout)
+        {
             XmlDocument document = new XmlDocument();
             document.LoadXml(layout);
             XmlNode description = document.DocumentElement;
@@ -114,12 +133,7 @@ namespace MarketExplorer
             {
                 description = document.SelectSingleNode("//*[@FORM_TYPE='" + FORM_TYPE + "']") ?? description;
             }
-            Restore(description);
-            LayoutManager.RestoreBase(description, this, false, true);
-            if (!Visible)
-            {
-                Show();
-            }
+            return description;
         }
 
         private void Restore(XmlNode description)
@@ -199,6 +213,7 @@ namespace MarketExplorer
         {
             base.OnLoad(e);
             Start();
+            SendStrategiesRequest();
         }
 
         public void OnMetaData(TopListRequest.Token token)
@@ -257,8 +272,75 @@ namespace MarketExplorer
 
         #endregion
 
+        #region The strategies in the window's menu
+
+        private void SendStrategiesRequest()
+        {
+            _strategiesCancelToken?.Cancel();
+            _strategiesCancelToken = null;
+            if (IsDisposed || _connectionMaster == null || _connectionMaster.SendManager == null)
+            {
+                return;
+            }
+            _strategiesCancelToken = new TalkWithServer.CancelToken();
+            _connectionMaster.SendManager.SendMessage(
+                TalkWithServer.CreateMessage("command", "market_explorer", "subcommand", "list_strategies"),
+                GetStrategiesResponse,
+                false,
+                null,
+                _strategiesCancelToken);
+        }
+
+        private void GetStrategiesResponse(byte[] body, object clientId)
+        {
+            // As with the list of kept windows, a request that got no answer is sent again.
+            if (body == null)
+            {
+                OnUiThread(SendStrategiesRequest);
+                return;
+            }
+            List<StrategyItem> tree = new MarketExplorerMenuTreeGeneratorCommand(body).Execute();
+            OnUiThread(() =>
+            {
+                _menu.Items.Clear();
+                AddStrategyItems(_menu.Items, tree);
+            });
+        }
+
+        /// <summary>
+        /// A category opens its entries; an entry with a layout runs its strategy when chosen.
+        /// </summary>
+        private void AddStrategyItems(ToolStripItemCollection items, List<StrategyItem> tree)
+        {
+            foreach (StrategyItem strategy in tree)
+            {
+                ToolStripMenuItem item = new ToolStripMenuItem(strategy.Name);
+                AddStrategyItems(item.DropDownItems, strategy.Children);
+                if (strategy.Layout.HasValue())
+                {
+                    item.Click += (sender, e) => LoadStrategy(strategy);
+                }
+                items.Add(item);
+            }
+        }
+
+        /// <summary>
+        /// Runs the strategy of the layout in this window, which then is no window kept on the
+        /// server.
+        /// </summary>
+        private void LoadStrategy(StrategyItem strategy)
+        {
+            WindowId = "";
+            Text = strategy.Name;
+            Config = XmlHelper.Property(WindowDescription(strategy.Layout), "CONFIG", "");
+        }
+
+        #endregion
+
         protected override void OnFormClosed(FormClosedEventArgs e)
         {
+            _strategiesCancelToken?.Cancel();
+            _strategiesCancelToken = null;
             _reconnectTimer.Stop();
             _token?.Cancel();
             _token = null;

@@ -20,7 +20,8 @@ namespace Tests.Extensions
 {
     /// <summary>
     /// Market Explorer (005): from the extension's menu, the windows the user keeps on the server
-    /// are listed, shared, deleted and loaded; a loaded window shows its strategy's symbols.
+    /// are listed, shared, deleted and loaded; a loaded window shows its strategy's symbols; a new
+    /// window runs a strategy chosen from its menu.
     /// </summary>
     [Collection("Windows")]
     public class MarketExplorerTests : IDisposable
@@ -136,6 +137,31 @@ namespace Tests.Extensions
             Button("Delete").PerformClick();
             WaitFor(() => list.Items.Count == 1, "not deleted");
             Assert.DoesNotContain("ID=\"8\"", File.ReadAllText(Path.Combine(_folder, "MarketExplorer", "trader.xml")));
+        }
+
+        [Fact]
+        public void AWindowFromNewRunsAStrategyChosenFromItsMenu()
+        {
+            ExtensionHelper helper = new ExtensionHelper(_host, "MarketExplorerExtension.DLL", "GetExtensions");
+            helper.GetExtensions<IMainInit>().Single().MainInit();
+
+            _host.ToolsMenu["Ma&rket Explorer Window"]();
+            MarketExplorer.MarketExplorer window = Application.OpenForms.OfType<MarketExplorer.MarketExplorer>().Single();
+            ContextMenuStrip menu = window.ContextMenuStrip;
+            WaitFor(() => menu.Items.Count > 0, "no strategies in the menu");
+            // The server's strategies by category (MarketExplorerStrategies.xml).
+            Assert.Equal(new[] { "Momentum", "Volume", "Near the High of the Day" }, menu.Items.Cast<ToolStripItem>().Select(i => i.Text));
+            ToolStripMenuItem momentum = (ToolStripMenuItem)menu.Items[0];
+            Assert.Equal(new[] { "Up from the Close", "Down from the Close", "Intraday" }, momentum.DropDownItems.Cast<ToolStripItem>().Select(i => i.Text));
+
+            momentum.DropDownItems[0].PerformClick();
+            DataGridView grid = window.Controls.OfType<DataGridView>().Single();
+            WaitFor(() => grid.Rows.Count > 0, "no symbols");
+            Assert.Equal("Up from the Close", window.Text);
+            List<RowData> rows = grid.Rows.Cast<DataGridViewRow>().Select(r => (RowData)r.DataBoundItem).ToList();
+            // Up on the day, the most first.
+            Assert.Equal("PLUG", rows[0].GetSymbol(""));
+            Assert.DoesNotContain(rows, r => r.GetSymbol("") == "TSLA");
         }
 
         [Fact]

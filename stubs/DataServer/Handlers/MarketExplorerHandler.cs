@@ -11,7 +11,10 @@ namespace DataServer
     /// list_windows answers API type="window_list" COUNT and NAMEi, IDi, DESCRIPTIONi, SHAREDi,
     /// SYMBOLSi, ROW_COUNTi, STARTEDi (from 1); delete_window (id) removes the window and answers
     /// type="deleted" id; set_share_status (id, status 0/1) answers type="share_status" id status (true/false);
-    /// get_layout (id) answers type="window_layout" id layout. An unknown id, or no signed-in
+    /// get_layout (id) answers type="window_layout" id layout. list_strategies answers
+    /// type="windows" cnt and NAMEi, IDi, CATEGORYi, LAYOUTi (from 1): the strategies that every
+    /// user's window offers, from MarketExplorerStrategies.xml of the data folder (STRATEGY
+    /// elements with ID, NAME, CATEGORY and the layout inside). An unknown id, or no signed-in
     /// user, gets an error reply.
     /// </summary>
     public class MarketExplorerHandler : ICommandHandler
@@ -55,6 +58,22 @@ namespace DataServer
                             api.SetAttribute(name + n, window.GetAttribute(name));
                     }
                     api.SetAttribute("COUNT", i.ToString(CultureInfo.InvariantCulture));
+                    request.Reply(answer);
+                    return;
+                }
+                if (subcommand == "list_strategies")
+                {
+                    api.SetAttribute("type", "windows");
+                    XmlDocument strategies = MoneyMachineProfileHandler.Load(_data.FilePath("MarketExplorerStrategies.xml"), "STRATEGIES");
+                    int j = 0;
+                    foreach (XmlElement strategy in strategies.DocumentElement.SelectNodes("STRATEGY"))
+                    {
+                        string n = (++j).ToString(CultureInfo.InvariantCulture);
+                        foreach (string name in new[] { "NAME", "ID", "CATEGORY" })
+                            api.SetAttribute(name + n, strategy.GetAttribute(name));
+                        api.SetAttribute("LAYOUT" + n, strategy.InnerXml.Trim());
+                    }
+                    api.SetAttribute("cnt", j.ToString(CultureInfo.InvariantCulture));
                     request.Reply(answer);
                     return;
                 }
