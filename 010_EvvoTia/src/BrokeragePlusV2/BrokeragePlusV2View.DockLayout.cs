@@ -18,9 +18,13 @@ namespace EvvoTia.BrokeragePlusV2
     /// </summary>
     public partial class BrokeragePlusV2View
     {
-        /// <summary>Reads the saved tree (or the default one) and the popped-out panes, then draws them.</summary>
+        /// <summary>
+        /// Builds each pane kind's own content, reads the saved tree (or the default one) and the
+        /// popped-out panes, then draws them.
+        /// </summary>
         private void InitializeDocking()
         {
+            RegisterPaneContent();
             LoadDockLayout();
             RebuildDockLayout();
         }

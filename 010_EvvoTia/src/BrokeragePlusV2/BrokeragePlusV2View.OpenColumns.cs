@@ -53,6 +53,7 @@ namespace EvvoTia.BrokeragePlusV2
         /// </summary>
         private void BuildExtraPositionsColumns(DataGrid grid, ExtraPositionsPane runtime)
         {
+            HookPositionRows(grid);
             var money = CompactMoneyFor(grid, (IValueConverter)FindResource("Money"));
             var pnlBrush = (IValueConverter)FindResource("PnLBrush");
             var percentText = (IValueConverter)FindResource("PercentText");
