@@ -15,18 +15,20 @@ namespace EvvoTia.BrokeragePlusV2
     public partial class BrokeragePlusV2View
     {
         /// <summary>
-        /// The built-in ticker strategies under the keys ActiveTickerStrategies hands out. Their
-        /// alert types are those of the alert catalog the server offers (new high / new low,
-        /// running up / down now, high relative volume); the catalog holds no 52-week type, so
-        /// "52Week" asks for no alert.
+        /// The built-in ticker strategies under the keys ActiveTickerStrategies hands out, each
+        /// asking for the bullish and bearish alert its name says: running up / down in the last
+        /// minutes (15Min), new highs and lows of the day (Daily), of the last 52 weeks (52Week),
+        /// and of the pre-market and post-market sessions. The stand-in server's catalog
+        /// (stubs/DataServer/Data/MarketData.xml) offers the first two pairs; it fires no alert
+        /// for a type it does not list.
         /// </summary>
         private static readonly Dictionary<string, TickerStrategyInfo> TickerStrategies = new Dictionary<string, TickerStrategyInfo>
         {
             { "15Min", new TickerStrategyInfo { BullishCode = "RUN", BearishCode = "RDN", ExtraParams = "", BullishLabel = "Running up", BearishLabel = "Running down" } },
             { "Daily", new TickerStrategyInfo { BullishCode = "NHP", BearishCode = "NLP", ExtraParams = "", BullishLabel = "New high", BearishLabel = "New low" } },
-            { "52Week", new TickerStrategyInfo { ExtraParams = "", BullishLabel = "52-week high", BearishLabel = "52-week low", AlertCodes = "" } },
-            { "PreMarket", new TickerStrategyInfo { BullishCode = "NHP", BearishCode = "NLP", ExtraParams = "", BullishLabel = "New high", BearishLabel = "New low" } },
-            { "PostMarket", new TickerStrategyInfo { BullishCode = "NHP", BearishCode = "NLP", ExtraParams = "", BullishLabel = "New high", BearishLabel = "New low" } },
+            { "52Week", new TickerStrategyInfo { BullishCode = "NH52", BearishCode = "NL52", ExtraParams = "", BullishLabel = "52-week high", BearishLabel = "52-week low" } },
+            { "PreMarket", new TickerStrategyInfo { BullishCode = "NHPre", BearishCode = "NLPre", ExtraParams = "", BullishLabel = "Pre-market high", BearishLabel = "Pre-market low" } },
+            { "PostMarket", new TickerStrategyInfo { BullishCode = "NHPost", BearishCode = "NLPost", ExtraParams = "", BullishLabel = "Post-market high", BearishLabel = "Post-market low" } },
             { "Verbose", new TickerStrategyInfo { ExtraParams = "", AlertCodes = "Sh_NHP=on&Sh_NLP=on&Sh_RUN=on&Sh_RDN=on&Sh_HV=on&" } },
         };
 
@@ -46,8 +48,9 @@ namespace EvvoTia.BrokeragePlusV2
         private bool _watchingChartFlatten;
 
         /// <summary>
-        /// Starts (attach) or stops (detach) watching for flatten requests from the charts. No
-        /// chart in this program sends one, so the watch is only the view's state.
+        /// Starts (attach) or stops (detach) watching for flatten requests from the charts. The
+        /// framework's charts offer no flatten request (ChartV2Environment carries only the Trade
+        /// RS hooks), so there is nothing to follow and the watch is only the view's state.
         /// </summary>
         private void WatchChartFlatten(bool watch)
         {
