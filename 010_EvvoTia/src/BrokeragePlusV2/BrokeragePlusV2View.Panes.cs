@@ -37,10 +37,10 @@ namespace EvvoTia.BrokeragePlusV2
 
         // ---- small builders ----
 
-        private static FrameworkElementFactory BoundText(string path, double size = 12, string brush = "TextBrush")
+        private static FrameworkElementFactory BoundText(string path, double size = 12, string brush = "TextBrush", Binding binding = null)
         {
             var text = new FrameworkElementFactory(typeof(TextBlock));
-            text.SetBinding(TextBlock.TextProperty, new Binding(path));
+            text.SetBinding(TextBlock.TextProperty, binding ?? new Binding(path));
             text.SetValue(TextBlock.FontSizeProperty, size);
             text.SetValue(FrameworkElement.MarginProperty, new Thickness(0, 0, 8, 0));
             text.SetValue(FrameworkElement.VerticalAlignmentProperty, VerticalAlignment.Center);
@@ -51,7 +51,8 @@ namespace EvvoTia.BrokeragePlusV2
         private static FrameworkElementFactory CardButton(string text, RoutedEventHandler click, Dock dock)
         {
             var button = new FrameworkElementFactory(typeof(Button));
-            button.SetValue(ContentControl.ContentProperty, text);
+            if (text != null)
+                button.SetValue(ContentControl.ContentProperty, text);
             button.SetValue(Control.PaddingProperty, new Thickness(8, 1, 8, 2));
             button.SetValue(FrameworkElement.MarginProperty, new Thickness(6, 0, 0, 0));
             button.SetValue(FrameworkElement.VerticalAlignmentProperty, VerticalAlignment.Top);
@@ -309,9 +310,7 @@ namespace EvvoTia.BrokeragePlusV2
         {
             var line = new FrameworkElementFactory(typeof(StackPanel));
             line.SetValue(StackPanel.OrientationProperty, Orientation.Horizontal);
-            var time = BoundText("TimeStamp", 11, "TextMutedBrush");
-            time.SetBinding(TextBlock.TextProperty, new Binding("TimeStamp") { StringFormat = "HH:mm:ss" });
-            line.AppendChild(time);
+            line.AppendChild(BoundText("TimeStamp", 11, "TextMutedBrush", new Binding("TimeStamp") { StringFormat = "HH:mm:ss" }));
             var text = BoundText("Message", 11.5);
             text.SetValue(TextBlock.TextWrappingProperty, TextWrapping.Wrap);
             line.AppendChild(text);
@@ -338,16 +337,11 @@ namespace EvvoTia.BrokeragePlusV2
                 column.CellTemplate = new DataTemplate { VisualTree = cell };
                 accountsGrid.Columns.Add(column);
             }
-            FrameworkElementFactory Amount(string path)
-            {
-                var text = BoundText(path);
-                text.SetBinding(TextBlock.TextProperty, new Binding(path) { Converter = money });
-                return text;
-            }
+            FrameworkElementFactory Amount(string path) => BoundText(path, 12, "TextBrush", new Binding(path) { Converter = money });
             Column(colAcctName, "Account", BoundText("ShownName"));
             Column(colAcctValue, "Value", Amount("AccountValue"));
             Column(colAcctBuyingPower, "Buying Power", Amount("BuyingPower"));
-            Column(colAcctAvailableFunds, "Available", Amount("AvailableFunds"));
+            Column(colAcctAvailableFunds, "Available Funds", Amount("AvailableFunds"));
             Column(colAcctUnrealized, "Unrealized", Amount("UnrealizedProfit"));
             Column(colAcctRealized, "Realized", Amount("RealizedProfit"));
             Column(colAcctStatus, "Status", BoundText("RailActivityText", 12, "TextMutedBrush"));
@@ -535,7 +529,7 @@ namespace EvvoTia.BrokeragePlusV2
         {
             var broker = new FrameworkElementFactory(typeof(DockPanel));
             broker.SetValue(FrameworkElement.MarginProperty, new Thickness(4, 3, 4, 3));
-            var toggle = CardButton("", BrokerToggle_Click, Dock.Right);
+            var toggle = CardButton(null, BrokerToggle_Click, Dock.Right);
             toggle.SetBinding(ContentControl.ContentProperty, new Binding(nameof(BrokerRowViewModel.ActionText)));
             toggle.SetBinding(UIElement.IsEnabledProperty, new Binding(nameof(BrokerRowViewModel.CanToggle)));
             toggle.SetBinding(FrameworkElement.TagProperty, new Binding());
@@ -636,7 +630,7 @@ namespace EvvoTia.BrokeragePlusV2
         /// <summary>Each positions row tells its story in a tooltip, written when the tooltip opens.</summary>
         private void HookPositionRows(DataGrid grid)
         {
-            var style = new Style(typeof(DataGridRow), grid.TryFindResource(typeof(DataGridRow)) as Style);
+            var style = new Style(typeof(DataGridRow), TryFindResource(typeof(DataGridRow)) as Style);
             style.Setters.Add(new Setter(ToolTipProperty, ""));
             style.Setters.Add(new EventSetter(ToolTipOpeningEvent, new ToolTipEventHandler(PositionRow_ToolTipOpening)));
             grid.RowStyle = style;
