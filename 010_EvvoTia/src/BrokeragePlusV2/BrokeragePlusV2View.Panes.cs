@@ -211,6 +211,14 @@ namespace EvvoTia.BrokeragePlusV2
             lists.Children.Add(ordersTableHost);
             ordersMatrixHost.Visibility = Visibility.Collapsed;
             lists.Children.Add(ordersMatrixHost);
+            // With no orders the list says so and offers the ticket.
+            var empty = new StackPanel { HorizontalAlignment = HorizontalAlignment.Center, VerticalAlignment = VerticalAlignment.Center };
+            var none = new TextBlock { Text = "No orders", HorizontalAlignment = HorizontalAlignment.Center };
+            none.SetResourceReference(TextBlock.ForegroundProperty, "TextMutedBrush");
+            empty.Children.Add(none);
+            empty.Children.Add(PaneButton("Trade", OrdersEmptyTrade_Click));
+            ordersTableHost.Children.Add(empty);
+            Orders.CollectionChanged += (s, e) => empty.Visibility = Orders.Count == 0 ? Visibility.Visible : Visibility.Collapsed;
 
             var selection = new DockPanel { Margin = new Thickness(8, 4, 8, 4) };
             var cancel = PaneButton("Cancel selected", CancelSelectedOrders_Click);
