@@ -223,6 +223,7 @@ namespace EvvoTia.BrokeragePlusV2
                 UpdateExtraMoneyMachineChip(pane);
             }
             foreach (var row in Brokers) row.Refresh();
+            RefreshMoneyMachine();
             AnyAccountConnected = Accounts.Any(a => a.IsConnected);
             RecomputeConnectionStatus();
             RefreshSummaryAccountChoices();
