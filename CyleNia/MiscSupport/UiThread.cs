@@ -36,12 +36,19 @@ namespace CyleNia.MiscSupport
         }
 
         /// <summary>
-        /// The first open window that is still alive: the main window once the program runs. Null
-        /// before any window exists (the code then runs on the calling thread without an owner).
+        /// The window at the top of the owners of the first open window that is still alive: the
+        /// main window once the program runs (the main window's hidden window, which comes first,
+        /// and the dialogs are owned by it). Null before any window exists (the code then runs on
+        /// the calling thread without an owner).
         /// </summary>
         private static Form MainWindow()
         {
-            return Application.OpenForms.Cast<Form>().FirstOrDefault(form => !form.IsDisposed && form.IsHandleCreated);
+            Form form = Application.OpenForms.Cast<Form>().FirstOrDefault(open => !open.IsDisposed && open.IsHandleCreated);
+            while (form?.Owner != null && !form.Owner.IsDisposed && form.Owner.IsHandleCreated)
+            {
+                form = form.Owner;
+            }
+            return form;
         }
     }
 }

@@ -15,9 +15,10 @@ namespace CyleNia.TIProGUI
     /// <summary>
     /// The classic chart window: the candles of one symbol (bars from the server, the last one
     /// following the live quotes) with the user's trading on top of them: the working orders of
-    /// the symbol as lines at their prices, the fills as marks, the position's cost as a line and
-    /// its profit in the title (GuiEnvironment.CurrentOrders, CurrentExecutions and
-    /// CurrentPositions, read again by RefreshOrders, RefreshTradeData and RefreshPositionPnL).
+    /// the symbol as lines at their prices (dragged to move the order, clicked to cancel it:
+    /// GuiEnvironment.OrderChartMoved), the fills as marks, the position's cost as a line and its
+    /// profit in the title (GuiEnvironment.CurrentOrders, CurrentExecutions and CurrentPositions,
+    /// read again by RefreshOrders, RefreshTradeData and RefreshPositionPnL).
     /// Its strip holds the symbol, the bar size and the trade size with Buy and Sell, which hand
     /// the order to the trading window (GuiEnvironment.ChartManualTradeInitiated). A chart can also
     /// sit in a tile (TopLevel false) with PrimitiveChartSettings: a fixed view of a trade, with
@@ -488,23 +489,25 @@ namespace CyleNia.TIProGUI
             return (GuiEnvironment.CurrentPositions ?? new List<RowData>()).FirstOrDefault(row => row.GetSymbol("") == symbol);
         }
 
-        private void ReplaceLines(string name, IEnumerable<Tuple<double, Color, string>> lines)
+        private void ReplaceLines(string name, IEnumerable<CandlePlot.PriceLine> lines)
         {
             _plot.PriceLines.RemoveAll(line => line.Group == name);
-            foreach (Tuple<double, Color, string> line in lines)
+            foreach (CandlePlot.PriceLine line in lines)
             {
-                _plot.PriceLines.Add(new CandlePlot.PriceLine { Price = line.Item1, Color = line.Item2, Text = line.Item3, Group = name });
+                line.Group = name;
+                _plot.PriceLines.Add(line);
             }
             _plot.Invalidate();
         }
 
         /// <summary>
         /// Draws the working orders of the symbol again (GuiEnvironment.CurrentOrders): a line
-        /// at each limit and stop price, green to buy and red to sell.
+        /// at each limit and stop price, green to buy and red to sell, which the user may drag to
+        /// another price or click (OrderLineMoved).
         /// </summary>
         public void RefreshOrders()
         {
-            List<Tuple<double, Color, string>> lines = new List<Tuple<double, Color, string>>();
+            List<CandlePlot.PriceLine> lines = new List<CandlePlot.PriceLine>();
             foreach (RowData order in (GuiEnvironment.CurrentOrders ?? new List<RowData>()).ToList())
             {
                 if (order.GetSymbol("") != _symbol || !IsWorking(order))
@@ -519,7 +522,11 @@ namespace CyleNia.TIProGUI
                     object price = order.GetAsObject(key);
                     if (price != null && Convert.ToDouble(price) > 0)
                     {
-                        lines.Add(Tuple.Create(Convert.ToDouble(price), color, (buy ? "Buy " : "Sell ") + shares + (key == "StopPrice" ? " stop" : "")));
+                        lines.Add(new CandlePlot.PriceLine
+                        {
+                            Price = Convert.ToDouble(price), Color = color, Order = order,
+                            Text = (buy ? "Buy " : "Sell ") + shares + (key == "StopPrice" ? " stop" : ""),
+                        });
                     }
                 }
             }
@@ -553,7 +560,7 @@ namespace CyleNia.TIProGUI
         /// </summary>
         public void RefreshPositionPnL()
         {
-            List<Tuple<double, Color, string>> lines = new List<Tuple<double, Color, string>>();
+            List<CandlePlot.PriceLine> lines = new List<CandlePlot.PriceLine>();
             RowData position = PositionOf(_symbol);
             if (position != null)
             {
@@ -561,7 +568,7 @@ namespace CyleNia.TIProGUI
                 object cost = position.GetAsObject("AverageCost");
                 if (shares != 0 && cost != null && Convert.ToDouble(cost) > 0)
                 {
-                    lines.Add(Tuple.Create(Convert.ToDouble(cost), Color.RoyalBlue, "Position " + shares.ToString("N0")));
+                    lines.Add(new CandlePlot.PriceLine { Price = Convert.ToDouble(cost), Color = Color.RoyalBlue, Text = "Position " + shares.ToString("N0") });
                 }
             }
             ReplaceLines("POSITION", lines);
@@ -573,8 +580,8 @@ namespace CyleNia.TIProGUI
         /// </summary>
         public void ClearBrowserTradeDataOnBrokerDisconnected()
         {
-            ReplaceLines("ORDERS", Enumerable.Empty<Tuple<double, Color, string>>());
-            ReplaceLines("POSITION", Enumerable.Empty<Tuple<double, Color, string>>());
+            ReplaceLines("ORDERS", Enumerable.Empty<CandlePlot.PriceLine>());
+            ReplaceLines("POSITION", Enumerable.Empty<CandlePlot.PriceLine>());
             _plot.Marks.Clear();
             _plot.Invalidate();
             ShowTitle();
@@ -654,7 +661,19 @@ namespace CyleNia.TIProGUI
             _plot.MouseDown += (sender, e) => _candleMenuPoint = e.Location;
             _candleMenu.Opening += (sender, e) => e.Cancel = !FillCandleMenu();
             _plot.ContextMenuStrip = _candleMenu;
+            _plot.LineMoved += OrderLineMoved;
             Controls.Add(_plot);
+        }
+
+        /// <summary>
+        /// Hands an order line's drag (the new price) or click (NaN: cancel) to the trading window
+        /// (GuiEnvironment.OrderChartMoved), with the order's row and the last price (the newest
+        /// close until a quote comes).
+        /// </summary>
+        private void OrderLineMoved(CandlePlot.PriceLine line, double newPrice)
+        {
+            double last = _last > 0 || _plot.Candles.Count == 0 ? _last : _plot.Candles[_plot.Candles.Count - 1].Close;
+            GuiEnvironment.OrderChartMoved?.Invoke(line.Order, newPrice, last);
         }
 
         private void BuildStrip()

@@ -155,7 +155,8 @@ namespace CyleNia.TIProGUI
         public static Action<string, double?, double?, string> ChartAddBracketToTrade;
 
         /// <summary>
-        /// A chart order was dragged (order row, new price, last price).
+        /// An order's line on a chart was dragged (the order's row, the new price, the last price)
+        /// or clicked (the new price is NaN: cancel the order).
         /// </summary>
         public static Action<RowData, double, double> OrderChartMoved;
 
