@@ -190,15 +190,29 @@ namespace CyleNia.TIProGUI.OddsMakerV2
                 if (sender != _oddsMaker)
                     return;
                 _last = OmResults.FromCsv(csv);
-                _results.Text = _last.Trades.ToString("N0", CultureInfo.CurrentCulture) + " trades, " +
-                    _last.WinPercent.ToString("0.#", CultureInfo.CurrentCulture) + "% winners, profit " +
-                    _last.ProfitDollars.ToString("C", CultureInfo.CurrentCulture) + ", profit factor " +
-                    (double.IsInfinity(_last.ProfitFactor) ? "no losers" : _last.ProfitFactor.ToString("0.00", CultureInfo.CurrentCulture));
+                _results.Text = Summary(_last);
                 _sim.Enabled = GuiEnvironment.StartSimStrategy != null;
                 _moneyMachine.Enabled = _timo.Enabled = GuiEnvironment.StartMoneyMachineStrategy != null;
             });
+            running.OddsMakerStatus += sender => this.BeginInvokeIfRequired(() =>
+            {
+                if (sender == _oddsMaker && sender.OddsMakerDisposition == OddsMakerDisposition.Stopped)
+                    _results.Text = StoppedText;
+            });
             _results.Text = "Running...";
             running.Start();
+        }
+
+        /// <summary>What a test shows when the server stopped it before its results came.</summary>
+        public const string StoppedText = "The server did not run the test: the OddsMaker is a paid service that this account does not have, or the connection was lost.";
+
+        /// <summary>A test's results in a line: trades, winners, profit and profit factor.</summary>
+        public static string Summary(OmResults results)
+        {
+            return results.Trades.ToString("N0", CultureInfo.CurrentCulture) + " trades, " +
+                results.WinPercent.ToString("0.#", CultureInfo.CurrentCulture) + "% winners, profit " +
+                results.ProfitDollars.ToString("C", CultureInfo.CurrentCulture) + ", profit factor " +
+                (double.IsInfinity(results.ProfitFactor) ? "no losers" : results.ProfitFactor.ToString("0.00", CultureInfo.CurrentCulture));
         }
 
         /// <summary>The ODDSMAKER settings element Brokerage Plus reads a strategy's entries and exits from.</summary>
