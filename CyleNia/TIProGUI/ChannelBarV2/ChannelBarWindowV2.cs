@@ -13,11 +13,14 @@ namespace CyleNia.TIProGUI.ChannelBarV2
     public class ChannelBarWindowV2 : DockableWindowV2
     {
         public const string FORM_TYPE = "CHANNEL_BAR_V2";
-        private readonly LinkLabel _link = new LinkLabel { Dock = DockStyle.Fill, TextAlign = System.Drawing.ContentAlignment.MiddleCenter };
+        // Left at the top of the window's padding: Mono's LinkLabel draws its text clipped away when
+        // aligned or padded itself.
+        private readonly LinkLabel _link = new LinkLabel { Dock = DockStyle.Fill };
 
         public ChannelBarWindowV2()
         {
             ClientSize = new System.Drawing.Size(600, 60);
+            Padding = new Padding(12);
             Controls.Add(_link);
             _link.LinkClicked += (sender, e) =>
             {
@@ -70,7 +73,10 @@ namespace CyleNia.TIProGUI.ChannelBarV2
             if (GuiEnvironment.openInDockWindow)
                 bar.DockOnOpening("MainDockForm", "Dock Window");
             else
+            {
+                GuiEnvironment.SetWindowOpeningPosition(bar);
                 bar.Show();
+            }
         }
 
         public static void RegisterLayout()

@@ -38,7 +38,10 @@ namespace CyleNia.TIProGUI.OddsMakerClassic
             ClientSize = new System.Drawing.Size(360, 360);
             Controls.Add(new PropertyGrid { Dock = DockStyle.Fill, SelectedObject = _settings, ToolbarVisible = false });
             Controls.Add(_status);
-            Controls.Add(new ToolStrip(_choose, _run, new ToolStripSeparator(), _configLabel) { Dock = DockStyle.Top, GripStyle = ToolStripGripStyle.Hidden });
+            // Items added after the strip is made: Mono's ToolStrip draws none given to its constructor.
+            ToolStrip tools = new ToolStrip { Dock = DockStyle.Top, GripStyle = ToolStripGripStyle.Hidden };
+            tools.Items.AddRange(new ToolStripItem[] { _choose, _run, new ToolStripSeparator(), _configLabel });
+            Controls.Add(tools);
             _choose.Click += (sender, e) => ChooseAlerts();
             _run.Click += (sender, e) => Run();
             SetOwnName(_title == "" ? "OddsMaker" : _title);
@@ -69,7 +72,7 @@ namespace CyleNia.TIProGUI.OddsMakerClassic
 
         private void ShowConfig()
         {
-            _configLabel.Text = _config == "" ? "No alerts chosen" : GuiEnvironment.GetWindowName(_config);
+            _configLabel.Text = _config == "" ? "No alerts chosen" : StrategyName == "" ? "Alerts chosen" : StrategyName;
             SetCaptionNote(_config == "" ? "" : StrategyName);
         }
 
@@ -112,7 +115,7 @@ namespace CyleNia.TIProGUI.OddsMakerClassic
                     return;
                 _status.Text = OddsMakerV2Panel.Summary(OmResults.FromCsv(csv));
                 OddsMakerResults results = new OddsMakerResults(request, _connectionMaster, null, name, null);
-                GuiEnvironment.SetWindowOpeningPosition(results);
+                GuiEnvironment.SetWindowOpeningPosition(results, this);
                 results.Show();
                 results.SetCSV(csv);
             });

@@ -130,7 +130,7 @@ namespace CyleNia.TIProGUI.OddsMakerV2
 
         private void ShowConfig()
         {
-            _configLabel.Text = Config.Length == 0 ? "No alerts chosen" : GuiEnvironment.GetWindowName(Config);
+            _configLabel.Text = Config.Length == 0 ? "No alerts chosen" : GuiEnvironment.GetWindowName(Config) == "" ? "Alerts chosen" : GuiEnvironment.GetWindowName(Config);
             if (StrategyName.Length == 0 && Config.Length > 0)
                 StrategyName = GuiEnvironment.GetWindowName(Config);
         }
