@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.Windows.Forms;
 using System.Xml;
+using CyleNia.Logging;
 using CyleNia.TIProGUI.AlertV2;
 
 namespace CyleNia.TIProGUI.ChannelBarV2
@@ -24,8 +25,18 @@ namespace CyleNia.TIProGUI.ChannelBarV2
             Controls.Add(_link);
             _link.LinkClicked += (sender, e) =>
             {
-                if (_link.Text != "")
-                    Process.Start(_link.Text);
+                if (_link.Text == "")
+                    return;
+                // As the menus' links: a page that cannot be opened (no browser) is logged, and
+                // does not end the program.
+                try
+                {
+                    Process.Start(new ProcessStartInfo(_link.Text) { UseShellExecute = true })?.Dispose();
+                }
+                catch (Exception ex)
+                {
+                    TILogger.Warning("The page " + _link.Text + " could not be opened: " + ex.Message);
+                }
             };
             SetOwnName("Channel Bar");
             VisibleChanged += (sender, e) => _link.Text = PageAddress?.Invoke(null != CurrentDock) ?? "";
