@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.Windows.Forms;
 using System.Xml;
+using CyleNia.Logging;
 using CyleNia.TIProGUI.AlertV2;
 
 namespace CyleNia.TIProGUI.ChannelBarV2
@@ -13,16 +14,29 @@ namespace CyleNia.TIProGUI.ChannelBarV2
     public class ChannelBarWindowV2 : DockableWindowV2
     {
         public const string FORM_TYPE = "CHANNEL_BAR_V2";
-        private readonly LinkLabel _link = new LinkLabel { Dock = DockStyle.Fill, TextAlign = System.Drawing.ContentAlignment.MiddleCenter };
+        // Left at the top of the window's padding: Mono's LinkLabel draws its text clipped away when
+        // aligned or padded itself.
+        private readonly LinkLabel _link = new LinkLabel { Dock = DockStyle.Fill };
 
         public ChannelBarWindowV2()
         {
             ClientSize = new System.Drawing.Size(600, 60);
+            Padding = new Padding(12);
             Controls.Add(_link);
             _link.LinkClicked += (sender, e) =>
             {
-                if (_link.Text != "")
-                    Process.Start(_link.Text);
+                if (_link.Text == "")
+                    return;
+                // As the menus' links: a page that cannot be opened (no browser) is logged, and
+                // does not end the program.
+                try
+                {
+                    Process.Start(new ProcessStartInfo(_link.Text) { UseShellExecute = true })?.Dispose();
+                }
+                catch (Exception ex)
+                {
+                    TILogger.Warning("The page " + _link.Text + " could not be opened: " + ex.Message);
+                }
             };
             SetOwnName("Channel Bar");
             VisibleChanged += (sender, e) => _link.Text = PageAddress?.Invoke(null != CurrentDock) ?? "";
@@ -70,7 +84,10 @@ namespace CyleNia.TIProGUI.ChannelBarV2
             if (GuiEnvironment.openInDockWindow)
                 bar.DockOnOpening("MainDockForm", "Dock Window");
             else
+            {
+                GuiEnvironment.SetWindowOpeningPosition(bar);
                 bar.Show();
+            }
         }
 
         public static void RegisterLayout()
