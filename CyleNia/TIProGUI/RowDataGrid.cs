@@ -42,6 +42,9 @@ namespace CyleNia.TIProGUI
             };
             owner.Controls.Add(grid);
             owner.ContextMenuStrip = menu;
+            // The window's handle is made here, on the thread that builds the window, so that the
+            // server's answers reach that thread also before a restored window is shown.
+            IntPtr handle = owner.Handle;
         }
 
         /// <summary>
@@ -77,23 +80,16 @@ namespace CyleNia.TIProGUI
         }
 
         /// <summary>
-        /// Runs code from the server's thread on the window's thread; nothing once the window is
-        /// gone, and at once while it has no handle yet.
+        /// Runs code from the server's thread on the window's thread (whose handle SetUp made);
+        /// nothing once the window is gone.
         /// </summary>
         public static void OnUiThread(Form owner, MethodInvoker code)
         {
-            if (owner.IsDisposed || owner.Disposing)
+            if (owner.IsDisposed || owner.Disposing || !owner.IsHandleCreated)
             {
                 return;
             }
-            if (owner.IsHandleCreated)
-            {
-                owner.BeginInvokeIfRequired(code);
-            }
-            else
-            {
-                code();
-            }
+            owner.BeginInvokeIfRequired(code);
         }
     }
 }

@@ -44,7 +44,14 @@ namespace Tests.Core
                 return rowDatas;
             }
             public void SaveToLayout(object host, XmlNode description) { ((XmlElement)description).SetAttribute("SEEN", RowLists > 0 ? "1" : "0"); }
-            public void RestoreFromLayout(object host, XmlNode description) { Restored = ((XmlElement)description).GetAttribute("SEEN") == "1"; }
+            public void RestoreFromLayout(object host, XmlNode description)
+            {
+                Restored = ((XmlElement)description).GetAttribute("SEEN") == "1";
+                HoldRestore?.Invoke((Form)host);
+            }
+
+            /// <summary>Run while the window is being restored, before it is shown.</summary>
+            public Action<Form> HoldRestore;
         }
 
         public TopListFormTests()
@@ -124,6 +131,37 @@ namespace Tests.Core
             Assert.Equal(form.GetConfigString(), back.GetConfigString());
             Assert.True(back.Pinned);
             Assert.True(_extension.Restored);
+        }
+
+        [Fact]
+        public void ARestoredWindowGetsTheListOnItsOwnThreadWhenTheServerAnswersBeforeItIsShown()
+        {
+            TopListForm.RegisterLayout();
+            TopListForm form = new TopListForm(_master, "form=1&sort=MaxFCP&count=3&WN=Restored");
+            form.Show();
+            WaitFor(() => _extension.RowLists > 0);
+            XmlDocument layout = LayoutManager.Instance().SaveAll();
+            form.Close();
+
+            // The restore is held until the server has sent the list, so that the list comes
+            // while the restored window is not shown yet.
+            int uiThread = System.Threading.Thread.CurrentThread.ManagedThreadId;
+            HashSet<int> threads = new HashSet<int>();
+            DataGridView grid = null;
+            _extension.HoldRestore = restored =>
+            {
+                grid = GridOf(restored);
+                grid.ColumnAdded += (sender, e) => threads.Add(System.Threading.Thread.CurrentThread.ManagedThreadId);
+                ((System.ComponentModel.IBindingList)grid.DataSource).ListChanged += (sender, e) => threads.Add(System.Threading.Thread.CurrentThread.ManagedThreadId);
+                int before = _extension.RowLists;
+                System.Threading.SpinWait.SpinUntil(() => _extension.RowLists > before, WAIT_MS);
+            };
+            LayoutManager.Instance().Restore(layout.DocumentElement, false, false, false, "", "", 0);
+            _extension.HoldRestore = null;
+            WaitFor(() => grid.Rows.Count > 0 && grid.Columns.Count > 0);
+
+            Assert.Equal(new[] { uiThread }, threads);
+            Assert.False(grid.InvokeRequired);
         }
     }
 }
