@@ -75,32 +75,44 @@ namespace EldeLio
         }
 
         /// <summary>
-        /// Crashes on the UI thread: logged, then the program closes, and the closing path saves
-        /// the windows to EXCEPTION_LAYOUT.LTI.
+        /// How long a crash on another thread waits for the UI thread to save the windows: the UI
+        /// thread may itself be stopped, or waiting on the crashed thread (the finalizer at exit).
+        /// </summary>
+        private static readonly TimeSpan ExceptionLayoutWait = TimeSpan.FromSeconds(5);
+
+        /// <summary>
+        /// Crashes on the UI thread: logged, then the program closes as CloseApplication closes it
+        /// (no question), and the closing path saves the windows to EXCEPTION_LAYOUT.LTI and ends
+        /// the program. Not Application.Exit: Mono's raises the closing events under its lock on
+        /// the open forms, and the closing path's Environment.Exit then waits for finalizers that
+        /// need that lock.
         /// </summary>
         public void UnhandledThreadExceptionHandler(object sender, ThreadExceptionEventArgs e)
         {
             SupportUploadLogger.LogError("MainForm - unhandled exception on the UI thread; closing", e.Exception);
             TILogger.Error("Unhandled exception on the UI thread: " + e.Exception?.Message, e.Exception);
             _exceptionCaught = true;
-            Application.Exit();
+            CloseApplication(true);
         }
 
         /// <summary>
         /// Crashes on any other thread end the process, so the windows are saved to
-        /// EXCEPTION_LAYOUT.LTI at once, on the UI thread.
+        /// EXCEPTION_LAYOUT.LTI at once, on the UI thread, waiting for it no longer than
+        /// ExceptionLayoutWait. A crash while the program is closing (the finalizer's, as the
+        /// process exits) is only logged: the closing path has saved the windows.
         /// </summary>
         public void UnhandledxceptionHandler(object sender, UnhandledExceptionEventArgs e)
         {
             Exception exception = e.ExceptionObject as Exception;
             SupportUploadLogger.LogError("MainForm - unhandled exception (terminating=" + e.IsTerminating + ")", exception);
             TILogger.Error("Unhandled exception: " + exception?.Message, exception);
-            if (_exceptionCaught || IsDisposed)
+            if (_exceptionCaught || formClosingNow || IsDisposed)
                 return;
             _exceptionCaught = true;
             try
             {
-                MiscHelper.InvokeIfRequired(this, (MethodInvoker)SaveExceptionLayout);
+                if (!MiscHelper.InvokeIfRequired(this, (MethodInvoker)SaveExceptionLayout, ExceptionLayoutWait))
+                    SupportUploadLogger.Log("MainForm - the UI thread did not save the exception layout in time");
             }
             catch (Exception saveFailed)
             {

@@ -1,3 +1,4 @@
+using System;
 using System.Windows.Forms;
 
 namespace CyleNia.TIProGUI
@@ -21,6 +22,20 @@ namespace CyleNia.TIProGUI
             {
                 code();
             }
+        }
+
+        /// <summary>
+        /// Runs code at once when called on the control's thread; otherwise queues it on that
+        /// thread and waits for it no longer than timeout. True when it has finished.
+        /// </summary>
+        public static bool InvokeIfRequired(this Control control, MethodInvoker code, TimeSpan timeout)
+        {
+            if (!control.InvokeRequired)
+            {
+                code();
+                return true;
+            }
+            return control.BeginInvoke(code).AsyncWaitHandle.WaitOne(timeout);
         }
 
         /// <summary>
