@@ -83,9 +83,9 @@ namespace EldeLio
         /// <summary>
         /// Crashes on the UI thread: logged, then the program closes as CloseApplication closes it
         /// (no question), and the closing path saves the windows to EXCEPTION_LAYOUT.LTI and ends
-        /// the program. Not Application.Exit: Mono's raises the closing events under its lock on
-        /// the open forms, and the closing path's Environment.Exit then waits for finalizers that
-        /// need that lock.
+        /// the program. Not Application.Exit: under Mono the closing path then runs inside it, and
+        /// its Environment.Exit never returns (the UI thread waits for a finalizer that waits on a
+        /// lock the UI thread holds).
         /// </summary>
         public void UnhandledThreadExceptionHandler(object sender, ThreadExceptionEventArgs e)
         {

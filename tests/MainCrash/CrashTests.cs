@@ -29,8 +29,8 @@ namespace Tests.MainCrash
                 Assert.True(program.Form.IsDisposed || !program.Form.Visible);
                 Assert.True(File.Exists(Path.Combine(program.DataDirectory, "EXCEPTION_LAYOUT.LTI")));
                 // The program closes itself as a user's close without the question, not from
-                // within Application.Exit, which under Mono raises the closing events holding its
-                // lock on the open forms while the closing path ends the process.
+                // within Application.Exit (under Mono the closing path's Environment.Exit then
+                // never returns).
                 Assert.Contains(CloseReason.UserClosing, reasons);
             }
         }
