@@ -367,6 +367,13 @@ namespace EldeLio
                     // Runs after all settings are loaded, because it reads
                     // GuiEnvironment.GlobalSettings.
                     GlobalSettingsReconnect();
+                    // The market-data client of a sign-in that came before these settings, made on
+                    // the UI thread as the sign-in makes it.
+                    MiscHelper.InvokeIfRequired(this, () =>
+                    {
+                        if (_connectionMaster.LoginManager.AccountStatus == AccountStatus.OKAY && !DalneVia.Clients.MarketData.MarketDataClient.Created)
+                            GuiEnvironment.CreateMarketDataClient();
+                    });
                 }
             }
             catch (Exception ex)

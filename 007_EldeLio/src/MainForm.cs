@@ -747,11 +747,12 @@ namespace EldeLio
             GuiEnvironment.externalLinking.ExternalLinksFromXml(_userConfigSettings.ExternalLinks);
             GuiEnvironment.QuoteFeedManager = new QuoteFeedManager();
             // The market-data client is created at the first layout restore or sign-in, against the
-            // broker services named in the global settings.
-            GuiEnvironment.MarketDataClientCreator = () => DalneVia.Clients.MarketData.MarketDataClient.Create(
+            // broker services named in the global settings; before those have arrived it is not
+            // created, and LoadGlobalSettings creates it for a sign-in that came first.
+            GuiEnvironment.MarketDataClientCreator = () => { if (GuiEnvironment.ReceivedGlobalSettings) DalneVia.Clients.MarketData.MarketDataClient.Create(
                 XmlHelper.Text(XmlHelper.Node(XmlHelper.Node(GuiEnvironment.GlobalSettings, "BROKER_SERVICES"), "SERVICE_ENDPOINT"), "broker-services.example"),
                 XmlHelper.Text(XmlHelper.Node(XmlHelper.Node(GuiEnvironment.GlobalSettings, "BROKER_SERVICES"), "TARGET_GROUP"), ""),
-                "", 0, 0, GuiEnvironment.DevelopmentMode, GuiEnvironment.DevelopmentMode);
+                "", 0, 0, GuiEnvironment.DevelopmentMode, GuiEnvironment.DevelopmentMode); };
 
             // Show Splash screen
             SupportUploadLogger.Log("MainForm.MainForm — showing splash screen...");
