@@ -13,7 +13,7 @@ namespace Tests.MoneyMachine
     /// <summary>
     /// The Money Machine as the Robot's positions grid holds it: the Robot opened as the Tools
     /// menu opens it, the paper broker connected, a Messages tab, the Positions widget in its own window, the
-    /// server's global settings with one Money Machine rule (paper accounts only), and the
+    /// server's global settings (the data-server stand-in's: its Money Machine accounts and rules), and the
     /// Money Machine's paid gate granted by the test's own call. Any message box is kept in
     /// Messages and closed.
     /// </summary>
@@ -26,9 +26,11 @@ namespace Tests.MoneyMachine
 
         public MoneyMachineGrid()
         {
-            LoadMoneyMachineGlobalSettings("1", "[{\"RuleName\":\"GapUp\",\"RuleTitle\":\"Gap Up\",\"Config\":\"O=1&Sh_NHP=on\","
-                + "\"FilterCode\":\"Price\",\"EntrySymbolPositions\":2,\"MaxSymbolPositions\":3,\"UseAlertsForEntry\":true,"
-                + "\"ForcedPriceDropBufferPercent\":2.0,\"TrailingStopInitialPercent\":1.0}]");
+            // The Money Machine's accounts and trading rules, as the data-server stand-in's global
+            // settings give them to the program.
+            XmlDocument settings = new XmlDocument();
+            settings.Load(System.IO.Path.Combine(Session.DataFolder, "GlobalSettings.xml"));
+            GlobalDataSettings.LoadGlobalSettings(settings.DocumentElement);
             GuiEnvironment.Authorizations["bplusholly"] = true;
             Session.OpenRobot();
             Session.ConnectPaper();
@@ -51,14 +53,6 @@ namespace Tests.MoneyMachine
                     + " [" + string.Join("/", RobotSession.AllControls(box).OfType<Button>().Select(b => b.Text)) + "]");
                 RobotSession.AllControls(box).OfType<Button>().First().PerformClick();
             }
-        }
-
-        private static void LoadMoneyMachineGlobalSettings(string paperOnly, string rules)
-        {
-            XmlDocument settings = new XmlDocument();
-            settings.LoadXml("<GLOBAL_SETTINGS><MONEY_MACHINE PAPER_TRADING_ONLY=\"" + paperOnly + "\"><TRADING_RULES /></MONEY_MACHINE></GLOBAL_SETTINGS>");
-            settings.SelectSingleNode("//TRADING_RULES").InnerText = rules;
-            GlobalDataSettings.LoadGlobalSettings(settings.DocumentElement);
         }
 
         /// <summary>A control of a form or of the grid, by its field name.</summary>
@@ -102,7 +96,10 @@ namespace Tests.MoneyMachine
             _boxes.Dispose();
             GuiEnvironment.Authorizations.Remove("bplusholly");
             Session.Dispose();
-            LoadMoneyMachineGlobalSettings("0", "[]");
+            // The next test's program starts with no Money Machine settings.
+            XmlDocument none = new XmlDocument();
+            none.LoadXml("<GLOBAL_SETTINGS><MONEY_MACHINE PAPER_TRADING_ONLY=\"0\" ACCOUNT_CODES=\"\"><TRADING_RULES>[]</TRADING_RULES></MONEY_MACHINE></GLOBAL_SETTINGS>");
+            GlobalDataSettings.LoadGlobalSettings(none.DocumentElement);
         }
     }
 }

@@ -66,7 +66,7 @@ namespace Tests.MoneyMachine
             _mm.InSettingsForm(form =>
             {
                 ComboBox strategy = MoneyMachineGrid.Control<ComboBox>(form, "comboBoxStrategy");
-                strategy.SelectedItem = strategy.Items.Cast<ComboBoxItem>().Single(i => (string)i.Tag == "GapUp");
+                strategy.SelectedItem = strategy.Items.Cast<ComboBoxItem>().Single(i => (string)i.Tag == "NewHighs");
                 MoneyMachineGrid.Control<DateTimePicker>(form, "dateTimePickerStartTime").Value = open;
                 MoneyMachineGrid.Control<DateTimePicker>(form, "dateTimePickerEntryCutoffTime").Value = open.AddHours(5);
                 MoneyMachineGrid.Control<ComboBox>(form, "comboBoxProfile").Text = "Grid host";

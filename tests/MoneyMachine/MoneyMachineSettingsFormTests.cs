@@ -43,7 +43,7 @@ namespace Tests.MoneyMachine
             _mm.InSettingsForm(form =>
             {
                 ComboBox strategy = Control<ComboBox>(form, "comboBoxStrategy");
-                strategy.SelectedItem = strategy.Items.Cast<ComboBoxItem>().Single(i => (string)i.Tag == "GapUp");
+                strategy.SelectedItem = strategy.Items.Cast<ComboBoxItem>().Single(i => (string)i.Tag == "NewHighs");
                 ComboBox filter = Control<ComboBox>(form, "comboBoxFilterCode");
                 filter.SelectedItem = filter.Items.Cast<ComboBoxItem>().First(i => (string)i.Tag == "Price");
                 Control<NumericUpDown>(form, "numericUpDownMaxSymbolPositions").Value = 4;
@@ -67,7 +67,7 @@ namespace Tests.MoneyMachine
             MoneyMachineProfile profile = GlobalDataSettings.MoneyMachineProfilesRoot.Profiles.Single(p => p.Id == grid.MoneyMachineProfileId);
             Assert.Equal("Morning short", profile.Name);
             MoneyMachineSettingsClass saved = JsonConvert.DeserializeObject<MoneyMachineSettingsClass>(profile.Settings.ToString());
-            Assert.Equal("GapUp", saved.RuleName);
+            Assert.Equal("NewHighs", saved.RuleName);
             Assert.Equal("Price", saved.FilterCode);
             Assert.Equal("O=1&Sh_NHP=on", saved.Config);
             Assert.Equal(Account(grid).UserAccountId, saved.UserAccountId);
@@ -91,7 +91,7 @@ namespace Tests.MoneyMachine
                 ComboBox profiles = Control<ComboBox>(form, "comboBoxProfile");
                 RobotSession.WaitFor(() => profiles.SelectedItem != null, "the saved profile is not selected");
                 Assert.Equal("Morning short", profiles.Text);
-                Assert.Equal("GapUp", (string)((ComboBoxItem)Control<ComboBox>(form, "comboBoxStrategy").SelectedItem).Tag);
+                Assert.Equal("NewHighs", (string)((ComboBoxItem)Control<ComboBox>(form, "comboBoxStrategy").SelectedItem).Tag);
                 Assert.Equal("Price", (string)((ComboBoxItem)Control<ComboBox>(form, "comboBoxFilterCode").SelectedItem).Tag);
                 Assert.Equal(4, Control<NumericUpDown>(form, "numericUpDownMaxSymbolPositions").Value);
                 Assert.Equal("Shares", Control<ComboBox>(form, "comboBoxPositionSizing").SelectedItem);
@@ -114,8 +114,8 @@ namespace Tests.MoneyMachine
         public void AProfileDeletedInTheProfilesFormLeavesTheSettingsForm()
         {
             BlockingCollection<string> answers = new BlockingCollection<string>();
-            _mm.Session.Master.MoneyMachineManager.AddProfile("PAP", Account(_mm.Grid).UserAccountId.ToString(), "Old profile", "Old profile-GapUp",
-                false, JsonConvert.SerializeObject(new MoneyMachineSettingsClass { RuleName = "GapUp", FilterCode = "Price" }), answers.Add);
+            _mm.Session.Master.MoneyMachineManager.AddProfile("PAP", Account(_mm.Grid).UserAccountId.ToString(), "Old profile", "Old profile-NewHighs",
+                false, JsonConvert.SerializeObject(new MoneyMachineSettingsClass { RuleName = "NewHighs", FilterCode = "Price" }), answers.Add);
             string answer;
             Assert.True(answers.TryTake(out answer, 15000), "no answer to the save");
             int id = JsonConvert.DeserializeObject<MoneyMachineProfileRoot>(answer).Profile.Id;
