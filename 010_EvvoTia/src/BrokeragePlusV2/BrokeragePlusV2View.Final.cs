@@ -18,9 +18,7 @@ namespace EvvoTia.BrokeragePlusV2
         /// The built-in ticker strategies under the keys ActiveTickerStrategies hands out, each
         /// asking for the bullish and bearish alert its name says: running up / down in the last
         /// minutes (15Min), new highs and lows of the day (Daily), of the last 52 weeks (52Week),
-        /// and of the pre-market and post-market sessions. The stand-in server's catalog
-        /// (stubs/DataServer/Data/MarketData.xml) offers the first two pairs; it fires no alert
-        /// for a type it does not list.
+        /// and of the pre-market and post-market sessions.
         /// </summary>
         private static readonly Dictionary<string, TickerStrategyInfo> TickerStrategies = new Dictionary<string, TickerStrategyInfo>
         {
