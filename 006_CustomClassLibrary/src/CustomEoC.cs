@@ -383,8 +383,13 @@ namespace CustomClassLibrary
             StartPosition = FormStartPosition.Manual;
             SetSnapToGrid(GuiEnvironment.SnapToGrid);
             // The binding list becomes the grid's data source before the columns are built. The
-            // columns are built later, when the form first becomes visible.
+            // columns are built later, when the form first becomes visible, from the column infos
+            // alone: the grid makes none of its own for RowData's properties.
+            dataGridView1.AutoGenerateColumns = false;
             dataGridView1.DataSource = _bindingList;
+            // The window's handle exists before a category can be set, so that alerts that come
+            // before the window is shown are handed to its thread (InvokeIfRequired).
+            CreateHandle();
         }
 
         /// <summary>

@@ -231,7 +231,9 @@ namespace CyleNia.TIProGUI
             switch (format)
             {
                 case "0":
+                case "1":
                 case "2":
+                case "3":
                 case "4":
                     return number.ToString("N" + format, culture);
                 case "N":

@@ -35,8 +35,8 @@ namespace Tests.Extensions
         public CustomEoCTests()
         {
             _host = new RecordingHost(_master);
-            // The stand-in's market, with a "RBI5" alert type that no symbol meets yet (the
-            // shipped market defines none); SetRbi5Minimum makes symbols start to meet it.
+            // The stand-in's market, with its "RBI5" alert type met by no symbol yet;
+            // SetRbi5Minimum makes symbols start to meet it.
             string source = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "DataServerData");
             foreach (string file in Directory.GetFiles(source, "*", SearchOption.AllDirectories))
             {
@@ -46,17 +46,7 @@ namespace Tests.Extensions
             }
             XmlDocument market = new XmlDocument();
             market.Load(Path.Combine(_folder, "MarketData.xml"));
-            XmlElement alert = market.CreateElement("ALERT");
-            alert.SetAttribute("TYPE", "RBI5");
-            alert.SetAttribute("DESCRIPTION", "RBI 5");
-            alert.SetAttribute("CODE", "FCP");
-            alert.SetAttribute("MIN", "100");
-            market.SelectSingleNode("//ALERTS").AppendChild(alert);
-            // The window works out the position in range itself.
-            foreach (XmlElement symbol in market.SelectNodes("//SYMBOL"))
-            {
-                symbol.RemoveAttribute("RD");
-            }
+            ((XmlElement)market.SelectSingleNode("//ALERT[@TYPE='RBI5']")).SetAttribute("MIN", "100");
             market.Save(Path.Combine(_folder, "MarketData.xml"));
 
             _server = new Server(new ServerData(_folder), 0);
@@ -88,7 +78,7 @@ namespace Tests.Extensions
         }
 
         /// <summary>
-        /// RBI5 alerts fire for the symbols whose change from the close is at least this.
+        /// RBI5 alerts fire for the symbols whose change in 15 minutes is at least this.
         /// </summary>
         private void SetRbi5Minimum(string minimum)
         {
@@ -163,11 +153,52 @@ namespace Tests.Extensions
             filtered.Show();
             Assert.Equal("Above 150", filtered.Text);
 
-            // The symbols up 1% or more: NVDA (121.40), AAPL (189.20) ... (the stand-in's market).
-            SetRbi5Minimum("1");
+            // The symbols up 0.3% or more in 15 minutes: NVDA (121.40), AAPL (189.20) ... (the
+            // stand-in's market).
+            SetRbi5Minimum("0.3");
             WaitFor(() => Symbols(window).Contains("NVDA") && Symbols(window).Contains("AAPL"), "no alerts");
             WaitFor(() => Symbols(filtered).Contains("AAPL"), "no alerts in the filtered window");
             Assert.DoesNotContain("NVDA", Symbols(filtered));
+
+            // The rows show their values in the window's own columns; AAPL sits at 82% of its
+            // range, 41,000,000 of its 55,000,000 shares a day.
+            Dictionary<string, string> aapl = Cells(window, "AAPL");
+            Assert.Equal(new[] { "Time", "Symbol", "Entry", "Stop", "Previous Close", "Today's Volume", "Average Daily Volume", "Volume Percent", "Position in Range", "Relative Volume" }, aapl.Keys);
+            Assert.Equal("189.20", aapl["Entry"]);
+            Assert.Equal("187.30", aapl["Stop"]);
+            Assert.Equal("82.0 %", aapl["Position in Range"]);
+            Assert.Equal("74.55 %", aapl["Volume Percent"]);
+            Assert.Equal("NVDA", Cells(window, "NVDA")["Symbol"]);
+        }
+
+        [Fact]
+        public void AGbiWindowShowsItsAlertsWithTheirValues()
+        {
+            _server.Data.Grant("trader", "rbi_gbi");
+            GuiEnvironment.Authorizations["rbi_gbi"] = true;
+
+            // GBI 30 fires for the symbols down 1% or more from the close: TSLA, XOM and GME.
+            CustomEoC window = Open("&Confirmed", "GBI &30");
+            Assert.Equal("tipro-GBI30", window.Category);
+            WaitFor(() => Symbols(window).Contains("TSLA") && Symbols(window).Contains("GME"), "no alerts");
+            Dictionary<string, string> tsla = Cells(window, "TSLA");
+            Assert.Equal("176.30", tsla["Entry"]);
+            Assert.Equal("180.40", tsla["Stop"]);
+            Assert.Equal("182.13", tsla["Previous Close"]);
+            Assert.Equal("0.0 %", tsla["Position in Range"]);
+            Assert.Equal("1.60 Ratio", tsla["Relative Volume"]);
+            Assert.Equal("21,000,000 Shares", Cells(window, "GME")["Today's Volume"]);
+        }
+
+        /// <summary>
+        /// The text of each shown column of the symbol's row, by header.
+        /// </summary>
+        private static Dictionary<string, string> Cells(CustomEoC window, string symbol)
+        {
+            DataGridView grid = window.Controls.OfType<DataGridView>().Single();
+            DataGridViewRow row = grid.Rows.Cast<DataGridViewRow>().Single(r => CommonAlertFields.GetSymbol((RowData)r.DataBoundItem) == symbol);
+            return grid.Columns.Cast<DataGridViewColumn>().Where(c => c.Visible).OrderBy(c => c.DisplayIndex)
+                .ToDictionary(c => c.HeaderText, c => Convert.ToString(row.Cells[c.Index].FormattedValue));
         }
 
         [Fact]

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
@@ -11,9 +12,8 @@ namespace DataServer
     /// "tipro-RBI5" or "tipro-preview_GBI15", a paid service: a user not granted "rbi_gbi" gets an
     /// error reply. For a granted user the category's code (the part after "tipro-" and "preview_")
     /// names an alert type of MarketData.xml; while subscribed, every STREAMING_INTERVAL_MS, the
-    /// symbols that started to meet that type's condition are sent as rows (symbol, price, entry,
-    /// time as time_t, tvol, advol, RD). The market file defines no RBI or GBI type, so those
-    /// categories stay quiet until it does. Replies are API type="traditional_alerts".
+    /// symbols that started to meet that type's condition are sent as rows (see Row). Replies are
+    /// API type="traditional_alerts".
     /// </summary>
     public class TraditionalAlertsHandler : ICommandHandler
     {
@@ -62,17 +62,7 @@ namespace DataServer
                                 now.Add(symbol["D_Symbol"]);
                                 if (firing.Contains(symbol["D_Symbol"]))
                                     continue;
-                                XmlElement row = answer.CreateElement("ROW");
-                                row.SetAttribute("symbol", symbol["D_Symbol"]);
-                                row.SetAttribute("time", TopListHandler.Now());
-                                foreach (KeyValuePair<string, string> field in new[] { "price:Price", "entry:Price", "tvol:TV", "advol:Vol", "RD:RD" }
-                                    .Select(f => f.Split(':')).Select(f => new KeyValuePair<string, string>(f[0], f[1])))
-                                {
-                                    string text;
-                                    if (symbol.TryGetValue(field.Value, out text))
-                                        row.SetAttribute(field.Key, text);
-                                }
-                                answer.DocumentElement.AppendChild(row);
+                                answer.DocumentElement.AppendChild(Row(answer, symbol, code));
                             }
                         }
                         firing = now;
@@ -90,6 +80,52 @@ namespace DataServer
             });
             stream.IsBackground = true;
             stream.Start();
+        }
+
+        /// <summary>
+        /// One alert of the type code for the symbol: the fields that the window works with
+        /// (symbol, time, price, entry, high, low, tvol, advol) and the ones that its columns show
+        /// (D_Symbol, D_Time, Entry, Stop, prev_close, rel_vol). The window works out the position
+        /// in range from price, high and low itself, so the row carries no RD: the day's range is
+        /// the span of the open, the previous close and the price, placed so that the price sits at
+        /// the symbol's RD in it.
+        /// </summary>
+        private static XmlElement Row(XmlDocument answer, Dictionary<string, string> symbol, string code)
+        {
+            XmlElement row = answer.CreateElement("ROW");
+            row.SetAttribute("symbol", symbol["D_Symbol"]);
+            row.SetAttribute("D_Symbol", symbol["D_Symbol"]);
+            row.SetAttribute("time", TopListHandler.Now());
+            row.SetAttribute("D_Time", DateTime.Now.ToString("HH:mm:ss", CultureInfo.InvariantCulture));
+            foreach (KeyValuePair<string, string> field in new[] { "price:Price", "entry:Price", "Entry:Price", "tvol:TV", "advol:Vol", "rel_vol:RV" }
+                .Select(f => f.Split(':')).Select(f => new KeyValuePair<string, string>(f[0], f[1])))
+            {
+                string text;
+                if (symbol.TryGetValue(field.Value, out text))
+                    row.SetAttribute(field.Key, text);
+            }
+            double? price = MarketData.Number(symbol, "Price");
+            if (price == null)
+                return row;
+            double close = price.Value - (MarketData.Number(symbol, "FCD") ?? 0);
+            double open = price.Value / (1 + (MarketData.Number(symbol, "FOP") ?? 0) / 100);
+            double span = Math.Max(price.Value, Math.Max(open, close)) - Math.Min(price.Value, Math.Min(open, close));
+            if (span <= 0)
+                span = price.Value / 100;
+            double low = price.Value - span * (MarketData.Number(symbol, "RD") ?? 50) / 100;
+            row.SetAttribute("high", Text(low + span));
+            row.SetAttribute("low", Text(low));
+            row.SetAttribute("prev_close", Text(close));
+            // RBI alerts are the buys (the window shows them green), stopped below the entry; GBI
+            // alerts are the sells, stopped above.
+            double stop = MarketData.Number(symbol, "SmartStopD") ?? 0;
+            row.SetAttribute("Stop", Text(code.StartsWith("GBI") ? price.Value + stop : price.Value - stop));
+            return row;
+        }
+
+        private static string Text(double value)
+        {
+            return Math.Round(value, 4).ToString(CultureInfo.InvariantCulture);
         }
     }
 }
