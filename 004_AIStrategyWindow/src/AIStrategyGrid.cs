@@ -966,17 +966,14 @@ namespace AIStrategyWindow {
                 results = alreadyFilteredUserSelectedStrategies;
             }
             MiscHelper.InvokeIfRequired(this, delegate {
-                // Hides every row first and then shows only the results, matching grid rows to
-                // strategies by RowData id rather than by index, because indexes shift with
-                // sorting.
-                _currencyManager1.SuspendBinding();
+                // Marks every row hidden first and then only the results shown, matching grid
+                // rows to strategies by RowData id rather than by index, because indexes shift
+                // with sorting; the rows then follow their marks.
                 for(int i = 0; i < dataGridView1.Rows.Count; i++){
-                    dataGridView1.Rows[i].Visible = false;
                     if(dataGridView1.Rows[i].DataBoundItem is RowData){
                         ((RowData)dataGridView1.Rows[i].DataBoundItem).setVisible(false); 
                     }
                 }
-                _currencyManager1.ResumeBinding();
 
                 foreach(AIStrategy strategyTemp in results){
                     if(_strategyToRowData.ContainsKey(strategyTemp)){
@@ -985,24 +982,49 @@ namespace AIStrategyWindow {
                             RowData displayedRow = (RowData)grid.DataBoundItem;
                             if(displayedRow.getId() == row.getId()){
                                 displayedRow.setVisible(true);
-                                grid.Visible = true;
                             }
                         }
                     }    
                 }
+                ShowMarkedRows();
             });
+        }
+
+        /// <summary>
+        /// Shows the rows whose RowData is marked visible and hides the others. The grid refuses
+        /// to hide the row at the currency manager's position (under Mono even while binding is
+        /// suspended), so that row is hidden last, once the position has moved to a row that
+        /// stays; with no row left to show, it stays.
+        /// </summary>
+        private void ShowMarkedRows(){
+            int position = _currencyManager1.Position;
+            for(int i = 0; i < dataGridView1.Rows.Count; i++){
+                if(i != position){
+                    dataGridView1.Rows[i].Visible = ((RowData)dataGridView1.Rows[i].DataBoundItem).IsVisible();
+                }
+            }
+            if(position < 0 || position >= dataGridView1.Rows.Count){
+                return;
+            }
+            if(((RowData)dataGridView1.Rows[position].DataBoundItem).IsVisible()){
+                dataGridView1.Rows[position].Visible = true;
+                return;
+            }
+            DataGridViewRow shown = dataGridView1.Rows.Cast<DataGridViewRow>().FirstOrDefault(r => r.Visible && r.Index != position);
+            if(shown != null){
+                _currencyManager1.Position = shown.Index;
+                dataGridView1.Rows[position].Visible = false;
+            }
         }
 
         private void makeAllRowsInvisible(){
             MiscHelper.InvokeIfRequired(this, delegate {
-                _currencyManager1.SuspendBinding();
                 for(int i = 0; i < dataGridView1.Rows.Count; i++){
-                    dataGridView1.Rows[i].Visible = false;
                     if(dataGridView1.Rows[i].DataBoundItem is RowData){
                         ((RowData)dataGridView1.Rows[i].DataBoundItem).setVisible(false); 
                     }
                 }
-                _currencyManager1.ResumeBinding();
+                ShowMarkedRows();
             });
         }
 

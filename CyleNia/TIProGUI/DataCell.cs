@@ -195,6 +195,17 @@ namespace CyleNia.TIProGUI
             CultureInfo culture = CultureInfo.CurrentCulture;
             double number;
             DateTime? time = value as DateTime?;
+            bool flag;
+            // Rows read from the server's text hold a flag as "true" or "false" and a time as
+            // seconds since 1970 (e.g. the long-term trades' L/S, Signal Time and Entry Date).
+            if (value is string && IsFlagFormat(format) && bool.TryParse((string)value, out flag))
+            {
+                value = flag;
+            }
+            if (value is string && IsTimeFormat(format) && double.TryParse((string)value, NumberStyles.Float, CultureInfo.InvariantCulture, out number))
+            {
+                time = ServerFormats.FromTimeT((long)number);
+            }
             switch (format)
             {
                 case "onoff":
@@ -253,6 +264,16 @@ namespace CyleNia.TIProGUI
                 default:
                     return value.ToString();
             }
+        }
+
+        private static bool IsFlagFormat(string format)
+        {
+            return format == "onoff" || format == "truefalse" || format == "longshort" || format == "buysell";
+        }
+
+        private static bool IsTimeFormat(string format)
+        {
+            return format == "t" || format == "tod" || format == "shortdate" || format == "relativetime";
         }
 
         private static bool TryNumber(object value, out double number)

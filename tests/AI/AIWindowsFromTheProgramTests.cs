@@ -1,0 +1,187 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using AIStrategyWindow;
+using CyleNia.MiscSupport;
+using CyleNia.ServerConnection;
+using CyleNia.TIProData;
+using CyleNia.TIProGUI;
+using Tests.Main;
+using Xunit;
+
+namespace Tests.AI
+{
+    /// <summary>The main program, signed in as a user granted "ai", for the AI window tests.</summary>
+    public sealed class AiGrantedProgram : IDisposable
+    {
+        public AiGrantedProgram()
+        {
+            Program = new MainProgram();
+            // The program's first start fills the user's folder with the shipped default files
+            // (DefaultFilesSeeder, from SharedDefaults under the product's data folder name, which
+            // the test's own folder name does not match): done here as it does.
+            string shipped = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SharedDefaults", "EldeLio");
+            foreach (string file in Directory.GetFiles(shipped, "DEFAULT_*.WTI"))
+            {
+                File.Copy(file, Path.Combine(Program.DataDirectory, Path.GetFileName(file)));
+            }
+            Program.Data.Grant("trader", "ai");
+            Program.SignedIn();
+        }
+
+        public MainProgram Program { get; }
+
+        public void Dispose()
+        {
+            Program.Dispose();
+        }
+    }
+
+    /// <summary>
+    /// The AI windows (004) opened from the program's New menu, with the default window files and
+    /// the phrases that ship with it: their columns, menu texts, times and sides.
+    /// </summary>
+    [Collection("Windows")]
+    public class AIWindowsFromTheProgramTests : IClassFixture<AiGrantedProgram>
+    {
+        private readonly MainProgram _program;
+
+        public AIWindowsFromTheProgramTests(AiGrantedProgram fixture)
+        {
+            _program = fixture.Program;
+        }
+
+        private T Open<T>(string text) where T : Form
+        {
+            List<Form> opened = MainProgram.Click(_program.ItemWithText(text));
+            return opened.OfType<T>().Single();
+        }
+
+        private static void Check(Func<bool> condition, string what)
+        {
+            Assert.True(MainProgram.PumpUntil(condition), what);
+        }
+
+        private static List<string> Headers(DataGridView grid)
+        {
+            return grid.Columns.Cast<DataGridViewColumn>().Where(c => c.Visible).OrderBy(c => c.DisplayIndex).Select(c => c.HeaderText).ToList();
+        }
+
+        /// <summary>The text of the symbol's row in the column with this header.</summary>
+        private static string Cell(DataGridView grid, string symbolKey, string symbol, string header)
+        {
+            DataGridViewRow row = grid.Rows.Cast<DataGridViewRow>().First(r => ((RowData)r.DataBoundItem).GetAsString(symbolKey) == symbol);
+            DataGridViewColumn column = grid.Columns.Cast<DataGridViewColumn>().Single(c => c.HeaderText == header);
+            return Convert.ToString(row.Cells[column.Index].FormattedValue);
+        }
+
+        private static IEnumerable<Control> All(Control parent)
+        {
+            foreach (Control child in parent.Controls)
+            {
+                yield return child;
+                foreach (Control grandChild in All(child))
+                {
+                    yield return grandChild;
+                }
+            }
+        }
+
+        [Fact]
+        public void TheStrategyWindowShowsItsColumnsAndKeepsItsRowsAfterAClick()
+        {
+            AIStrategyForm window = Open<AIStrategyForm>("Premium A&I Strategy Window");
+            try
+            {
+                DataGridView grid = window.DataGrids.Single();
+                Check(() => grid.RowCount == 5, "no strategies");
+                Assert.Equal(new[] { "Strategy", "L/S", "Trades Today", "Profit", "Full Risk Profit", "Today's Performance", "Last Symbol", "Last Signal Time", "Time Stop" }, Headers(grid));
+                DataGridViewColumn side = grid.Columns.Cast<DataGridViewColumn>().Single(c => c.HeaderText == "L/S");
+                Assert.Equal(new[] { "Long", "Short" }, grid.Rows.Cast<DataGridViewRow>().Select(r => Convert.ToString(r.Cells[side.Index].FormattedValue)).Distinct().OrderBy(s => s));
+
+                // A click on the third row makes it the current one; the rows that the feed's
+                // next updates filter again all stay.
+                System.Drawing.Rectangle cell = grid.GetCellDisplayRectangle(0, 2, false);
+                MouseEventArgs click = new MouseEventArgs(MouseButtons.Left, 1, cell.X + 5, cell.Y + 5, 0);
+                typeof(Control).GetMethod("OnMouseDown", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(grid, new object[] { click });
+                typeof(Control).GetMethod("OnMouseUp", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(grid, new object[] { click });
+                Assert.Equal(2, grid.CurrentCell.RowIndex);
+                MainProgram.PumpUntil(() => false, 3000);
+                Assert.All(grid.Rows.Cast<DataGridViewRow>(), r => Assert.True(r.Visible));
+            }
+            finally
+            {
+                window.Close();
+            }
+        }
+
+        [Fact]
+        public void TheStrategyTradesWindowShowsItsColumnsTextsTimesAndSides()
+        {
+            StrategyTradesForm window = Open<StrategyTradesForm>("Premium AI Strateg&y Trades Window");
+            try
+            {
+                DataGridView grid = window.DataGrids.Single();
+                Assert.StartsWith("AI Strategy Trades (", window.Text);
+                List<string> headers = Headers(grid);
+                Assert.Equal(new[] { "Entry Time", "Strategy", "L/S", "Symbol", "Shares", "Entry Price" }, headers.Take(6));
+                List<ToolStripMenuItem> items = new List<ToolStripMenuItem>();
+                Action<ToolStripItemCollection> collect = null;
+                collect = list =>
+                {
+                    foreach (ToolStripMenuItem item in list.OfType<ToolStripMenuItem>())
+                    {
+                        items.Add(item);
+                        collect(item.DropDownItems);
+                    }
+                };
+                collect(window.MyContextMenuStrip.Items);
+                Assert.DoesNotContain(items, item => item.Text.Contains("***"));
+                Assert.Contains(items, item => item.Text == "Columns...");
+
+                // NVDA is at a new high (a long strategy), TSLA runs down (a short one).
+                Check(() => grid.Rows.Cast<DataGridViewRow>().Any(r => ((RowData)r.DataBoundItem).GetSymbol("") == "TSLA"), "no AI trades");
+                Assert.Equal("Long", Cell(grid, "Symbol", "NVDA", "L/S"));
+                Assert.Equal("Short", Cell(grid, "Symbol", "TSLA", "L/S"));
+                DateTime entry;
+                Assert.True(DateTime.TryParse(Cell(grid, "Symbol", "NVDA", "Entry Time"), out entry));
+            }
+            finally
+            {
+                window.Close();
+            }
+        }
+
+        [Fact]
+        public void TheLongTermWindowShowsDatesAndSides()
+        {
+            // The long-term feed goes through the process's first connection (see
+            // AIStrategyWindowTests): it is pointed at this program's stand-in.
+            ConnectionMaster first = ConnectionMaster.First;
+            first.ConnectionBase.ConnectionFactory = new TcpIpConnectionFactory("127.0.0.1", _program.Server.Port);
+            first.ConnectionBase.Reset();
+            LongTermStrategyTradesForm window = Open<LongTermStrategyTradesForm>("Premium AI &Long Term Strategy Trades Window");
+            try
+            {
+                Assert.Equal("Learn more", All(window).OfType<LinkLabel>().Single().Text);
+                DataGridView grid = All(window).OfType<DataGridView>().Single();
+                Check(() => grid.Rows.Cast<DataGridViewRow>().Any(r => ((RowData)r.DataBoundItem).GetSymbol("") == "MSFT"), "no long-term trades");
+                Assert.Equal("Long", Cell(grid, "Symbol", "AAPL", "L/S"));
+                Assert.Equal("Short", Cell(grid, "Symbol", "MSFT", "L/S"));
+                RowData aapl = grid.Rows.Cast<DataGridViewRow>().Select(r => (RowData)r.DataBoundItem).First(r => r.GetSymbol("") == "AAPL");
+                DateTime signal = ServerFormats.FromTimeT(long.Parse(aapl.GetAsString("Date"), CultureInfo.InvariantCulture)).Value;
+                DateTime entered = ServerFormats.FromTimeT(long.Parse(aapl.GetAsString("EntryDate"), CultureInfo.InvariantCulture)).Value;
+                Assert.Equal(signal.ToString(GuiEnvironment.AlertDateTimeShortFormat, CultureInfo.CurrentCulture), Cell(grid, "Symbol", "AAPL", "Signal Time"));
+                Assert.Equal(entered.ToShortDateString(), Cell(grid, "Symbol", "AAPL", "Entry Date"));
+            }
+            finally
+            {
+                window.Close();
+            }
+        }
+    }
+}
