@@ -234,6 +234,10 @@ namespace CustomClassLibrary
                         dataGridView1.FirstDisplayedScrollingRowIndex = 0;
 
                         DataGridViewRow row = dataGridView1.Rows[0];
+                        // The grid sizes its rows to their cells (AllCells), but Mono's does not
+                        // for the rows that it makes again when the binding list inserts one, and
+                        // draws no text in a row of the template's height.
+                        dataGridView1.AutoResizeRows();
                         if (_category.Contains("RBI"))
                         {
                             row.DefaultCellStyle.BackColor = Color.LimeGreen;
