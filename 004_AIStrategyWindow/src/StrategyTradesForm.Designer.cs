@@ -108,7 +108,10 @@ namespace AIStrategyWindow
             // 
             // lblMessage
             // 
-            this.lblMessage.Dock = System.Windows.Forms.DockStyle.Top;
+            // The message and the link sit behind the grid's table, which covers them unless the
+            // account lacks the service (SetAuthorizedStatus hides the table).
+            this.lblMessage.Anchor = System.Windows.Forms.AnchorStyles.Left | System.Windows.Forms.AnchorStyles.Right;
+            this.lblMessage.Location = new System.Drawing.Point(0, 120);
             this.lblMessage.ForeColor = System.Drawing.Color.White;
             this.lblMessage.Name = "lblMessage";
             this.lblMessage.Padding = new System.Windows.Forms.Padding(10);
@@ -117,7 +120,9 @@ namespace AIStrategyWindow
             // 
             // linkLabel
             // 
-            this.linkLabel.Dock = System.Windows.Forms.DockStyle.Top;
+            this.linkLabel.Anchor = System.Windows.Forms.AnchorStyles.Left | System.Windows.Forms.AnchorStyles.Right;
+            this.linkLabel.Location = new System.Drawing.Point(0, 200);
+            this.linkLabel.Size = new System.Drawing.Size(800, 30);
             this.linkLabel.LinkColor = System.Drawing.Color.White;
             this.linkLabel.Name = "linkLabel";
             this.linkLabel.TextAlign = System.Drawing.ContentAlignment.MiddleCenter;

@@ -142,6 +142,12 @@ namespace Tests.AI
                 collect(window.MyContextMenuStrip.Items);
                 Assert.DoesNotContain(items, item => item.Text.Contains("***"));
                 Assert.Contains(items, item => item.Text == "Columns...");
+                // The paywall's message (the product's phrase) lies behind the trades.
+                Control table = grid.Parent.Parent.Parent;
+                Label message = table.Parent.Controls.OfType<Label>().Single(l => !(l is LinkLabel));
+                Assert.Equal("This window is part of a premium service that your account does not include.", message.Text);
+                Assert.True(table.Parent.Controls.GetChildIndex(table) < table.Parent.Controls.GetChildIndex(message));
+                Assert.Equal(table.Parent.ClientRectangle, table.Bounds);
 
                 // NVDA is at a new high (a long strategy), TSLA runs down (a short one).
                 Check(() => grid.Rows.Cast<DataGridViewRow>().Any(r => ((RowData)r.DataBoundItem).GetSymbol("") == "TSLA"), "no AI trades");
