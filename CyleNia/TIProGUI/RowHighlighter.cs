@@ -7,7 +7,7 @@ namespace CyleNia.TIProGUI
 {
     /// <summary>
     /// Draws attention to one row of a grid: the row whose key column holds the same value as
-    /// the given row data is coloured, and the colour fades back to the grid's own over the
+    /// the given row data is coloured, and the colour fades back to the rows' own over the
     /// duration, a step at a time. The row is found again at each step, so sorting or new rows
     /// in between do not matter.
     /// </summary>
@@ -20,6 +20,7 @@ namespace CyleNia.TIProGUI
         private readonly string _keyColumn;
         private readonly Timer _timer = new Timer();
         private DateTime _started;
+        private Color _background;
 
         /// <param name="grid">The grid the row is in (its rows are bound to RowData).</param>
         /// <param name="rowData">The row to highlight.</param>
@@ -44,6 +45,13 @@ namespace CyleNia.TIProGUI
         public void Start()
         {
             _started = DateTime.Now;
+            // The grid's rows take their own colour from its row template (a dark grid's rows
+            // are dark), else from the grid.
+            _background = _grid.RowTemplate.DefaultCellStyle.BackColor;
+            if (_background.IsEmpty)
+            {
+                _background = _grid.DefaultCellStyle.BackColor.IsEmpty ? SystemColors.Window : _grid.DefaultCellStyle.BackColor;
+            }
             Step();
             _timer.Start();
         }
@@ -64,15 +72,27 @@ namespace CyleNia.TIProGUI
                 _timer.Dispose();
                 if (row != null)
                 {
-                    row.DefaultCellStyle.BackColor = Color.Empty;
+                    OwnStyle(row).BackColor = _grid.RowTemplate.DefaultCellStyle.BackColor;
                 }
                 return;
             }
             if (row != null)
             {
-                Color background = _grid.DefaultCellStyle.BackColor.IsEmpty ? SystemColors.Window : _grid.DefaultCellStyle.BackColor;
-                row.DefaultCellStyle.BackColor = Blend(_color, background, done);
+                OwnStyle(row).BackColor = Blend(_color, _background, done);
             }
+        }
+
+        /// <summary>
+        /// The row's own style: Mono's grid hands every row its template's style object, so a
+        /// colour set there would colour every row (and the template).
+        /// </summary>
+        private DataGridViewCellStyle OwnStyle(DataGridViewRow row)
+        {
+            if (ReferenceEquals(row.DefaultCellStyle, _grid.RowTemplate.DefaultCellStyle))
+            {
+                row.DefaultCellStyle = new DataGridViewCellStyle(row.DefaultCellStyle);
+            }
+            return row.DefaultCellStyle;
         }
 
         private DataGridViewRow FindRow()
