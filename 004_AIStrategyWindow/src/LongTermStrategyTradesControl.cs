@@ -336,6 +336,9 @@ namespace AIStrategyWindow
         /// </summary>
         private void SetGridDefaults()
         {
+            // The columns are the ones built from the column infos alone, none for RowData's
+            // properties.
+            dataGridView1.AutoGenerateColumns = false;
             dataGridView1.RowHeadersVisible = false;
             dataGridView1.AllowUserToAddRows = false;
             dataGridView1.AllowUserToResizeRows = false;

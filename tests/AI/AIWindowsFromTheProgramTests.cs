@@ -176,6 +176,8 @@ namespace Tests.AI
                 Assert.Equal("Learn more", All(window).OfType<LinkLabel>().Single().Text);
                 DataGridView grid = All(window).OfType<DataGridView>().Single();
                 Check(() => grid.Rows.Cast<DataGridViewRow>().Any(r => ((RowData)r.DataBoundItem).GetSymbol("") == "MSFT"), "no long-term trades");
+                Assert.Equal(new[] { "Signal Time", "L/S", "Symbol", "Type", "Signal Price", "Entry Date", "Entry Price" }, Headers(grid).Take(7));
+                Assert.DoesNotContain("CustomText", Headers(grid));
                 Assert.Equal("Long", Cell(grid, "Symbol", "AAPL", "L/S"));
                 Assert.Equal("Short", Cell(grid, "Symbol", "MSFT", "L/S"));
                 RowData aapl = grid.Rows.Cast<DataGridViewRow>().Select(r => (RowData)r.DataBoundItem).First(r => r.GetSymbol("") == "AAPL");
