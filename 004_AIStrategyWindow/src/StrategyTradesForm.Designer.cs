@@ -110,8 +110,7 @@ namespace AIStrategyWindow
             // 
             // The message and the link sit behind the grid's table, which covers them unless the
             // account lacks the service (SetAuthorizedStatus hides the table).
-            this.lblMessage.Anchor = System.Windows.Forms.AnchorStyles.Left | System.Windows.Forms.AnchorStyles.Right;
-            this.lblMessage.Location = new System.Drawing.Point(0, 120);
+            this.lblMessage.Dock = System.Windows.Forms.DockStyle.Fill;
             this.lblMessage.ForeColor = System.Drawing.Color.White;
             this.lblMessage.Name = "lblMessage";
             this.lblMessage.Padding = new System.Windows.Forms.Padding(10);
@@ -120,9 +119,9 @@ namespace AIStrategyWindow
             // 
             // linkLabel
             // 
-            this.linkLabel.Anchor = System.Windows.Forms.AnchorStyles.Left | System.Windows.Forms.AnchorStyles.Right;
-            this.linkLabel.Location = new System.Drawing.Point(0, 200);
-            this.linkLabel.Size = new System.Drawing.Size(800, 30);
+            this.linkLabel.Anchor = System.Windows.Forms.AnchorStyles.None;
+            this.linkLabel.Location = new System.Drawing.Point(300, 300);
+            this.linkLabel.Size = new System.Drawing.Size(200, 30);
             this.linkLabel.LinkColor = System.Drawing.Color.White;
             this.linkLabel.Name = "linkLabel";
             this.linkLabel.TextAlign = System.Drawing.ContentAlignment.MiddleCenter;
