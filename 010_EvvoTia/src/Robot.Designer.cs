@@ -50,6 +50,7 @@ namespace EvvoTia
             this.dailyProfitLossDetailChartToolStripMenuItem = new ToolStripMenuItem();
             this.moneyMachineMessagesGridToolStripMenuItem = new ToolStripMenuItem();
             this.orderEntryNewToolStripMenuItem = new ToolStripMenuItem();
+            this.orderEntryToolStripMenuItem = new ToolStripMenuItem();
             this.windowsToolStripMenuItem = new ToolStripMenuItem();
             this.helpToolStripMenuItem = new ToolStripMenuItem();
             this.turnOnLighspeedDebuggingToolStripMenuItem = new ToolStripMenuItem();
@@ -126,7 +127,8 @@ namespace EvvoTia
                 this.dailyProfitLossDetailChartToolStripMenuItem,
                 this.moneyMachineMessagesGridToolStripMenuItem,
                 new ToolStripSeparator(),
-                this.orderEntryNewToolStripMenuItem});
+                this.orderEntryNewToolStripMenuItem,
+                this.orderEntryToolStripMenuItem});
             this.newToolStripMenuItem.Name = "newToolStripMenuItem";
             this.newToolStripMenuItem.Text = "New";
             this.newToolStripMenuItem.DropDownOpening += new System.EventHandler(this.newToolStripMenuItem_DropDownOpening);
@@ -173,6 +175,7 @@ namespace EvvoTia
             SetUpMenuItem(this.dailyProfitLossDetailChartToolStripMenuItem, "Daily P&&L Detail Chart Window", this.dailyProfitLossDetailChartToolStripMenuItem_Click);
             SetUpMenuItem(this.moneyMachineMessagesGridToolStripMenuItem, "Money Machine Messages Window", this.moneyMachineMessagesGridToolStripMenuItem_Click);
             SetUpMenuItem(this.orderEntryNewToolStripMenuItem, "Order Entry", this.orderEntryNewToolStripMenuItem_Click);
+            SetUpMenuItem(this.orderEntryToolStripMenuItem, "Trade Entry", this.orderEntryToolStripMenuItem_Click);
             //
             // windowsToolStripMenuItem: filled each time it opens.
             //
@@ -273,6 +276,9 @@ namespace EvvoTia
             this.pnlMarketing.ResumeLayout(false);
             this.ResumeLayout(false);
         }
+
+        /// <summary>New > Trade Entry: the trade entry window (orderEntryToolStripMenuItem_Click).</summary>
+        private ToolStripMenuItem orderEntryToolStripMenuItem;
 
         private static void SetUpMenuItem(ToolStripMenuItem item, string text, System.EventHandler click)
         {

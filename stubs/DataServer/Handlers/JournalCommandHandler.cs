@@ -7,7 +7,7 @@ namespace DataServer
     public class JournalCommandHandler : JournalHandler
     {
         public JournalCommandHandler(ServerData data)
-            : base("journal_command")
+            : base("journal_command", data)
         {
         }
     }

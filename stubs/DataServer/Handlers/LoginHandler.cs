@@ -6,11 +6,14 @@ namespace DataServer
     /// "login" (username, password, vendor_id): answers with the account status on an API
     /// element: GoodAccount for a known user with the right password, PasswordNotMatch for a
     /// wrong password, UsernameNotMatch for an unknown user. A signed-in account is not a paid
-    /// one (no next payment) unless a test set the user's next payment; no OddsMaker runs. The answer stays open as a stream, as the client
-    /// expects of a login.
+    /// one (no next payment) unless a test set the user's next payment. oddsmaker_available is -1
+    /// (the client's SUBSCRIBED_ODDSMAKER_TRIALS: subscribed) for a user granted "oddsmaker", 0 (none)
+    /// otherwise. The answer stays open as a stream, as the client expects of a login.
     /// </summary>
     public class LoginHandler : ICommandHandler
     {
+        private const string SUBSCRIBED_ODDSMAKER = "-1";
+
         private readonly ServerData _data;
 
         public LoginHandler(ServerData data)
@@ -44,7 +47,7 @@ namespace DataServer
                 api.SetAttribute("user_id", user.Id.ToString());
                 if (user.NextPaymentUtc.HasValue)
                     api.SetAttribute("next_payment", ((long)(user.NextPaymentUtc.Value - new System.DateTime(1970, 1, 1, 0, 0, 0, System.DateTimeKind.Utc)).TotalSeconds).ToString());
-                api.SetAttribute("oddsmaker_available", "0");
+                api.SetAttribute("oddsmaker_available", _data.IsGranted(user.Name, "oddsmaker") ? SUBSCRIBED_ODDSMAKER : "0");
                 api.SetAttribute("read_count", "0");
                 api.SetAttribute("unread_count", "0");
                 api.SetAttribute("requires_acknowledgement_count", "0");

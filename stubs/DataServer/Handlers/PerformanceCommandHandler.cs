@@ -7,7 +7,7 @@ namespace DataServer
     public class PerformanceCommandHandler : PerformanceHandler
     {
         public PerformanceCommandHandler(ServerData data)
-            : base("performance_command")
+            : base("performance_command", data)
         {
         }
     }
