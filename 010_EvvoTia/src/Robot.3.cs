@@ -309,7 +309,8 @@ namespace EvvoTia
                 }
             }
             // With no positions there is no history to wait for, so linking is resumed straight
-            // away.
+            // away and the history counts as complete (the daily profit charts wait for it; a
+            // position opened later by a fill builds its profit bars as it goes).
             if (positionsForThisBroker.Count > 0)
             {
                 RequestYesterdayCloseData(false);
@@ -321,6 +322,7 @@ namespace EvvoTia
             else
             {
                 _symbolLinkingPaused = false;
+                UpdatePositionsProfitCharts();
             }
             foreach (string symbol in symbols)
             {

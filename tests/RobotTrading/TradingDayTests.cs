@@ -1,0 +1,121 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using CyleNia.TIProGUI;
+using CyleNia.TIProGUI.Surfer;
+using EvvoTia;
+using Tests.RobotTrading;
+using Xunit;
+
+namespace Tests.RobotTradingOpenMarket
+{
+    /// <summary>
+    /// The Robot's views of the trading day, after paper fills while the market is open (the
+    /// group's clock): the journal calendar and the performance window (the data server's journal,
+    /// computed from the trading log the Robot sends it), and the daily profit/loss chart windows.
+    /// Orders go through the Robot's Order Entry ticket.
+    /// </summary>
+    [Collection("DalneVia")]
+    public class TradingDayTests : IDisposable
+    {
+        private readonly RobotSession _session = new RobotSession();
+        private OrderEntryControl _ticket;
+
+        public void Dispose()
+        {
+            _session.Dispose();
+        }
+
+        private List<TradeExecution> Executions
+        {
+            get { return RobotSession.Field<BindingListWithRemoving<TradeExecution>>(_session.Robot, "_executions").ToList(); }
+        }
+
+        private string TradingLog
+        {
+            get { return Path.Combine(_session.DataFolder, "ExecutionMessages", "trader.log"); }
+        }
+
+        private int LoggedFills()
+        {
+            return File.Exists(TradingLog) ? File.ReadAllLines(TradingLog).Count(l => l.Contains("\taction=exec\t")) : 0;
+        }
+
+        /// <summary>A market order from the ticket; returns its fill once the data server has logged it.</summary>
+        private TradeExecution Trade(string symbol, int shares, bool buy)
+        {
+            if (_ticket == null)
+            {
+                RobotSession.Field<ToolStripMenuItem>(_session.Robot, "orderEntryNewToolStripMenuItem").PerformClick();
+                OrderEntryForm window = Application.OpenForms.OfType<OrderEntryForm>().Single();
+                _ticket = window.ShowNewOrderEntryControl ? window.OrderEntryControl : window.OrderEntry;
+            }
+            int fills = Executions.Count;
+            int logged = LoggedFills();
+            RobotSession.Field<SymbolLookupCombo>(_ticket, "_symbolLookup").SetSymbol(symbol, true, false);
+            RobotSession.Field<TextBox>(_ticket, "txtQuantity").Text = shares.ToString();
+            _ticket.OrderAccount = _session.Robot.GetSimulatedAccount;
+            RobotSession.Field<Button>(_ticket, buy ? "btnBuy" : "btnSell").PerformClick();
+            _session.Answer<YesNoForm>("Yes");
+            RobotSession.Field<Button>(_ticket, "btnSend").PerformClick();
+            RobotSession.WaitFor(() => Executions.Count > fills && LoggedFills() > logged, "no fill for " + symbol);
+            return Executions.First();
+        }
+
+        [Fact]
+        public void TheCalendarAndPerformanceShowTheDaysOfTheFills()
+        {
+            _session.OpenRobot();
+            _session.ConnectPaper();
+            // The first day's round trip; its lines of the trading log are then dated a day of the
+            // same month before (or after, on the 1st) today, as if it had been traded then.
+            TradeExecution firstBuy = Trade("F", 300, true);
+            TradeExecution firstSell = Trade("F", 300, false);
+            DateTime today = DateTime.UtcNow.Date;
+            DateTime otherDay = today.Day > 1 ? today.AddDays(-1) : today.AddDays(1);
+            File.WriteAllLines(TradingLog, File.ReadAllLines(TradingLog)
+                .Select(l => l.StartsWith(today.ToString("yyyy-MM-dd")) ? otherDay.ToString("yyyy-MM-dd") + l.Substring(10) : l));
+            // Today: a short covered, and a long still open.
+            TradeExecution short1 = Trade("XOM", 60, false);
+            TradeExecution cover = Trade("XOM", 60, true);
+            Trade("F", 100, true);
+            double firstDay = (firstSell.Price - firstBuy.Price) * 300;
+            double secondDay = (short1.Price - cover.Price) * 60;
+
+            Calendar calendar = _session.OpenWidget<Calendar>(BrokerManagerWidget.Calendar);
+            RobotSession.WaitFor(() => calendar.Controls.OfType<JournalCalendar>().Any(), "no month from the journal");
+            List<JournalDay> days = RobotSession.Field<List<JournalDay>>(calendar.Controls.OfType<JournalCalendar>().Single(), "_journalDays");
+            Assert.Equal(new[] { Math.Min(otherDay.Day, today.Day), Math.Max(otherDay.Day, today.Day) }, days.Select(d => d.Day.Day));
+            JournalDay first = days.Single(d => d.Day.Day == otherDay.Day);
+            JournalDay second = days.Single(d => d.Day.Day == today.Day);
+            Assert.Equal(firstDay, first.Profit, 2);
+            Assert.Equal(2, first.TradeCount);
+            Assert.Equal(0, first.Holdings);
+            Assert.Equal(secondDay, second.Profit, 2);
+            Assert.Equal(3, second.TradeCount);
+            Assert.Equal(1, second.Holdings);
+
+            // A day's double click opens its activity: the positions and the executions.
+            DayOfWeekLabel label = RobotSession.AllControls(calendar).OfType<DayOfWeekLabel>().First(l => l.Day == today);
+            RobotSession.Raise(label, "OnMouseDoubleClick", new MouseEventArgs(MouseButtons.Left, 2, 0, 0, 0));
+            JournalCalendarDay activity = Application.OpenForms.OfType<JournalCalendarDay>().Single();
+            DataGridView executions = RobotSession.Field<DataGridView>(activity, "dataGridViewExecutions");
+            DataGridView positions = RobotSession.Field<DataGridView>(activity, "dataGridViewPositions");
+            RobotSession.WaitFor(() => executions.Rows.Count == 3 && positions.Rows.Count == 2, "no activity for the day");
+            Assert.Equal(new[] { "XOM Sell 60", "XOM Buy 60", "F Buy 100" },
+                executions.Rows.Cast<DataGridViewRow>().Select(r => r.Cells["symbol"].Value + " " + r.Cells["side"].Value + " " + r.Cells["shares"].Value));
+            Assert.Equal(cover.Price.ToString("0.####", System.Globalization.CultureInfo.InvariantCulture), executions.Rows[1].Cells["price"].Value);
+
+            PerformanceForm performance = _session.OpenWidget<PerformanceForm>(BrokerManagerWidget.Performance);
+            Dictionary<int, List<CyleNia.MiscSupport.RowData>> fields = RobotSession.Field<Dictionary<int, List<CyleNia.MiscSupport.RowData>>>(performance, "_fields");
+            RobotSession.WaitFor(() => fields.Count > 0, "no performance figures");
+            Func<string, double> figure = name => fields.Values.SelectMany(f => f).Single(f => f.GetAsString("name", "") == name).GetAsDouble("value", double.NaN);
+            Assert.Equal(firstDay + secondDay, figure("total_gain"), 2);
+            Assert.Equal(secondDay, figure("today_profit"), 2);
+            Assert.Equal(3, figure("today_trades"));
+            Assert.Equal(2, figure("trades"));
+        }
+    }
+}
