@@ -117,5 +117,48 @@ namespace Tests.RobotTradingOpenMarket
             Assert.Equal(3, figure("today_trades"));
             Assert.Equal(2, figure("trades"));
         }
+
+        private static int Scripts(ChromiumProfitLossControl chart)
+        {
+            return RobotSession.Field<int>(RobotSession.Field<object>(chart, "_webBrowser"), "_scriptCount");
+        }
+
+        /// <summary>
+        /// The daily profit/loss windows (the summary line of every position, the detail line of
+        /// the position the positions grid points them at) send their points to their browser
+        /// (the stand-in counts the scripts: the page's own two, then the points).
+        /// </summary>
+        [Fact]
+        public void TheDailyProfitLossChartWindowsGetTheirPoints()
+        {
+            _session.OpenRobot();
+            _session.ConnectPaper();
+            PositionsGrid grid = _session.OpenWidget<PositionsGrid>(BrokerManagerWidget.Positions);
+            ChromiumProfitLossControl summary = _session.OpenWidget<ChromiumProfitLossControl>(BrokerManagerWidget.DailyProfitLossSummaryChart);
+            ChromiumProfitLossControl detail = _session.OpenWidget<ChromiumProfitLossControl>(BrokerManagerWidget.DailyProfitLossDetailChart);
+            RobotSession.WaitFor(() => Scripts(summary) == 2 && Scripts(detail) == 2, "the chart pages did not load");
+
+            // The first position of the day comes from a fill.
+            Trade("F", 300, true);
+            RobotSession.WaitFor(() => summary.InitialProfitLossSummaryChartShown() && Scripts(summary) > 2, "no points on the summary chart");
+
+            // A position with its day's history (as a position held since the open has), to which
+            // the grid's double click points the detail chart.
+            _session.WhenShown<AddPositionCreateForm>(form =>
+            {
+                TextBox[] boxes = RobotSession.AllControls(form).OfType<TextBox>().ToArray();
+                boxes[0].Text = "XOM";
+                boxes[1].Text = "50";
+                RobotSession.AllControls(form).OfType<Button>().First(b => b.Text == "OK").PerformClick();
+            });
+            RobotSession.Field<ToolStripMenuItem>(grid, "addPositiontoolStripMenuItem1").PerformClick();
+            DataGridView rows = RobotSession.Field<DataGridView>(grid, "dataGridView1");
+            RobotSession.WaitFor(() => rows.Rows.Cast<DataGridViewRow>().Any(r => (r.DataBoundItem as CyleNia.MiscSupport.RowData)?.GetAsObject("object") is Position p && p.Symbol == "XOM"), "no XOM row");
+            int xom = rows.Rows.Cast<DataGridViewRow>().First(r => ((Position)((CyleNia.MiscSupport.RowData)r.DataBoundItem).GetAsObject("object")).Symbol == "XOM").Index;
+            typeof(PositionsGrid).GetMethod("dataGridView1_CellDoubleClick", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                .Invoke(grid, new object[] { rows, new DataGridViewCellEventArgs(0, xom) });
+            Assert.Equal("XOM", detail.Symbol);
+            RobotSession.WaitFor(() => detail.InitialProfitLossDetailChartShown() && Scripts(detail) > 2, "no line on the detail chart");
+        }
     }
 }
