@@ -73,14 +73,38 @@ namespace Tests.RobotTrading
         }
 
         [Fact]
+        public void TradeEntryOpensFromTheNewMenuAndSendsItsOrderToThePaperBroker()
+        {
+            Robot robot = _session.OpenRobot();
+            IBroker paper = _session.ConnectPaper();
+            OrdersGrid orders = _session.OpenWidget<OrdersGrid>(BrokerManagerWidget.Orders);
+
+            ToolStripMenuItem newMenu = RobotMenuItem("newToolStripMenuItem");
+            newMenu.DropDownItems.OfType<ToolStripMenuItem>().Single(i => i.Text == "Trade Entry").PerformClick();
+            TradeEntry window = Application.OpenForms.OfType<TradeEntry>().Single();
+
+            RobotSession.Field<TextBox>(window, "textBoxSymbol").Text = "AMD";
+            RobotSession.Field<ComboBox>(window, "comboBoxBuySell").Text = "Buy";
+            RobotSession.Field<NumericUpDown>(window, "numericUpDownShares").Value = 25;
+            RobotSession.Field<ComboBox>(window, "comboBoxAccount").SelectedItem = robot.GetSimulatedAccount;
+            RobotSession.Field<Button>(window, "buttonSubmit").PerformClick();
+
+            RobotSession.WaitFor(() => orders.Orders.Any(o => o.Symbol == "AMD"), "no order from the trade entry window");
+            TradeOrder order = orders.Orders.Single(o => o.Symbol == "AMD");
+            Assert.True(order.Buy);
+            Assert.Equal(25, order.OriginalShares);
+            Assert.Same(paper, order.Broker);
+        }
+
+        [Fact]
         public void ARestoredTradeEntryWindowSendsItsOrderToThePaperBroker()
         {
             Robot robot = _session.OpenRobot();
             IBroker paper = _session.ConnectPaper();
             OrdersGrid orders = _session.OpenWidget<OrdersGrid>(BrokerManagerWidget.Orders);
 
-            // The window comes back from a saved layout (the Robot's menus do not open it); its
-            // restore rule is the one RobotInit.MainInit registers.
+            // The window comes back from a saved layout; its restore rule is the one
+            // RobotInit.MainInit registers.
             TradeEntry.RegisterLayout();
             XmlDocument layout = new XmlDocument();
             layout.AppendChild(layout.CreateElement("LAYOUT"));
