@@ -322,6 +322,7 @@ namespace EvvoTia
             else
             {
                 _symbolLinkingPaused = false;
+                ReceivedHistoricalData = true;
                 UpdatePositionsProfitCharts();
             }
             foreach (string symbol in symbols)

@@ -138,9 +138,12 @@ namespace Tests.RobotTradingOpenMarket
             ChromiumProfitLossControl detail = _session.OpenWidget<ChromiumProfitLossControl>(BrokerManagerWidget.DailyProfitLossDetailChart);
             RobotSession.WaitFor(() => Scripts(summary) == 2 && Scripts(detail) == 2, "the chart pages did not load");
 
-            // The first position of the day comes from a fill.
-            Trade("F", 300, true);
+            // With no position yet the summary line is flat; the first position of the day comes
+            // from a fill, and its profit updates the line.
             RobotSession.WaitFor(() => summary.InitialProfitLossSummaryChartShown() && Scripts(summary) > 2, "no points on the summary chart");
+            int scripts = Scripts(summary);
+            Trade("F", 300, true);
+            RobotSession.WaitFor(() => Scripts(summary) > scripts, "the fill did not reach the summary chart");
 
             // A position with its day's history (as a position held since the open has), to which
             // the grid's double click points the detail chart.

@@ -56,8 +56,7 @@ namespace DataServer
         }
 
         /// <summary>
-        /// The user's logged fills, oldest first. A fill logged again (the same broker and
-        /// exec_id) counts once; lines that are not whole fills are skipped.
+        /// The user's logged fills, oldest first; lines that are not whole fills are skipped.
         /// </summary>
         public static List<Execution> ReadExecutions(ServerData data, string user)
         {
@@ -70,7 +69,6 @@ namespace DataServer
                 lines = File.ReadAllLines(path);
             }
             List<Execution> executions = new List<Execution>();
-            HashSet<string> seen = new HashSet<string>();
             foreach (string line in lines)
             {
                 string[] parts = line.Split('\t');
@@ -85,8 +83,6 @@ namespace DataServer
                     || !decimal.TryParse(Field(fields, "shares"), NumberStyles.Float, CultureInfo.InvariantCulture, out shares)
                     || !decimal.TryParse(Field(fields, "fill_price"), NumberStyles.Float, CultureInfo.InvariantCulture, out price)
                     || shares <= 0 || Field(fields, "symbol") == "")
-                    continue;
-                if (Field(fields, "exec_id") != "" && !seen.Add(Field(fields, "broker") + "\n" + Field(fields, "exec_id")))
                     continue;
                 executions.Add(new Execution
                 {

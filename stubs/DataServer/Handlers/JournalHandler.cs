@@ -186,7 +186,7 @@ namespace DataServer
             message.SetAttribute("count", count.ToString(CultureInfo.InvariantCulture));
             string[][] cells =
             {
-                new[] { "profit", "P&L", "profit", "Profit or loss realized that day" },
+                new[] { "profit", "Profit", "profit", "Profit or loss realized that day" },
                 new[] { "executions", "Fills", "0", "Executions that day" },
                 new[] { "total_profit", "Total", "profit", "Profit or loss realized up to that day" },
             };
