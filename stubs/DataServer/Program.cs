@@ -13,7 +13,8 @@ namespace DataServer
     /// cloud_import, record_use_case, general_info, get_holidays, image, symbol_list,
     /// auth_token_command, top_list, alerts, alert_history, traditional_alerts, config_window,
     /// market_snapshot, chart_bars, oddsmaker, money_machine_profile, journal and journal_command,
-    /// performance and performance_command, ai_feed_command, trade_wave, candles_command
+    /// performance and performance_command (both from the trading log that execution_message
+    /// writes), ai_feed_command, trade_wave, candles_command
     /// (make_and_show), execution_message, market_explorer, quadaro_command, limit_alert_command,
     /// ai_long_term, and paper_command and
     /// paper_trading_command (simulated trading). Market data comes from Data/MarketData.xml;

@@ -23,6 +23,14 @@ namespace Tests.RobotTradingOpenMarket
         private readonly RobotSession _session = new RobotSession();
         private OrderEntryControl _ticket;
 
+        public TradingDayTests()
+        {
+            // The session's copy of the data folder starts with no trading log (the shared one
+            // keeps what other groups' Robots logged).
+            if (File.Exists(TradingLog))
+                File.Delete(TradingLog);
+        }
+
         public void Dispose()
         {
             _session.Dispose();
@@ -69,27 +77,30 @@ namespace Tests.RobotTradingOpenMarket
         {
             _session.OpenRobot();
             _session.ConnectPaper();
-            // The first day's round trip; its lines of the trading log are then dated a day of the
-            // same month before (or after, on the 1st) today, as if it had been traded then.
+            // The first day's round trip, then the second day's trades; the trading log's lines
+            // are then dated the day before today and today (today and the day after on the 1st,
+            // so that both days fall in the month shown), as if they had been traded then.
             TradeExecution firstBuy = Trade("F", 300, true);
             TradeExecution firstSell = Trade("F", 300, false);
-            DateTime today = DateTime.UtcNow.Date;
-            DateTime otherDay = today.Day > 1 ? today.AddDays(-1) : today.AddDays(1);
-            File.WriteAllLines(TradingLog, File.ReadAllLines(TradingLog)
-                .Select(l => l.StartsWith(today.ToString("yyyy-MM-dd")) ? otherDay.ToString("yyyy-MM-dd") + l.Substring(10) : l));
-            // Today: a short covered, and a long still open.
+            int firstDayLines = File.ReadAllLines(TradingLog).Length;
+            // A short covered, and a long still open.
             TradeExecution short1 = Trade("XOM", 60, false);
             TradeExecution cover = Trade("XOM", 60, true);
             Trade("F", 100, true);
+            DateTime today = DateTime.UtcNow.Date;
+            DateTime dayOne = today.Day > 1 ? today.AddDays(-1) : today;
+            DateTime dayTwo = dayOne.AddDays(1);
+            File.WriteAllLines(TradingLog, File.ReadAllLines(TradingLog).Select((l, i) => l.StartsWith(today.ToString("yyyy-MM-dd"))
+                ? (i < firstDayLines ? dayOne : dayTwo).ToString("yyyy-MM-dd") + l.Substring(10) : l));
             double firstDay = (firstSell.Price - firstBuy.Price) * 300;
             double secondDay = (short1.Price - cover.Price) * 60;
 
             Calendar calendar = _session.OpenWidget<Calendar>(BrokerManagerWidget.Calendar);
             RobotSession.WaitFor(() => calendar.Controls.OfType<JournalCalendar>().Any(), "no month from the journal");
             List<JournalDay> days = RobotSession.Field<List<JournalDay>>(calendar.Controls.OfType<JournalCalendar>().Single(), "_journalDays");
-            Assert.Equal(new[] { Math.Min(otherDay.Day, today.Day), Math.Max(otherDay.Day, today.Day) }, days.Select(d => d.Day.Day));
-            JournalDay first = days.Single(d => d.Day.Day == otherDay.Day);
-            JournalDay second = days.Single(d => d.Day.Day == today.Day);
+            Assert.Equal(new[] { dayOne.Day, dayTwo.Day }, days.Select(d => d.Day.Day));
+            JournalDay first = days[0];
+            JournalDay second = days[1];
             Assert.Equal(firstDay, first.Profit, 2);
             Assert.Equal(2, first.TradeCount);
             Assert.Equal(0, first.Holdings);
@@ -98,7 +109,7 @@ namespace Tests.RobotTradingOpenMarket
             Assert.Equal(1, second.Holdings);
 
             // A day's double click opens its activity: the positions and the executions.
-            DayOfWeekLabel label = RobotSession.AllControls(calendar).OfType<DayOfWeekLabel>().First(l => l.Day == today);
+            DayOfWeekLabel label = RobotSession.AllControls(calendar).OfType<DayOfWeekLabel>().First(l => l.Day == dayTwo);
             RobotSession.Raise(label, "OnMouseDoubleClick", new MouseEventArgs(MouseButtons.Left, 2, 0, 0, 0));
             JournalCalendarDay activity = Application.OpenForms.OfType<JournalCalendarDay>().Single();
             DataGridView executions = RobotSession.Field<DataGridView>(activity, "dataGridViewExecutions");
@@ -113,8 +124,8 @@ namespace Tests.RobotTradingOpenMarket
             RobotSession.WaitFor(() => fields.Count > 0, "no performance figures");
             Func<string, double> figure = name => fields.Values.SelectMany(f => f).Single(f => f.GetAsString("name", "") == name).GetAsDouble("value", double.NaN);
             Assert.Equal(firstDay + secondDay, figure("total_gain"), 2);
-            Assert.Equal(secondDay, figure("today_profit"), 2);
-            Assert.Equal(3, figure("today_trades"));
+            Assert.Equal(today == dayTwo ? secondDay : firstDay, figure("today_profit"), 2);
+            Assert.Equal(today == dayTwo ? 3 : 2, figure("today_trades"));
             Assert.Equal(2, figure("trades"));
         }
 
