@@ -79,6 +79,16 @@ namespace Tests.Main
         }
 
         [Fact]
+        public void ANewTopListStartsFromTheProgramsDefaultStrategy()
+        {
+            bool named = false;
+            // The window fills its boxes once the server's definitions have come.
+            _program.Click("newTopListWindowMenuItem", form => named = form is ConfigWindow
+                && MainProgram.PumpUntil(() => Tests.RobotTrading.RobotSession.AllControls(form).OfType<TextBox>().Any(box => box.Text == "Top List")));
+            Assert.True(named);
+        }
+
+        [Fact]
         public void SaveToCloudAsksForAName()
         {
             var opened = _program.Click("saveToCloudToolStripMenuItem");

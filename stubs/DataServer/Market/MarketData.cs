@@ -174,7 +174,7 @@ namespace DataServer
 
         /// <summary>
         /// A METADATA element: COLUMNS with one child a known column (CODE, WIRE_NAME "c_" + CODE,
-        /// DESCRIPTION, FORMAT, UNITS, TEXT_FIELD), and the window name.
+        /// DESCRIPTION, FORMAT, UNITS, TEXT_FIELD, SIZE_HINT), and the window name.
         /// </summary>
         public XmlElement MetaData(XmlDocument document, IEnumerable<string> columns, string windowName)
         {
