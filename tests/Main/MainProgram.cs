@@ -307,8 +307,29 @@ namespace Tests.Main
                 Server.Stop();
                 SetIdentity(_identity);
                 GuiEnvironment.DataDirectory = _dataDirectory;
-                Directory.Delete(DataDirectory, true);
-                Directory.Delete(_serverFolder, true);
+                DeleteFolder(DataDirectory);
+                DeleteFolder(_serverFolder);
+            }
+        }
+
+        /// <summary>
+        /// Deletes a folder and what it holds. An earlier test's main form that is gone still asks
+        /// its lost connection for the global settings and logs each empty answer, so a log file
+        /// can come back while the folder is being deleted: it is tried again.
+        /// </summary>
+        private static void DeleteFolder(string folder)
+        {
+            for (int attempt = 1; ; attempt++)
+            {
+                try
+                {
+                    Directory.Delete(folder, true);
+                    return;
+                }
+                catch (IOException) when (attempt < 10)
+                {
+                    System.Threading.Thread.Sleep(100);
+                }
             }
         }
     }
