@@ -109,18 +109,6 @@ namespace Tests.AI
             }
         }
 
-        private static IEnumerable<Control> All(Control parent)
-        {
-            foreach (Control child in parent.Controls)
-            {
-                yield return child;
-                foreach (Control grandChild in All(child))
-                {
-                    yield return grandChild;
-                }
-            }
-        }
-
         private static ToolStripMenuItem Item(ToolStripItemCollection items, string name)
         {
             foreach (ToolStripMenuItem item in items.OfType<ToolStripMenuItem>())
@@ -172,13 +160,13 @@ namespace Tests.AI
             helper.GetExtensions<IMainInit>().Single().MainInit();
             _host.ToolsMenu["Premium AI &Long Term Strategy Trades Window"]();
             LongTermStrategyTradesForm window = Application.OpenForms.OfType<LongTermStrategyTradesForm>().Single();
-            DataGridView grid = All(window).OfType<DataGridView>().Single();
+            DataGridView grid = ControlTree.All(window).OfType<DataGridView>().Single();
 
             // The stand-in holds every symbol that moved since the close: AAPL long, MSFT short.
             Func<List<RowData>> rows = () => grid.Rows.Cast<DataGridViewRow>().Select(r => (RowData)r.DataBoundItem).ToList();
             WaitFor(() => rows().Any(r => r.GetSymbol("") == "MSFT"), "no long-term trades");
             Assert.Equal("true", rows().Single(r => r.GetSymbol("") == "AAPL").GetAsString("Long", ""));
-            WaitFor(() => All(window).OfType<LongTermStrategyTradeTileControl>().Any(t => t.Symbol == "AAPL"), "no tiles");
+            WaitFor(() => ControlTree.All(window).OfType<LongTermStrategyTradeTileControl>().Any(t => t.Symbol == "AAPL"), "no tiles");
         }
 
         [Fact]
@@ -190,8 +178,8 @@ namespace Tests.AI
             helper.GetExtensions<IMainInit>().Single().MainInit();
             _host.ToolsMenu["Premium A&I Strategy Window"]();
             AIStrategyForm window = Application.OpenForms.OfType<AIStrategyForm>().Single();
-            AIStrategyGrid strategyGrid = All(window).OfType<AIStrategyGrid>().Single();
-            DataGridView grid = All(strategyGrid).OfType<DataGridView>().Single();
+            AIStrategyGrid strategyGrid = ControlTree.All(window).OfType<AIStrategyGrid>().Single();
+            DataGridView grid = ControlTree.All(strategyGrid).OfType<DataGridView>().Single();
             // The stand-in's strategies: three in "Main", two in "Momentum".
             WaitFor(() => grid.RowCount == 5, "no strategies");
             Pump(1000);

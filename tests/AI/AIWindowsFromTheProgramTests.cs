@@ -79,18 +79,6 @@ namespace Tests.AI
             return Convert.ToString(row.Cells[column.Index].FormattedValue);
         }
 
-        private static IEnumerable<Control> All(Control parent)
-        {
-            foreach (Control child in parent.Controls)
-            {
-                yield return child;
-                foreach (Control grandChild in All(child))
-                {
-                    yield return grandChild;
-                }
-            }
-        }
-
         [Fact]
         public void TheStrategyWindowShowsItsColumnsAndKeepsItsRowsAfterAClick()
         {
@@ -173,8 +161,8 @@ namespace Tests.AI
             LongTermStrategyTradesForm window = Open<LongTermStrategyTradesForm>("Premium AI &Long Term Strategy Trades Window");
             try
             {
-                Assert.Equal("Learn more", All(window).OfType<LinkLabel>().Single().Text);
-                DataGridView grid = All(window).OfType<DataGridView>().Single();
+                Assert.Equal("Learn more", ControlTree.All(window).OfType<LinkLabel>().Single().Text);
+                DataGridView grid = ControlTree.All(window).OfType<DataGridView>().Single();
                 Check(() => grid.Rows.Cast<DataGridViewRow>().Any(r => ((RowData)r.DataBoundItem).GetSymbol("") == "MSFT"), "no long-term trades");
                 Assert.Equal(new[] { "Signal Time", "L/S", "Symbol", "Type", "Signal Price", "Entry Date", "Entry Price" }, Headers(grid).Take(7));
                 Assert.DoesNotContain("CustomText", Headers(grid));

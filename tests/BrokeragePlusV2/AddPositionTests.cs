@@ -14,15 +14,6 @@ namespace Tests.BrokeragePlusV2
     /// </summary>
     public class AddPositionTests
     {
-        private static IEnumerable<Control> All(Control parent)
-        {
-            foreach (Control child in parent.Controls)
-            {
-                yield return child;
-                foreach (Control inner in All(child)) yield return inner;
-            }
-        }
-
         /// <summary>Shows the dialog, and once the classic form is up hands it to <paramref name="fill"/>.</summary>
         private static AddPositionResult ShowAndFill(List<Account> accounts, Action<Form> fill)
         {
@@ -58,7 +49,7 @@ namespace Tests.BrokeragePlusV2
             AddPositionResult result = ShowAndFill(accounts, form =>
             {
                 classic = true;
-                List<Control> controls = All(form).ToList();
+                List<Control> controls = ControlTree.All(form).ToList();
                 controls.OfType<ComboBox>().Single().SelectedIndex = 1;
                 List<TextBox> boxes = controls.OfType<TextBox>().ToList();
                 boxes[0].Text = " msft ";

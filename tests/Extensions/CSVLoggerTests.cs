@@ -166,10 +166,16 @@ namespace Tests.Extensions
             // Switched off, the layout says so, and the file keeps the last list.
             item = form.ContextMenuStrip.Items.OfType<ToolStripMenuItem>().Single(i => i.Text == "Alert Logging");
             item.PerformClick();
-            System.Threading.Thread.Sleep(200);
             // A header, then one line for each row of the latest list: the file starts again with
-            // every list.
+            // every list, so it is read once the list being written when logging stopped is whole.
             string[] lines = Lines(path);
+            watch.Restart();
+            while (lines.Length - 1 != grid.Rows.Count && watch.ElapsedMilliseconds < WAIT_MS)
+            {
+                Application.DoEvents();
+                System.Threading.Thread.Sleep(20);
+                lines = Lines(path);
+            }
             Assert.StartsWith("TimeStamp,", lines[0]);
             Assert.Equal(grid.Rows.Count, lines.Length - 1);
             List<string> symbols = grid.Rows.Cast<DataGridViewRow>().Select(r => ((RowData)r.DataBoundItem).GetSymbol("")).ToList();

@@ -226,29 +226,17 @@ namespace Tests.Extensions
                 if (dialog != null)
                 {
                     answer.Stop();
-                    List<TextBox> textBoxes = All(dialog).OfType<TextBox>().ToList();
+                    List<TextBox> textBoxes = ControlTree.All(dialog).OfType<TextBox>().ToList();
                     for (int i = 0; i < boxes.Length; i++)
                     {
                         textBoxes[i].Text = boxes[i];
                     }
-                    All(dialog).OfType<Button>().Single(b => b.Text == "OK").PerformClick();
+                    ControlTree.All(dialog).OfType<Button>().Single(b => b.Text == "OK").PerformClick();
                 }
             };
             answer.Start();
             window.MyContextMenuStrip.Items.OfType<ToolStripMenuItem>().Single(i => i.Text == "Customize...").PerformClick();
             answer.Dispose();
-        }
-
-        private static IEnumerable<Control> All(Control parent)
-        {
-            foreach (Control child in parent.Controls)
-            {
-                yield return child;
-                foreach (Control grandChild in All(child))
-                {
-                    yield return grandChild;
-                }
-            }
         }
 
         private static XmlElement Saved(CustomEoC window)

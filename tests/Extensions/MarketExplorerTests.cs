@@ -90,18 +90,6 @@ namespace Tests.Extensions
             Assert.True(done(), what);
         }
 
-        private static IEnumerable<Control> All(Control parent)
-        {
-            foreach (Control child in parent.Controls)
-            {
-                yield return child;
-                foreach (Control grandChild in All(child))
-                {
-                    yield return grandChild;
-                }
-            }
-        }
-
         [Fact]
         public void TheKeptWindowsAreListedSharedDeletedAndLoaded()
         {
@@ -110,11 +98,11 @@ namespace Tests.Extensions
 
             _host.ToolsMenu["All Market Explorer Windows"]();
             AllWindows dialog = Application.OpenForms.OfType<AllWindows>().Single();
-            ListView list = All(dialog).OfType<ListView>().Single();
+            ListView list = ControlTree.All(dialog).OfType<ListView>().Single();
             WaitFor(() => list.Items.Count == 2, "no window list");
             Assert.Equal(new[] { "Gappers", "Old" }, list.Items.Cast<ListViewItem>().Select(i => i.Text));
             Assert.Equal("True", list.Items[1].SubItems[1].Text);
-            Button Button(string text) => All(dialog).OfType<Button>().Single(b => b.Text == text);
+            Button Button(string text) => ControlTree.All(dialog).OfType<Button>().Single(b => b.Text == text);
 
             // Sharing the first: the server keeps it, and the list shows it.
             list.Items[0].Selected = true;

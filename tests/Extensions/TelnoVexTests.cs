@@ -71,18 +71,6 @@ namespace Tests.Extensions
             Assert.True(done(), what);
         }
 
-        private static IEnumerable<Control> All(Control parent)
-        {
-            foreach (Control child in parent.Controls)
-            {
-                yield return child;
-                foreach (Control grandChild in All(child))
-                {
-                    yield return grandChild;
-                }
-            }
-        }
-
         /// <summary>Loads an extension as the program does (ExtensionHelper, then MainInit).</summary>
         private void Load(string fileName)
         {
@@ -126,7 +114,7 @@ namespace Tests.Extensions
             // The extension's census counts it as an AI window, by its grids (with their rows).
             PerformanceSample sample = NextSample();
             List<WindowCensusEntry> entries = sample.Census.Where(e => e.Name.StartsWith(trades.Text + " / ")).ToList();
-            Assert.Equal(All(trades).OfType<DataGridView>().Count(), entries.Count);
+            Assert.Equal(ControlTree.All(trades).OfType<DataGridView>().Count(), entries.Count);
             Assert.All(entries, e => Assert.Equal(WindowKind.AIWindow, e.Kind));
 
             // The light opens the monitor window; the item brings the same one forward.

@@ -84,7 +84,7 @@ namespace Tests.Main
             bool named = false;
             // The window fills its boxes once the server's definitions have come.
             _program.Click("newTopListWindowMenuItem", form => named = form is ConfigWindow
-                && MainProgram.PumpUntil(() => Tests.RobotTrading.RobotSession.AllControls(form).OfType<TextBox>().Any(box => box.Text == "Top List")));
+                && MainProgram.PumpUntil(() => ControlTree.All(form).OfType<TextBox>().Any(box => box.Text == "Top List")));
             Assert.True(named);
         }
 

@@ -50,8 +50,8 @@ namespace Tests.MoneyMachine
             {
                 // Mono's message box draws its text, which it keeps in msgbox_text.
                 Messages.Add(box.Text + ": " + RobotSession.Field<string>(box, "msgbox_text")
-                    + " [" + string.Join("/", RobotSession.AllControls(box).OfType<Button>().Select(b => b.Text)) + "]");
-                RobotSession.AllControls(box).OfType<Button>().First().PerformClick();
+                    + " [" + string.Join("/", ControlTree.All(box).OfType<Button>().Select(b => b.Text)) + "]");
+                ControlTree.All(box).OfType<Button>().First().PerformClick();
             }
         }
 

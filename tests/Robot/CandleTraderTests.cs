@@ -60,7 +60,7 @@ namespace Tests.RobotCore
             _chart.Show();
             RobotSession.WaitFor(() => _chart.Candles.Count == 3, "the chart got no candles");
             // The right mouse button over the oldest candle opens its menu.
-            CandlePlot plot = RobotSession.AllControls(_chart).OfType<CandlePlot>().Single();
+            CandlePlot plot = ControlTree.All(_chart).OfType<CandlePlot>().Single();
             Point oldest = new Point(1, plot.Height / 2);
             RobotSession.Raise(plot, "OnMouseDown", new MouseEventArgs(MouseButtons.Right, 1, oldest.X, oldest.Y, 0));
             plot.ContextMenuStrip.Show(plot, oldest);

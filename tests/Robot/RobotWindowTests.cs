@@ -95,24 +95,12 @@ namespace Tests.RobotCore
             Application.DoEvents();
         }
 
-        private static IEnumerable<Control> AllControls(Control parent)
-        {
-            foreach (Control child in parent.Controls)
-            {
-                yield return child;
-                foreach (Control grandChild in AllControls(child))
-                {
-                    yield return grandChild;
-                }
-            }
-        }
-
         /// <summary>
         /// The menu item reached by following the texts (or names) from the window's menu bar.
         /// </summary>
         private static ToolStripMenuItem MenuItem(Control window, params string[] path)
         {
-            ToolStripItemCollection items = AllControls(window).OfType<MenuStrip>().First().Items;
+            ToolStripItemCollection items = ControlTree.All(window).OfType<MenuStrip>().First().Items;
             ToolStripMenuItem item = null;
             foreach (string text in path)
             {
@@ -127,8 +115,8 @@ namespace Tests.RobotCore
         /// </summary>
         private static List<TITabPageWithSingleControl> Tabs(EvvoTia.Robot robot)
         {
-            DockPanel dockPanel = AllControls(robot).OfType<DockPanel>().First();
-            return dockPanel.Contents.OfType<Control>().SelectMany(AllControls).OfType<TITabPageWithSingleControl>().ToList();
+            DockPanel dockPanel = ControlTree.All(robot).OfType<DockPanel>().First();
+            return dockPanel.Contents.OfType<Control>().SelectMany(ControlTree.All).OfType<TITabPageWithSingleControl>().ToList();
         }
 
         /// <summary>
@@ -185,8 +173,8 @@ namespace Tests.RobotCore
         {
             GuiEnvironment.Authorizations["robot"] = false;
             EvvoTia.Robot robot = OpenBrokeragePlus();
-            MenuStrip menu = AllControls(robot).OfType<MenuStrip>().First();
-            Label message = AllControls(robot).OfType<Label>().First(x => x.Text.StartsWith("This feature"));
+            MenuStrip menu = ControlTree.All(robot).OfType<MenuStrip>().First();
+            Label message = ControlTree.All(robot).OfType<Label>().First(x => x.Text.StartsWith("This feature"));
 
             Control marketing = robot.Controls["pnlMarketing"];
 
@@ -279,14 +267,14 @@ namespace Tests.RobotCore
             EvvoTia.Robot robot = ConnectPaper();
             MenuItem(robot, "New", "Tab", "Accounts").PerformClick();
             AccountsGrid accounts = (AccountsGrid)Tabs(robot).Single().TheControl;
-            DataGridView grid = AllControls(accounts).OfType<DataGridView>().First();
+            DataGridView grid = ControlTree.All(accounts).OfType<DataGridView>().First();
             Pump(() => grid.Rows.Count == 1);
 
             WhenOpen(x => x is AccountForm, form =>
             {
-                AllControls(form).OfType<TextBox>().First().Text = "Swing";
-                AllControls(form).OfType<NumericUpDown>().First().Value = 25000;
-                AllControls(form).OfType<Button>().First(x => x.Text == "OK").PerformClick();
+                ControlTree.All(form).OfType<TextBox>().First().Text = "Swing";
+                ControlTree.All(form).OfType<NumericUpDown>().First().Value = 25000;
+                ControlTree.All(form).OfType<Button>().First(x => x.Text == "OK").PerformClick();
             });
             ToolStripItem add = ContextItem(grid, "Add New Simulated Trading Account...");
             Assert.True(add.Enabled);
@@ -302,7 +290,7 @@ namespace Tests.RobotCore
             typeof(DataGridView).GetMethod("OnCellMouseEnter", BindingFlags.NonPublic | BindingFlags.Instance)
                 .Invoke(grid, new object[] { new DataGridViewCellEventArgs(0, row) });
             WhenOpen(x => x.Text == "Confirm Account Deletion", form =>
-                AllControls(form).OfType<Button>().First(x => x.Text.Replace("&", "") == "Yes").PerformClick());
+                ControlTree.All(form).OfType<Button>().First(x => x.Text.Replace("&", "") == "Yes").PerformClick());
             ToolStripItem delete = ContextItem(grid, "Delete Simulated Trading Account...");
             Assert.True(delete.Enabled);
             delete.PerformClick();

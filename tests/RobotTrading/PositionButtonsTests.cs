@@ -50,11 +50,11 @@ namespace Tests.RobotTrading
         {
             _session.WhenShown<AddPositionCreateForm>(form =>
             {
-                TextBox[] boxes = RobotSession.AllControls(form).OfType<TextBox>().ToArray();
+                TextBox[] boxes = ControlTree.All(form).OfType<TextBox>().ToArray();
                 boxes[0].Text = symbol;
                 boxes[1].Text = shares;
                 boxes[2].Text = price;
-                RobotSession.AllControls(form).OfType<Button>().First(b => b.Text == "OK").PerformClick();
+                ControlTree.All(form).OfType<Button>().First(b => b.Text == "OK").PerformClick();
             });
             RobotSession.Field<ToolStripMenuItem>(_grid, "addPositiontoolStripMenuItem1").PerformClick();
         }
@@ -152,8 +152,8 @@ namespace Tests.RobotTrading
             };
             _session.WhenShown<OrderPriceForm>(form =>
             {
-                RobotSession.AllControls(form).OfType<NumericUpDown>().Single().Value = 13.40m;
-                RobotSession.AllControls(form).OfType<Button>().First(b => b.Text == "OK").PerformClick();
+                ControlTree.All(form).OfType<NumericUpDown>().Single().Value = 13.40m;
+                ControlTree.All(form).OfType<Button>().First(b => b.Text == "OK").PerformClick();
             });
             Grid("positionsGrid_ModifyPositionQuickButton", Position("F"), target, CyleNia.TIProGUI.TradeOrderSource.SOURCE_UNKNOWN);
 

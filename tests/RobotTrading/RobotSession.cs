@@ -89,7 +89,7 @@ namespace Tests.RobotTrading
         /// </summary>
         public IBroker ConnectPaper()
         {
-            MenuStrip menu = AllControls(Robot).OfType<MenuStrip>().First();
+            MenuStrip menu = ControlTree.All(Robot).OfType<MenuStrip>().First();
             ToolStripMenuItem brokers = menu.Items.OfType<ToolStripMenuItem>().First(i => i.Text.StartsWith("Brokers"));
             ToolStripMenuItem paper = brokers.DropDownItems.OfType<ToolStripMenuItem>().First(i => i.Text.Contains("Paper"));
             ToolStripMenuItem connect = paper.DropDownItems.OfType<ToolStripMenuItem>().First(i => i.Text == "Connect");
@@ -122,16 +122,6 @@ namespace Tests.RobotTrading
             market.Save(next);
             File.SetLastWriteTimeUtc(next, DateTime.UtcNow.AddSeconds(1));
             File.Replace(next, path, null);
-        }
-
-        public static IEnumerable<Control> AllControls(Control parent)
-        {
-            foreach (Control child in parent.Controls)
-            {
-                yield return child;
-                foreach (Control grandChild in AllControls(child))
-                    yield return grandChild;
-            }
         }
 
         /// <summary>
@@ -170,7 +160,7 @@ namespace Tests.RobotTrading
         /// </summary>
         public void Answer<T>(string button) where T : Form
         {
-            WhenShown<T>(form => AllControls(form).OfType<Button>().First(b => b.Text == button).PerformClick());
+            WhenShown<T>(form => ControlTree.All(form).OfType<Button>().First(b => b.Text == button).PerformClick());
         }
 
         /// <summary>
@@ -187,7 +177,7 @@ namespace Tests.RobotTrading
                     return;
                 timer.Stop();
                 text(box.Text);
-                AllControls(box).OfType<Button>().First(b => b.Text.Replace("&", "") == button).PerformClick();
+                ControlTree.All(box).OfType<Button>().First(b => b.Text.Replace("&", "") == button).PerformClick();
             };
             timer.Start();
         }

@@ -109,7 +109,7 @@ namespace Tests.RobotTradingOpenMarket
             Assert.Equal(1, second.Holdings);
 
             // A day's double click opens its activity: the positions and the executions.
-            DayOfWeekLabel label = RobotSession.AllControls(calendar).OfType<DayOfWeekLabel>().First(l => l.Day == dayTwo);
+            DayOfWeekLabel label = ControlTree.All(calendar).OfType<DayOfWeekLabel>().First(l => l.Day == dayTwo);
             RobotSession.Raise(label, "OnMouseDoubleClick", new MouseEventArgs(MouseButtons.Left, 2, 0, 0, 0));
             JournalCalendarDay activity = Application.OpenForms.OfType<JournalCalendarDay>().Single();
             DataGridView executions = RobotSession.Field<DataGridView>(activity, "dataGridViewExecutions");
@@ -160,10 +160,10 @@ namespace Tests.RobotTradingOpenMarket
             // the grid's double click points the detail chart.
             _session.WhenShown<AddPositionCreateForm>(form =>
             {
-                TextBox[] boxes = RobotSession.AllControls(form).OfType<TextBox>().ToArray();
+                TextBox[] boxes = ControlTree.All(form).OfType<TextBox>().ToArray();
                 boxes[0].Text = "XOM";
                 boxes[1].Text = "50";
-                RobotSession.AllControls(form).OfType<Button>().First(b => b.Text == "OK").PerformClick();
+                ControlTree.All(form).OfType<Button>().First(b => b.Text == "OK").PerformClick();
             });
             RobotSession.Field<ToolStripMenuItem>(grid, "addPositiontoolStripMenuItem1").PerformClick();
             DataGridView rows = RobotSession.Field<DataGridView>(grid, "dataGridView1");
