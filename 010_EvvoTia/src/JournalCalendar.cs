@@ -660,8 +660,9 @@ public class JournalCalendar : UserControl
     private void StartJournalDay(DateTime day)
     {
         var journal = new JournalCalendarDay();
-        journal.RequestData(day);
+        // Shown first, so that the day's answer finds the window's handle and reaches the UI thread.
         journal.Show();
+        journal.RequestData(day);
     }
 
     private Control GetDayContent(RowData fieldData, List<RowData> fieldConfig, System.Windows.Forms.DataVisualization.Charting.Chart chart)
