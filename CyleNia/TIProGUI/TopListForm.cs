@@ -241,9 +241,10 @@ namespace CyleNia.TIProGUI
                 columns = extension.HandleColumnInfo(this, columns);
             }
             List<ColumnInfo> shown = columns.ToList();
+            // Set on the server's thread, where the rows that follow read them (as AlertForm does).
+            _columns = shown;
             OnUiThread(() =>
             {
-                _columns = shown;
                 if (!string.IsNullOrEmpty(info.WindowName))
                 {
                     Text = info.WindowName;
