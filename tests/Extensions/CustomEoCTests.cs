@@ -188,6 +188,9 @@ namespace Tests.Extensions
             Assert.Equal("0.0 %", tsla["Position in Range"]);
             Assert.Equal("1.60 Ratio", tsla["Relative Volume"]);
             Assert.Equal("21,000,000 Shares", Cells(window, "GME")["Today's Volume"]);
+            // The time is on the market's clock (New York), as the program's alert windows show theirs.
+            double late = (ServerFormats.Now.TimeOfDay - TimeSpan.Parse(tsla["Time"])).TotalSeconds;
+            Assert.InRange((late + 86400) % 86400, 0, 60);
             // Each row is as tall as its cells need (Mono draws no text in a lower one).
             DataGridView grid = window.Controls.OfType<DataGridView>().Single();
             Assert.All(grid.Rows.Cast<DataGridViewRow>(), r => Assert.True(r.Height >= r.Cells[1].PreferredSize.Height));

@@ -96,7 +96,8 @@ namespace DataServer
             row.SetAttribute("symbol", symbol["D_Symbol"]);
             row.SetAttribute("D_Symbol", symbol["D_Symbol"]);
             row.SetAttribute("time", TopListHandler.Now());
-            row.SetAttribute("D_Time", DateTime.Now.ToString("HH:mm:ss", CultureInfo.InvariantCulture));
+            // The time shown is on the market's clock (New York), as the program shows its alerts' times.
+            row.SetAttribute("D_Time", PaperBook.MarketTime(DateTime.UtcNow).ToString("HH:mm:ss", CultureInfo.InvariantCulture));
             foreach (KeyValuePair<string, string> field in new[] { "price:Price", "entry:Price", "Entry:Price", "tvol:TV", "advol:Vol", "rel_vol:RV" }
                 .Select(f => f.Split(':')).Select(f => new KeyValuePair<string, string>(f[0], f[1])))
             {
