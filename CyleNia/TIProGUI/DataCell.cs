@@ -165,6 +165,19 @@ namespace CyleNia.TIProGUI
             return Format(columnInfo, value);
         }
 
+        /// <summary>
+        /// A "thermograph" column draws its value (a Thermograph) as a strip across the cell.
+        /// </summary>
+        protected override void Paint(Graphics graphics, Rectangle clipBounds, Rectangle cellBounds, int rowIndex, DataGridViewElementStates cellState, object value, object formattedValue, string errorText, DataGridViewCellStyle cellStyle, DataGridViewAdvancedBorderStyle advancedBorderStyle, DataGridViewPaintParts paintParts)
+        {
+            base.Paint(graphics, clipBounds, cellBounds, rowIndex, cellState, value, formattedValue, errorText, cellStyle, advancedBorderStyle, paintParts);
+            Thermograph thermograph = value as Thermograph;
+            if (thermograph != null && ColumnInfo != null && ColumnInfo.Format == "thermograph")
+            {
+                thermograph.DrawRectangle(Rectangle.Inflate(cellBounds, -2, -2), graphics, true);
+            }
+        }
+
         private static bool IsProfitFormat(string format)
         {
             return format == "profit" || format == "prof" || format == "profitpercent";

@@ -108,6 +108,30 @@ namespace Tests.AI
         }
 
         [Fact]
+        public void TheStrategyWindowDrawsTodaysPerformance()
+        {
+            AIStrategyForm window = Open<AIStrategyForm>("Premium A&I Strategy Window");
+            try
+            {
+                DataGridView grid = window.DataGrids.Single();
+                int column = grid.Columns.Cast<DataGridViewColumn>().Single(c => c.HeaderText == "Today's Performance").Index;
+                Check(() => grid.RowCount > 0 && grid.Rows[0].Cells[column].Value is Thermograph, "no performance");
+                Thermograph performance = (Thermograph)grid.Rows[0].Cells[column].Value;
+                System.Drawing.Rectangle cell = grid.GetCellDisplayRectangle(column, 0, false);
+                using (System.Drawing.Bitmap bitmap = new System.Drawing.Bitmap(grid.Width, grid.Height))
+                {
+                    grid.DrawToBitmap(bitmap, new System.Drawing.Rectangle(0, 0, grid.Width, grid.Height));
+                    // The newest minute is the strip's right end.
+                    Assert.Equal(performance.ColorOf(performance.Values.Last()).ToArgb(), bitmap.GetPixel(cell.Right - 4, cell.Top + cell.Height / 2).ToArgb());
+                }
+            }
+            finally
+            {
+                window.Close();
+            }
+        }
+
+        [Fact]
         public void TheStrategyTradesWindowShowsItsColumnsTextsTimesAndSides()
         {
             StrategyTradesForm window = Open<StrategyTradesForm>("Premium AI Strateg&y Trades Window");

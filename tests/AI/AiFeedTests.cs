@@ -97,8 +97,10 @@ namespace Tests.AI
                 // NVDA is at the top of its range (New High) and up 1.4% in 15 minutes (Running Up).
                 StrategyTrade high = strategies[0].StrategyTrades.Single(t => t.Symbol == "NVDA");
                 Assert.True(high.IsLong && high.IsNew);
-                Assert.Equal(121.40, high.EntryPrice, 2);
-                Assert.Equal(118.97, high.StopPrice, 2);
+                // It enters at its price of the moment, which swings 0.7% (half its 15-minute
+                // change) around the file's 121.40, with its stop 2% away.
+                Assert.InRange(high.EntryPrice, 120.55, 122.25);
+                Assert.Equal(Math.Round(high.EntryPrice * 0.98, 2), high.StopPrice, 2);
                 Assert.Null(high.ExitTime);
                 Assert.Contains(strategies[2].StrategyTrades, t => t.Symbol == "NVDA");
 

@@ -212,8 +212,8 @@ namespace CyleNia.TIProGUI.AI
                 }
                 sum.Values.Add(total);
             }
-            sum.Max = Math.Max(sum.Values.Max(), 0);
-            sum.Min = Math.Min(sum.Values.Min(), 0);
+            sum.Max = Math.Max(sum.Values.Max(), 1);
+            sum.Min = Math.Min(sum.Values.Min(), -1);
             sum.LastValueApplied = ServerFormats.Now;
             TodayPerformanceFullRisk = sum;
         }

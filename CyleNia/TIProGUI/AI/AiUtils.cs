@@ -192,8 +192,8 @@ namespace CyleNia.TIProGUI.AI
             }
             if (thermograph.Values.Count > 0)
             {
-                thermograph.Max = Math.Max(thermograph.Values.Max(), 0);
-                thermograph.Min = Math.Min(thermograph.Values.Min(), 0);
+                thermograph.Max = Math.Max(thermograph.Values.Max(), 1);
+                thermograph.Min = Math.Min(thermograph.Values.Min(), -1);
             }
             thermograph.LastValueApplied = ServerFormats.Now;
             return thermograph;

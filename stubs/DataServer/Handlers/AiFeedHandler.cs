@@ -11,7 +11,7 @@ namespace DataServer
     /// <summary>
     /// "ai_feed_command": the AI strategies' trades, a paid service ("ai"): a user not granted it
     /// gets an error reply. The strategies are those of AiFeed.xml; a strategy enters a trade at
-    /// the symbol's Price of MarketData.xml when the symbol starts to meet its alert type's
+    /// the symbol's price (MarketData.PriceAt) when the symbol starts to meet its alert type's
     /// condition, with a stop STOP_PERCENT away and a time stop, and leaves at the stop, or at the
     /// last price when the time stop passes. The trades live as long as the server runs.
     /// Subcommands:
@@ -299,7 +299,7 @@ namespace DataServer
                         double? value = MarketData.Number(symbol, a.Code);
                         return value != null && (a.Min == null || value >= a.Min) && (a.Max == null || value <= a.Max);
                     });
-                    double? price = MarketData.Number(symbol, "Price");
+                    double? price = _market.PriceAt(symbol["D_Symbol"], now);
                     if (!meets || null == price)
                     {
                         _meeting.Remove(key);
@@ -327,8 +327,7 @@ namespace DataServer
             }
             foreach (Trade trade in _trades.Where(t => !t.ExitTime.HasValue))
             {
-                Dictionary<string, string> symbol = _market.Find(trade.Symbol);
-                double? price = null == symbol ? null : MarketData.Number(symbol, "Price");
+                double? price = _market.PriceAt(trade.Symbol, now);
                 if (null != price)
                     trade.Last = price.Value;
                 bool stopped = trade.Strategy.IsLong ? trade.Last <= trade.StopPrice : trade.Last >= trade.StopPrice;
