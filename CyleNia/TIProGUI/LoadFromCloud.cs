@@ -138,7 +138,18 @@ namespace CyleNia.TIProGUI
             {
                 bool clearPrevious = _clearPrevious || XmlHelper.Property(layout.DocumentElement, "CLEAR_PREVIOUS", false);
                 bool fillScreen = XmlHelper.Property(layout.DocumentElement, "FILL_SCREEN", false);
-                LayoutManager.Instance().Restore(layout.DocumentElement, clearPrevious, fillScreen, _dockPanelMode, _mainDockPanelName, "", 0);
+                MethodInvoker restore = () => LayoutManager.Instance().Restore(layout.DocumentElement, clearPrevious, fillScreen, _dockPanelMode, _mainDockPanelName, "", 0);
+                // While this dialog is modal the other windows are disabled, and Mono does not close
+                // a disabled window: from the modal dialog the layout opens once it has closed.
+                Form owner = Owner ?? GuiEnvironment.MAIN_FORM_OBJECT;
+                if (Modal && owner != null && owner.IsHandleCreated)
+                {
+                    owner.BeginInvoke(restore);
+                }
+                else
+                {
+                    restore();
+                }
             }
             DialogResult = DialogResult.OK;
             if (Modal)
