@@ -300,6 +300,10 @@ namespace Tests.Main
                     foreach (IRowDataExtension extension in GuiEnvironment.RowDataExtensions.Except(_rowDataExtensions).ToList())
                         GuiEnvironment.RowDataExtensions.Remove(extension);
                 }
+                // The price alerts' manager, one a process, is made by the main form on its
+                // connection: it goes too, so that the next test's program makes its own.
+                GuiEnvironment.LimitAlertsMessageManager?.StopListening();
+                GuiEnvironment.LimitAlertsMessageManager = null;
                 (_master as CyleNia.TIProData.ConnectionMaster)?.ConnectionBase.Reset();
             }
             finally

@@ -13,34 +13,13 @@ using Xunit;
 
 namespace Tests.Main
 {
-    /// <summary>
-    /// The signed-in program with a price alerts' manager of its own: the main window makes the
-    /// manager once a process, on its connection, and an earlier test's program left its own.
-    /// </summary>
-    public sealed class SignedInProgramWithItsPriceAlerts : IDisposable
-    {
-        public SignedInProgramWithItsPriceAlerts()
-        {
-            GuiEnvironment.LimitAlertsMessageManager?.StopListening();
-            GuiEnvironment.LimitAlertsMessageManager = null;
-            Program = new MainProgram().SignedIn();
-        }
-
-        public MainProgram Program { get; }
-
-        public void Dispose()
-        {
-            Program.Dispose();
-        }
-    }
-
     /// <summary>Price Alerts v2 in the signed-in program.</summary>
     [Collection("Windows")]
-    public class PriceAlertsV2Tests : IClassFixture<SignedInProgramWithItsPriceAlerts>
+    public class PriceAlertsV2Tests : IClassFixture<SignedInProgram>
     {
         private readonly MainProgram _program;
 
-        public PriceAlertsV2Tests(SignedInProgramWithItsPriceAlerts fixture)
+        public PriceAlertsV2Tests(SignedInProgram fixture)
         {
             _program = fixture.Program;
         }
