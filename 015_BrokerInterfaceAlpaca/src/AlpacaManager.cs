@@ -495,7 +495,8 @@ namespace BrokerInterfaceAlpaca
 							orderAction = (buy ? "BUY" : "SELL"),
 							orderedQuantity = shares,
 							symbol = symbol,
-							ocaGroup = ocaGroup == null ? null : ocaGroup.Name
+							ocaGroup = ocaGroup == null ? null : ocaGroup.Name,
+							entryMethod = source == TradeOrderSource.MoneyMachine ? MoneyMachineConstants.MONEY_MACHINE_ENTRY_METHOD : null
 						}
 					}
 				};
@@ -827,7 +828,8 @@ namespace BrokerInterfaceAlpaca
 				GoodUntilTime = ServerFormats.FromUtc(brokerOrder.goodTillTime),
 				Symbol = brokerOrder.symbol,
 				Instrument = new Instrument(brokerOrder.symbol, "STK"),
-				IsEntryOrder = brokerOrder.isEntry
+				IsEntryOrder = brokerOrder.isEntry,
+				EntryMethod = brokerOrder.entryMethod
 			};
 
 			if (!string.IsNullOrEmpty(brokerOrder.errorMessage))
@@ -1206,15 +1208,16 @@ namespace BrokerInterfaceAlpaca
 								position.Strategy = stratEnt;
 							}
 
+							thisOrder.FilledShares = filledShares;
+							thisOrder.FilledPrice = executedPrice;
+                            thisOrder.Updated = orderMessage.Order.executedWhen.HasValue ? ServerFormats.FromUtc(orderMessage.Order.executedWhen.Value) : ServerFormats.FromUtc(orderMessage.Order.updatedWhen);
+
+							// The fill's price is set before its status: a listener that acts on
+							// the filled status reads the price at once.
 							if (orderMessage.Action == "PARTIALLY_FILLED")
 								thisOrder.Status = TradeOrderStatus.PartiallyFilled;
 							else
 								thisOrder.Status = TradeOrderStatus.Filled;
-
-
-							thisOrder.FilledShares = filledShares;
-							thisOrder.FilledPrice = executedPrice;
-                            thisOrder.Updated = orderMessage.Order.executedWhen.HasValue ? ServerFormats.FromUtc(orderMessage.Order.executedWhen.Value) : ServerFormats.FromUtc(orderMessage.Order.updatedWhen);
 
 
                             OrderUpdated?.Invoke(this, thisOrder);

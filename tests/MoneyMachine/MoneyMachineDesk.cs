@@ -29,6 +29,8 @@ namespace Tests.MoneyMachine
         private readonly Server _server;
         private readonly Tests.DalneVia.DalneViaStandIn _dalneVia;
         private readonly long _journalMark = MoneyMachineJournalLog.Latest;
+        private readonly List<XmlNode> _globalSettings = GuiEnvironment.GlobalSettings;
+        private readonly string _brokerCode;
         /// <summary>
         /// The program's one connection: ConnectionMaster.First, which the Money Machine's symbol
         /// feeds send through (made here when no test has made one yet).
@@ -69,8 +71,13 @@ namespace Tests.MoneyMachine
 
         private readonly AlertStream _alerts = new AlertStream();
 
-        public MoneyMachineDesk(Tests.DalneVia.DalneViaStandIn dalneVia, double price)
+        /// <summary>
+        /// A desk on the paper broker (PAP), or on another broker's paper account by its internal
+        /// code (APS: Alpaca Paper, through the DalneVia stand-in that the global settings name).
+        /// </summary>
+        public MoneyMachineDesk(Tests.DalneVia.DalneViaStandIn dalneVia, double price, string brokerCode = "PAP")
         {
+            _brokerCode = brokerCode;
             CopyFolder(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "DataServerData"), _folder);
             _dalneVia = dalneVia;
             SetPrice(price);
@@ -93,7 +100,13 @@ namespace Tests.MoneyMachine
             Robot = new Robot(Master);
             Robot.Restore(layout.DocumentElement, true, false);
             Robot.Show();
-            IBroker paper = Private<Dictionary<string, IBroker>>(Robot, "_brokerInterfaces").Values.First(b => b.InternalCode() == "PAP");
+            if (brokerCode != "PAP")
+            {
+                XmlDocument settings = new XmlDocument();
+                settings.LoadXml("<GLOBAL_SETTINGS><BROKER_SERVICES><SERVICE_ENDPOINT>" + dalneVia.Endpoint + "</SERVICE_ENDPOINT></BROKER_SERVICES></GLOBAL_SETTINGS>");
+                GuiEnvironment.GlobalSettings = new List<XmlNode> { settings.DocumentElement };
+            }
+            IBroker paper = Private<Dictionary<string, IBroker>>(Robot, "_brokerInterfaces").Values.First(b => b.InternalCode() == brokerCode);
             paper.Connect();
             Wait(() => Accounts.Any(a => a.Broker == paper), 15000);
             Account = Accounts.First(a => a.Broker == paper);
@@ -122,7 +135,7 @@ namespace Tests.MoneyMachine
             return new MoneyMachineSettingsClass
             {
                 UserAccountId = Account.UserAccountId,
-                BrokerInternalCode = "PAP",
+                BrokerInternalCode = _brokerCode,
                 RuleName = "Test alerts",
                 FilterCode = "Price",
                 Config = "O=1",
@@ -149,13 +162,13 @@ namespace Tests.MoneyMachine
         public MoneyMachineSessionClass Start(MoneyMachineSettingsClass settings)
         {
             MoneyMachineEngineClass engine = MoneyMachineEngineClass.Shared(Master);
-            MoneyMachineSessionClass session = engine.GetSessionByUserAccountID(Account.UserAccountId, "PAP");
+            MoneyMachineSessionClass session = engine.GetSessionByUserAccountID(Account.UserAccountId, _brokerCode);
             if (session == null)
             {
                 // Settings with no rank column are refused before anything starts, which leaves
                 // the account's session registered with the engine.
-                engine.StartMoneyMachineSession(new MoneyMachineSettingsClass { UserAccountId = Account.UserAccountId, BrokerInternalCode = "PAP" }, new Host(this));
-                session = engine.GetSessionByUserAccountID(Account.UserAccountId, "PAP");
+                engine.StartMoneyMachineSession(new MoneyMachineSettingsClass { UserAccountId = Account.UserAccountId, BrokerInternalCode = _brokerCode }, new Host(this));
+                session = engine.GetSessionByUserAccountID(Account.UserAccountId, _brokerCode);
             }
             session.AlertSource = _alerts;
             string result = engine.StartMoneyMachineSession(settings, new Host(this), null, null, null);
@@ -274,6 +287,7 @@ namespace Tests.MoneyMachine
             foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
                 form.Close();
             GuiEnvironment.Authorizations.Remove("robot");
+            GuiEnvironment.GlobalSettings = _globalSettings;
             Master.ConnectionBase.Reset();
             _server.Stop();
             try { Directory.Delete(_folder, true); } catch (IOException) { }

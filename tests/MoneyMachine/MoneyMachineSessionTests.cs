@@ -105,4 +105,40 @@ namespace Tests.MoneyMachine
             Assert.False(MoneyMachineDesk.Wait(() => _desk.PaperShares != 0, 3000));
         }
     }
+
+    /// <summary>
+    /// A session on the Alpaca Paper account (015 through the DalneVia stand-in) reads its entry's
+    /// fill off the broker's order, so its protective stop acts there too.
+    /// </summary>
+    [Collection("DalneVia")]
+    public class MoneyMachineAlpacaSessionTests : IDisposable
+    {
+        private const double ENTRY = 50.0;
+        private readonly MoneyMachineDesk _desk;
+
+        public MoneyMachineAlpacaSessionTests(Tests.DalneVia.DalneViaStandIn dalneVia)
+        {
+            _desk = new MoneyMachineDesk(dalneVia, ENTRY, "APS");
+        }
+
+        public void Dispose()
+        {
+            _desk.Dispose();
+        }
+
+        [Fact]
+        public void TheProtectiveStopExitsAnAlpacaPaperPosition()
+        {
+            MoneyMachineSettingsClass settings = _desk.Settings();
+            settings.ForcedPriceDropBufferPercent = 2;
+            _desk.Start(settings);
+            _desk.Alert(ENTRY);
+            Assert.True(MoneyMachineDesk.Wait(() => _desk.PaperShares == 100, 20000), "no fill: " + string.Join("\n", _desk.Journal));
+            Assert.True(_desk.JournalHas(MoneyMachineDesk.SYMBOL + " filled: Long 100 share(s)"), string.Join("\n", _desk.Journal));
+
+            _desk.SetPrice(ENTRY * 0.97);
+            Assert.True(MoneyMachineDesk.Wait(() => _desk.PaperShares == 0, 20000), string.Join("\n", _desk.Journal));
+            Assert.Contains(_desk.Journal, l => l.StartsWith(MoneyMachineDesk.SYMBOL + " Long market position exited on Protective Stop"));
+        }
+    }
 }

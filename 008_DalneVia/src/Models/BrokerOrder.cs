@@ -70,6 +70,7 @@ namespace DalneVia.Models
         public decimal? estimatedCommission { get; set; }
         public string ocaGroup { get; set; }
         public string strategyName { get; set; }
+        public string entryMethod { get; set; }
 
         public string comments { get; set; }
         public string errorMessage { get; set; }
