@@ -31,6 +31,7 @@ namespace Tests.MoneyMachine
         private readonly long _journalMark = MoneyMachineJournalLog.Latest;
         private readonly List<XmlNode> _globalSettings = GuiEnvironment.GlobalSettings;
         private readonly string _brokerCode;
+        private readonly IBroker _broker;
         /// <summary>
         /// The program's one connection: ConnectionMaster.First, which the Money Machine's symbol
         /// feeds send through (made here when no test has made one yet).
@@ -108,6 +109,7 @@ namespace Tests.MoneyMachine
             }
             IBroker paper = Private<Dictionary<string, IBroker>>(Robot, "_brokerInterfaces").Values.First(b => b.InternalCode() == brokerCode);
             paper.Connect();
+            _broker = paper;
             Wait(() => Accounts.Any(a => a.Broker == paper), 15000);
             Account = Accounts.First(a => a.Broker == paper);
             // The positions grid tells the session of its fills (PositionsGrid._orders_ListChanged);
@@ -284,6 +286,13 @@ namespace Tests.MoneyMachine
             // The Robot's order refresh follow-up (150 ms) must run before the window closes: it
             // invokes on the window from a timer thread.
             Wait(() => false, 500);
+            if (_brokerCode != "PAP")
+            {
+                // The Robot subscribed the quotes of this broker's positions: a later desk's Robot
+                // would price its entries from them.
+                _broker.Disconnect();
+                global::DalneVia.Clients.MarketData.MarketDataClient.Instance.UnSubscribeTradeQuote(_broker.Name(), new List<string> { SYMBOL });
+            }
             foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
                 form.Close();
             GuiEnvironment.Authorizations.Remove("robot");

@@ -131,6 +131,9 @@ namespace Tests.MoneyMachine
         {
             MoneyMachineSettingsClass settings = _desk.Settings();
             settings.ForcedPriceDropBufferPercent = 2;
+            // Limits 1% through the last price: the stand-in fills them at once at its walking quote.
+            settings.EntryLimitOffset = -1;
+            settings.EntryLimitOffsetIsPercent = true;
             _desk.Start(settings);
             _desk.Alert(ENTRY);
             Assert.True(MoneyMachineDesk.Wait(() => _desk.PaperShares == 100, 20000), "no fill: " + string.Join("\n", _desk.Journal));
