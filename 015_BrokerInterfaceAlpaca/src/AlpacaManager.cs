@@ -1202,6 +1202,10 @@ namespace BrokerInterfaceAlpaca
 							{
 								thisOrder = AddOrder(host, account, orderMessage.Order);
 							}
+							// A position that this fill opens takes its order's entry method, as the
+							// paper broker's positions carry theirs (the Money Machine's exit price).
+							if (position.Shares == 0)
+								position.EntryMethod = thisOrder.EntryMethod;
 							var stratEnt = GetStrategyIfPossible(thisOrder.Instrument, account);
 							if (stratEnt != null)
 							{
