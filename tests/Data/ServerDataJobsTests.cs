@@ -198,7 +198,7 @@ namespace Tests.Data
             Assert.Equal("tipro-NHP", alert[0]);
             RowData row = TraditionalAlertsManager.ParseOneRow(alert[1]);
             Assert.Equal("NVDA", CommonAlertFields.GetSymbol(row));
-            Assert.Equal(121.40, row.GetAsDouble("price", 0), 2);
+            Assert.InRange(row.GetAsDouble("price", 0), 120.55, 122.25);
             Assert.Equal(alert[1], Next(second));
             manager.Unsubscribe("tipro-NHP", firstHandler);
             Assert.Equal("PLUG", CommonAlertFields.GetSymbol(TraditionalAlertsManager.ParseOneRow(Next(second))));

@@ -89,7 +89,8 @@ namespace Tests.Data
             List<RowData> rows = Next(listener.Rows);
             Assert.Equal(new[] { "NVDA", "AMD", "AAPL" }, rows.Select(r => CommonAlertFields.GetSymbol(r, "")));
             Assert.Equal(4.80, rows[0].GetAsDouble(changeKey, 0), 2);
-            Assert.Equal(121.40, CommonAlertFields.GetPrice(rows[0], 0), 2);
+            // NVDA's price of the moment swings 0.7% (half its 15-minute change) around the file's 121.40.
+            Assert.InRange(CommonAlertFields.GetPrice(rows[0], 0), 120.55, 122.25);
 
             Assert.Equal(3, Next(listener.Rows).Count);
             token.Cancel();

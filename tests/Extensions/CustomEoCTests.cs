@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -160,12 +161,14 @@ namespace Tests.Extensions
             WaitFor(() => Symbols(filtered).Contains("AAPL"), "no alerts in the filtered window");
             Assert.DoesNotContain("NVDA", Symbols(filtered));
 
-            // The rows show their values in the window's own columns; AAPL sits at 82% of its
-            // range, 41,000,000 of its 55,000,000 shares a day.
+            // The rows show their values in the window's own columns; AAPL enters at its price of
+            // the moment (0.15% around 189.20), stopped 1.90 under it, sits at 82% of its range and
+            // trades 41,000,000 of its 55,000,000 shares a day.
             Dictionary<string, string> aapl = Cells(window, "AAPL");
             Assert.Equal(new[] { "Time", "Symbol", "Entry", "Stop", "Previous Close", "Today's Volume", "Average Daily Volume", "Volume Percent", "Position in Range", "Relative Volume" }, aapl.Keys);
-            Assert.Equal("189.20", aapl["Entry"]);
-            Assert.Equal("187.30", aapl["Stop"]);
+            double entry = double.Parse(aapl["Entry"], CultureInfo.InvariantCulture);
+            Assert.InRange(entry, 188.92, 189.48);
+            Assert.Equal(entry - 1.90, double.Parse(aapl["Stop"], CultureInfo.InvariantCulture), 2);
             Assert.Equal("82.0 %", aapl["Position in Range"]);
             Assert.Equal("74.55 %", aapl["Volume Percent"]);
             Assert.Equal("NVDA", Cells(window, "NVDA")["Symbol"]);
@@ -182,8 +185,10 @@ namespace Tests.Extensions
             Assert.Equal("tipro-GBI30", window.Category);
             WaitFor(() => Symbols(window).Contains("TSLA") && Symbols(window).Contains("GME"), "no alerts");
             Dictionary<string, string> tsla = Cells(window, "TSLA");
-            Assert.Equal("176.30", tsla["Entry"]);
-            Assert.Equal("180.40", tsla["Stop"]);
+            // TSLA enters at its price of the moment (0.8% around 176.30), stopped 4.10 above it.
+            double entry = double.Parse(tsla["Entry"], CultureInfo.InvariantCulture);
+            Assert.InRange(entry, 174.89, 177.71);
+            Assert.Equal(entry + 4.10, double.Parse(tsla["Stop"], CultureInfo.InvariantCulture), 2);
             Assert.Equal("182.13", tsla["Previous Close"]);
             Assert.Equal("0.0 %", tsla["Position in Range"]);
             Assert.Equal("1.60 Ratio", tsla["Relative Volume"]);

@@ -88,7 +88,8 @@ namespace DataServer
         /// (D_Symbol, D_Time, Entry, Stop, prev_close, rel_vol). The window works out the position
         /// in range from price, high and low itself, so the row carries no RD: the day's range is
         /// the span of the open, the previous close and the price, placed so that the price sits at
-        /// the symbol's RD in it.
+        /// the symbol's RD in it. The price (and entry) is the market's when the alert fires
+        /// (MarketData.PriceAt); the open and the previous close are the file's.
         /// </summary>
         private static XmlElement Row(XmlDocument answer, Dictionary<string, string> symbol, string code)
         {
@@ -98,18 +99,21 @@ namespace DataServer
             row.SetAttribute("time", TopListHandler.Now());
             // The time shown is on the market's clock (New York), as the program shows its alerts' times.
             row.SetAttribute("D_Time", PaperBook.MarketTime(DateTime.UtcNow).ToString("HH:mm:ss", CultureInfo.InvariantCulture));
-            foreach (KeyValuePair<string, string> field in new[] { "price:Price", "entry:Price", "Entry:Price", "tvol:TV", "advol:Vol", "rel_vol:RV" }
+            foreach (KeyValuePair<string, string> field in new[] { "tvol:TV", "advol:Vol", "rel_vol:RV" }
                 .Select(f => f.Split(':')).Select(f => new KeyValuePair<string, string>(f[0], f[1])))
             {
                 string text;
                 if (symbol.TryGetValue(field.Value, out text))
                     row.SetAttribute(field.Key, text);
             }
-            double? price = MarketData.Number(symbol, "Price");
+            double? filePrice = MarketData.Number(symbol, "Price");
+            double? price = MarketData.PriceAt(symbol, DateTime.UtcNow);
             if (price == null)
                 return row;
-            double close = price.Value - (MarketData.Number(symbol, "FCD") ?? 0);
-            double open = price.Value / (1 + (MarketData.Number(symbol, "FOP") ?? 0) / 100);
+            foreach (string field in new[] { "price", "entry", "Entry" })
+                row.SetAttribute(field, price.Value.ToString("0.00", CultureInfo.InvariantCulture));
+            double close = filePrice.Value - (MarketData.Number(symbol, "FCD") ?? 0);
+            double open = filePrice.Value / (1 + (MarketData.Number(symbol, "FOP") ?? 0) / 100);
             double span = Math.Max(price.Value, Math.Max(open, close)) - Math.Min(price.Value, Math.Min(open, close));
             if (span <= 0)
                 span = price.Value / 100;

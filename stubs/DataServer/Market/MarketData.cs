@@ -107,7 +107,12 @@ namespace DataServer
         /// </summary>
         public double? PriceAt(string symbol, DateTime utc)
         {
-            Dictionary<string, string> values = Find(symbol);
+            return PriceAt(Find(symbol), utc);
+        }
+
+        /// <summary>PriceAt for a symbol's values (null for none).</summary>
+        public static double? PriceAt(Dictionary<string, string> values, DateTime utc)
+        {
             double? price = values == null ? null : Number(values, "Price");
             if (price == null)
                 return null;
@@ -155,7 +160,8 @@ namespace DataServer
 
         /// <summary>
         /// A ROW element for one symbol: SYMBOL, EXCHANGE and the price (c_Price) always, and
-        /// "c_" + code for each column asked for.
+        /// "c_" + code for each column asked for. The price is the market's now (PriceAt), as
+        /// the paper broker fills at it; the other columns are the file's.
         /// </summary>
         public static XmlElement Row(XmlDocument document, Dictionary<string, string> symbol, IEnumerable<string> columns)
         {
@@ -169,6 +175,9 @@ namespace DataServer
                 if (symbol.TryGetValue(code, out value))
                     row.SetAttribute("c_" + code, value);
             }
+            double? price = PriceAt(symbol, DateTime.UtcNow);
+            if (price != null)
+                row.SetAttribute("c_Price", price.Value.ToString("0.00", CultureInfo.InvariantCulture));
             return row;
         }
 
