@@ -131,9 +131,21 @@ namespace Tests.AI
             }
         }
 
+        /// <summary>
+        /// Points the process's first connection, which carries the quote and long-term feeds
+        /// (and in this process may be an earlier test's), at this program's stand-in.
+        /// </summary>
+        private void UseThisStandInForTheFirstConnection()
+        {
+            ConnectionMaster first = ConnectionMaster.First;
+            first.ConnectionBase.ConnectionFactory = new TcpIpConnectionFactory("127.0.0.1", _program.Server.Port);
+            first.ConnectionBase.Reset();
+        }
+
         [Fact]
         public void TheStrategyTradesWindowShowsItsColumnsTextsTimesAndSides()
         {
+            UseThisStandInForTheFirstConnection();
             StrategyTradesForm window = Open<StrategyTradesForm>("Premium AI Strateg&y Trades Window");
             try
             {
@@ -167,6 +179,17 @@ namespace Tests.AI
                 Assert.Equal("Short", Cell(grid, "Symbol", "TSLA", "L/S"));
                 DateTime entry;
                 Assert.True(DateTime.TryParse(Cell(grid, "Symbol", "NVDA", "Entry Time"), out entry));
+
+                // The Last Price comes from the quote feed: the market's price of the moment, at
+                // which the AI feed follows the trades too, so their Profit agrees with the Full
+                // Risk Profit (within the cents that a second or two between the feeds make). The
+                // two symbols' prices swing out of step: one of them is always off its file price.
+                foreach (string symbol in new[] { "NVDA", "TSLA" })
+                {
+                    Check(() => GuiEnvironment.QuoteFeedManager.GetCurrentValues(symbol) != null, "no quote");
+                    double quote = GuiEnvironment.QuoteFeedManager.GetCurrentValues(symbol).GetAsDouble("c_Price", 0);
+                    Assert.InRange(quote - new DataServer.MarketData(_program.Data).PriceAt(symbol, DateTime.UtcNow).Value, -0.05, 0.05);
+                }
             }
             finally
             {
@@ -178,10 +201,8 @@ namespace Tests.AI
         public void TheLongTermWindowShowsDatesAndSides()
         {
             // The long-term feed goes through the process's first connection (see
-            // AIStrategyWindowTests): it is pointed at this program's stand-in.
-            ConnectionMaster first = ConnectionMaster.First;
-            first.ConnectionBase.ConnectionFactory = new TcpIpConnectionFactory("127.0.0.1", _program.Server.Port);
-            first.ConnectionBase.Reset();
+            // AIStrategyWindowTests).
+            UseThisStandInForTheFirstConnection();
             LongTermStrategyTradesForm window = Open<LongTermStrategyTradesForm>("Premium AI &Long Term Strategy Trades Window");
             try
             {
