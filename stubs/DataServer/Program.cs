@@ -18,8 +18,8 @@ namespace DataServer
     /// (make_and_show), execution_message, market_explorer, quadaro_command, limit_alert_command,
     /// ai_long_term, and paper_command and
     /// paper_trading_command (simulated trading). Market data comes from Data/MarketData.xml;
-    /// simulated trading, candles and trade_wave take prices from it that move over time
-    /// (MarketData.PriceAt). Other commands get an error reply.
+    /// simulated trading, the AI feed, candles, trade_wave and the prices of top lists and alerts
+    /// take prices from it that move over time (MarketData.PriceAt). Other commands get an error reply.
     /// Usage: DataServer.exe [--port N] [--data FOLDER]
     /// Defaults: port 7500 (0 picks a free one), the DataServerData folder beside the exe. No paid service is granted:
     /// only a test's own call to ServerData.Grant grants one.
