@@ -83,6 +83,11 @@ namespace CyleNia.TIProGUI
             }
             column.MinimumWidth = Math.Max(5, width / 2);
             column.Width = Math.Max(column.MinimumWidth, width + CELL_PADDING);
+            if (columnInfo.TextHeader && columnInfo.PreferredWidth <= 0)
+            {
+                // A header of text wraps to its column, which is as wide as its values.
+                column.AutoSizeMode = DataGridViewAutoSizeColumnMode.AllCellsExceptHeader;
+            }
             column.DefaultCellStyle.Alignment = Alignment(columnInfo);
             return column;
         }

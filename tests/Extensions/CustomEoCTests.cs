@@ -194,6 +194,9 @@ namespace Tests.Extensions
             // Each row is as tall as its cells need (Mono draws no text in a lower one).
             DataGridView grid = window.Controls.OfType<DataGridView>().Single();
             Assert.All(grid.Rows.Cast<DataGridViewRow>(), r => Assert.True(r.Height >= r.Cells[1].PreferredSize.Height));
+            // Each value fits its column (the header wraps instead).
+            Assert.All(grid.Rows.Cast<DataGridViewRow>().SelectMany(r => r.Cells.Cast<DataGridViewCell>()),
+                c => Assert.True(c.OwningColumn.Width >= c.PreferredSize.Width, c.OwningColumn.HeaderText + ": " + c.FormattedValue));
         }
 
         /// <summary>
