@@ -48,7 +48,8 @@ namespace CyleNia.TIProGUI
 
         /// <summary>
         /// A column for a ColumnInfo, as wide as its SizeHint (the description when it has none)
-        /// measured in font.
+        /// measured in font, or its PreferredWidth; a column with a text header and no
+        /// PreferredWidth is as wide as its values.
         /// </summary>
         /// <param name="columnInfo">What the column shows.</param>
         /// <param name="connectionMaster">The connection of the window (for the columns that ask the server).</param>
