@@ -1210,6 +1210,9 @@ namespace EvvoTia
             this.flowLayoutPanelButtons.Controls.Add(this.buttonSelectShort);
             this.flowLayoutPanelButtons.Controls.Add(this.label3);
             this.flowLayoutPanelButtons.Controls.Add(this.buttonAdvancedOEP);
+            // One button a row: .NET lays an AutoSize table column out at its narrowest, Mono at its widest (one row of buttons).
+            this.flowLayoutPanelButtons.FlowDirection = System.Windows.Forms.FlowDirection.TopDown;
+            this.flowLayoutPanelButtons.WrapContents = false;
             this.flowLayoutPanelButtons.Location = new System.Drawing.Point(849, 57);
             this.flowLayoutPanelButtons.Margin = new System.Windows.Forms.Padding(0);
             this.flowLayoutPanelButtons.Name = "flowLayoutPanelButtons";
