@@ -431,6 +431,11 @@ namespace EvvoTia
             this.flowLayoutPanelCharts.Controls.Add(this.tableLayoutPanelTodayPLChartHeader);
             this.flowLayoutPanelCharts.Controls.Add(this.chartTotalProfit);
             this.flowLayoutPanelCharts.Controls.Add(this.tableLayoutPanelStatistics);
+            // One chart a row: .NET lays an AutoSize table column out at its narrowest (a flow panel's widest
+            // control), Mono at its widest (the flow panel's controls in one row), which would leave the grid, its
+            // filters and its Money Machine strip only what is left.
+            this.flowLayoutPanelCharts.FlowDirection = System.Windows.Forms.FlowDirection.TopDown;
+            this.flowLayoutPanelCharts.WrapContents = false;
             this.flowLayoutPanelCharts.Dock = System.Windows.Forms.DockStyle.Fill;
             this.flowLayoutPanelCharts.Location = new System.Drawing.Point(3, 3);
             this.flowLayoutPanelCharts.Name = "flowLayoutPanelCharts";
@@ -1210,7 +1215,7 @@ namespace EvvoTia
             this.flowLayoutPanelButtons.Controls.Add(this.buttonSelectShort);
             this.flowLayoutPanelButtons.Controls.Add(this.label3);
             this.flowLayoutPanelButtons.Controls.Add(this.buttonAdvancedOEP);
-            // One button a row: .NET lays an AutoSize table column out at its narrowest, Mono at its widest (one row of buttons).
+            // One button a row, as the charts above.
             this.flowLayoutPanelButtons.FlowDirection = System.Windows.Forms.FlowDirection.TopDown;
             this.flowLayoutPanelButtons.WrapContents = false;
             this.flowLayoutPanelButtons.Location = new System.Drawing.Point(849, 57);

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
 using CyleNia.TIProData;
@@ -35,7 +36,12 @@ namespace Tests.MoneyMachine
         public void SettingsSavedAsAProfileComeBackInTheForm()
         {
             PositionsGrid grid = _mm.Grid;
-            Assert.True(MoneyMachineGrid.Control<Button>(grid, "buttonMoneyMachineSettings").Enabled);
+            Button settingsButton = MoneyMachineGrid.Control<Button>(grid, "buttonMoneyMachineSettings");
+            Assert.True(settingsButton.Enabled);
+            // The user reaches the button: it lies inside each of its containers as they are laid out.
+            Rectangle onScreen = settingsButton.Parent.RectangleToScreen(settingsButton.Bounds);
+            for (Control c = settingsButton.Parent; c != null; c = c.Parent)
+                Assert.True(c.RectangleToScreen(c.ClientRectangle).Contains(onScreen), "the settings button " + onScreen + " lies outside " + c.Name + " " + c.RectangleToScreen(c.ClientRectangle));
 
             DateTime open = GuiEnvironment.GetMarketOpenLocalTime();
             DateTime start = open.AddMinutes(30);
