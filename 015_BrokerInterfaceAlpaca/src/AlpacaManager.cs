@@ -1239,7 +1239,7 @@ namespace BrokerInterfaceAlpaca
 							else
 							{
 								position.Shares -= executedShares;
-								position.SharesSold -= executedShares;
+								position.SharesSold += executedShares;
 							}
 
 							host.RemovePositionFromPendingActionsList(position);

@@ -367,12 +367,9 @@ namespace DalneViaServer
                 position.shares_sold += quantity;
             position.side = position.shares >= 0 ? "LONG" : "SHORT";
             position.last_trade = price;
+            // A flat position stays for the day with its realized profit and bought/sold counts.
             if (position.shares == 0)
-            {
                 position.flattened_when = now;
-                account.realized_profit_loss += (double)position.realized_profit_loss.GetValueOrDefault();
-                account.Positions.Remove(position);
-            }
 
             order.executionId = ++_nextExecutionId;
             order.executionQuantity = quantity;
@@ -390,11 +387,14 @@ namespace DalneViaServer
         }
 
         /// <summary>
-        /// Values the positions at the last trade: cash plus market value gives the account value;
-        /// the cash left is both the buying power and the available funds.
+        /// Drops the flat positions of earlier days; the realized profit is that of the positions
+        /// kept. Values the positions at the last trade: cash plus market value gives the account
+        /// value; the cash left is both the buying power and the available funds.
         /// </summary>
         private void UpdateAccountFigures(BrokerAccount account)
         {
+            account.Positions.RemoveAll(p => p.shares == 0 && p.flattened_when < DateTime.UtcNow.Date);
+            account.realized_profit_loss = (double)account.Positions.Sum(p => p.realized_profit_loss.GetValueOrDefault());
             decimal marketValue = 0, unrealized = 0;
             foreach (var position in account.Positions)
             {

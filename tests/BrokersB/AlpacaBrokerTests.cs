@@ -79,6 +79,26 @@ namespace Tests.BrokersB
         }
 
         [Fact]
+        public void ARoundTripLeavesItsRealizedProfitAndSoldShares()
+        {
+            var account = ConnectPaper();
+            var replayed = _host.Executions.Count;
+
+            _paper.SubmitOrder(account, "IBM", true, TradeType.Market, 10, source: TradeOrderSource.button);
+            Assert.True(BrokerHost.WaitFor(() => _host.Executions.Count > replayed, TimeSpan.FromSeconds(10)));
+            _paper.SubmitOrder(account, "IBM", false, TradeType.Market, 10, source: TradeOrderSource.button);
+            Assert.True(BrokerHost.WaitFor(() => _host.Executions.Count > replayed + 1, TimeSpan.FromSeconds(10)));
+
+            var (buy, sell) = (_host.Executions.ElementAt(replayed).Execution, _host.Executions.ElementAt(replayed + 1).Execution);
+            var position = _host.GetPosition("IBM", _paper, account);
+            var realized = ((decimal)sell.Price - (decimal)buy.Price) * 10;
+            // The flat position's realized profit comes with the account message after the fill.
+            Assert.True(BrokerHost.WaitFor(() => position.RealizedProfit == realized, TimeSpan.FromSeconds(5)), position.RealizedProfit + " <> " + realized);
+            Assert.Equal(0m, position.Shares);
+            Assert.Equal(10m, position.SharesSold);
+        }
+
+        [Fact]
         public void WorkingOrderIsCancelled()
         {
             var account = ConnectPaper();
