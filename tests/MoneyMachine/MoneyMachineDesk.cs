@@ -151,7 +151,11 @@ namespace Tests.MoneyMachine
                 // out whatever the time of the test run.
                 UseLimitEntries = true,
                 FillPrePostMarket = true,
-                EntryLimitActiveSeconds = 120
+                EntryLimitActiveSeconds = 120,
+                // 4% through the last price (exits take the offset below it): an exit that a price
+                // drop sets off fills even when the session's last price is still the one before it.
+                EntryLimitOffset = -4,
+                EntryLimitOffsetIsPercent = true
             };
         }
 
