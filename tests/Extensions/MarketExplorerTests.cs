@@ -11,6 +11,7 @@ using CyleNia.MiscSupport;
 using CyleNia.ServerConnection;
 using CyleNia.TIProData;
 using CyleNia.TIProGUI;
+using CyleNia.TIProGUI.MarketExplorerV2;
 using DataServer;
 using MarketExplorer;
 using MarketExplorer.Menu;
@@ -150,6 +151,20 @@ namespace Tests.Extensions
             // Up on the day, the most first.
             Assert.Equal("PLUG", rows[0].GetSymbol(""));
             Assert.DoesNotContain(rows, r => r.GetSymbol("") == "TSLA");
+        }
+
+        [Fact]
+        public void TheV2WindowListsTheKeptWindows()
+        {
+            using (MarketExplorerWindowV2 window = new MarketExplorerWindowV2(_master))
+            {
+                window.Show();
+                DataGridView grid = window.Controls.OfType<DataGridView>().Single();
+                WaitFor(() => grid.Rows.Count == 2, "no window list");
+                List<RowData> rows = grid.Rows.Cast<DataGridViewRow>().Select(r => (RowData)r.DataBoundItem).ToList();
+                Assert.Equal(new[] { "Gappers", "Old" }, rows.Select(r => r.GetAsString("NAME", "")));
+                Assert.Equal("Up on the day", rows[0].GetAsString("DESCRIPTION", ""));
+            }
         }
 
         [Fact]

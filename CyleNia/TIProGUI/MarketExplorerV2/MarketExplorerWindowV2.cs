@@ -41,7 +41,8 @@ namespace CyleNia.TIProGUI.MarketExplorerV2
                 int count = root.Property("COUNT", 0);
                 this.BeginInvokeIfRequired(() =>
                 {
-                    for (int index = 0; index < count; index++)
+                    // The reply numbers its windows from 1 to COUNT.
+                    for (int index = 1; index <= count; index++)
                     {
                         RowData row = new RowData();
                         foreach (string key in new[] { "NAME", "DESCRIPTION", "SYMBOLS" })
