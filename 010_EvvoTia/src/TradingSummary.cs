@@ -53,7 +53,7 @@ namespace EvvoTia
                     OpenPositions = g.Count(x => x.Shares != 0),
                     Long = g.Count(x => x.Shares > 0),
                     Short = g.Count(x => x.Shares < 0),
-                    SharesTraded = g.Sum(x => x.TodaySharesTraded),
+                    SharesTraded = g.Sum(x => x.SharesTraded),
                     RealizedProfit = g.Sum(x => x.TodayRealizedProfit),
                     UnrealizedProfit = g.Sum(x => x.UnrealizedProfit ?? 0),
                     TodayProfit = g.Sum(x => x.TodayProfit),

@@ -78,6 +78,24 @@ namespace Tests.RobotTrading
             WaitForShares("AAPL", 0);
         }
 
+        /// <summary>
+        /// The Trading Summary counts the shares bought and sold, as the positions' Shares Traded
+        /// does, not the net shares of the day (none after a round trip).
+        /// </summary>
+        [Fact]
+        public void TheTradingSummaryCountsARoundTripsSharesBothWays()
+        {
+            Open();
+            TradingSummary summary = _session.OpenWidget<TradingSummary>(BrokerManagerWidget.Summary);
+            AddPosition("AAPL", "100", "188.50");
+            WaitForShares("AAPL", 100);
+            Grid("positionsGrid_ModifyPosition", Position("AAPL"), -100d, CyleNia.TIProGUI.TradeOrderSource.ButtonFlatten);
+            WaitForShares("AAPL", 0);
+
+            var rows = RobotSession.Field<System.ComponentModel.BindingList<TradingSummary.AccountSummary>>(summary, "_summaries");
+            RobotSession.WaitFor(() => rows.Count == 1 && rows[0].SharesTraded == Position("AAPL").SharesTraded && rows[0].SharesTraded > 0, "the summary did not count the traded shares");
+        }
+
         [Fact]
         public void HalfDoubleAndReverseSendMarketOrdersSizedFromThePosition()
         {
