@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
+using System.Linq;
 using System.Windows.Forms;
 using System.Xml;
 using CyleNia.MiscSupport;
@@ -151,6 +152,9 @@ namespace CyleNia.TIProGUI.AlertV2
                 new ColumnInfo { InternalCode = "SYMBOL", WireName = "SYMBOL", Description = "Symbol", TextField = true, SizeHint = "SYMBOL" },
                 new ColumnInfo { InternalCode = "DESCRIPTION", WireName = "DESCRIPTION", Description = "Description", TextField = true, SizeHint = "A new high of the day, well above" },
             };
+            // The strategy's own symbol column (a new window's first column) takes the fixed one's place.
+            if (source.Columns.Any(column => column.InternalCode == "D_Symbol"))
+                columns.RemoveAll(column => column.InternalCode == "SYMBOL");
             columns.AddRange(source.Columns);
             OnUiThread(() =>
             {
