@@ -72,6 +72,18 @@ namespace Tests.RobotTrading
             Assert.Empty(orders.Orders);
         }
 
+        /// <summary>Fills in the Trade Entry window and submits it; returns its order once the orders grid has it.</summary>
+        private static TradeOrder SubmitTradeEntry(TradeEntry window, Robot robot, OrdersGrid orders, string symbol, string side, int shares)
+        {
+            RobotSession.Field<TextBox>(window, "textBoxSymbol").Text = symbol;
+            RobotSession.Field<ComboBox>(window, "comboBoxBuySell").Text = side;
+            RobotSession.Field<NumericUpDown>(window, "numericUpDownShares").Value = shares;
+            RobotSession.Field<ComboBox>(window, "comboBoxAccount").SelectedItem = robot.GetSimulatedAccount;
+            RobotSession.Field<Button>(window, "buttonSubmit").PerformClick();
+            RobotSession.WaitFor(() => orders.Orders.Any(o => o.Symbol == symbol), "no order from the trade entry window");
+            return orders.Orders.Single(o => o.Symbol == symbol);
+        }
+
         [Fact]
         public void TradeEntryOpensFromTheNewMenuAndSendsItsOrderToThePaperBroker()
         {
@@ -83,14 +95,7 @@ namespace Tests.RobotTrading
             newMenu.DropDownItems.OfType<ToolStripMenuItem>().Single(i => i.Text == "Trade Entry").PerformClick();
             TradeEntry window = Application.OpenForms.OfType<TradeEntry>().Single();
 
-            RobotSession.Field<TextBox>(window, "textBoxSymbol").Text = "AMD";
-            RobotSession.Field<ComboBox>(window, "comboBoxBuySell").Text = "Buy";
-            RobotSession.Field<NumericUpDown>(window, "numericUpDownShares").Value = 25;
-            RobotSession.Field<ComboBox>(window, "comboBoxAccount").SelectedItem = robot.GetSimulatedAccount;
-            RobotSession.Field<Button>(window, "buttonSubmit").PerformClick();
-
-            RobotSession.WaitFor(() => orders.Orders.Any(o => o.Symbol == "AMD"), "no order from the trade entry window");
-            TradeOrder order = orders.Orders.Single(o => o.Symbol == "AMD");
+            TradeOrder order = SubmitTradeEntry(window, robot, orders, "AMD", "Buy", 25);
             Assert.True(order.Buy);
             Assert.Equal(25, order.OriginalShares);
             Assert.Same(paper, order.Broker);
@@ -115,14 +120,7 @@ namespace Tests.RobotTrading
             LayoutManager.Instance().Restore(layout, false, false, false, "", "");
             TradeEntry window = Application.OpenForms.OfType<TradeEntry>().Single();
 
-            RobotSession.Field<TextBox>(window, "textBoxSymbol").Text = "XOM";
-            RobotSession.Field<ComboBox>(window, "comboBoxBuySell").Text = "Sell";
-            RobotSession.Field<NumericUpDown>(window, "numericUpDownShares").Value = 60;
-            RobotSession.Field<ComboBox>(window, "comboBoxAccount").SelectedItem = robot.GetSimulatedAccount;
-            RobotSession.Field<Button>(window, "buttonSubmit").PerformClick();
-
-            RobotSession.WaitFor(() => orders.Orders.Any(o => o.Symbol == "XOM"), "no order from the trade entry window");
-            TradeOrder order = orders.Orders.Single(o => o.Symbol == "XOM");
+            TradeOrder order = SubmitTradeEntry(window, robot, orders, "XOM", "Sell", 60);
             Assert.False(order.Buy);
             Assert.Equal(60, order.OriginalShares);
             Assert.Equal(TradeType.Market, order.TradeType);

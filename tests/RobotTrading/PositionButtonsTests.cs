@@ -66,16 +66,22 @@ namespace Tests.RobotTrading
             _grid = _session.OpenWidget<PositionsGrid>(BrokerManagerWidget.Positions);
         }
 
-        [Fact]
-        public void AnAddedPositionIsFlattened()
+        /// <summary>Adds 100 AAPL at 188.50 and flattens it with the grid's Flatten button.</summary>
+        private void AddAndFlattenAapl()
         {
-            Open();
             AddPosition("AAPL", "100", "188.50");
             WaitForShares("AAPL", 100);
             Assert.Equal(188.50m, Position("AAPL").AverageCost);
 
             Grid("positionsGrid_ModifyPosition", Position("AAPL"), -100d, CyleNia.TIProGUI.TradeOrderSource.ButtonFlatten);
             WaitForShares("AAPL", 0);
+        }
+
+        [Fact]
+        public void AnAddedPositionIsFlattened()
+        {
+            Open();
+            AddAndFlattenAapl();
         }
 
         /// <summary>
@@ -87,10 +93,7 @@ namespace Tests.RobotTrading
         {
             Open();
             TradingSummary summary = _session.OpenWidget<TradingSummary>(BrokerManagerWidget.Summary);
-            AddPosition("AAPL", "100", "188.50");
-            WaitForShares("AAPL", 100);
-            Grid("positionsGrid_ModifyPosition", Position("AAPL"), -100d, CyleNia.TIProGUI.TradeOrderSource.ButtonFlatten);
-            WaitForShares("AAPL", 0);
+            AddAndFlattenAapl();
 
             var rows = RobotSession.Field<System.ComponentModel.BindingList<TradingSummary.AccountSummary>>(summary, "_summaries");
             RobotSession.WaitFor(() => rows.Count == 1 && rows[0].SharesTraded == Position("AAPL").SharesTraded && rows[0].SharesTraded > 0, "the summary did not count the traded shares");

@@ -169,7 +169,7 @@ namespace DataServer
             row.SetAttribute("SYMBOL", symbol["D_Symbol"]);
             string exchange;
             row.SetAttribute("EXCHANGE", symbol.TryGetValue("D_Exch", out exchange) ? exchange : "");
-            foreach (string code in new[] { "Price" }.Concat(columns))
+            foreach (string code in columns)
             {
                 string value;
                 if (symbol.TryGetValue(code, out value))
