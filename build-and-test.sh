@@ -46,6 +46,9 @@ for group in open("TestResults/groups.txt").read().split():
         failed += 1
         continue
     a = ET.parse(path).getroot().find("assembly")
+    for t in a.iter("test"):
+        if t.get("result") == "Fail":
+            print(f"{group}: failed: {t.get('name')}")
     passed += int(a.get("passed")); failed += int(a.get("failed")); skipped += int(a.get("skipped"))
 print(f"{passed} passed, {failed} failed, {skipped} skipped")
 sys.exit(1 if failed else 0)
