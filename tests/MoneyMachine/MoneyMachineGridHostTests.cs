@@ -6,14 +6,17 @@ using CyleNia.TIProGUI;
 using EvvoTia;
 using EvvoTia.MoneyMachine.Ports;
 using Tests.RobotTrading;
+using Tests.MoneyMachine;
 using Xunit;
 
-namespace Tests.MoneyMachine
+namespace Tests.MoneyMachineOpenMarket
 {
     /// <summary>
     /// The classic Robot's host of the Money Machine (the positions grid's PositionsGridHost): a
     /// session started on the settings saved through the grid's settings form, with the grid's
-    /// host, as the grid's start button starts it, tells the grid what it does.
+    /// host, as the grid's start button starts it, tells the grid what it does. The settings form
+    /// takes start times only within the session under way, so these run with the clock in
+    /// market hours.
     /// </summary>
     [Collection("DalneVia")]
     public class MoneyMachineGridHostTests : IDisposable

@@ -8,15 +8,18 @@ using CyleNia.TIProGUI;
 using EvvoTia;
 using Newtonsoft.Json;
 using Tests.RobotTrading;
+using Tests.MoneyMachine;
 using Xunit;
 
-namespace Tests.MoneyMachine
+namespace Tests.MoneyMachineOpenMarket
 {
     /// <summary>
     /// The Money Machine settings as the positions grid's settings button opens them: a rule and
     /// a filter are picked and values typed into the form's own controls, "Save As New" stores
     /// them as a profile on the data-server stand-in and in the grid's settings, and the form
-    /// opened again shows them.
+    /// opened again shows them. The form takes start times from the open to 7 PM of the session
+    /// under way (before the pre-market that is the day before), so these run with the clock in
+    /// market hours.
     /// </summary>
     public class MoneyMachineSettingsFormTests : IDisposable
     {
