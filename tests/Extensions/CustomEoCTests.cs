@@ -12,6 +12,7 @@ using CyleNia.MiscSupport;
 using CyleNia.ServerConnection;
 using CyleNia.TIProData;
 using CyleNia.TIProGUI;
+using CyleNia.TIProGUI.EocV2;
 using CyleNia.XML;
 using DataServer;
 using Xunit;
@@ -202,6 +203,27 @@ namespace Tests.Extensions
             // Each value fits its column (the header wraps instead).
             Assert.All(grid.Rows.Cast<DataGridViewRow>().SelectMany(r => r.Cells.Cast<DataGridViewCell>()),
                 c => Assert.True(c.OwningColumn.Width >= c.PreferredSize.Width, c.OwningColumn.HeaderText + ": " + c.FormattedValue));
+        }
+
+        [Fact]
+        public void TheV2PreviewWindowShowsItsAlertsTimes()
+        {
+            _server.Data.Grant("trader", "rbi_gbi");
+            // The window that the main program's "Premium RBI and GBI v2" menu opens for GBI 30 (preview).
+            EocWindowV2 window = new EocWindowV2(_master, EocKind.FromCode("preview_GBI30"));
+            window.Show();
+            try
+            {
+                DataGridView grid = ControlTree.All(window).OfType<DataGridView>().Single();
+                WaitFor(() => grid.Rows.Count > 0, "no alerts");
+                // On the market's clock, as the classic window shows it.
+                double late = (ServerFormats.Now.TimeOfDay - TimeSpan.Parse(Convert.ToString(grid.Rows[0].Cells["time"].FormattedValue))).TotalSeconds;
+                Assert.InRange((late + 86400) % 86400, 0, 60);
+            }
+            finally
+            {
+                window.Close();
+            }
         }
 
         /// <summary>

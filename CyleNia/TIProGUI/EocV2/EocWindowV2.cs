@@ -35,8 +35,10 @@ namespace CyleNia.TIProGUI.EocV2
                 if (e.RowIndex < 0 || e.RowIndex >= _rows.Count)
                     return;
                 RowData row = _rows[e.RowIndex];
+                // An end-of-candle alert carries its time as the D_Time column (New York time),
+                // which the classic window shows too; it has no TIME field.
                 e.Value = grid.Columns[e.ColumnIndex].Name == "time"
-                    ? CommonAlertFields.GetTime(row)?.ToString("T") ?? ""
+                    ? row.GetAsString("D_Time", "")
                     : grid.Columns[e.ColumnIndex].Name == "symbol" ? row.GetSymbol("") : row.GetAsString("price", "");
             };
             grid.DataSource = _rows;
