@@ -77,6 +77,12 @@ namespace CyleNia.TIProGUI
             _valueLabel.Text = price.ToString("N2", CultureInfo.CurrentCulture) + " " + change.ToString("+0.00;-0.00;0.00", CultureInfo.CurrentCulture)
                 + " (" + percent.ToString("+0.00;-0.00;0.00", CultureInfo.CurrentCulture) + "%)";
             _valueLabel.ForeColor = change > 0 ? Color.Green : change < 0 ? Color.Red : ForeColor;
+            // The strip that hosts the panel does not size it again when the values widen it.
+            if (Size != PreferredSize)
+            {
+                Size = PreferredSize;
+                Parent?.PerformLayout();
+            }
         }
 
         protected override void Dispose(bool disposing)
