@@ -134,5 +134,22 @@ namespace Tests.Main
                 });
             }
         }
+
+        [Fact]
+        public void TheIndexStripShowsTheIndicesValues()
+        {
+            using (MainProgram program = new MainProgram())
+            {
+                program.Run(() =>
+                {
+                    Func<IndexPanel> spy = () => program.Menu.Items.OfType<ToolStripControlHost>()
+                        .Select(host => host.Control).OfType<IndexPanel>().FirstOrDefault(panel => panel.GetSymbol() == "SPY");
+                    Func<Label> value = () => spy()?.Controls.OfType<Label>().Last();
+                    Assert.True(MainProgram.PumpUntil(() => value() != null && value().Text.EndsWith("%)")), value()?.Text);
+                    Assert.True(MainProgram.PumpUntil(() => spy().ClientRectangle.Contains(value().Bounds)),
+                        "the value " + value().Bounds + " is drawn within the panel " + spy().ClientRectangle);
+                });
+            }
+        }
     }
 }
