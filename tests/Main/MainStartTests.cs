@@ -2,8 +2,10 @@ using System;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using System.Xml;
+using CyleNia.TIProData;
 using CyleNia.TIProGUI;
 using Xunit;
 
@@ -131,6 +133,28 @@ namespace Tests.Main
                     ToolStripMenuItem upgrade = program.Item("upgradeNowToolStripMenuItem");
                     Assert.True(MainProgram.PumpUntil(() => upgrade.Available));
                     Assert.Equal("Upgrade Now", upgrade.Text);
+                });
+            }
+        }
+
+        [Fact]
+        public void TheIndexStripShowsTheIndicesValues()
+        {
+            // The earlier tests' main forms were thrown away, not closed: their strip's handler,
+            // which the closing takes off, would fail first and keep the index data from this one;
+            // and the quotes go through the process's first connection, which is this program's.
+            typeof(IndexManager).GetField("receiveIndexEvent", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(IndexManager.Instance, null);
+            typeof(ConnectionMaster).GetField("_first", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+            using (MainProgram program = new MainProgram())
+            {
+                program.Run(() =>
+                {
+                    Func<IndexPanel> spy = () => program.Menu.Items.OfType<ToolStripControlHost>()
+                        .Select(host => host.Control).OfType<IndexPanel>().FirstOrDefault(panel => panel.GetSymbol() == "SPY");
+                    Func<Label> value = () => spy()?.Controls.OfType<Label>().Last();
+                    Assert.True(MainProgram.PumpUntil(() => value() != null && value().Text.EndsWith("%)")), value()?.Text);
+                    Assert.True(MainProgram.PumpUntil(() => spy().ClientRectangle.Contains(value().Bounds)),
+                        "the value " + value().Bounds + " is drawn within the panel " + spy().ClientRectangle);
                 });
             }
         }
