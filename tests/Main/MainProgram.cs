@@ -294,8 +294,9 @@ namespace Tests.Main
                     // A process runs one main form; the layout manager, one a process too, keeps
                     // its handlers, which are taken off here for the next test's program.
                     Unhook(LayoutManager.Instance(), Form);
-                    // As its closing does: the index strip stops listening.
+                    // As its closing does: the index strip stops listening and lets go of the form.
                     IndexManager.Instance.UnsubscribeToUpdates();
+                    Unhook(IndexManager.Instance, Form);
                     // The extensions it loaded leave with it.
                     foreach (IRowDataExtension extension in GuiEnvironment.RowDataExtensions.Except(_rowDataExtensions).ToList())
                         GuiEnvironment.RowDataExtensions.Remove(extension);
@@ -305,6 +306,8 @@ namespace Tests.Main
                 GuiEnvironment.LimitAlertsMessageManager?.StopListening();
                 GuiEnvironment.LimitAlertsMessageManager = null;
                 (_master as CyleNia.TIProData.ConnectionMaster)?.ConnectionBase.Reset();
+                // The quotes go through the process's first connection: the next program's is.
+                typeof(CyleNia.TIProData.ConnectionMaster).GetField("_first", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
             }
             finally
             {

@@ -2,10 +2,8 @@ using System;
 using System.Drawing;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Windows.Forms;
 using System.Xml;
-using CyleNia.TIProData;
 using CyleNia.TIProGUI;
 using Xunit;
 
@@ -140,11 +138,6 @@ namespace Tests.Main
         [Fact]
         public void TheIndexStripShowsTheIndicesValues()
         {
-            // The earlier tests' main forms were thrown away, not closed: their strip's handler,
-            // which the closing takes off, would fail first and keep the index data from this one;
-            // and the quotes go through the process's first connection, which is this program's.
-            typeof(IndexManager).GetField("receiveIndexEvent", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(IndexManager.Instance, null);
-            typeof(ConnectionMaster).GetField("_first", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
             using (MainProgram program = new MainProgram())
             {
                 program.Run(() =>
