@@ -514,9 +514,10 @@ namespace AIStrategyWindow
                                                             );
 
             tile.Top = 10;
-            // Tiles sit side by side with a left margin for the scroll arrows. For example, slot 2
-            // is at 2*260+60 = 580.
-            tile.Left = TILES_WIDTH * chartCt + TILES_MARGIN;
+            // Tiles sit side by side with a left margin for the scroll arrows, the measured tile
+            // width plus 9 apart, as CalculateChartsToDisplay counts them (the tile scales with its
+            // font). For example, with a 251 tile slot 2 is at 2*260+60 = 580.
+            tile.Left = (tile.Width + 9) * chartCt + TILES_MARGIN;
 
             tile.GetCompanyName();
 

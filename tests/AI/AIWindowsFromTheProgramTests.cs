@@ -224,5 +224,26 @@ namespace Tests.AI
                 window.Close();
             }
         }
+
+        [Fact]
+        public void TheLongTermWindowsChartCardsDoNotOverlap()
+        {
+            UseThisStandInForTheFirstConnection();
+            LongTermStrategyTradesForm window = Open<LongTermStrategyTradesForm>("Premium AI &Long Term Strategy Trades Window");
+            try
+            {
+                Func<List<LongTermStrategyTradeTileControl>> cards = () => ControlTree.All(window).OfType<LongTermStrategyTradeTileControl>().ToList();
+                Check(() => cards().Count >= 2, "fewer than two chart cards");
+                List<LongTermStrategyTradeTileControl> shown = cards().OrderBy(c => c.Left).ToList();
+                for (int i = 1; i < shown.Count; i++)
+                {
+                    Assert.False(shown[i - 1].Bounds.IntersectsWith(shown[i].Bounds), shown[i - 1].Bounds + " overlaps " + shown[i].Bounds);
+                }
+            }
+            finally
+            {
+                window.Close();
+            }
+        }
     }
 }
