@@ -736,6 +736,18 @@ namespace CyleNia.TIProGUI
             }
         }
 
+        /// <summary>
+        /// A chart put in a tile (TopLevel false) shows with the tile.
+        /// </summary>
+        protected override void OnParentChanged(EventArgs e)
+        {
+            base.OnParentChanged(e);
+            if (!TopLevel && Parent != null)
+            {
+                Visible = true;
+            }
+        }
+
         protected override void OnFormClosed(FormClosedEventArgs e)
         {
             _quotes?.Dispose();

@@ -226,7 +226,7 @@ namespace Tests.AI
         }
 
         [Fact]
-        public void TheLongTermWindowsChartCardsDoNotOverlap()
+        public void TheLongTermWindowsChartCardsShowTheirChartsSideBySide()
         {
             UseThisStandInForTheFirstConnection();
             LongTermStrategyTradesForm window = Open<LongTermStrategyTradesForm>("Premium AI &Long Term Strategy Trades Window");
@@ -235,9 +235,10 @@ namespace Tests.AI
                 Func<List<LongTermStrategyTradeTileControl>> cards = () => ControlTree.All(window).OfType<LongTermStrategyTradeTileControl>().ToList();
                 Check(() => cards().Count >= 2, "fewer than two chart cards");
                 List<LongTermStrategyTradeTileControl> shown = cards().OrderBy(c => c.Left).ToList();
-                for (int i = 1; i < shown.Count; i++)
+                for (int i = 0; i < shown.Count; i++)
                 {
-                    Assert.False(shown[i - 1].Bounds.IntersectsWith(shown[i].Bounds), shown[i - 1].Bounds + " overlaps " + shown[i].Bounds);
+                    Assert.True(shown[i].ChartPanel.Controls.OfType<Charts>().Single().Visible, shown[i].Symbol + "'s chart is hidden");
+                    Assert.False(i > 0 && shown[i - 1].Bounds.IntersectsWith(shown[i].Bounds), shown[i].Symbol + "'s card overlaps the one before it");
                 }
             }
             finally
