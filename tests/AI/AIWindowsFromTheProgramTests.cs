@@ -224,5 +224,27 @@ namespace Tests.AI
                 window.Close();
             }
         }
+
+        [Fact]
+        public void TheLongTermWindowsChartCardsShowTheirChartsSideBySide()
+        {
+            UseThisStandInForTheFirstConnection();
+            LongTermStrategyTradesForm window = Open<LongTermStrategyTradesForm>("Premium AI &Long Term Strategy Trades Window");
+            try
+            {
+                Func<List<LongTermStrategyTradeTileControl>> cards = () => ControlTree.All(window).OfType<LongTermStrategyTradeTileControl>().ToList();
+                Check(() => cards().Count >= 2, "fewer than two chart cards");
+                List<LongTermStrategyTradeTileControl> shown = cards().OrderBy(c => c.Left).ToList();
+                for (int i = 0; i < shown.Count; i++)
+                {
+                    Assert.True(shown[i].ChartPanel.Controls.OfType<Charts>().Single().Visible, shown[i].Symbol + "'s chart is hidden");
+                    Assert.False(i > 0 && shown[i - 1].Bounds.IntersectsWith(shown[i].Bounds), shown[i].Symbol + "'s card overlaps the one before it");
+                }
+            }
+            finally
+            {
+                window.Close();
+            }
+        }
     }
 }
