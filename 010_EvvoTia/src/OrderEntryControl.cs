@@ -625,14 +625,10 @@ namespace EvvoTia
         {
             decimal val;
 
-            val = 0;
-
-            decimal.TryParse(txtQuantity.Text,
-                out val);
-
-            // Only values inside the spinner's range are copied into it, because the Value setter
-            // throws outside that range. "Quantity", "Price" and other placeholders parse as 0.
-            if (val >= numQuantity.Minimum && val <= numQuantity.Maximum)
+            // Only numbers inside the spinner's range are copied into it, because the Value setter
+            // throws outside that range. An empty box or the "Quantity" placeholder is not copied:
+            // as 0 it would come back into the box through numQuantity_ValueChanged.
+            if (decimal.TryParse(txtQuantity.Text, out val) && val >= numQuantity.Minimum && val <= numQuantity.Maximum)
             {
                 numQuantity.Value = val;
             }
@@ -2342,10 +2338,10 @@ namespace EvvoTia
                 return;
 
             // The guard flag stops this assignment from re-entering the handler. Pasted commas are
-            // stripped, so "1,000" becomes "1000".
+            // stripped, so "1,000" becomes "1000"; the "Quantity" placeholder is kept.
             string filtered = new string(txtQuantity.Text.Where(c => char.IsDigit(c) || c == '.').ToArray());
 
-            if (txtQuantity.Text != filtered)
+            if (txtQuantity.Text != filtered && txtQuantity.Text != "Quantity")
             {
                 _settingQuantity = true;
                 txtQuantity.Text = filtered;

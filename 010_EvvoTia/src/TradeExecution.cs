@@ -33,6 +33,7 @@ namespace EvvoTia
 
         public string ExecId { get => _execId; set => _execId = value; }
         public string OrderId { get => _orderId; set => _orderId = value; }
+        [ColumnInfo(DisplayName = "Symbol", SizeHint = "SymbolXX")]
         public string Symbol { get => _symbol; set => _symbol = value; }
         private string _entryMethod { get; set; }
         [ColumnInfo(DisplayName = "Entry Method", SizeHint = "XXXXXXXXXXX", DefaultVisible = false)]

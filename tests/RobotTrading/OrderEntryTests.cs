@@ -53,6 +53,28 @@ namespace Tests.RobotTrading
             Assert.Same(paper, order.Broker);
         }
 
+        /// <summary>
+        /// An emptied quantity box shows its placeholder again when left, and is empty, not "0",
+        /// when entered again after a quantity was typed and pointed at.
+        /// </summary>
+        [Fact]
+        public void TheQuantityBoxEmptiedAndEnteredAgainIsNotSetToZero()
+        {
+            _session.OpenRobot();
+            RobotMenuItem("orderEntryNewToolStripMenuItem").PerformClick();
+            OrderEntryForm window = Application.OpenForms.OfType<OrderEntryForm>().Single();
+            OrderEntryControl ticket = window.ShowNewOrderEntryControl ? window.OrderEntryControl : window.OrderEntry;
+            TextBox quantity = RobotSession.Field<TextBox>(ticket, "txtQuantity");
+
+            quantity.Text = "40";
+            RobotSession.Raise(quantity, "OnMouseEnter", EventArgs.Empty);
+            quantity.Text = "";
+            RobotSession.Raise(quantity, "OnLeave", EventArgs.Empty);
+            Assert.Equal("Quantity", quantity.Text);
+            RobotSession.Raise(quantity, "OnEnter", EventArgs.Empty);
+            Assert.Equal("", quantity.Text);
+        }
+
         [Fact]
         public void AnOrderConfirmationAnsweredNoSendsNothing()
         {

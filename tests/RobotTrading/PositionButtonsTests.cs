@@ -84,6 +84,21 @@ namespace Tests.RobotTrading
             AddAndFlattenAapl();
         }
 
+        /// <summary>The Executions grid lists the fills with their symbol in its first column.</summary>
+        [Fact]
+        public void TheExecutionsGridShowsTheSymbolOfEachFill()
+        {
+            Open();
+            ExecutionsGrid executions = _session.OpenWidget<ExecutionsGrid>(BrokerManagerWidget.Executions);
+            AddAndFlattenAapl();
+
+            DataGridView view = executions.getDataGridView();
+            RobotSession.WaitFor(() => view.Rows.Count > 0, "no execution listed");
+            DataGridViewColumn first = view.Columns.Cast<DataGridViewColumn>().Where(c => c.Visible).OrderBy(c => c.DisplayIndex).First();
+            Assert.Equal("Symbol", first.HeaderText);
+            Assert.Equal("AAPL", ((CyleNia.MiscSupport.RowData)((System.Collections.IList)view.DataSource)[0]).GetAsString(first.Name, ""));
+        }
+
         /// <summary>
         /// The Trading Summary counts the shares bought and sold, as the positions' Shares Traded
         /// does, not the net shares of the day (none after a round trip).
