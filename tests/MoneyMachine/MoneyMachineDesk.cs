@@ -110,7 +110,8 @@ namespace Tests.MoneyMachine
             IBroker paper = Private<Dictionary<string, IBroker>>(Robot, "_brokerInterfaces").Values.First(b => b.InternalCode() == brokerCode);
             paper.Connect();
             _broker = paper;
-            Wait(() => Accounts.Any(a => a.Broker == paper), 15000);
+            // A session starts only once the broker's positions and executions are in.
+            Wait(() => Accounts.Any(a => a.Broker == paper) && !Robot.BrokerInitializing(), 15000);
             Account = Accounts.First(a => a.Broker == paper);
             // The positions grid tells the session of its fills (PositionsGrid._orders_ListChanged);
             // the grid holds a Chart, which Mono cannot build, so the desk passes them on as it does.
