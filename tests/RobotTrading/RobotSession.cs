@@ -95,7 +95,8 @@ namespace Tests.RobotTrading
             ToolStripMenuItem connect = paper.DropDownItems.OfType<ToolStripMenuItem>().First(i => i.Text == "Connect");
             connect.PerformClick();
             IBroker broker = Robot.BROKERS.Last(b => b.InternalCode() == "PAP");
-            WaitFor(() => broker.IsConnected() && Robot.GetSimulatedAccount != null, "paper broker did not connect");
+            // Connected once its account, positions and executions are in.
+            WaitFor(() => broker.IsConnected() && Robot.GetSimulatedAccount != null && !Robot.BrokerInitializing(), "paper broker did not connect");
             return broker;
         }
 
