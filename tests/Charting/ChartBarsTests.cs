@@ -89,7 +89,7 @@ namespace Tests.Charting
         [Fact]
         public void ASymbolWithNoBarsAnswersNone()
         {
-            BarsResult result = Ask(new BarsRequest { Symbol = "NVDA", Minutes = 5 });
+            BarsResult result = Ask(new BarsRequest { Symbol = "QQQ", Minutes = 5 });
 
             Assert.False(result.Failed);
             Assert.Empty(result.Bars);
