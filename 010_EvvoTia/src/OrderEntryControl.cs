@@ -657,12 +657,9 @@ namespace EvvoTia
         {
             decimal val;
 
-            val = 0;
-
-            decimal.TryParse(txtPrice.Text,
-                out val);
-
-            if (val >= numPrice.Minimum && val <= numPrice.Maximum)
+            // An empty box or a placeholder is not copied: as 0 it would come back into the box
+            // through numPrice_ValueChanged.
+            if (decimal.TryParse(txtPrice.Text, out val) && val >= numPrice.Minimum && val <= numPrice.Maximum)
             {
                 numPrice.Value = val;
                 SetBracketOrderFieldsToDefault();
@@ -685,12 +682,9 @@ namespace EvvoTia
         {
             decimal val;
 
-            val = 0;
-
-            decimal.TryParse(txtStop.Text,
-                out val);
-
-            if (val >= numStop.Minimum && val <= numStop.Maximum)
+            // An empty box or a placeholder is not copied: as 0 it would come back into the box
+            // through numStop_ValueChanged.
+            if (decimal.TryParse(txtStop.Text, out val) && val >= numStop.Minimum && val <= numStop.Maximum)
             {
                 numStop.Value = val;
             }
@@ -711,12 +705,9 @@ namespace EvvoTia
         {
             decimal val;
 
-            val = 0;
-
-            decimal.TryParse(txtLimit.Text,
-                out val);
-
-            if (val >= numLimit.Minimum && val <= numLimit.Maximum)
+            // An empty box or a placeholder is not copied: as 0 it would come back into the box
+            // through numLimit_ValueChanged.
+            if (decimal.TryParse(txtLimit.Text, out val) && val >= numLimit.Minimum && val <= numLimit.Maximum)
             {
                 numLimit.Value = val;
             }

@@ -75,6 +75,49 @@ namespace Tests.RobotTrading
             Assert.Equal("", quantity.Text);
         }
 
+        /// <summary>A limit order's emptied price box shows its placeholder when left, not "0.00".</summary>
+        [Fact]
+        public void ThePriceBoxEmptiedAndLeftIsNotSetToZero()
+        {
+            _session.OpenRobot();
+            RobotMenuItem("orderEntryNewToolStripMenuItem").PerformClick();
+            OrderEntryForm window = Application.OpenForms.OfType<OrderEntryForm>().Single();
+            OrderEntryControl ticket = window.ShowNewOrderEntryControl ? window.OrderEntryControl : window.OrderEntry;
+            RobotSession.Field<ComboBox>(ticket, "cboOrderType").SelectedItem = "Limit";
+            TextBox price = RobotSession.Field<TextBox>(ticket, "txtPrice");
+
+            price.Text = "25";
+            RobotSession.Raise(price, "OnMouseEnter", EventArgs.Empty);
+            price.Text = "";
+            RobotSession.Raise(price, "OnLeave", EventArgs.Empty);
+            Assert.Equal("Price", price.Text);
+        }
+
+        /// <summary>
+        /// A stop-limit order's emptied stop and limit boxes keep their placeholders when pointed at
+        /// again after a price was typed and pointed at.
+        /// </summary>
+        [Fact]
+        public void TheStopAndLimitBoxesEmptiedAndPointedAtAgainAreNotSetToZero()
+        {
+            _session.OpenRobot();
+            RobotMenuItem("orderEntryNewToolStripMenuItem").PerformClick();
+            OrderEntryForm window = Application.OpenForms.OfType<OrderEntryForm>().Single();
+            OrderEntryControl ticket = window.ShowNewOrderEntryControl ? window.OrderEntryControl : window.OrderEntry;
+            RobotSession.Field<ComboBox>(ticket, "cboOrderType").SelectedItem = "Stp Lmt";
+
+            foreach (string name in new[] { "Stop", "Limit" })
+            {
+                TextBox box = RobotSession.Field<TextBox>(ticket, "txt" + name);
+                box.Text = "30";
+                RobotSession.Raise(box, "OnMouseEnter", EventArgs.Empty);
+                box.Text = "";
+                RobotSession.Raise(box, "OnLeave", EventArgs.Empty);
+                RobotSession.Raise(box, "OnMouseEnter", EventArgs.Empty);
+                Assert.Equal(name, box.Text);
+            }
+        }
+
         [Fact]
         public void AnOrderConfirmationAnsweredNoSendsNothing()
         {
