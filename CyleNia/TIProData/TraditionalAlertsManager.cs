@@ -11,7 +11,9 @@ namespace CyleNia.TIProData
     /// The alerts of the server's fixed categories (e.g. "tipro-RBI5"), as opposed to alerts of a config
     /// (IConnectionMaster.TraditionalAlertsManager). Windows subscribe to a category with a handler; the
     /// category is asked of the server once, while it has handlers, and each alert goes to every handler of
-    /// its category as a message that ParseOneRow reads. A lost connection subscribes again; a category the
+    /// its category as a message that ParseOneRow reads. A handler that joins after the server has answered
+    /// asks it once more for itself, for the alerts that the earlier handlers got at first (the server sends
+    /// each subscription the alerts in force, then the new ones). A lost connection subscribes again; a category the
     /// server refuses (not authorized) is dropped until subscribed again.
     /// <para>On the wire: command "traditional_alerts" with category, streaming. Each reply is
     /// &lt;API type="traditional_alerts"&gt; with a ROW for each alert, its fields as attributes (symbol,
@@ -23,6 +25,7 @@ namespace CyleNia.TIProData
         {
             public readonly List<TraditionalAlertHandler> Handlers = new List<TraditionalAlertHandler>();
             public TalkWithServer.CancelToken CancelToken;
+            public bool Answered;
         }
 
         private readonly ISendManager _sendManager;
@@ -43,6 +46,7 @@ namespace CyleNia.TIProData
             if (string.IsNullOrEmpty(category) || null == handler)
                 return;
             TalkWithServer.CancelToken cancelToken = null;
+            bool late;
             lock (_lock)
             {
                 Subscription subscription;
@@ -57,9 +61,12 @@ namespace CyleNia.TIProData
                     cancelToken = new TalkWithServer.CancelToken();
                     subscription.CancelToken = cancelToken;
                 }
+                late = subscription.Answered && null == cancelToken;
             }
             if (null != cancelToken)
                 Send(category, cancelToken);
+            else if (late)
+                SendOnce(category, handler);
         }
 
         /// <summary>
@@ -140,9 +147,35 @@ namespace CyleNia.TIProData
                 _sendManager.CancelMessage(cancelToken);
                 return;
             }
+            lock (_lock)
+            {
+                Subscription subscription;
+                if (_subscriptions.TryGetValue(category, out subscription))
+                    subscription.Answered = true;
+            }
             foreach (XmlNode row in api.SelectNodes("ROW"))
                 foreach (TraditionalAlertHandler handler in handlers)
                     handler(category, row.OuterXml);
+        }
+
+        /// <summary>
+        /// The server's first answer to a request of the handler's own, to that handler only (while it is
+        /// still subscribed); the request ends with it.
+        /// </summary>
+        private void SendOnce(string category, TraditionalAlertHandler handler)
+        {
+            TalkWithServer.CancelToken cancelToken = new TalkWithServer.CancelToken();
+            _sendManager.SendMessage(TalkWithServer.CreateMessage("command", "traditional_alerts", "category", category), (body, clientId) =>
+            {
+                _sendManager.CancelMessage(cancelToken);
+                XmlNode api = XmlHelper.Get(body)?.DocumentElement;
+                Subscription subscription;
+                lock (_lock)
+                    if (null == api || !_subscriptions.TryGetValue(category, out subscription) || !subscription.Handlers.Contains(handler))
+                        return;
+                foreach (XmlNode row in api.SelectNodes("ROW"))
+                    handler(category, row.OuterXml);
+            }, true, null, cancelToken);
         }
     }
 }

@@ -206,7 +206,7 @@ namespace Tests.Extensions
         }
 
         [Fact]
-        public void TheV2PreviewWindowShowsItsAlertsTimes()
+        public void TheV2PreviewWindowShowsItsAlertsTimesAndAClassicOneBesideItFills()
         {
             _server.Data.Grant("trader", "rbi_gbi");
             // The window that the main program's "Premium RBI and GBI v2" menu opens for GBI 30 (preview).
@@ -219,6 +219,11 @@ namespace Tests.Extensions
                 // On the market's clock, as the classic window shows it.
                 double late = (ServerFormats.Now.TimeOfDay - TimeSpan.Parse(Convert.ToString(grid.Rows[0].Cells["time"].FormattedValue))).TotalSeconds;
                 Assert.InRange((late + 86400) % 86400, 0, 60);
+
+                // A classic window of the category, opened beside it, gets the alerts in force too.
+                GuiEnvironment.Authorizations["rbi_gbi"] = true;
+                CustomEoC classic = Open("GBI &30");
+                WaitFor(() => Symbols(classic).Contains("TSLA") && Symbols(classic).Contains("GME"), "no alerts in the classic window");
             }
             finally
             {
