@@ -110,11 +110,12 @@ namespace CyleNia.TIProGUI
             XmlElement root = document.CreateElement(LAYOUT);
             document.AppendChild(root);
             SpecialSaveLayout?.Invoke(root);
-            // Dock windows come first, so that a restore has them before the windows in them.
+            // Dock windows come first, so that a restore has them before the windows in them. A
+            // window held inside another (not top-level) is its holder's to save.
             List<Form> forms = GuiEnvironment.OpenForms();
             List<MainDockForm> docks = forms.OfType<MainDockForm>().ToList();
             IEnumerable<Form> ordered = docks.Cast<Form>()
-                .Concat(forms.Where(form => !(form is MainDockForm)))
+                .Concat(forms.Where(form => !(form is MainDockForm) && form.TopLevel))
                 .Concat(docks.SelectMany(dock => dock.ChildForms))
                 .Distinct();
             foreach (Form form in ordered)

@@ -240,6 +240,8 @@ namespace Tests.AI
                     Assert.True(shown[i].ChartPanel.Controls.OfType<Charts>().Single().Visible, shown[i].Symbol + "'s chart is hidden");
                     Assert.False(i > 0 && shown[i - 1].Bounds.IntersectsWith(shown[i].Bounds), shown[i].Symbol + "'s card overlaps the one before it");
                 }
+                // The cards' charts are the window's own: a saved layout holds no chart windows of them.
+                Assert.Empty(LayoutManager.Instance().SaveAll().SelectNodes("//WINDOW[@FORM_TYPE='" + Charts.FORM_TYPE + "']"));
             }
             finally
             {
