@@ -35,9 +35,7 @@ namespace Tests.RobotTrading
             IBroker paper = _session.ConnectPaper();
             OrdersGrid orders = _session.OpenWidget<OrdersGrid>(BrokerManagerWidget.Orders);
 
-            RobotMenuItem("orderEntryNewToolStripMenuItem").PerformClick();
-            OrderEntryForm window = Application.OpenForms.OfType<OrderEntryForm>().Single();
-            OrderEntryControl ticket = window.ShowNewOrderEntryControl ? window.OrderEntryControl : window.OrderEntry;
+            OrderEntryControl ticket = _session.OpenOrderEntry();
             RobotSession.Field<SymbolLookupCombo>(ticket, "_symbolLookup").SetSymbol("F", true, false);
             RobotSession.Field<TextBox>(ticket, "txtQuantity").Text = "300";
             ticket.OrderAccount = robot.GetSimulatedAccount;
@@ -61,9 +59,7 @@ namespace Tests.RobotTrading
         public void TheQuantityBoxEmptiedAndEnteredAgainIsNotSetToZero()
         {
             _session.OpenRobot();
-            RobotMenuItem("orderEntryNewToolStripMenuItem").PerformClick();
-            OrderEntryForm window = Application.OpenForms.OfType<OrderEntryForm>().Single();
-            OrderEntryControl ticket = window.ShowNewOrderEntryControl ? window.OrderEntryControl : window.OrderEntry;
+            OrderEntryControl ticket = _session.OpenOrderEntry();
             TextBox quantity = RobotSession.Field<TextBox>(ticket, "txtQuantity");
 
             quantity.Text = "40";
@@ -80,9 +76,7 @@ namespace Tests.RobotTrading
         public void ThePriceBoxEmptiedAndLeftIsNotSetToZero()
         {
             _session.OpenRobot();
-            RobotMenuItem("orderEntryNewToolStripMenuItem").PerformClick();
-            OrderEntryForm window = Application.OpenForms.OfType<OrderEntryForm>().Single();
-            OrderEntryControl ticket = window.ShowNewOrderEntryControl ? window.OrderEntryControl : window.OrderEntry;
+            OrderEntryControl ticket = _session.OpenOrderEntry();
             RobotSession.Field<ComboBox>(ticket, "cboOrderType").SelectedItem = "Limit";
             TextBox price = RobotSession.Field<TextBox>(ticket, "txtPrice");
 
@@ -101,9 +95,7 @@ namespace Tests.RobotTrading
         public void TheStopAndLimitBoxesEmptiedAndPointedAtAgainAreNotSetToZero()
         {
             _session.OpenRobot();
-            RobotMenuItem("orderEntryNewToolStripMenuItem").PerformClick();
-            OrderEntryForm window = Application.OpenForms.OfType<OrderEntryForm>().Single();
-            OrderEntryControl ticket = window.ShowNewOrderEntryControl ? window.OrderEntryControl : window.OrderEntry;
+            OrderEntryControl ticket = _session.OpenOrderEntry();
             RobotSession.Field<ComboBox>(ticket, "cboOrderType").SelectedItem = "Stp Lmt";
 
             foreach (string name in new[] { "Stop", "Limit" })
@@ -124,9 +116,7 @@ namespace Tests.RobotTrading
             Robot robot = _session.OpenRobot();
             _session.ConnectPaper();
             OrdersGrid orders = _session.OpenWidget<OrdersGrid>(BrokerManagerWidget.Orders);
-            RobotMenuItem("orderEntryNewToolStripMenuItem").PerformClick();
-            OrderEntryForm window = Application.OpenForms.OfType<OrderEntryForm>().Single();
-            OrderEntryControl ticket = window.ShowNewOrderEntryControl ? window.OrderEntryControl : window.OrderEntry;
+            OrderEntryControl ticket = _session.OpenOrderEntry();
             RobotSession.Field<SymbolLookupCombo>(ticket, "_symbolLookup").SetSymbol("F", true, false);
             ticket.OrderAccount = robot.GetSimulatedAccount;
             RobotSession.Field<Button>(ticket, "btnSell").PerformClick();

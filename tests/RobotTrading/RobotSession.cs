@@ -100,6 +100,16 @@ namespace Tests.RobotTrading
             return broker;
         }
 
+        /// <summary>
+        /// Opens the Order Entry ticket as the window's New menu item does and returns it.
+        /// </summary>
+        public OrderEntryControl OpenOrderEntry()
+        {
+            Field<ToolStripMenuItem>(Robot, "orderEntryNewToolStripMenuItem").PerformClick();
+            OrderEntryForm window = Application.OpenForms.OfType<OrderEntryForm>().Single();
+            return window.ShowNewOrderEntryControl ? window.OrderEntryControl : window.OrderEntry;
+        }
+
         private static void CopyFolder(string from, string to)
         {
             Directory.CreateDirectory(to);

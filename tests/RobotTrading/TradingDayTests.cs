@@ -55,11 +55,7 @@ namespace Tests.RobotTradingOpenMarket
         private TradeExecution Trade(string symbol, int shares, bool buy)
         {
             if (_ticket == null)
-            {
-                RobotSession.Field<ToolStripMenuItem>(_session.Robot, "orderEntryNewToolStripMenuItem").PerformClick();
-                OrderEntryForm window = Application.OpenForms.OfType<OrderEntryForm>().Single();
-                _ticket = window.ShowNewOrderEntryControl ? window.OrderEntryControl : window.OrderEntry;
-            }
+                _ticket = _session.OpenOrderEntry();
             int fills = Executions.Count;
             int logged = LoggedFills();
             RobotSession.Field<SymbolLookupCombo>(_ticket, "_symbolLookup").SetSymbol(symbol, true, false);
