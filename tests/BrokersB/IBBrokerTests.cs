@@ -92,6 +92,9 @@ namespace Tests.BrokersB
             Assert.True(BrokerHost.WaitFor(() => _host.Executions.Any(e => e.Execution.Symbol == "IBHOLD"), TimeSpan.FromSeconds(10)));
             Assert.True(first.Disconnect());
             Assert.False(first.IsConnected());
+            // Messages the first connection read before it closed still reach it, and would mark the
+            // shared position as its own after the new connection's report: let them land first.
+            System.Threading.Thread.Sleep(500);
 
             using (var host = new BrokerHost())
             {
