@@ -355,19 +355,9 @@ namespace EvvoTia.BrokeragePlusV2
             // Restore the saved Closed column order.
             ApplyColumnOrder(DeclaredColumns(grid), BrokeragePlusV2Settings.Instance.PositionsClosedColumnOrder);
 
-            grid.ColumnReordered += (sender, args) =>
-            {
-                // Persist the user's arrangement.
-                IEnumerable<DataGridColumn> targets = (sender as DataGrid)?.Columns.ToArray()
-                    ?? DeclaredColumns(grid);
-                // The order is stored as declared indexes looked up by header text, sorted by
-                // current DisplayIndex. Any header not found in DeclaredIndexByHeader is written
-                // as 9999.
-                BrokeragePlusV2Settings.Instance.PositionsClosedColumnOrder =
-                    string.Join(",", targets.OrderBy(c => c.DisplayIndex)
-                               .Select(c => DeclaredIndexByHeader.TryGetValue(c.Header?.ToString() ?? string.Empty, out int idx) ? idx : 9999));
-                BrokeragePlusV2Settings.Instance.Save();
-            };
+            // Persist the user's arrangement, by declared index (a sorted column's header carries
+            // its arrow, so the header text cannot name it).
+            grid.ColumnReordered += (sender, args) => SavePositionsClosedColumnOrder(grid);
 
             // Symbol is outside ClosedToggleableColumns, so its sort property and base header are
             // set by hand.

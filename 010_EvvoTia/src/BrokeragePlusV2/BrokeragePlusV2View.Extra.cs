@@ -72,9 +72,11 @@ namespace EvvoTia.BrokeragePlusV2
                 {
                     // The pane is looked up again at click time because it may have been closed or
                     // rebuilt since the pill was made; a missing pane still gets a rebuild call.
+                    // The user's pick ends the automatic choice, so the rebuild cannot undo it.
                     if (_extraPositionsPanes.TryGetValue(instanceId, out var r))
-                    { r.StatusMode = m; r.AutoStatusPending = true; }
+                    { r.StatusMode = m; r.AutoStatusPending = false; UpdateExtraPositionsStatusLayout(r); }
                     RebuildExtraPositionsPane(instanceId);
+                    RebuildDockLayout();
                 }, margin);
 
             // One grouped control holding a pill per mode.

@@ -28,15 +28,6 @@ namespace EvvoTia.BrokeragePlusV2
             "+/- Pos ($)", "Max P&L", "Min P&L", "Downside", "Upside"
         };
 
-        /// <summary>The closed grid's columns by header, in the order BuildExtraClosedColumns
-        /// declares them: the indexes its saved column order is written in.</summary>
-        private static readonly Dictionary<string, int> DeclaredIndexByHeader = new[]
-        {
-            "Symbol", "Side", "Qty", "Last", "Entry", "Exit", "Today P&L", "Realized P&L", "Dist From Exit",
-            "Account", "Cost", "Value", "Unrealized", "Bid", "Ask", "Change ($)", "Change (%)", "+/- Pos ($)",
-            "+/- Pos (%)", "Max P&L", "Min P&L", "Total P&L", "Downside", "Upside", "Strategy"
-        }.Select((header, index) => new { header, index }).ToDictionary(x => x.header, x => x.index);
-
         /// <summary>Widths the open columns are sized from, by label; others take 80.</summary>
         private static readonly Dictionary<string, double> OpenWidthByLabel = new Dictionary<string, double>
         {
