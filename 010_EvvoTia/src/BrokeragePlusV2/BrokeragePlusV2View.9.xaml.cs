@@ -520,6 +520,11 @@ namespace EvvoTia.BrokeragePlusV2
             AddAt(Header("Values"), 0, 2);
             AddAt(Header("Chart"), 0, 3);
             var names = new List<(TextBlock Block, Account Account)>(); // refreshed on every popup open
+            void RefreshNames()
+            {
+                foreach (var (block, named) in names)
+                    block.Text = Privacy.ShownName(named);
+            }
             var row = 1;
             foreach (var account in accounts)
             {
@@ -558,8 +563,9 @@ namespace EvvoTia.BrokeragePlusV2
                 };
                 // Without the ThemeCheck resource, the boxes keep the default CheckBox style.
                 if (check != null) { nameToggle.Style = check; toggle.Style = check; chartToggle.Style = check; }
-                nameToggle.Checked += (s, ev) => SetNameHidden(account, true);
-                nameToggle.Unchecked += (s, ev) => SetNameHidden(account, false);
+                // A name toggle changes the names this list shows, so they are written again.
+                nameToggle.Checked += (s, ev) => { SetNameHidden(account, true); RefreshNames(); };
+                nameToggle.Unchecked += (s, ev) => { SetNameHidden(account, false); RefreshNames(); };
                 toggle.Checked += (s, ev) => SetHidden(account, true);
                 toggle.Unchecked += (s, ev) => SetHidden(account, false);
                 chartToggle.Checked += (s, ev) => SetChartHidden(account, true);

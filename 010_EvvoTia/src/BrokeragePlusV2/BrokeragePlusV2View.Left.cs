@@ -118,7 +118,8 @@ namespace EvvoTia.BrokeragePlusV2
                     Content = (chosen ? "✓  " : "     ") + size.Name,
                     Style = (System.Windows.Style)FindResource("MenuRow"),
                 };
-                row.Click += (s, ev) => ApplyHeroScale(scale);
+                // The size is kept, as the grip's drag keeps it.
+                row.Click += (s, ev) => { ApplyHeroScale(scale); SaveHeroScale(); };
                 panel.Children.Add(row);
             }
             // The hint names whichever edge of the bar can be dragged in its current position: the
