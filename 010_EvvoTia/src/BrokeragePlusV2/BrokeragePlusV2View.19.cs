@@ -1,7 +1,37 @@
 // BrokeragePlusV2View.17.cs and .18.cs are kept out of the build: they hold compiler closure classes
-// (*Scope, *Context, ahk) that repeat, in closure form, logic the other pieces hold as lambdas, and
-// nothing creates them. These are the nested types of .18 that the other pieces use, copied here
-// unchanged.
+// (*Scope, *Context, ahk) that nothing creates, of an earlier form of elements the built pieces
+// make with lambdas and local functions. Where each one's logic runs:
+//   RapidBarScope, LimitOutScope: .14 BuildExtraRapidBar, with .RapidBar's RapidBtn, ExtraRapidVerbs,
+//     AskExtraFlatten, AskExtraStop, SelectExtraByType and ReconcileOverflowToggle.
+//   MoneyMachineStopMenuScope, StopItemScope: .14 ShowStopChoiceFor (.StrategyRows StopSelectedSessions).
+//   PositionTypeMenuScope, TypeChipScope, TypeSegmentContext: .14 AppendExtraTypeFilter (TypeCheck),
+//     .RapidBar TypeFilterChanged.
+//   StatusPillScope, StatusPillModeScope, StatusSegmentContext: .Extra AppendExtraStatusPill
+//     (.ClosedSection BuildStatusPill).
+//   PositionsHeaderContext: the same two, and .Extra UpdateExtraStrategyVisibility for the fit.
+//   ClosedColumnsScope: .7.xaml BuildExtraClosedColumns; its reorder handler calls
+//     SavePositionsClosedColumnOrder. Its AmountWithPercentColumn is MakeRatioColumn there (Cost and
+//     Value, the percent in the tooltip), so .8.xaml AmountWithPercentCell is not called.
+//   ExtraPositionsColumnsContext: .OpenColumns BuildExtraPositionsColumns; no built column uses its
+//     change-heat converters (ChangeHeatBrushConverter, ChangeHeatForegroundConverter).
+//   PrivacyGridScope, PrivacyAccountScope: .9.xaml PrivacyPopup_Opened (AddAt, RefreshNames, the
+//     toggles through .Small SetNameHidden, SetHidden, SetChartHidden).
+//   HeroMenuScope, HeroAccountScope, HeroScaleScope, AccountBarEdgeScope: .Left HeroMenu_Click; its
+//     "Market momentum" check does ShowMomentumCard's work itself (setting, save, RebuildHeroBar), and
+//     "Hide account bar" goes through .Small SetAccountBarShown to HeroSwitch_Click.
+//   AmountEntryScope: .2 MmAmountBox and MmAmountValue.
+//   MoneyMachineSettingsScope, NumberRowScope, CheckRowScope: .FineTune MmVisFineTune.
+//   FocusChartScope, ahk, CandleSizeChoiceContext, OverlayToggleContext: View2 BuildFocusChartPane.
+//   FocusMenuContext, FocusMenuRowContext, FocusMenuToggleContext: .PaneMenuActions AppendFocusChartActions.
+//   StrategiesMenuContext, StrategiesMenuRowContext: .Strategies AppendStrategiesActions.
+//   StrategyMenuContext, StrategyMenuRowContext, StrategyActionsContext: .Strategies ShowStrategyMenu.
+//   MoneyMachineRowMenuContext, MoneyMachineRowMenuItemContext: .MoneyMachine ShowStopChoice.
+//   MoneyMachineMenuContext, MoneyMachineMenuItemContext: .MoneyMachine ShowMoneyMachineMenu.
+//   AccountMenuContext, AccountMenuRowContext: .7 OrdersAccountChip_Click (.Menus AddAccountMenuItem).
+//   ActionMenuContext, ActionMenuRowContext: the pane menus' rows (.6.xaml BuildGroupActionsButton's menu,
+//     .8 ShowPoppedMenu's ActionRow).
+//   PanelWindowMenuContext, PanelWindowMenuRowContext, PanelWindowDockTargetContext: .8 ShowPoppedMenu.
+// These are the nested types of .18 that the other pieces use, copied here unchanged.
 namespace EvvoTia.BrokeragePlusV2
 {
     public partial class BrokeragePlusV2View
