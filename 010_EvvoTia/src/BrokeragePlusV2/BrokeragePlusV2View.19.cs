@@ -31,7 +31,8 @@
 //   ActionMenuContext, ActionMenuRowContext: the pane menus' rows (.6.xaml BuildGroupActionsButton's menu,
 //     .8 ShowPoppedMenu's ActionRow).
 //   PanelWindowMenuContext, PanelWindowMenuRowContext, PanelWindowDockTargetContext: .8 ShowPoppedMenu.
-// These are the nested types of .18 that the other pieces use, copied here unchanged.
+// Below are the nested types of .18 that the other pieces use, copied here; DockZone gains the None
+// that .14 and .RapidBar use.
 namespace EvvoTia.BrokeragePlusV2
 {
     public partial class BrokeragePlusV2View
