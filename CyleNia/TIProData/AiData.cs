@@ -27,13 +27,34 @@ namespace CyleNia.TIProData
         private TalkWithServer.CancelToken _cancelToken;
         private Action<Action<IAiData, string, int, string, string>> _lastUpdate;
 
+        /// <summary>
+        /// The listeners of AiStrategiesReceived that have had no strategies since they began to
+        /// listen. A window (re)starts listening before it asks, so the next answer goes to them
+        /// only: one that holds the strategies already would add them again as new ones, and
+        /// the feed's updates would then give it each trade a second time.
+        /// </summary>
+        private readonly List<Action<IAiData, string, string, string>> _awaitingStrategies = new List<Action<IAiData, string, string, string>>();
+
         internal AiData(string segmentCode)
         {
             _segmentCode = segmentCode;
         }
 
         public event Action<List<AiSegment>> AiSegmentsReceived;
-        public event Action<IAiData, string, string, string> AiStrategiesReceived;
+        public event Action<IAiData, string, string, string> AiStrategiesReceived
+        {
+            add
+            {
+                lock (_lock)
+                    _awaitingStrategies.Add(value);
+            }
+            remove
+            {
+                lock (_lock)
+                    _awaitingStrategies.Remove(value);
+            }
+        }
+
         public event Action<IAiData, string, int, string, string> AiUpdateReceived;
         public event Action AiRefreshReceived;
         public event Action AiUpdateIfHistoric;
@@ -83,7 +104,13 @@ namespace CyleNia.TIProData
                     XmlNode api = XmlHelper.Get(body)?.DocumentElement;
                     if (null == api || api.Property("type", "") != "ai_strategies")
                         return;
-                    Each(AiStrategiesReceived, handler => handler(this, api.OuterXml, api.Property("segment", segmentCode), api.Property("window_id", _windowId)));
+                    Action<IAiData, string, string, string> awaiting;
+                    lock (_lock)
+                    {
+                        awaiting = (Action<IAiData, string, string, string>)Delegate.Combine(_awaitingStrategies.ToArray());
+                        _awaitingStrategies.Clear();
+                    }
+                    Each(awaiting, handler => handler(this, api.OuterXml, api.Property("segment", segmentCode), api.Property("window_id", _windowId)));
                 });
         }
 

@@ -18,7 +18,8 @@ namespace CyleNia.TIProData
 
         /// <summary>
         /// The strategy list of a segment as the server's XML (sender, xml, segment, window id);
-        /// AiUtils.GetStrategiesFromResponse reads it.
+        /// AiUtils.GetStrategiesFromResponse reads it. The answer to RequestStrategies goes to the
+        /// listeners that have had none since they began to listen.
         /// </summary>
         event Action<IAiData, string, string, string> AiStrategiesReceived;
 

@@ -48,6 +48,11 @@ namespace CyleNia.TIProGUI
         private int _cascadeIndex;
 
         /// <summary>
+        /// How many restore rules are running (a dock window's rule restores the windows in it).
+        /// </summary>
+        private int _rulesRunning;
+
+        /// <summary>
         /// The folder of the user's layout and window files.
         /// </summary>
         public string Directory { get; set; }
@@ -314,11 +319,16 @@ namespace CyleNia.TIProGUI
                 try
                 {
                     IDCount++;
+                    _rulesRunning++;
                     rule(description, false, false, dockPanelMode, mainDockPanelName, mainDockPanelTitle, "");
                 }
                 catch (Exception ex)
                 {
                     SupportUploadLogger.LogError("LayoutManager.Restore — " + description.GetAttribute(FORM_TYPE) + " could not be restored", ex);
+                }
+                finally
+                {
+                    _rulesRunning--;
                 }
             }
             if (fillScreen)
@@ -333,10 +343,12 @@ namespace CyleNia.TIProGUI
         }
 
         /// <summary>
-        /// Gives a window rebuilt by a restore rule its saved bounds and state and shows it.
-        /// With ignorePosition it keeps its saved size but opens at the default place (the
-        /// next cascade position with cascadePosition). With restoreOwner a window that had an
-        /// owner when saved gets owner (the main window when null) back.
+        /// Gives a window rebuilt by a restore rule its saved bounds and state and shows it. A
+        /// window that its caller restores outside a layout is shown by that caller, once it has
+        /// set the window up further (Mono raises Shown within Show). With ignorePosition it
+        /// keeps its saved size but opens at the default place (the next cascade position with
+        /// cascadePosition). With restoreOwner a window that had an owner when saved gets owner
+        /// (the main window when null) back.
         /// </summary>
         public static void RestoreBase(XmlNode description, Form form, bool ignorePosition, bool cascadePosition, Form owner = null, bool restoreOwner = false, bool dockPanelMode = false, string mainDockPanelName = "", string mainDockPanelTitle = "", string dockPanelID = "")
         {
@@ -393,7 +405,10 @@ namespace CyleNia.TIProGUI
             {
                 state = FormWindowState.Normal;
             }
-            form.Show();
+            if (_instance._rulesRunning > 0)
+            {
+                form.Show();
+            }
             form.WindowState = state;
         }
 

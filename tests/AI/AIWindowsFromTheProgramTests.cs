@@ -10,6 +10,7 @@ using CyleNia.MiscSupport;
 using CyleNia.ServerConnection;
 using CyleNia.TIProData;
 using CyleNia.TIProGUI;
+using CyleNia.TIProGUI.AI;
 using Tests.Main;
 using Xunit;
 
@@ -128,6 +129,42 @@ namespace Tests.AI
             finally
             {
                 window.Close();
+            }
+        }
+
+        [Fact]
+        public void ViewTradesForAStrategyListsItsTradesOnceAlsoAfterAnotherAiWindowOpens()
+        {
+            AIStrategyForm window = Open<AIStrategyForm>("Premium A&I Strategy Window");
+            List<Form> opened = new List<Form> { window };
+            try
+            {
+                DataGridView grid = window.DataGrids.Single();
+                Func<int, AIStrategy> strategy = row => (AIStrategy)((RowData)grid.Rows[row].DataBoundItem).GetAsObject("object");
+                Check(() => grid.RowCount == 5 && Enumerable.Range(0, 5).Count(row => strategy(row).TradesToday > 0) > 1, "no trades");
+                int chosen = Enumerable.Range(0, 5).First(row => strategy(row).TradesToday > 0);
+                string name = strategy(chosen).Strategy;
+                // The right click on the row, then its menu's item.
+                System.Drawing.Rectangle cell = grid.GetCellDisplayRectangle(0, chosen, false);
+                MouseEventArgs click = new MouseEventArgs(MouseButtons.Right, 1, cell.X + 5, cell.Y + 5, 0);
+                typeof(Control).GetMethod("OnMouseDown", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(grid, new object[] { click });
+                typeof(Control).GetMethod("OnMouseUp", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(grid, new object[] { click });
+                opened.AddRange(MainProgram.Click(grid.ContextMenuStrip.Items.OfType<ToolStripMenuItem>().Single(item => item.Text == "View Trades for: " + name)));
+                DataGridView trades = opened.OfType<StrategyTradesForm>().Single().DataGrids.Single();
+                Func<List<StrategyTrade>> listed = () => trades.Rows.Cast<DataGridViewRow>().Select(r => (StrategyTrade)((RowData)r.DataBoundItem).GetAsObject("object")).ToList();
+                Check(() => listed().Count > 0, "no trades listed");
+                // More AI windows ask the feeds for their strategies again.
+                for (int i = 0; i < 2; i++)
+                {
+                    opened.Add(Open<AIStrategyForm>("Premium A&I Strategy Window"));
+                    MainProgram.PumpUntil(() => false, 3000);
+                }
+                Assert.All(listed(), trade => Assert.Equal(name, trade.StrategyName));
+                Assert.Equal(listed().Count, listed().Select(trade => trade.ID).Distinct().Count());
+            }
+            finally
+            {
+                opened.ForEach(form => form.Close());
             }
         }
 

@@ -89,6 +89,21 @@ namespace Tests.Main
         }
 
         [Fact]
+        public void ANewNextGenStockRaceIsTitledByItsName()
+        {
+            var opened = _program.Click("newNextGenStockRaceToolStripMenuItem");
+            try
+            {
+                Assert.Equal("Stock Race", opened.OfType<CyleNia.TIProGUI.TopListV2.TopListWindowV2>().Single().Text);
+            }
+            finally
+            {
+                foreach (Form form in opened.Where(form => !form.IsDisposed))
+                    form.Close();
+            }
+        }
+
+        [Fact]
         public void SaveToCloudAsksForAName()
         {
             var opened = _program.Click("saveToCloudToolStripMenuItem");

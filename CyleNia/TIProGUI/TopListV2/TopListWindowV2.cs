@@ -80,12 +80,12 @@ namespace CyleNia.TIProGUI.TopListV2
 
         /// <summary>
         /// Shows the list as a race on the column (its wire name): the rows ordered by it, highest
-        /// first, under a caption naming it.
+        /// first, under a caption naming it (with no name, the caption is the window's own name).
         /// </summary>
         public void ShowAsRace(string basedOnWireName, string basedOnName)
         {
             _raceWireName = basedOnWireName;
-            SetCaptionNote("Race: " + basedOnName);
+            SetCaptionNote(string.IsNullOrEmpty(basedOnName) ? "" : "Race: " + basedOnName);
             ShowRows(_rows.ToList());
         }
 
