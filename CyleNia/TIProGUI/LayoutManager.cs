@@ -319,16 +319,11 @@ namespace CyleNia.TIProGUI
                 try
                 {
                     IDCount++;
-                    _rulesRunning++;
-                    rule(description, false, false, dockPanelMode, mainDockPanelName, mainDockPanelTitle, "");
+                    RunRule(() => rule(description, false, false, dockPanelMode, mainDockPanelName, mainDockPanelTitle, ""));
                 }
                 catch (Exception ex)
                 {
                     SupportUploadLogger.LogError("LayoutManager.Restore — " + description.GetAttribute(FORM_TYPE) + " could not be restored", ex);
-                }
-                finally
-                {
-                    _rulesRunning--;
                 }
             }
             if (fillScreen)
@@ -340,6 +335,23 @@ namespace CyleNia.TIProGUI
                 LayoutConversion.LayoutV2Option.Publish(report);
             }
             LayoutRestoreComplete?.Invoke(clearPrevious);
+        }
+
+        /// <summary>
+        /// Runs a restore rule, or the part of one that it left for later (StartupReveal): the
+        /// windows that it restores are shown by RestoreBase.
+        /// </summary>
+        internal static void RunRule(Action rule)
+        {
+            _instance._rulesRunning++;
+            try
+            {
+                rule();
+            }
+            finally
+            {
+                _instance._rulesRunning--;
+            }
         }
 
         /// <summary>

@@ -66,7 +66,7 @@ namespace CyleNia.TIProGUI
             {
                 try
                 {
-                    build();
+                    LayoutManager.RunRule(build);
                 }
                 catch (Exception ex)
                 {
