@@ -29,6 +29,7 @@ namespace CyleNia.TIProGUI.TopListV2
         private readonly BindingList<RowData> _rows = new BindingList<RowData>();
         private TopListRequest.Token _token;
         private string _raceWireName;
+        private string _raceName;
 
         public TopListWindowV2(IConnectionMaster connectionMaster, string config)
         {
@@ -85,6 +86,7 @@ namespace CyleNia.TIProGUI.TopListV2
         public void ShowAsRace(string basedOnWireName, string basedOnName)
         {
             _raceWireName = basedOnWireName;
+            _raceName = basedOnName;
             SetCaptionNote(string.IsNullOrEmpty(basedOnName) ? "" : "Race: " + basedOnName);
             ShowRows(_rows.ToList());
         }
@@ -111,7 +113,7 @@ namespace CyleNia.TIProGUI.TopListV2
             if (!string.IsNullOrEmpty(_raceWireName))
             {
                 description.SetProperty("RACE_WIRE_NAME", _raceWireName);
-                description.SetProperty("RACE_NAME", Text.Substring(Text.IndexOf("Race: ", StringComparison.Ordinal) + "Race: ".Length));
+                description.SetProperty("RACE_NAME", _raceName ?? "");
             }
         }
 
