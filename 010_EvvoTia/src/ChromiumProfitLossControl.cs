@@ -866,11 +866,15 @@ namespace EvvoTia
                 return;
             }
 
+            // A line sent again before it was shown (the chart hidden, or its page not loaded yet)
+            // replaces its earlier copy.
+            _profitLossDetailDataPoints.RemoveAll(x => !x.Shown);
             _profitLossDetailDataPoints.AddRange(profitLossDetailDataPoints);
 
             if (!_pageLoaded || !Visible) { return; }
 
-            MiscHelper.BeginInvokeIfRequired(this, () =>
+            // Shown before this returns: the caller reads InitialProfitLossDetailChartShown next.
+            MiscHelper.InvokeIfRequired(this, () =>
             {
                 AddProfitLossDetailDataPointsFromCache();
             });

@@ -154,21 +154,63 @@ namespace Tests.RobotTradingOpenMarket
 
             // A position with its day's history (as a position held since the open has), to which
             // the grid's double click points the detail chart.
-            _session.WhenShown<AddPositionCreateForm>(form =>
-            {
-                TextBox[] boxes = ControlTree.All(form).OfType<TextBox>().ToArray();
-                boxes[0].Text = "XOM";
-                boxes[1].Text = "50";
-                ControlTree.All(form).OfType<Button>().First(b => b.Text == "OK").PerformClick();
-            });
-            RobotSession.Field<ToolStripMenuItem>(grid, "addPositiontoolStripMenuItem1").PerformClick();
-            DataGridView rows = RobotSession.Field<DataGridView>(grid, "dataGridView1");
-            RobotSession.WaitFor(() => rows.Rows.Cast<DataGridViewRow>().Any(r => (r.DataBoundItem as CyleNia.MiscSupport.RowData)?.GetAsObject("object") is Position p && p.Symbol == "XOM"), "no XOM row");
-            int xom = rows.Rows.Cast<DataGridViewRow>().First(r => ((Position)((CyleNia.MiscSupport.RowData)r.DataBoundItem).GetAsObject("object")).Symbol == "XOM").Index;
-            typeof(PositionsGrid).GetMethod("dataGridView1_CellDoubleClick", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
-                .Invoke(grid, new object[] { rows, new DataGridViewCellEventArgs(0, xom) });
+            LinkHeldPosition(grid, "XOM");
             Assert.Equal("XOM", detail.Symbol);
             RobotSession.WaitFor(() => detail.InitialProfitLossDetailChartShown() && Scripts(detail) > 2, "no line on the detail chart");
+        }
+
+        /// <summary>
+        /// Adds a position through the grid's menu (one with its day's history, as a position held
+        /// since the open has) and double clicks its row, which points a detail chart at it.
+        /// </summary>
+        private void LinkHeldPosition(PositionsGrid grid, string symbol)
+        {
+            DataGridView rows = RobotSession.Field<DataGridView>(grid, "dataGridView1");
+            Func<DataGridViewRow> row = () => rows.Rows.Cast<DataGridViewRow>().FirstOrDefault(r => (r.DataBoundItem as CyleNia.MiscSupport.RowData)?.GetAsObject("object") is Position p && p.Symbol == symbol);
+            if (row() == null)
+            {
+                _session.WhenShown<AddPositionCreateForm>(form =>
+                {
+                    TextBox[] boxes = ControlTree.All(form).OfType<TextBox>().ToArray();
+                    boxes[0].Text = symbol;
+                    boxes[1].Text = "50";
+                    ControlTree.All(form).OfType<Button>().First(b => b.Text == "OK").PerformClick();
+                });
+                RobotSession.Field<ToolStripMenuItem>(grid, "addPositiontoolStripMenuItem1").PerformClick();
+                RobotSession.WaitFor(() => row() != null, "no " + symbol + " row");
+            }
+            typeof(PositionsGrid).GetMethod("dataGridView1_CellDoubleClick", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                .Invoke(grid, new object[] { rows, new DataGridViewCellEventArgs(0, row().Index) });
+        }
+
+        /// <summary>
+        /// As the program has them: the positions grid a tab of the Robot window, the detail chart
+        /// a tab behind it and a window. Double clicks on a position point the tab at it, then the
+        /// window; each gets the position's line once (the tab when it is looked at), each minute once.
+        /// </summary>
+        [Fact]
+        public void TheDetailTabAndWindowGetTheLineOfThePositionDoubleClickedInThePositionsTab()
+        {
+            _session.OpenRobot();
+            _session.ConnectPaper();
+            _session.Robot.StartWidget(BrokerManagerWidget.DailyProfitLossDetailChart, BrokerManagerWidgetStartType.Tab);
+            _session.Robot.StartWidget(BrokerManagerWidget.Positions, BrokerManagerWidgetStartType.Tab);
+            ChromiumProfitLossControl window = _session.OpenWidget<ChromiumProfitLossControl>(BrokerManagerWidget.DailyProfitLossDetailChart);
+            List<Control> widgets = GuiEnvironment.GetAll(_session.Robot, typeof(TITabPageWithSingleControl)).Cast<TITabPageWithSingleControl>().Select(t => t.TheControl).ToList();
+            ChromiumProfitLossControl tab = widgets.OfType<ChromiumProfitLossControl>().Single();
+            PositionsGrid grid = widgets.OfType<PositionsGrid>().Single();
+            LinkHeldPosition(grid, "XOM");
+            LinkHeldPosition(grid, "XOM");
+            Assert.Equal(new[] { "XOM", "XOM" }, new[] { tab.Symbol, window.Symbol });
+            RobotSession.Pump(2500);
+            ((EvvoTia.WindowDocumentDock)tab.Parent.Parent).Activate();
+            foreach (ChromiumProfitLossControl chart in new[] { tab, window })
+            {
+                ProfitLossChartData data = RobotSession.Field<ProfitLossChartData>(chart, "_profitLossChartData");
+                RobotSession.WaitFor(() => data.TodaysProfitInitialized, "the line was not shown");
+                List<ProfitLossDetailDataPoint> line = RobotSession.Field<List<ProfitLossDetailDataPoint>>(chart, "_profitLossDetailDataPoints");
+                Assert.True(line.Count > 2 && line.Select(p => p.Time).Distinct().Count() == line.Count);
+            }
         }
     }
 }
