@@ -8,14 +8,17 @@ using System.Threading;
 namespace DalneViaServer
 {
     /// <summary>
-    /// The stand-in's market: the symbols of a small data file, whose prices move in random
-    /// one-to-three-tick steps on a timer. Listeners hear of the symbols that traded in each step.
+    /// The stand-in's market: the symbols of a small data file, whose prices move on a timer: to
+    /// the data-server stand-in's price of the moment (MarketData.PriceAt over its MarketData.xml)
+    /// for a symbol that its market holds, in random one-to-three-tick steps for the others.
+    /// Listeners hear of the symbols that traded in each step.
     /// </summary>
     public sealed class MarketBook : IDisposable
     {
         private readonly Dictionary<string, MarketQuote> _quotes = new Dictionary<string, MarketQuote>(StringComparer.OrdinalIgnoreCase);
         private readonly object _lock = new object();
         private readonly Random _random = new Random();
+        private DataServer.MarketData _market;
         private Timer _timer;
 
         /// <summary>
@@ -25,17 +28,20 @@ namespace DalneViaServer
 
         /// <summary>
         /// Reads "symbol,price,previous_close,exchange" lines; '#' lines and the header are
-        /// skipped.
+        /// skipped. The data-server stand-in's market file is DataServerData/MarketData.xml
+        /// beside the exe unless one is named.
         /// </summary>
-        public static MarketBook Load(string path)
+        public static MarketBook Load(string path, string marketFile = null)
         {
             var book = new MarketBook();
+            book._market = new DataServer.MarketData(marketFile ?? Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "DataServerData", "MarketData.xml"));
             foreach (var line in File.ReadAllLines(path))
             {
                 var fields = line.Split(',').Select(f => f.Trim()).ToArray();
                 if (fields.Length < 4 || line.StartsWith("#") || !decimal.TryParse(fields[1], NumberStyles.Number, CultureInfo.InvariantCulture, out var price))
                     continue;
                 var previousClose = decimal.Parse(fields[2], CultureInfo.InvariantCulture);
+                price = (decimal?)book._market.PriceAt(fields[0], DateTime.UtcNow) ?? price;
                 book._quotes[fields[0]] = new MarketQuote(fields[0].ToUpperInvariant(), price, previousClose, fields[3]);
             }
             return book;
@@ -64,8 +70,9 @@ namespace DalneViaServer
         public object Lock => _lock;
 
         /// <summary>
-        /// One step: about half of the symbols trade, each one to three ticks up or down (a tick is
-        /// a cent, or two hundredths of a percent of the price when that is larger).
+        /// One step: about half of the symbols trade, at the data-server stand-in's price or one to
+        /// three ticks up or down (a tick is a cent, or two hundredths of a percent of the price
+        /// when that is larger).
         /// </summary>
         public void Step()
         {
@@ -78,7 +85,7 @@ namespace DalneViaServer
                         continue;
                     var tick = Math.Max(0.01m, Math.Round(quote.Last * 0.0002m, 2));
                     var steps = _random.Next(1, 4) * (_random.Next(2) == 0 ? -1 : 1);
-                    var price = Math.Max(0.01m, quote.Last + steps * tick);
+                    var price = (decimal?)_market.PriceAt(quote.Symbol, DateTime.UtcNow) ?? Math.Max(0.01m, quote.Last + steps * tick);
                     quote.Trade(price, _random.Next(1, 10) * 100, _random.Next(1, 20) * 100, _random.Next(1, 20) * 100);
                     traded.Add(quote);
                 }

@@ -11,8 +11,8 @@ namespace DalneViaServer
     ///        [--data market-data.csv] [--step-ms N]
     /// Defaults: port 5090, the users trader:trader and DEMO:DEMO (those of the data-server
     /// stand-in) with no market-data entitlement (a paid service: only a test's own call to
-    /// DalneViaService entitles a user), the market file beside the exe, a market step
-    /// every 500 ms. The program's BROKER_SERVICES/SERVICE_ENDPOINT setting names it as
+    /// DalneViaService entitles a user), the market file beside the exe (its symbols priced from
+    /// the data-server stand-in's DataServerData/MarketData.xml there), a market step every 500 ms. The program's BROKER_SERVICES/SERVICE_ENDPOINT setting names it as
     /// http://127.0.0.1:5090 (the http:// tells the clients to use http and ws, not TLS).
     /// </summary>
     public static class Program

@@ -5,8 +5,8 @@ using System;
 namespace IBApi
 {
     /// <summary>
-    /// The simulated workstation's price of one instrument: a last price on a random walk, with
-    /// the bid and ask one price step either side of it.
+    /// The simulated workstation's price of one instrument: a last price (the data-server stand-in's,
+    /// or on a random walk), with the bid and ask one price step either side of it.
     /// </summary>
     internal class SimulatedQuote
     {
@@ -31,12 +31,15 @@ namespace IBApi
 
         public decimal AskSize { get; private set; } = 100;
 
-        /// <summary>Moves the price by up to a tenth of a percent either way, traded in round lots.</summary>
-        public void Step(Random random)
+        /// <summary>
+        /// Moves the price to the one given, or by up to a tenth of a percent either way when none
+        /// is, traded in round lots.
+        /// </summary>
+        public void Step(Random random, double? price)
         {
             BidSize = 100 * random.Next(1, 11);
             AskSize = 100 * random.Next(1, 11);
-            Set(Last * (1 + (random.NextDouble() - 0.5) * 0.002), 100 * random.Next(1, 11));
+            Set(price ?? Last * (1 + (random.NextDouble() - 0.5) * 0.002), 100 * random.Next(1, 11));
         }
 
         private void Set(double price, decimal size)

@@ -3,6 +3,7 @@
 
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Threading;
 
@@ -31,6 +32,9 @@ namespace IBApi
         private readonly Dictionary<(EClientSocket, int), SimulatedQuote> _marketDataSubscribers = new Dictionary<(EClientSocket, int), SimulatedQuote>();
         private int _nextConId = 100001;
 
+        /// <summary>The data-server stand-in's market, which prices the symbols it holds.</summary>
+        private readonly DataServer.MarketData _market = new DataServer.MarketData(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "DataServerData", "MarketData.xml"));
+
         /// <summary>
         /// The price step at a price: the increment of the highest band of the market rule whose
         /// lower edge is below the price.
@@ -50,7 +54,8 @@ namespace IBApi
         /// <summary>
         /// The instrument's quote, made on first use with a contract id of its own (stocks in
         /// dollars, listed on NYSE unless the contract names another exchange) and a starting
-        /// price between 10 and 200 taken from its symbol.
+        /// price: the data-server stand-in's (MarketData.PriceAt) for a symbol of its market, else
+        /// one between 10 and 200 taken from its symbol.
         /// </summary>
         private SimulatedQuote QuoteFor(Contract contract)
         {
@@ -72,7 +77,7 @@ namespace IBApi
                 {
                     hash = (hash ^ c) * 16777619;
                 }
-                quote = new SimulatedQuote(listed, 10 + hash % 19000 / 100.0);
+                quote = new SimulatedQuote(listed, _market.PriceAt(contract.Symbol, DateTime.UtcNow) ?? 10 + hash % 19000 / 100.0);
                 _quotes.Add(key, quote);
             }
             return quote;
@@ -168,7 +173,8 @@ namespace IBApi
         }
 
         /// <summary>
-        /// Every second: each price takes a random step, subscribers get the new ticks, and the
+        /// Every second: each price moves (to the data-server stand-in's price of the moment, or a
+        /// random step for a symbol its market lacks), subscribers get the new ticks, and the
         /// working orders are checked against the new prices.
         /// </summary>
         private void Step()
@@ -177,7 +183,7 @@ namespace IBApi
             {
                 foreach (var quote in _quotes.Values)
                 {
-                    quote.Step(_random);
+                    quote.Step(_random, _market.PriceAt(quote.Contract.Symbol, DateTime.UtcNow));
                 }
                 foreach (var subscription in _marketDataSubscribers)
                 {

@@ -17,8 +17,9 @@ namespace IBApi
     /// live one ("U...") on any other port.</item>
     /// <item>It starts with <see cref="StartingCash"/> dollars. Fills move the cash, the positions
     /// and the realized profit; account values are sent again after every fill.</item>
-    /// <item>Prices are a random walk for each symbol, stepped every second (Workstation.Market.cs);
-    /// orders fill at them (Workstation.Orders.cs).</item>
+    /// <item>Prices are the data-server stand-in's (MarketData.PriceAt over bin/DataServerData's
+    /// MarketData.xml), or a random walk for a symbol that it lacks, stepped every second
+    /// (Workstation.Market.cs); orders fill at them (Workstation.Orders.cs).</item>
     /// </list>
     /// All state is guarded by one lock; answers are queued on the asking connection under it, so
     /// they keep their order.

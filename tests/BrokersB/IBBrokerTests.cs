@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Xml;
 using BrokerInterfaceIB;
@@ -150,6 +151,28 @@ namespace Tests.BrokersB
             var bid = ticks.First(t => t.Type == Robot.PriceType.Bid).Price;
             var ask = ticks.First(t => t.Type == Robot.PriceType.Ask).Price;
             Assert.True(bid < ask);
+        }
+
+        /// <summary>
+        /// The stand-ins price a symbol alike: a market buy fills a cent above the data-server
+        /// stand-in's price of the moment (MarketData.PriceAt, which the ticket quotes), and the
+        /// DalneVia stand-in's market (Alpaca's quotes and fills) stands at that price too.
+        /// </summary>
+        [Fact]
+        public void FillsAtTheDataServersPriceAsDalneViaQuotesIt()
+        {
+            var broker = Connect(TwsConnectionType.TwsPaperTrading, 17);
+            var account = Assert.Single(_host.Accounts);
+            var market = new DataServer.MarketData(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "DataServerData", "MarketData.xml"));
+            using (var dalneVia = DalneViaServer.MarketBook.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "market-data.csv")))
+            {
+                broker.SubmitOrder(account, "AAPL", true, TradeType.Market, 7, source: TradeOrderSource.button);
+
+                Assert.True(BrokerHost.WaitFor(() => _host.Executions.Any(e => e.Execution.Symbol == "AAPL"), TimeSpan.FromSeconds(10)));
+                var price = market.PriceAt("AAPL", DateTime.UtcNow).Value;
+                Assert.InRange(_host.Executions.Single(e => e.Execution.Symbol == "AAPL").Execution.Price, price - 0.01, price + 0.02);
+                Assert.InRange((double)dalneVia.Find("AAPL").Last, price - 0.01, price + 0.01);
+            }
         }
 
         [Fact]

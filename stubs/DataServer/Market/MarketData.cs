@@ -32,8 +32,14 @@ namespace DataServer
         private List<Dictionary<string, string>> _symbols = new List<Dictionary<string, string>>();
 
         public MarketData(ServerData data)
+            : this(data.FilePath("MarketData.xml"))
         {
-            _path = data.FilePath("MarketData.xml");
+        }
+
+        /// <summary>The market of a MarketData.xml file: the DalneVia and IB stand-ins price from it too.</summary>
+        public MarketData(string path)
+        {
+            _path = path;
         }
 
         /// <summary>Every symbol's values by column code, in the file's order.</summary>
