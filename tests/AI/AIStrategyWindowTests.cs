@@ -35,7 +35,7 @@ namespace Tests.AI
         public AIStrategyWindowTests()
         {
             _host = new RecordingHost(_master);
-            _server = new Server(new ServerData(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "DataServerData")), 0);
+            _server = new Server(new ServerData(ServerFolder.Copy), 0);
             _server.Start();
             _master.LoginManager.VendorId = "CyleNia";
             _master.ConnectionBase.ConnectionFactory = new TcpIpConnectionFactory("127.0.0.1", _server.Port);

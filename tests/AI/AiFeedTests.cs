@@ -31,7 +31,7 @@ namespace Tests.AI
 
         public AiFeedTests()
         {
-            _data = new ServerData(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "DataServerData"));
+            _data = new ServerData(ServerFolder.Copy);
             _server = new Server(_data, 0);
             _server.Start();
             _master.LoginManager.VendorId = "CyleNia";

@@ -37,7 +37,7 @@ namespace Tests.Connection
 
         private static Server StartServer()
         {
-            Server server = new Server(new ServerData(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "DataServerData")), 0);
+            Server server = new Server(new ServerData(ServerFolder.Copy), 0);
             server.Start();
             return server;
         }

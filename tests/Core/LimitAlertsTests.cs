@@ -15,7 +15,7 @@ namespace Tests.Core
     [Collection("Windows")]
     public class LimitAlertsTests : IDisposable
     {
-        private readonly ServerData _data = new ServerData(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "DataServerData"));
+        private readonly ServerData _data = new ServerData(ServerFolder.Copy);
         private readonly Server _server;
         private readonly ConnectionMaster _master = new ConnectionMaster();
 

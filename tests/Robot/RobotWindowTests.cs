@@ -45,7 +45,7 @@ namespace Tests.RobotCore
             LayoutManager.Instance().Directory = _folder;
             // The Robot writes its message log under the data directory.
             GuiEnvironment.DataDirectory = _folder;
-            _server = new Server(new ServerData(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "DataServerData")), 0);
+            _server = new Server(new ServerData(ServerFolder.Copy), 0);
             _server.Start();
             _master.LoginManager.VendorId = "CyleNia";
             _master.ConnectionBase.ConnectionFactory = new TcpIpConnectionFactory("127.0.0.1", _server.Port);

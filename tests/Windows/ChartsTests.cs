@@ -29,7 +29,7 @@ namespace Tests.Windows
 
         public ChartsTests()
         {
-            string data = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "DataServerData");
+            string data = ServerFolder.Copy;
             Directory.CreateDirectory(Path.Combine(data, "Bars"));
             _bars = Path.Combine(data, "Bars", SYMBOL + "_5.csv");
             // Three five-minute bars, written out of order: the chart shows them by time.
