@@ -24,7 +24,9 @@ namespace Tests.MoneyMachine
     /// </summary>
     public sealed class MoneyMachineDesk : IDisposable
     {
-        public const string SYMBOL = "SPY";
+        // One that the DalneVia market lists and the shipped market file does not, so that the
+        // DalneVia quotes walk from the price the test sets, not from the shipped file's.
+        public const string SYMBOL = "QQQ";
         private readonly string _folder = Path.Combine(Path.GetTempPath(), "mm-desk-" + Guid.NewGuid().ToString("N"));
         private readonly Server _server;
         private readonly Tests.DalneVia.DalneViaStandIn _dalneVia;
