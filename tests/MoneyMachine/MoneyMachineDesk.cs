@@ -24,7 +24,11 @@ namespace Tests.MoneyMachine
     /// </summary>
     public sealed class MoneyMachineDesk : IDisposable
     {
-        public const string SYMBOL = "SPY";
+        /// <summary>
+        /// A symbol of the DalneVia stand-in's market that the data server's shipped market does not
+        /// hold, so that its DalneVia quotes walk from the price the test sets, not from PriceAt.
+        /// </summary>
+        public const string SYMBOL = "QQQ";
         private readonly string _folder = Path.Combine(Path.GetTempPath(), "mm-desk-" + Guid.NewGuid().ToString("N"));
         private readonly Server _server;
         private readonly Tests.DalneVia.DalneViaStandIn _dalneVia;

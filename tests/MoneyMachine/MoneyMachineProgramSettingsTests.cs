@@ -16,7 +16,8 @@ namespace Tests.MoneyMachineOpenMarket
     /// A Money Machine set up from the program's own settings: the positions grid's settings form
     /// lists the paper account and the trading rules of the server's global settings; the session
     /// started on the "New Highs" rule by the grid's start button enters on the rule's alerts (the
-    /// stand-in's market has two new highs) up to the rule's two positions, on the paper broker.
+    /// stand-in's market has two new highs) up to the rule's two positions, on the paper broker, and
+    /// journals both fills.
     /// </summary>
     [Collection("DalneVia")]
     public class MoneyMachineProgramSettingsTests : IDisposable
@@ -69,6 +70,13 @@ namespace Tests.MoneyMachineOpenMarket
             RobotSession.WaitFor(() => held().Count == 2, "not two positions: " + string.Join(", ", held()) + "\n"
                 + string.Join("\n", MoneyMachineJournalLog.Since(_journalMark).Select(l => l.Text)));
             Assert.Equal(new[] { "NVDA", "PLUG" }, held());
+            // The session journals both paper fills and holds both positions as filled.
+            MoneyMachineSessionClass session = MoneyMachineEngineClass.Existing.GetSessionByUserAccountID(_mm.Session.Robot.GetSimulatedAccount.UserAccountId, "PAP");
+            Func<List<string>> filled = () => RobotSession.Field<List<MoneyMachineSymbolPositionClass>>(session, "_moneyMachineSymbolPositions")
+                .Where(p => p != null && p.Open && p.EntryPriceUpdated).Select(p => p.Symbol).OrderBy(s => s).ToList();
+            Func<string> journal = () => string.Join("\n", MoneyMachineJournalLog.Since(_journalMark).Select(l => l.Text));
+            Assert.True(MoneyMachineDesk.Wait(() => filled().Count == 2 && journal().Contains("NVDA filled") && journal().Contains("PLUG filled"), 20000), journal());
+            Assert.Equal(new[] { "NVDA", "PLUG" }, filled());
         }
     }
 }
