@@ -141,8 +141,7 @@ namespace EvvoTia.BrokeragePlusV2
 
         private Button PaneButton(string text, RoutedEventHandler click)
         {
-            var button = new Button { Content = text, Padding = new Thickness(10, 2, 10, 3), Margin = new Thickness(6, 0, 0, 0) };
-            button.SetResourceReference(StyleProperty, "FlatButton");
+            Button button = PopupButton(new Button(), text);
             button.Click += click;
             return button;
         }
@@ -570,16 +569,10 @@ namespace EvvoTia.BrokeragePlusV2
 
         private void HeaderPopup(ToggleButton toggle, UIElement content)
         {
-            toggle.Margin = new Thickness(6, 4, 0, 4);
-            toggle.Padding = new Thickness(10, 2, 10, 3);
-            var card = new Border { BorderThickness = new Thickness(1), CornerRadius = new CornerRadius(6), Padding = new Thickness(6), MinWidth = 200, Child = content };
-            card.SetResourceReference(Border.BackgroundProperty, "ChromeBrush");
-            card.SetResourceReference(Border.BorderBrushProperty, "LineBrush");
-            var popup = new Popup { PlacementTarget = toggle, Placement = PlacementMode.Bottom, StaysOpen = false, AllowsTransparency = true, Child = card };
-            popup.SetBinding(Popup.IsOpenProperty, new Binding(nameof(ToggleButton.IsChecked)) { Source = toggle, Mode = BindingMode.TwoWay });
-            DockPanel.SetDock(toggle, Dock.Left);
-            heroHeaderHost.Children.Add(toggle);
-            heroHeaderHost.Children.Add(popup);
+            Border card = PopupCard(content);
+            card.Padding = new Thickness(6);
+            card.MinWidth = 200;
+            PopupToggle(toggle, new Popup(), card, false, Dock.Left);
         }
 
         /// <summary>
