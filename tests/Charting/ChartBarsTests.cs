@@ -27,13 +27,7 @@ namespace Tests.Charting
 
         public ChartBarsTests()
         {
-            string source = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "DataServerData");
-            foreach (string file in Directory.GetFiles(source, "*", SearchOption.AllDirectories))
-            {
-                string target = Path.Combine(_folder, file.Substring(source.Length + 1));
-                Directory.CreateDirectory(Path.GetDirectoryName(target));
-                File.Copy(file, target);
-            }
+            ServerFolder.CopyTo(_folder);
             Directory.CreateDirectory(Path.Combine(_folder, "Bars"));
             // written newest first on purpose: the answer comes oldest first
             File.WriteAllLines(Path.Combine(_folder, "Bars", "AAPL_5.csv"), new[]

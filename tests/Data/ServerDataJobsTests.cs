@@ -31,13 +31,7 @@ namespace Tests.Data
 
         public ServerDataJobsTests()
         {
-            string source = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "DataServerData");
-            foreach (string file in Directory.GetFiles(source, "*", SearchOption.AllDirectories))
-            {
-                string target = Path.Combine(_folder, file.Substring(source.Length + 1));
-                Directory.CreateDirectory(Path.GetDirectoryName(target));
-                File.Copy(file, target);
-            }
+            ServerFolder.CopyTo(_folder);
             _data = new ServerData(_folder);
             _server = new Server(_data, 0);
             _server.Start();

@@ -29,13 +29,7 @@ namespace Tests.Data
 
         public ServerInfoTests()
         {
-            string source = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "DataServerData");
-            foreach (string file in Directory.GetFiles(source, "*", SearchOption.AllDirectories))
-            {
-                string target = Path.Combine(_folder, file.Substring(source.Length + 1));
-                Directory.CreateDirectory(Path.GetDirectoryName(target));
-                File.Copy(file, target);
-            }
+            ServerFolder.CopyTo(_folder);
             _server = new Server(new ServerData(_folder), 0);
             _server.Start();
             BlockingCollection<AccountStatus> statuses = new BlockingCollection<AccountStatus>();

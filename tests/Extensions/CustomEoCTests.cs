@@ -39,13 +39,7 @@ namespace Tests.Extensions
             _host = new RecordingHost(_master);
             // The stand-in's market, with its "RBI5" alert type met by no symbol yet;
             // SetRbi5Minimum makes symbols start to meet it.
-            string source = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "DataServerData");
-            foreach (string file in Directory.GetFiles(source, "*", SearchOption.AllDirectories))
-            {
-                string target = Path.Combine(_folder, file.Substring(source.Length + 1));
-                Directory.CreateDirectory(Path.GetDirectoryName(target));
-                File.Copy(file, target);
-            }
+            ServerFolder.CopyTo(_folder);
             XmlDocument market = new XmlDocument();
             market.Load(Path.Combine(_folder, "MarketData.xml"));
             ((XmlElement)market.SelectSingleNode("//ALERT[@TYPE='RBI5']")).SetAttribute("MIN", "100");

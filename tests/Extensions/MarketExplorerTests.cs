@@ -37,13 +37,7 @@ namespace Tests.Extensions
         public MarketExplorerTests()
         {
             _host = new RecordingHost(_master);
-            string source = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "DataServerData");
-            foreach (string file in Directory.GetFiles(source, "*", SearchOption.AllDirectories))
-            {
-                string target = Path.Combine(_folder, file.Substring(source.Length + 1));
-                Directory.CreateDirectory(Path.GetDirectoryName(target));
-                File.Copy(file, target);
-            }
+            ServerFolder.CopyTo(_folder);
             // Two windows kept on the server for the user.
             string layout = "<LAYOUT><WINDOW FORM_TYPE=\"MARKET_EXPLORER\" CONFIG=\"form=1&amp;sort=MaxFCP&amp;count=3&amp;WN=Gappers\" /></LAYOUT>";
             Directory.CreateDirectory(Path.Combine(_folder, "MarketExplorer"));

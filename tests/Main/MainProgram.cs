@@ -34,12 +34,7 @@ namespace Tests.Main
         public MainProgram(string user = "trader", string password = "trader")
         {
             Directory.CreateDirectory(_serverFolder);
-            foreach (string file in Directory.GetFiles(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "DataServerData"), "*", SearchOption.AllDirectories))
-            {
-                string copy = _serverFolder + file.Substring(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "DataServerData").Length);
-                Directory.CreateDirectory(Path.GetDirectoryName(copy));
-                File.Copy(file, copy);
-            }
+            ServerFolder.CopyTo(_serverFolder);
             Data = new ServerData(_serverFolder);
             Server = new Server(Data, 0);
             Server.Start();

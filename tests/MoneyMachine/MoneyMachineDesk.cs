@@ -81,7 +81,7 @@ namespace Tests.MoneyMachine
         public MoneyMachineDesk(Tests.DalneVia.DalneViaStandIn dalneVia, double price, string brokerCode = "PAP")
         {
             _brokerCode = brokerCode;
-            CopyFolder(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "DataServerData"), _folder);
+            ServerFolder.CopyTo(_folder);
             _dalneVia = dalneVia;
             SetPrice(price);
             _server = new Server(new ServerData(_folder), 0);
@@ -276,15 +276,6 @@ namespace Tests.MoneyMachine
             const BindingFlags flags = BindingFlags.NonPublic | BindingFlags.Instance;
             FieldInfo field = o.GetType().GetField(name, flags);
             return (T)(field != null ? field.GetValue(o) : o.GetType().GetProperty(name, flags).GetValue(o));
-        }
-
-        private static void CopyFolder(string from, string to)
-        {
-            Directory.CreateDirectory(to);
-            foreach (string file in Directory.GetFiles(from))
-                File.Copy(file, Path.Combine(to, Path.GetFileName(file)));
-            foreach (string folder in Directory.GetDirectories(from))
-                CopyFolder(folder, Path.Combine(to, Path.GetFileName(folder)));
         }
 
         public void Dispose()

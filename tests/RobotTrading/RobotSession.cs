@@ -39,7 +39,7 @@ namespace Tests.RobotTrading
         public RobotSession()
         {
             _host = new RecordingHost(Master);
-            CopyFolder(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "DataServerData"), DataFolder);
+            ServerFolder.CopyTo(DataFolder);
             Server = new Server(new ServerData(DataFolder), 0);
             Server.Start();
             Master.LoginManager.VendorId = "CyleNia";
@@ -108,15 +108,6 @@ namespace Tests.RobotTrading
             Field<ToolStripMenuItem>(Robot, "orderEntryNewToolStripMenuItem").PerformClick();
             OrderEntryForm window = Application.OpenForms.OfType<OrderEntryForm>().Single();
             return window.ShowNewOrderEntryControl ? window.OrderEntryControl : window.OrderEntry;
-        }
-
-        private static void CopyFolder(string from, string to)
-        {
-            Directory.CreateDirectory(to);
-            foreach (string file in Directory.GetFiles(from))
-                File.Copy(file, Path.Combine(to, Path.GetFileName(file)));
-            foreach (string folder in Directory.GetDirectories(from))
-                CopyFolder(folder, Path.Combine(to, Path.GetFileName(folder)));
         }
 
         /// <summary>
