@@ -1,11 +1,13 @@
+using System;
 using System.Windows;
 using System.Windows.Controls;
 
 namespace CyleNia.TIProGUI.ModernTheme
 {
     /// <summary>
-    /// The styles of the modern controls, by key: "Mc.Button" and "Mc.PrimaryButton", in the
-    /// theme's brushes (which the window's resources hold).
+    /// The styles of the modern controls, by key: "Mc.Button" and "Mc.PrimaryButton"; "Mc.Menu" (a
+    /// ContextMenu), "Mc.MenuItem", "Mc.MenuSeparator" (a Separator) and "Mc.Muted" (a TextBlock's
+    /// faint text), in the theme's brushes (which the window's resources hold).
     /// </summary>
     public class ModernControlStyles : ResourceDictionary
     {
@@ -13,6 +15,12 @@ namespace CyleNia.TIProGUI.ModernTheme
         {
             this["Mc.Button"] = ButtonStyle("SurfaceBrush", "TextBrush");
             this["Mc.PrimaryButton"] = ButtonStyle("AccentBrush", "BgBrush");
+            Style menu = BrushStyle(typeof(ContextMenu), Control.BackgroundProperty, "SurfaceBrush");
+            menu.Setters.Add(new Setter(Control.BorderBrushProperty, new DynamicResourceExtension("BorderBrush")));
+            this["Mc.Menu"] = menu;
+            this["Mc.MenuItem"] = BrushStyle(typeof(MenuItem), Control.ForegroundProperty, "TextBrush");
+            this["Mc.MenuSeparator"] = BrushStyle(typeof(Separator), Control.BackgroundProperty, "BorderBrush");
+            this["Mc.Muted"] = BrushStyle(typeof(TextBlock), TextBlock.ForegroundProperty, "TextMutedBrush");
         }
 
         private static Style ButtonStyle(string background, string foreground)
@@ -22,6 +30,13 @@ namespace CyleNia.TIProGUI.ModernTheme
             style.Setters.Add(new Setter(Control.ForegroundProperty, new DynamicResourceExtension(foreground)));
             style.Setters.Add(new Setter(Control.BorderBrushProperty, new DynamicResourceExtension("BorderBrush")));
             style.Setters.Add(new Setter(Control.FocusVisualStyleProperty, ModernFocus.Ring()));
+            return style;
+        }
+
+        private static Style BrushStyle(Type type, DependencyProperty property, string brush)
+        {
+            Style style = new Style(type);
+            style.Setters.Add(new Setter(property, new DynamicResourceExtension(brush)));
             return style;
         }
     }
