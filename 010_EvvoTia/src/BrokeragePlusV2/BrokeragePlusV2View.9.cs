@@ -273,6 +273,7 @@ namespace EvvoTia.BrokeragePlusV2
 
         private void Build()
         {
+            AddFetchedResources();
             InitializeComponent();
             // The palette is set before theme resources are applied and before the matching radio
             // button is checked, so both read the stored theme.

@@ -68,7 +68,7 @@ namespace EvvoTia.BrokeragePlusV2
             StackPanel row, string instanceId, ExtraPositionsPane runtime)
         {
             Control pill(string text, PositionsStatusMode mode, Thickness margin)
-                => BuildStatusPill(text, mode, m =>
+                => BuildStatusPill(text, mode, runtime.StatusMode == mode, m =>
                 {
                     // The pane is looked up again at click time because it may have been closed or
                     // rebuilt since the pill was made; a missing pane still gets a rebuild call.
