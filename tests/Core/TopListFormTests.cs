@@ -9,6 +9,7 @@ using CyleNia.MiscSupport;
 using CyleNia.ServerConnection;
 using CyleNia.TIProData;
 using CyleNia.TIProGUI;
+using CyleNia.TIProGUI.AlertV2;
 using DataServer;
 using Xunit;
 
@@ -162,6 +163,27 @@ namespace Tests.Core
 
             Assert.Equal(new[] { uiThread }, threads);
             Assert.False(grid.InvokeRequired);
+        }
+
+        [Fact]
+        public void AV2WindowGetsItsFirstAnswerOnItsOwnThreadWhenTheServerAnswersBeforeItIsShown()
+        {
+            // The window is built as a restore builds it and is shown only once the server has
+            // sent its columns and alerts.
+            int uiThread = System.Threading.Thread.CurrentThread.ManagedThreadId;
+            HashSet<int> threads = new HashSet<int>();
+            AlertWindowV2 window = new AlertWindowV2(_master, "Sh_NHP=on&Sh_NLP=on&WN=Highs");
+            DataGridView grid = GridOf(window);
+            grid.ColumnAdded += (sender, e) => threads.Add(System.Threading.Thread.CurrentThread.ManagedThreadId);
+            ((System.ComponentModel.IBindingList)grid.DataSource).ListChanged += (sender, e) => threads.Add(System.Threading.Thread.CurrentThread.ManagedThreadId);
+            bool answered = false;
+            window.LiveAlerts.StreamingAlertsData += (rows, source) => answered = true;
+            System.Threading.SpinWait.SpinUntil(() => answered, WAIT_MS);
+            window.Show();
+            WaitFor(() => grid.Rows.Count > 0 && grid.Columns.Count > 0);
+            window.Close();
+
+            Assert.Equal(new[] { uiThread }, threads);
         }
     }
 }

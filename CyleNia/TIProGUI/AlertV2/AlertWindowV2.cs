@@ -45,6 +45,9 @@ namespace CyleNia.TIProGUI.AlertV2
             AlertIcon.SetIcon(this);
             _grid.Font = GuiEnvironment.FontSettings;
             SetOwnName(GuiEnvironment.GetWindowName(Config));
+            // The window's handle is made here, on the thread that builds it, so that the server's
+            // answers reach that thread also before a restored window is shown.
+            IntPtr handle = Handle;
             Start();
         }
 
@@ -187,12 +190,9 @@ namespace CyleNia.TIProGUI.AlertV2
 
         private void OnUiThread(MethodInvoker code)
         {
-            if (IsDisposed || Disposing)
+            if (IsDisposed || Disposing || !IsHandleCreated)
                 return;
-            if (IsHandleCreated)
-                this.BeginInvokeIfRequired(code);
-            else
-                code();
+            this.BeginInvokeIfRequired(code);
         }
 
         private void Grid_CellDoubleClick(object sender, DataGridViewCellEventArgs e)

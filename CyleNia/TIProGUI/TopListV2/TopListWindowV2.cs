@@ -47,6 +47,9 @@ namespace CyleNia.TIProGUI.TopListV2
             Controls.Add(_grid);
             TopListIcon.SetIcon(this);
             SetOwnName(GuiEnvironment.GetWindowName(StrategyConfig));
+            // The window's handle is made here, on the thread that builds it, so that the server's
+            // answers reach that thread also before a restored window is shown.
+            IntPtr handle = Handle;
             Start();
         }
 
@@ -188,12 +191,9 @@ namespace CyleNia.TIProGUI.TopListV2
 
         private void OnUiThread(MethodInvoker code)
         {
-            if (IsDisposed || Disposing)
+            if (IsDisposed || Disposing || !IsHandleCreated)
                 return;
-            if (IsHandleCreated)
-                this.BeginInvokeIfRequired(code);
-            else
-                code();
+            this.BeginInvokeIfRequired(code);
         }
 
         private void Grid_CellDoubleClick(object sender, DataGridViewCellEventArgs e)
