@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
 using System.Xml;
@@ -159,19 +158,7 @@ namespace CyleNia.TIProGUI.AlertV2
             if (source.Columns.Any(column => column.InternalCode == "D_Symbol"))
                 columns.RemoveAll(column => column.InternalCode == "SYMBOL");
             columns.AddRange(source.Columns);
-            OnUiThread(() =>
-            {
-                _grid.Columns.Clear();
-                using (Graphics graphics = _grid.CreateGraphics())
-                {
-                    foreach (ColumnInfo column in columns)
-                    {
-                        Column gridColumn = DataCell.GetColumn(column, _connectionMaster, this, null, false, graphics, _grid.Font);
-                        RowDataHelper.SetHeaderCellDefaults(gridColumn.HeaderCell);
-                        _grid.Columns.Add(gridColumn);
-                    }
-                }
-            });
+            RowDataGrid.OnUiThread(this, () => RowDataGrid.ShowColumns(this, _grid, columns, _connectionMaster));
         }
 
         private void OnAlerts(List<RowData> rows, StreamingAlerts source)
@@ -185,14 +172,7 @@ namespace CyleNia.TIProGUI.AlertV2
                     row.Data[TIME_SHOWN] = time.Value;
             }
             // The server sends each batch oldest first; the newest goes on top.
-            OnUiThread(() => rows.ForEach(row => _rows.Insert(0, row)));
-        }
-
-        private void OnUiThread(MethodInvoker code)
-        {
-            if (IsDisposed || Disposing || !IsHandleCreated)
-                return;
-            this.BeginInvokeIfRequired(code);
+            RowDataGrid.OnUiThread(this, () => rows.ForEach(row => _rows.Insert(0, row)));
         }
 
         private void Grid_CellDoubleClick(object sender, DataGridViewCellEventArgs e)

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using System.Drawing;
 using System.Linq;
 using System.Web;
 using System.Windows.Forms;
@@ -149,20 +148,11 @@ namespace CyleNia.TIProGUI.TopListV2
             if (info == null || token != _token)
                 return;
             List<ColumnInfo> columns = info.Columns.ToList();
-            OnUiThread(() =>
+            RowDataGrid.OnUiThread(this, () =>
             {
                 if (!string.IsNullOrEmpty(info.WindowName))
                     SetOwnName(info.WindowName);
-                _grid.Columns.Clear();
-                using (Graphics graphics = _grid.CreateGraphics())
-                {
-                    foreach (ColumnInfo column in columns)
-                    {
-                        Column gridColumn = DataCell.GetColumn(column, _connectionMaster, this, null, false, graphics, _grid.Font);
-                        RowDataHelper.SetHeaderCellDefaults(gridColumn.HeaderCell);
-                        _grid.Columns.Add(gridColumn);
-                    }
-                }
+                RowDataGrid.ShowColumns(this, _grid, columns, _connectionMaster);
             });
         }
 
@@ -170,7 +160,7 @@ namespace CyleNia.TIProGUI.TopListV2
         {
             if (token != _token)
                 return;
-            OnUiThread(() => ShowRows(rows));
+            RowDataGrid.OnUiThread(this, () => ShowRows(rows));
         }
 
         public void OnDisconnect(TopListRequest.Token token)
@@ -181,19 +171,7 @@ namespace CyleNia.TIProGUI.TopListV2
         {
             if (!string.IsNullOrEmpty(_raceWireName))
                 rows = rows.OrderByDescending(row => row.GetAsDouble(_raceWireName, double.MinValue)).ToList();
-            _rows.RaiseListChangedEvents = false;
-            _rows.Clear();
-            foreach (RowData row in rows)
-                _rows.Add(row);
-            _rows.RaiseListChangedEvents = true;
-            _rows.ResetBindings();
-        }
-
-        private void OnUiThread(MethodInvoker code)
-        {
-            if (IsDisposed || Disposing || !IsHandleCreated)
-                return;
-            this.BeginInvokeIfRequired(code);
+            RowDataGrid.ShowRows(_rows, rows);
         }
 
         private void Grid_CellDoubleClick(object sender, DataGridViewCellEventArgs e)
