@@ -38,6 +38,9 @@ namespace Tests.DalneVia
                 typeof(MarketDataClient).GetField("_instance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
             }
             MarketDataClient.Create(Endpoint, "", "test-api-key", 0, 0, false, false);
+            // Signed in before any test runs, as the program is before its windows open: a halt
+            // check asked before the logon gets no answer, and the trade waiting on it never goes out.
+            WaitFor(() => MarketDataClient.Instance.Connected, TimeSpan.FromSeconds(20));
         }
 
         /// <summary>
