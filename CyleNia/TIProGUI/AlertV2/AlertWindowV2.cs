@@ -31,22 +31,16 @@ namespace CyleNia.TIProGUI.AlertV2
             _connectionMaster = connectionMaster;
             Config = config ?? "";
             ClientSize = ScaledDefaultClientSize;
-            _grid.Dock = DockStyle.Fill;
-            _grid.SetGridDefaults();
-            _grid.DataSource = _rows;
-            _grid.CellDoubleClick += Grid_CellDoubleClick;
             ContextMenuStrip menu = new ContextMenuStrip();
             menu.Items.Add("Configure...", null, (sender, e) => Configure());
             menu.Items.Add("Clear", null, (sender, e) => _rows.Clear());
             GuiEnvironment.ShowExtraMenuItems(menu, TIFormType.Type_Alert_V2);
-            _grid.ContextMenuStrip = menu;
-            Controls.Add(_grid);
+            // SetUp also makes the window's handle, so that the server's answers reach this thread
+            // also before a restored window is shown.
+            RowDataGrid.SetUp(this, _grid, _rows, menu, () => LinkChannel);
             AlertIcon.SetIcon(this);
             _grid.Font = GuiEnvironment.FontSettings;
             SetOwnName(GuiEnvironment.GetWindowName(Config));
-            // The window's handle is made here, on the thread that builds it, so that the server's
-            // answers reach that thread also before a restored window is shown.
-            IntPtr handle = Handle;
             Start();
         }
 
@@ -173,16 +167,6 @@ namespace CyleNia.TIProGUI.AlertV2
             }
             // The server sends each batch oldest first; the newest goes on top.
             RowDataGrid.OnUiThread(this, () => rows.ForEach(row => _rows.Insert(0, row)));
-        }
-
-        private void Grid_CellDoubleClick(object sender, DataGridViewCellEventArgs e)
-        {
-            if (e.RowIndex < 0 || e.RowIndex >= _rows.Count)
-                return;
-            RowData row = _rows[e.RowIndex];
-            string symbol = row.GetSymbol("");
-            if (symbol != "")
-                GuiEnvironment.sendSymbolToExternalConnector(symbol, "", "", this, row, false, Text, false, LinkChannel, GuiEnvironment.GetDockWindowID(this));
         }
 
         protected override void OnFormClosed(FormClosedEventArgs e)

@@ -35,20 +35,14 @@ namespace CyleNia.TIProGUI.TopListV2
             _connectionMaster = connectionMaster;
             StrategyConfig = config ?? "";
             ClientSize = ScaledDefaultClientSize;
-            _grid.Dock = DockStyle.Fill;
-            _grid.SetGridDefaults();
-            _grid.DataSource = _rows;
             _grid.Font = GuiEnvironment.FontSettings;
-            _grid.CellDoubleClick += Grid_CellDoubleClick;
             ContextMenuStrip menu = new ContextMenuStrip();
             menu.Items.Add("Configure...", null, (sender, e) => Configure());
-            _grid.ContextMenuStrip = menu;
-            Controls.Add(_grid);
+            // SetUp also makes the window's handle, so that the server's answers reach this thread
+            // also before a restored window is shown.
+            RowDataGrid.SetUp(this, _grid, _rows, menu, () => LinkChannel);
             TopListIcon.SetIcon(this);
             SetOwnName(GuiEnvironment.GetWindowName(StrategyConfig));
-            // The window's handle is made here, on the thread that builds it, so that the server's
-            // answers reach that thread also before a restored window is shown.
-            IntPtr handle = Handle;
             Start();
         }
 
@@ -172,16 +166,6 @@ namespace CyleNia.TIProGUI.TopListV2
             if (!string.IsNullOrEmpty(_raceWireName))
                 rows = rows.OrderByDescending(row => row.GetAsDouble(_raceWireName, double.MinValue)).ToList();
             RowDataGrid.ShowRows(_rows, rows);
-        }
-
-        private void Grid_CellDoubleClick(object sender, DataGridViewCellEventArgs e)
-        {
-            if (e.RowIndex < 0 || e.RowIndex >= _rows.Count)
-                return;
-            RowData row = _rows[e.RowIndex];
-            string symbol = row.GetSymbol("");
-            if (symbol != "")
-                GuiEnvironment.sendSymbolToExternalConnector(symbol, "", "", this, row, false, Text, false, LinkChannel, GuiEnvironment.GetDockWindowID(this));
         }
 
         protected override void OnFormClosed(FormClosedEventArgs e)
