@@ -8,7 +8,8 @@ namespace EvvoTia.MoneyMachine
     /// <summary>
     /// The card the Money Machine and TIGmo talk to the user with: a heading, prose and facts in
     /// a body, inputs, and a row of buttons, built in code. The card holds the brushes and button
-    /// styles its pieces name ("TextBrush", "Mc.PrimaryButton", ...).
+    /// styles its pieces name ("TextBrush", "Mc.PrimaryButton", ...); its background is the
+    /// theme's "BgBrush", which ModernWindowHost gives it with the theme's text brushes.
     /// </summary>
     public abstract class MmCardWindow : Window
     {
@@ -24,6 +25,7 @@ namespace EvvoTia.MoneyMachine
             ShowInTaskbar = false;
             WindowStartupLocation = WindowStartupLocation.CenterOwner;
             Icon = TimoMark.Icon();
+            SetResourceReference(BackgroundProperty, "BgBrush");
 
             Resources["TextBrush"] = new SolidColorBrush(Color.FromRgb(0x1F, 0x25, 0x2E));
             Resources["TextMutedBrush"] = new SolidColorBrush(Color.FromRgb(0x6B, 0x72, 0x80));

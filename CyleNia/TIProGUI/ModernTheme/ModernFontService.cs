@@ -7,8 +7,9 @@ namespace CyleNia.TIProGUI.ModernTheme
 {
     /// <summary>
     /// The font of the modern (v2) windows, which follows the classic font setting. A window
-    /// registers its resource dictionary and gets "Mc.FontFamily" and "Mc.FontSize" in it; a
-    /// new classic font refills them and raises Changed.
+    /// registers its resource dictionary and gets "AppFontFamily" (a FontFamily) and
+    /// "AppFontScale" (a double, 1 at the classic default size) in it; a new classic font
+    /// refills them and raises Changed.
     /// </summary>
     public static class ModernFontService
     {
@@ -19,8 +20,8 @@ namespace CyleNia.TIProGUI.ModernTheme
         /// <summary>The family's name.</summary>
         public static string FamilyName { get; private set; } = GuiEnvironment.DEFAULT_FONT;
 
-        /// <summary>The size in WPF units (1/96 inch).</summary>
-        public static double Size { get; private set; } = 12;
+        /// <summary>The classic font's size over the classic default size.</summary>
+        public static double Scale { get; private set; } = 1;
 
         /// <summary>Takes the family and size of a classic (points) font.</summary>
         public static void SetFromClassic(System.Drawing.Font font)
@@ -29,13 +30,13 @@ namespace CyleNia.TIProGUI.ModernTheme
             {
                 return;
             }
-            double size = Math.Round(font.SizeInPoints * 96.0 / 72.0, 1);
-            if (font.FontFamily.Name == FamilyName && size == Size)
+            double scale = GuiEnvironment.GetFontAdjustFactor(font);
+            if (font.FontFamily.Name == FamilyName && scale == Scale)
             {
                 return;
             }
             FamilyName = font.FontFamily.Name;
-            Size = size;
+            Scale = scale;
             if (_registered.Count > 0)
             {
                 RefillAll();
@@ -72,8 +73,8 @@ namespace CyleNia.TIProGUI.ModernTheme
 
         private static void Fill(ResourceDictionary resources)
         {
-            resources["Mc.FontFamily"] = new System.Windows.Media.FontFamily(FamilyName);
-            resources["Mc.FontSize"] = Size;
+            resources["AppFontFamily"] = new System.Windows.Media.FontFamily(FamilyName);
+            resources["AppFontScale"] = Scale;
         }
     }
 }

@@ -11,7 +11,8 @@ namespace CyleNia.TIProGUI.ModernTheme
     {
         private static readonly string[] Tokens =
         {
-            "BgBrush", "SurfaceBrush", "TextBrush", "TextMutedBrush", "BorderBrush", "AccentBrush", "GainBrush", "LossBrush"
+            "BgBrush", "SurfaceBrush", "TextBrush", "TextMutedBrush", "BorderBrush", "AccentBrush", "GainBrush", "LossBrush",
+            "ChromeBrush", "LineBrush", "LineHoverBrush", "LossSoftBrush", "RowSelectedWashBrush", "TextDimBrush"
         };
 
         private ModernPalette(bool isLight, params uint[] colors)
@@ -27,14 +28,20 @@ namespace CyleNia.TIProGUI.ModernTheme
 
         public bool IsLight { get; }
 
-        /// <summary>The palette of a theme ("Light", anything else is dark).</summary>
+        /// <summary>
+        /// The palette of a theme ("Light", anything else is dark). The chrome, line, soft loss and
+        /// dim text tokens are Brokerage Plus ver2's (ThemePalette); the selected row wash is the
+        /// accent at the alpha of that view's selection tint.
+        /// </summary>
         public static ModernPalette For(string theme)
         {
             if (theme == ModernThemeService.Light)
             {
-                return new ModernPalette(true, 0xFFF7F7F9, 0xFFFFFFFF, 0xFF1E1E24, 0xFF6B6B76, 0xFFD4D4DC, 0xFF2F6FDE, 0xFF1E8E3E, 0xFFC62828);
+                return new ModernPalette(true, 0xFFF7F7F9, 0xFFFFFFFF, 0xFF1E1E24, 0xFF6B6B76, 0xFFD4D4DC, 0xFF2F6FDE, 0xFF1E8E3E, 0xFFC62828,
+                    0xFFF1F5F9, 0xFFE2E8F0, 0xFFCBD5E1, 0x24DC2626, 0x522F6FDE, 0xFF94A3B8);
             }
-            return new ModernPalette(false, 0xFF1B1D23, 0xFF24272F, 0xFFE8E8EE, 0xFF9A9AA6, 0xFF3A3E4A, 0xFF4C8DFF, 0xFF3DDC84, 0xFFFF5A5A);
+            return new ModernPalette(false, 0xFF1B1D23, 0xFF24272F, 0xFFE8E8EE, 0xFF9A9AA6, 0xFF3A3E4A, 0xFF4C8DFF, 0xFF3DDC84, 0xFFFF5A5A,
+                0xFF0E141B, 0xFF1E2833, 0xFF27343F, 0x24EF4444, 0x4A4C8DFF, 0xFF5C6B7A);
         }
 
         /// <summary>Copies the brushes into a window's resources.</summary>

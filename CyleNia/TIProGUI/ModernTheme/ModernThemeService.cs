@@ -8,7 +8,8 @@ namespace CyleNia.TIProGUI.ModernTheme
     /// <summary>
     /// The theme of the modern (v2) windows: "Dark" or "Light". A window registers its resource
     /// dictionary and gets the theme's brushes in it (BgBrush, SurfaceBrush, TextBrush,
-    /// TextMutedBrush, BorderBrush, AccentBrush, GainBrush, LossBrush); a change of theme
+    /// TextMutedBrush, BorderBrush, AccentBrush, GainBrush, LossBrush, ChromeBrush, LineBrush,
+    /// LineHoverBrush, LossSoftBrush, RowSelectedWashBrush, TextDimBrush); a change of theme
     /// refills every registered dictionary and raises Changed. The pick is kept in the store
     /// given to Persist.
     /// </summary>

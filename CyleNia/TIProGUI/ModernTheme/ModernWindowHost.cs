@@ -13,7 +13,7 @@ namespace CyleNia.TIProGUI.ModernTheme
     /// </summary>
     public static class ModernWindowHost
     {
-        /// <summary>Readies a WPF window: theme and font resources, owner.</summary>
+        /// <summary>Readies a WPF window: theme and font resources, the Mc.* styles, owner.</summary>
         public static void Prepare(object window, WinForms.IWin32Window owner)
         {
             if (window is WinForms.Form form)
@@ -55,6 +55,8 @@ namespace CyleNia.TIProGUI.ModernTheme
             Window window = (Window)card;
             ModernThemeService.Register(window.Resources);
             ModernFontService.Register(window.Resources);
+            // The window's own styles of the same keys (a card's) come first.
+            window.Resources.MergedDictionaries.Add(new ModernControlStyles());
             window.Closed += (s, e) =>
             {
                 ModernThemeService.Unregister(window.Resources);
