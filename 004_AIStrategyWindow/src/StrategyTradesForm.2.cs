@@ -219,11 +219,11 @@ namespace AIStrategyWindow
         /// </summary>
         public void loadStrategyComboBox()
         {
-            // Items are cleared before the invoke, so this is meant to be called on the UI thread.
-            _strategiesCheckedListBox.Items.Clear();
-
+            // The list is emptied and refilled in one step on the UI thread: the AI feed calls
+            // this from its own thread, and a filter pass in between would find nothing checked.
             MiscHelper.InvokeIfRequired(this, () =>
             {
+                _strategiesCheckedListBox.Items.Clear();
                 foreach (AIStrategy aiStrategy in _strategies.ToList())
                 {
                     if (!_strategiesCheckedListBox.Items.Contains(aiStrategy.Strategy))

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Xml;
 using CyleNia.ServerConnection;
 using CyleNia.TIProData.Interfaces;
@@ -35,12 +36,32 @@ namespace CyleNia.TIProData
         /// </summary>
         private readonly List<Action<IAiData, string, string, string>> _awaitingStrategies = new List<Action<IAiData, string, string, string>>();
 
+        /// <summary>
+        /// The listeners of AiSegmentsReceived that have had no segments since they began to
+        /// listen, in the same way: a window that has its segments already would drop its
+        /// strategies and ask for them again when another window asks for the segments.
+        /// </summary>
+        private readonly List<Action<List<AiSegment>>> _awaitingSegments = new List<Action<List<AiSegment>>>();
+
         internal AiData(string segmentCode)
         {
             _segmentCode = segmentCode;
         }
 
-        public event Action<List<AiSegment>> AiSegmentsReceived;
+        public event Action<List<AiSegment>> AiSegmentsReceived
+        {
+            add
+            {
+                lock (_lock)
+                    _awaitingSegments.Add(value);
+            }
+            remove
+            {
+                lock (_lock)
+                    _awaitingSegments.Remove(value);
+            }
+        }
+
         public event Action<IAiData, string, string, string> AiStrategiesReceived
         {
             add
@@ -83,7 +104,7 @@ namespace CyleNia.TIProData
                     List<AiSegment> segments = new List<AiSegment>();
                     foreach (XmlElement segment in api.Enum())
                         segments.Add(new AiSegment(segment.Property("NAME", ""), segment.Property("CODE", "")));
-                    Each(AiSegmentsReceived, handler => handler(segments));
+                    Each(TakeAwaiting(_awaitingSegments), handler => handler(segments));
                 });
         }
 
@@ -104,13 +125,7 @@ namespace CyleNia.TIProData
                     XmlNode api = XmlHelper.Get(body)?.DocumentElement;
                     if (null == api || api.Property("type", "") != "ai_strategies")
                         return;
-                    Action<IAiData, string, string, string> awaiting;
-                    lock (_lock)
-                    {
-                        awaiting = (Action<IAiData, string, string, string>)Delegate.Combine(_awaitingStrategies.ToArray());
-                        _awaitingStrategies.Clear();
-                    }
-                    Each(awaiting, handler => handler(this, api.OuterXml, api.Property("segment", segmentCode), api.Property("window_id", _windowId)));
+                    Each(TakeAwaiting(_awaitingStrategies), handler => handler(this, api.OuterXml, api.Property("segment", segmentCode), api.Property("window_id", _windowId)));
                 });
         }
 
@@ -167,6 +182,19 @@ namespace CyleNia.TIProData
         internal void ReloadIfHistorical()
         {
             Each(AiUpdateIfHistoric, handler => handler());
+        }
+
+        /// <summary>
+        /// The listeners that await an answer, all together; from now on they await none.
+        /// </summary>
+        private T TakeAwaiting<T>(List<T> awaiting) where T : class
+        {
+            lock (_lock)
+            {
+                Delegate all = Delegate.Combine(awaiting.Cast<Delegate>().ToArray());
+                awaiting.Clear();
+                return all as T;
+            }
         }
 
         /// <summary>

@@ -12,7 +12,8 @@ namespace CyleNia.TIProData
     public interface IAiData
     {
         /// <summary>
-        /// The segments the server runs (RequestSegments).
+        /// The segments the server runs (RequestSegments); as with the strategies, the answer goes
+        /// to the listeners that have had none since they began to listen.
         /// </summary>
         event Action<List<AiSegment>> AiSegmentsReceived;
 

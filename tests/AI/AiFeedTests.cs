@@ -78,6 +78,13 @@ namespace Tests.AI
                 main.RequestSegments();
                 List<AiSegment> received = Next(segments);
                 Assert.Equal(new[] { "main", "aws1" }, received.Select(s => s.Code));
+                // Another window's answer goes to that window alone: one that holds its segments
+                // would drop its strategies for them.
+                BlockingCollection<List<AiSegment>> other = new BlockingCollection<List<AiSegment>>();
+                main.AiSegmentsReceived += list => other.Add(list);
+                main.RequestSegments();
+                Next(other);
+                Assert.Empty(segments);
 
                 main.RequestStrategies("main");
                 List<AIStrategy> strategies = AiUtils.GetStrategiesFromResponse(Next(strategyLists), "main", received);
