@@ -208,7 +208,7 @@ namespace BrokerInterfaceMibeVio.Api
 
                     var url = _session.GetRequestToken();
 
-                    var verifierCode = CaptureVerifierCode( url );
+                    var verifierCode = url == null ? null : CaptureVerifierCode( url );
                     if ( String.IsNullOrEmpty( verifierCode ) )
                     {
                         logit( LogType.Info , getApiLogHeader( "Invalid Verifier Code" ) );

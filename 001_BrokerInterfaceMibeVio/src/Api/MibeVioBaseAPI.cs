@@ -89,13 +89,17 @@ namespace BrokerInterfaceMibeVio.Api
             // redirect.
             var authHeaderContent = getAuthHeaderContent( HttpMethod.Get, _requestTokenPath, callback: "oob" );
             var response = SendAuthRequest( _requestTokenPath, authHeaderContent );
-            // On failure the token fields keep their old values, so the returned link may carry a
-            // stale or null token.
+            // On failure no link is returned, since the token fields would still hold old or null
+            // values.
             if ( response.IsSuccess )
             {
                 var keyValuePairs = HttpUtility.ParseQueryString( response.Data );
                 this._requestToken = keyValuePairs["oauth_token"];
                 this._requestTokenSecret = keyValuePairs["oauth_token_secret"];
+            }
+            else
+            {
+                return null;
             }
             return getAuthorizationUrl();
         }
@@ -200,7 +204,7 @@ namespace BrokerInterfaceMibeVio.Api
 
         private string getAuthorizationUrl()
         {
-            return _authorizationEndpoint + "?key=" + _apiKey + "&token=" + _requestToken;
+            return _authorizationEndpoint + "?key=" + _apiKey + "&token=" + WebUtility.UrlEncode( _requestToken );
         }
 
         private string getAuthHeaderContent( HttpMethod httpMehod, string path, string callback = null, string token = null, string secret = null, string verifier = null )
