@@ -588,7 +588,7 @@ namespace BrokerInterfaceQuadaRo
                                     TimeInForce = new BrokerTimeInForce
                                     {
                                         Duration = timeInForce,
-                                        Expiration = goodUntilTime
+                                        Expiration = goodUntilTime.ToUtc()
                                     },
                                     LimitPrice = limitPrice,
                                     StopPrice = stopPrice,
@@ -903,9 +903,9 @@ namespace BrokerInterfaceQuadaRo
             }
 
             // A null body while connected means the connection was lost; reconnect.
-            if (body == null && _connected)
+            if (body == null)
             {
-                Connect();
+                if (_connected) Connect();
                 return;
             }
 

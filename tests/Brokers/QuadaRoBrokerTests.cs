@@ -186,6 +186,24 @@ namespace Tests.Brokers
         }
 
         [Fact]
+        public void AReversalsEntryExpiresWhenItsCloseDoes()
+        {
+            Account account = Connect();
+            _quadaRo.SubmitOrder(account, "AMD", true, TradeType.Market, 10);
+            Assert.True(RobotBrokerFixture.WaitFor(() => _fixture.Robot.GetPosition("AMD", _quadaRo, account, "STK").Shares == 10m));
+            DateTime goodUntil = CyleNia.MiscSupport.ServerFormats.Now.Date.AddDays(1).AddHours(16);
+
+            // A sell limit this far above the price stays open, and the entry waits under it.
+            _quadaRo.SubmitOrder(account, "AMD", false, TradeType.Limit, 25, 100000m, goodUntilTime: goodUntil);
+
+            TradeOrder close = WaitForStatus("AMD", TradeOrderStatus.Open);
+            TradeOrder entry = null;
+            Assert.True(RobotBrokerFixture.WaitFor(() => (entry = _updates.LastOrDefault(o => o.Symbol == "AMD" && o.ParentId == close.BrokerOrderId)) != null), "no entry under the close");
+            Assert.Equal(goodUntil, close.GoodUntilTime);
+            Assert.Equal(goodUntil, entry.GoodUntilTime);
+        }
+
+        [Fact]
         public void StrategyCancelsAreNotSent()
         {
             Account account = Connect();
