@@ -95,10 +95,11 @@ namespace AIStrategyWindow {
             // Set the minimum range
             startDatePicker.MaxDate = _timeNow.AddDays(1);
             // The minimum is set after the maximum. If OldestTradeDate is still default(DateTime),
-            // it falls below the DateTimePicker's own minimum and the setter throws.
-            startDatePicker.MinDate =_oldestTradeDate;
+            // the DateTimePicker's own minimum is used instead.
+            DateTime minDate = _oldestTradeDate < DateTimePicker.MinimumDateTime ? DateTimePicker.MinimumDateTime : _oldestTradeDate;
+            startDatePicker.MinDate = minDate;
             endDatePicker.MaxDate = _timeNow.AddDays(-1);
-            endDatePicker.MinDate = _oldestTradeDate;
+            endDatePicker.MinDate = minDate;
         }
 
         /// <summary>
@@ -314,9 +315,10 @@ namespace AIStrategyWindow {
         /// <returns></returns>
         private int extractDays(object obj) {
             // Keeps only the digits of the item's text, so "Today" and "Yesterday" give no digits.
-            // Convert.ToInt32 of an empty string throws, and a label with digits of its own would
+            // Those items use their position in the list (0 and 1), and a label with digits of its own would
             // have them merged in. Example: a label reading "Past 30 days" yields 30.
-            return Convert.ToInt32(Regex.Replace((string)obj, @"[^0-9]", ""));
+            string digits = Regex.Replace((string)obj, @"[^0-9]", "");
+            return digits.Length == 0 ? cboEndDays.Items.IndexOf(obj) : Convert.ToInt32(digits);
         }
         #endregion
 

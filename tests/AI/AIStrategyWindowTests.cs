@@ -146,6 +146,22 @@ namespace Tests.AI
         }
 
         [Fact]
+        public void TheHistoryRangeDialogTakesItsDefaultTodayRange()
+        {
+            _server.Data.Grant("trader", "ai");
+            GuiEnvironment.Authorizations["ai"] = true;
+            StrategyTradesForm window = OpenTradesWindow();
+            using (AIHistoryForm dialog = new AIHistoryForm(_master, window))
+            {
+                // As it opens: from today, back to "Today" in the days list.
+                dialog.Show(window);
+                Application.DoEvents();
+                ControlTree.All(dialog).OfType<Button>().Single(b => b.Name == "btnOK").PerformClick();
+                Assert.True(dialog.ClickOK);
+            }
+        }
+
+        [Fact]
         public void TheLongTermWindowShowsTheHeldTradesAsRowsAndTiles()
         {
             _server.Data.Grant("trader", "ai");
