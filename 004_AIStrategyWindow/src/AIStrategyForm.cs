@@ -1121,7 +1121,7 @@ namespace AIStrategyWindow
             {
                 // When the account is not authorized, the message reads "No Connection" and the
                 // link is hidden.
-                tableLayoutPanel1.Visible = true;
+                tableLayoutPanel1.Visible = false;
                 lblMessage.Text = "No Connection";
                 linkLabel.Visible = false;
             }

@@ -211,6 +211,7 @@ namespace AIStrategyWindow
             else
             {
                 pnlMarketing.BringToFront();
+                tableLayoutPanel1.Visible = false;
                 lblMessage.Text = "No Connection";
                 linkLabel.Visible = false;
             }
