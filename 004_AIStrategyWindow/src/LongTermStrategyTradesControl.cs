@@ -443,11 +443,11 @@ namespace AIStrategyWindow
                     }
                 }
 
-                // Slots past what now fits are disposed, for example after a resize narrows the
-                // window.
-                if (_chartsToDisplay < _chartsList.Count)
+                // Slots past those filled now are disposed, for example after a resize narrows the
+                // window or fewer visible rows remain.
+                if (chartCt < _chartsList.Count)
                 {
-                    Cleanup(_chartsToDisplay);
+                    Cleanup(chartCt);
                 }
                 // This marks that tiles exist, so that resize events may rebuild them from then
                 // on.
