@@ -296,9 +296,10 @@ namespace AIStrategyWindow
             }
             else
             {
-                // When offline the message panel is brought to the front, but pnlMain's visibility
-                // is left as it was.
+                // When offline the message panel is brought to the front and pnlMain is hidden so
+                // the message shows.
                 pnlMarketing.BringToFront();
+                pnlMain.Visible = false;
                 lblMessage.Text = "No Connection";
                 linkLabel.Visible = false;
             }
