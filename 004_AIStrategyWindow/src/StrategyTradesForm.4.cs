@@ -506,7 +506,10 @@ namespace AIStrategyWindow
                     foreach (var item in headerInternalCode.ToList())
                     {
                         string code = item.Value;
-                        _gwtColumnDictionary[code].Visible = true;
+                        if (_gwtColumnDictionary.ContainsKey(code))
+                        {
+                            _gwtColumnDictionary[code].Visible = true;
+                        }
                     }
                 }
                 else
