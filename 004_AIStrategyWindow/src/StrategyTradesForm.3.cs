@@ -690,9 +690,9 @@ namespace AIStrategyWindow
         /// </summary>
         private void updateSymbolPlus(bool restoringLayout = false)
         {
-            // This assumes every grid column is a Column that has a ColumnInfo; any other column
-            // would throw in the cast or in the lambda.
-            Column sloppyColumn = dataGridView1.Columns.Cast<Column>().FirstOrDefault(gridColumn => gridColumn.ColumnInfo.Format == "symbolplus");
+            // This assumes every grid column is a Column; any other column would throw in the
+            // cast.
+            Column sloppyColumn = dataGridView1.Columns.Cast<Column>().FirstOrDefault(gridColumn => gridColumn.ColumnInfo != null && gridColumn.ColumnInfo.Format == "symbolplus");
             if (null != sloppyColumn)
             {
                 Column correctColumn = CyleNia.TIProGUI.DataCell.GetColumn(sloppyColumn.ColumnInfo, _connectionMaster, this, null, false, null, null, _symbolPlusLayout);

@@ -197,7 +197,7 @@ namespace AIStrategyWindow
             // Cast<Column> throws if the grid holds a column of any other type.
             var fullRiskProfit =
                 this.dataGridView1.Columns.Cast<Column>().FirstOrDefault(gridColumn =>
-                    gridColumn.ColumnInfo.WireName == "FullRiskProfit");
+                    gridColumn.ColumnInfo != null && gridColumn.ColumnInfo.WireName == "FullRiskProfit");
             if (fullRiskProfit != null)
             {
                 fullRiskProfit.HeaderText = this._historicalMode ? "Long Term Profit $" : "Aggressive Profit";
@@ -205,7 +205,7 @@ namespace AIStrategyWindow
             
             var fullRiskProfitPercent =
                 this.dataGridView1.Columns.Cast<Column>().FirstOrDefault(gridColumn =>
-                    gridColumn.ColumnInfo.WireName == "FullRiskProfitPercent");
+                    gridColumn.ColumnInfo != null && gridColumn.ColumnInfo.WireName == "FullRiskProfitPercent");
             if (fullRiskProfitPercent != null)
             {
                 fullRiskProfitPercent.HeaderText = this._historicalMode ? "Long Term Profit %" : "Aggressive Profit %";
@@ -663,7 +663,7 @@ namespace AIStrategyWindow
 
             // If the window was in live mode before the dialog, the live filter selection and the
             // positions are restored as well, the same way LiveAiData does it.
-            if (this.HistoryModeSelected != previousMode)
+            if (!previousMode)
             {
                 this.cboFilters.Items[0] = this._cboLiveFiltersSelection;
                 this.UpdateFiltersChecked(this._cboLiveFiltersSelection);
