@@ -109,7 +109,7 @@ namespace EldeLio
 
             // The instructions page opens only when the user wants it and an instructions URL is
             // configured.
-            if (GuiEnvironment.showDockedWindowInstructions && !string.IsNullOrEmpty(GlobalDataSettings.DockPanelInstructionsURL))
+            if (GuiEnvironment.showDockedWindowInstructions && !string.IsNullOrEmpty(GlobalDataSettings.DockPanelInstructionsURL) && _layoutManager.DockPanelFormFocused != null)
             {
                 WelcomeScreen instructions = new WelcomeScreen(true, GlobalDataSettings.DockPanelInstructionsURL, null);
                 instructions.Text = GlobalDataSettings.DockPanelInstructionsTitle;
