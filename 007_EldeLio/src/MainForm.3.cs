@@ -146,11 +146,11 @@ namespace EldeLio
             }
 
             _holidayTimer = new System.Windows.Forms.Timer();
-            // Interval is in milliseconds: 3600 seconds left until midnight gives 3,600,000. The
-            // cast truncates fractional seconds, so the tick fires at most one second before
-            // midnight.
+            // Interval is in milliseconds: 3600 seconds left until midnight gives 3,601,000. The
+            // cast truncates fractional seconds, so one second is added and the tick fires at
+            // most one second after midnight.
             int seconds = (int)GuiEnvironment.GetSecondsUntilMidnight();
-            _holidayTimer.Interval = seconds * 1000;
+            _holidayTimer.Interval = (seconds + 1) * 1000;
             _holidayTimer.Tick += _holidayTimer_Tick;
             _holidayTimer.Start();
         }

@@ -620,8 +620,9 @@ namespace EvvoTia
                 }
                 _dailyResetTimer = new Timer();
                 // The interval is in milliseconds. For example, 3600 seconds to midnight gives
-                // 3,600,000.
-                _dailyResetTimer.Interval = GuiEnvironment.GetSecondsUntilMidnight() * 1000;
+                // 3,601,000: the seconds are truncated, so one is added and the reset runs after
+                // midnight, not before.
+                _dailyResetTimer.Interval = (GuiEnvironment.GetSecondsUntilMidnight() + 1) * 1000;
                 LogMessage(new RobotMessage("StartDailyResetTimer called. Seconds until midnight: " + (_dailyResetTimer.Interval / 1000)), false);
                 _dailyResetTimer.Tick += _dailyResetTimer_Tick;
                 _dailyResetTimer.Enabled = true;
