@@ -191,6 +191,8 @@ namespace EldeLio {
 
 				var exchangeAgreementsNode = XmlHelper.Node(_appConfig, "EXCHANGE_AGREEMENTS");
 				exchangeAgreementToolStripMenuItem.Text = XmlHelper.PropertyForCulture(exchangeAgreementsNode, "TEXT", "***");
+				// As after the agreement check: shown only for a stored answer of 1 or 2.
+				exchangeAgreementToolStripMenuItem.Visible = _userConfigSettings.ExchangeAgreements == "1" || _userConfigSettings.ExchangeAgreements == "2";
 			}
 
 			RefreshAccountStatus();
