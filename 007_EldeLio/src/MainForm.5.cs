@@ -199,10 +199,8 @@ namespace EldeLio
                     _userConfigSettings.LightspeedUserName = _lsUsername;
                     _userConfigSettings.LightspeedPassword = _lsPassword;
                     _userConfigSettings.LightspeedAccessToken = _lightSpeedAccessToken;
-                    // The stored secret comes from _oAuth.TokenSecret, the value sent in the
-                    // request, and not from the secret field parsed out of the reply; the other
-                    // three stored values all come from the reply.
-                    _userConfigSettings.LightspeedAccessTokenSecret = _oAuth.TokenSecret;
+                    // All four stored values come from the reply.
+                    _userConfigSettings.LightspeedAccessTokenSecret = _lightSpeedAccessTokenSecret;
 
                     // This writes out the user/pass/accessToken/tokenSecret
                     _userConfigSettings.Save();
