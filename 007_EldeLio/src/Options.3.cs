@@ -152,13 +152,13 @@ namespace EldeLio
         }
 
         /// <summary>
-        /// Index 1 is read as the local-time text entry. Every other selected item is cast straight
-        /// to TimeZoneInfo.
+        /// A selected item that is not a TimeZoneInfo is read as the local-time text entry. Every
+        /// other selected item is cast straight to TimeZoneInfo.
         /// </summary>
         private void lstTimeZone_SelectedIndexChanged(object sender, EventArgs e)
         {
 
-            if (lstTimeZone.SelectedIndex == 1)
+            if (lstTimeZone.SelectedItem != null && !(lstTimeZone.SelectedItem is TimeZoneInfo))
             {
                 _tzID = _local.Id;
                 return;
@@ -586,8 +586,8 @@ namespace EldeLio
 
             ApplyAITradeSize();
 
-            // Index 0 and -1 (no match found on show) both skip the font update entirely.
-            if (cboFont.SelectedIndex > 0)
+            // Index -1 (no match found on show) skips the font update entirely.
+            if (cboFont.SelectedIndex >= 0)
             {
                 // Holds the step in progress so that the error message names where it failed.
                 string oInvestigate = "";

@@ -211,7 +211,7 @@ namespace EldeLio
                 return true;
 
             //test fonts
-            if (cboFont.SelectedIndex > 0)
+            if (cboFont.SelectedIndex >= 0)
             {
                 try
                 {
