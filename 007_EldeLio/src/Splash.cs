@@ -87,8 +87,8 @@ namespace EldeLio
 
             string sPicProd = XmlHelper.Property(XmlHelper.Node(_config, "STATIC_SPLASH_IMAGE_URL_PROD"), "TEXT", "");
 
-            // The embedded image is used only when a splash URL is configured.
-            Bitmap bmp = string.IsNullOrEmpty(sPicProd) ? null : LoadShippedSplash();
+            // The embedded image is used only when no splash URL is configured.
+            Bitmap bmp = string.IsNullOrEmpty(sPicProd) ? LoadShippedSplash() : null;
 
             if (bmp != null)
             {
