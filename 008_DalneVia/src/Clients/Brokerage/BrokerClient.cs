@@ -111,6 +111,7 @@ namespace DalneVia.Clients.Brokerage
         public bool Connect(bool paperTrading)
         {
             _environment = paperTrading ? "Paper" : "Live";
+            _disconnecting = false;
 
             // Find current target instance active user session
             var activeSessionResult = SendRequest<BrokerActiveUserSession>(HttpMethod.Get, $"{APPLICATION_PATH}/{_broker}/{_environment}/active-session");
@@ -276,6 +277,10 @@ namespace DalneVia.Clients.Brokerage
 
                 while(true)
                 {
+                    if (_disconnecting)
+                    {
+                        break;
+                    }
                     // Task.Run avoids resuming the async connect on the caller's context, which
                     // could deadlock the blocking wait.
                     var connected = Task.Run(async () =>
