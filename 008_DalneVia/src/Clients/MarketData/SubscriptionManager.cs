@@ -50,26 +50,32 @@ namespace DalneVia.Clients.MarketData
             }
         }
         /// <summary>
-        /// Reads without taking the lock, unlike the other lookups.
+        /// Reads under the lock, like the other lookups.
         /// </summary>
         public Subscription GetSubscription(string symbol)
         {
-            return _subscribedSymbols.TryGetValue(symbol, out var subscription)
-                ? subscription
-                : null;
+            lock (_lock)
+            {
+                return _subscribedSymbols.TryGetValue(symbol, out var subscription)
+                    ? subscription
+                    : null;
+            }
         }
 
 
         /// <summary>
-        /// Also lock-free, and it returns the shared instance that Pump replaces.
+        /// Returns the shared instance that Pump replaces.
         /// </summary>
         public TradeQuote GetLastTradeQuote(string symbol)
         {
-            if (_subscribedSymbols.TryGetValue(symbol, out var subscription) && subscription.LastTradeQuote != null)
+            lock (_lock)
             {
-                return subscription.LastTradeQuote;
+                if (_subscribedSymbols.TryGetValue(symbol, out var subscription) && subscription.LastTradeQuote != null)
+                {
+                    return subscription.LastTradeQuote;
+                }
+                return null;
             }
-            return null;
         }
 
         public IReadOnlyList<SymbolSourceSnapshot> GetSymbolSourceSnapshot()
