@@ -981,7 +981,7 @@ namespace BrokerInterfacePaper
                     tradeOrder.Position = GetPosition(tradeOrder.Symbol, tradeOrder.Account);
                     RobotUtils.AttachOrderToPosition(tradeOrder.Position, tradeOrder);
                     tradeOrder.ParentId = XmlHelper.Property(message, $"parent_id{n}", (string)null);
-                    if (tradeOrder.Position != null && string.IsNullOrEmpty(tradeOrder.ParentId) && (tradeOrder.Position != null || tradeOrder.Position.Shares == 0))
+                    if (tradeOrder.Position != null && string.IsNullOrEmpty(tradeOrder.ParentId) && (tradeOrder.Position == null || tradeOrder.Position.Shares == 0))
                     {
                         tradeOrder.IsEntryOrder = true;
                     }

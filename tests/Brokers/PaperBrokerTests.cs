@@ -188,6 +188,28 @@ namespace Tests.Brokers
         }
 
         [Fact]
+        public void ListedOrderSellingAHeldPositionIsAnExitAndABuyWithNoPositionAnEntry()
+        {
+            Account account = Connect();
+            TradeOrder buy = SubmitLimit(account, 1m);
+            _paper.AddPosition(account, "TSLA", 200.0, DateTime.Now, 1, 30);
+            Assert.True(RobotBrokerFixture.WaitFor(() => _fixture.Robot.GetPosition("TSLA", _paper, account, "STK").Shares == 30m), "the added position did not reach the Robot");
+            int before = _updates.Count;
+            // A sell limit this far above the price stays working.
+            _paper.SubmitOrder(account, "TSLA", false, TradeType.Limit, 30, 100000m);
+            Assert.True(RobotBrokerFixture.WaitFor(() => _updates.Count > before));
+            TradeOrder sell = WaitForStatus(_updates.Last().LocalOrderId, TradeOrderStatus.Submitted);
+            ConcurrentQueue<TradeOrder> listed = new ConcurrentQueue<TradeOrder>();
+            _paper.OrderCreated += (broker, order) => listed.Enqueue(order);
+
+            _paper.RequestOrders();
+
+            Assert.True(RobotBrokerFixture.WaitFor(() => listed.Any(o => o.LocalOrderId == sell.LocalOrderId) && listed.Any(o => o.LocalOrderId == buy.LocalOrderId)), "the working orders were not listed");
+            Assert.False(listed.First(o => o.LocalOrderId == sell.LocalOrderId).IsEntryOrder);
+            Assert.True(listed.First(o => o.LocalOrderId == buy.LocalOrderId).IsEntryOrder);
+        }
+
+        [Fact]
         public void AccountsAreAddedAndRemoved()
         {
             Connect();
