@@ -83,7 +83,7 @@ namespace EvvoTia
 
 			// The timer only repaints every second; row data is rebuilt solely on list changes
 			// through DoDataBinding.
-			Timer refreshTimer = new Timer();
+			Timer refreshTimer = new Timer(components);
 			refreshTimer.Interval = 1000;
 			refreshTimer.Tick += refreshTimer_Tick;
 			refreshTimer.Start();
