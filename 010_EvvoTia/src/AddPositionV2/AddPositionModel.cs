@@ -80,7 +80,7 @@ namespace EvvoTia.AddPositionV2
 
             var wanted = preferred == null ? new List<object>() : preferred.Where(p => p != null).ToList();
             // A wanted handle is matched by reference, not by what it is called.
-            _account = _accounts.FirstOrDefault(a => wanted.Any(w => w == a.Handle))
+            _account = wanted.Select(w => _accounts.FirstOrDefault(a => a.Handle == w)).FirstOrDefault(a => a != null)
                     ?? _accounts.FirstOrDefault();
 
             // Raise fires here, but no handler can be attached yet, so nothing is notified.
