@@ -133,7 +133,7 @@ namespace EvvoTia
                 // Scroll down - Decrease the value
                 if (numTargetOrderPrice.Value > numTargetOrderPrice.Minimum)
                 {
-                    numTargetOrderPrice.Value -= numTargetOrderPrice.Increment;
+                    numTargetOrderPrice.Value = Math.Max(numTargetOrderPrice.Value - numTargetOrderPrice.Increment, numTargetOrderPrice.Minimum);
                 }
             }
             else if (e.Delta > 0)
@@ -141,7 +141,7 @@ namespace EvvoTia
                 // Scroll up - Increase the value
                 if (numTargetOrderPrice.Value < numTargetOrderPrice.Maximum)
                 {
-                    numTargetOrderPrice.Value += numTargetOrderPrice.Increment;
+                    numTargetOrderPrice.Value = Math.Min(numTargetOrderPrice.Value + numTargetOrderPrice.Increment, numTargetOrderPrice.Maximum);
                 }
             }
         }
@@ -156,7 +156,7 @@ namespace EvvoTia
                 // Scroll down - Decrease the value
                 if (numStopPrice.Value > numStopPrice.Minimum)
                 {
-                    numStopPrice.Value -= numStopPrice.Increment;
+                    numStopPrice.Value = Math.Max(numStopPrice.Value - numStopPrice.Increment, numStopPrice.Minimum);
                 }
             }
             else if (e.Delta > 0)
@@ -164,7 +164,7 @@ namespace EvvoTia
                 // Scroll up - Increase the value
                 if (numStopPrice.Value < numStopPrice.Maximum)
                 {
-                    numStopPrice.Value += numStopPrice.Increment;
+                    numStopPrice.Value = Math.Min(numStopPrice.Value + numStopPrice.Increment, numStopPrice.Maximum);
                 }
             }
         }
