@@ -483,11 +483,10 @@ namespace EvvoTia
             {
                 var futureTime = GuiEnvironment.AddBusinessDays(GuiEnvironment.GetMarketCloseLocalTime(), strategy.TimeStopDays);
                 futureTime = GuiEnvironment.GetMarketCloseLocalTime(futureTime).AddMinutes(-TradingStrategy.MIN_MINUTES_FROM_CLOSE_FOR_TIME_STOP);
-                // If the target day is a holiday, the same number of business days is added again,
-                // not just one.
+                // If the target day is a holiday, the stop moves on by one business day.
                 if (HolidayManager.Instance().IsMarketClosed(futureTime))
                 {
-                    futureTime = GuiEnvironment.AddBusinessDays(futureTime, strategy.TimeStopDays);
+                    futureTime = GuiEnvironment.AddBusinessDays(futureTime, 1);
                     futureTime = GuiEnvironment.GetMarketCloseLocalTime(futureTime).AddMinutes(-TradingStrategy.MIN_MINUTES_FROM_CLOSE_FOR_TIME_STOP);
                 }
                 return futureTime;

@@ -168,6 +168,26 @@ namespace Tests.RobotCore
             Assert.Equal(48m, BrokerManager.GetTargetPrice(Row("Price", 50.0, "c_Pct", 4.0), strategy, 0.01));
         }
 
+        [Fact]
+        public void ACloseTimeStopThatFallsOnAHolidayMovesOnOneBusinessDay()
+        {
+            TradingStrategy strategy = Strategy(true);
+            strategy.TimeStopType = TradeTimeStopType.AtCloseDays;
+            strategy.TimeStopDays = 3;
+            DateTime holiday = GuiEnvironment.AddBusinessDays(GuiEnvironment.GetMarketCloseLocalTime(), 3).Date;
+            FieldInfo holidays = typeof(HolidayManager).GetField("_holidays", BindingFlags.NonPublic | BindingFlags.Instance);
+            object oldHolidays = holidays.GetValue(HolidayManager.Instance());
+            holidays.SetValue(HolidayManager.Instance(), new HashSet<DateTime> { holiday });
+            try
+            {
+                Assert.Equal(GuiEnvironment.AddBusinessDays(holiday, 1), BrokerManager.GetTimeStopDate(null, strategy).Value.Date);
+            }
+            finally
+            {
+                holidays.SetValue(HolidayManager.Instance(), oldHolidays);
+            }
+        }
+
         private static Position PositionWithStop(RecordingBroker broker, decimal shares, decimal averageCost, double smartStop, decimal stop, out TradeOrder stopOrder)
         {
             stopOrder = new TradeOrder { StopPrice = stop, Status = TradeOrderStatus.Submitted };
