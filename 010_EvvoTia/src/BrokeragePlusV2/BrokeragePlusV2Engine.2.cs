@@ -326,10 +326,12 @@ namespace EvvoTia.BrokeragePlusV2
         {
             try
             {
-                // A failed backfill is not retried, and the in-progress flag stays set, so later
-                // queued symbols wait until some other "done" answer arrives.
+                // A failed backfill is not retried, but the in-progress flag is dropped so later
+                // queued symbols still go out.
                 if (body == null)
                 {
+                    _profitBackfillInProgress = false;
+                    RequestProfitBackfill();
                     return;
                 }
 
@@ -521,10 +523,9 @@ namespace EvvoTia.BrokeragePlusV2
                     if (body != null)
                     {
                         XmlNode root = XmlHelper.Node(XmlHelper.Get(body), 0);
-                        // Answers other than "result" return before delivery, so done is not
-                        // called for them.
-                        if (XmlHelper.Property(root, "type", "") != "result")
-                            return;
+                        // Only a "result" answer is read; any other answer hands done the empty
+                        // list.
+                        if (XmlHelper.Property(root, "type", "") == "result")
                         using (TextReader tr = new StringReader(XmlHelper.Text(root)))
                         {
                             using (CsvReader csv = new CsvReader(tr, hasHeaders: true))
@@ -790,6 +791,7 @@ namespace EvvoTia.BrokeragePlusV2
             }
             UpdateSharedExecutions(true);
             UpdateSharedOrders();
+            UpdateSharedPositions();
 
             // And the fill ledger. Without this, re-adding the same account name would let the new
             // account inherit the old account's recorded fills and suppress every one of its
