@@ -592,8 +592,10 @@ namespace EvvoTia.BrokeragePlusV2
             // The time-in-force comparison ignores case and treats null as empty.
             if (stop.TradeType != type || !string.Equals(stop.TimeInForce ?? "", timeInForce ?? "", StringComparison.OrdinalIgnoreCase))
             {
-                // a change of stop TYPE or WINDOW cannot be modified in place: cancel and re-place
-                SendCancel(stop, TradeOrderSource.UmmStop);
+                // a change of stop TYPE or WINDOW cannot be modified in place: cancel and re-place,
+                // but a cancel the broker failed to take leaves the old stop working, so none is re-placed
+                if (!SendCancel(stop, TradeOrderSource.UmmStop) && OrderCancelScope.WhyNotHandedOver(stop, WhyCannotSend) == null)
+                    return;
                 PlaceStop(position, type, stopPrice, limitPrice, shares, timeInForce);
                 return;
             }
@@ -684,9 +686,9 @@ namespace EvvoTia.BrokeragePlusV2
             catch (Exception ex)
             {
                 AddMessage("Cancel FAILED to send: " + what + " - " + ex.Message);
-                // The failure is reported and then rethrown. A caller such as CancelOrders then
-                // stops partway through the batch.
-                throw;
+                // The failure is reported and false is returned, so a caller such as CancelOrders
+                // goes on with the rest of the batch.
+                return false;
             }
             AddMessage("Cancel sent: " + what);
             // These sources are not watched one by one.
