@@ -89,6 +89,17 @@ namespace EvvoTia.BrokeragePlusV2
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(GainArrow)));
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(GainPercentBrush)));
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(GainPillBrush)));
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(MarketValue)));
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(MarketValueText)));
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(MarketValuePercent)));
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(CardValueText)));
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(Spread)));
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(ChangeFromTheClose)));
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(ChangeFromTheClosePercent)));
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(ChangeFiveMinutesDollars)));
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(ChangeFifteenMinutesDollars)));
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(ChangeFiveMinutesDollarsText)));
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(ChangeFifteenMinutesDollarsText)));
         }
 
         private decimal? _workingStopPrice;
