@@ -450,7 +450,9 @@ namespace EvvoTia.BrokeragePlusV2
         /// </summary>
         public void ResetToDefaults()
         {
-            Reset();
+            // Defaults are set in memory only; the provider is not asked to reset the stored file.
+            foreach (SettingsProperty property in Properties)
+                this[property.Name] = new SettingsPropertyValue(property).PropertyValue;
             Save();
         }
 
