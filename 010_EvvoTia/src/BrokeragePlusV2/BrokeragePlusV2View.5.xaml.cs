@@ -447,7 +447,7 @@ namespace EvvoTia.BrokeragePlusV2
         {
             // Widths are joined in declaration order, one entry per declared column, hidden ones
             // included.
-            string widths = string.Join(",", DeclaredColumns(grid).Select(c => c.ActualWidth));
+            string widths = string.Join(",", DeclaredColumns(grid).Select(c => c.ActualWidth.ToString(System.Globalization.CultureInfo.InvariantCulture)));
             if (widths == BrokeragePlusV2Settings.Instance.PositionsColumnWidths) { return; }
             BrokeragePlusV2Settings.Instance.PositionsColumnWidths = widths;
             BrokeragePlusV2Settings.Instance.Save();
@@ -492,7 +492,7 @@ namespace EvvoTia.BrokeragePlusV2
         {
             // The comparison uses the joined string of ActualWidth values, so the order has to
             // match what was saved.
-            string widths = string.Join(",", AccountsColumnsForWidth().Select(c => c.ActualWidth));
+            string widths = string.Join(",", AccountsColumnsForWidth().Select(c => c.ActualWidth.ToString(System.Globalization.CultureInfo.InvariantCulture)));
             if (widths == BrokeragePlusV2Settings.Instance.AccountsColumnWidths) { return; }
             BrokeragePlusV2Settings.Instance.AccountsColumnWidths = widths;
             BrokeragePlusV2Settings.Instance.Save();

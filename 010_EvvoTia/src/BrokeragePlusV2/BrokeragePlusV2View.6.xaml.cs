@@ -648,7 +648,7 @@ namespace EvvoTia.BrokeragePlusV2
                 double width;
                 // A width that is unreadable, zero or negative leaves that column as it is. A
                 // number is read as star weight in fill mode and as pixels otherwise.
-                if (double.TryParse(widths[i], out width) && width > 0)
+                if (double.TryParse(widths[i], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out width) && width > 0)
                     columns[i].Width = new DataGridLength(width, _columnSizingFill ? DataGridLengthUnitType.Star : DataGridLengthUnitType.Pixel);
             }
         }
