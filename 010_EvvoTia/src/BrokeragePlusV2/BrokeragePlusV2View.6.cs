@@ -221,7 +221,7 @@ namespace EvvoTia.BrokeragePlusV2
             combo.DropDownClosed += (s, e) =>
             {
                 // A close after a normal pick has nothing left to do.
-                if (!_mmStopAll) return;               // the normal close: the pick is already saved
+                if (!_mmStopAll || MmStopMore == combo.SelectedItem as string) return;   // the normal close, or the close that follows the widen pick
                 // Closing the wide list without a pick restores the curated list and shows the
                 // saved choice again, so the widen entry never stays selected.
                 _mmStopAll = false;                   // "all" without picking a column: restore the list and the saved choice
