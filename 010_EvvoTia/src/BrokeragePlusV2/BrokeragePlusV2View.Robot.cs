@@ -101,8 +101,12 @@ namespace EvvoTia.BrokeragePlusV2
 			// panels. The last slot is then cleared, so after a drop it never keeps a copy of the
 			// leg that moved up.
 			for (int i = index; i < 2; i++)
+			{
 				SetLeg(i, LegGain(i + 1), LegSize(i + 1));
+				SetLegFloor(i, BoxValue(LegBox("ProfitTakeMinimumGainDollars", i + 1)));
+			}
 			SetLeg(2, 0, 0);
+			SetLegFloor(2, 0);
 			// At least one leg always stays shown. ApplyLegs may raise the count again if a leg
 			// that is still filled would otherwise be hidden.
 			_mmLegsShown = Math.Max(1, _mmLegsShown - 1);
@@ -117,6 +121,13 @@ namespace EvvoTia.BrokeragePlusV2
 				gainBox.Text = gain.ToString("0.##", CultureInfo.CurrentCulture);
 			if (sizeBox != null)
 				sizeBox.Text = size.ToString("0.##", CultureInfo.CurrentCulture);
+		}
+
+		private void SetLegFloor(int index, double dollars)
+		{
+			SpinnerBox floorBox = LegBox("ProfitTakeMinimumGainDollars", index);
+			if (floorBox != null)
+				floorBox.Text = dollars.ToString("0.##", CultureInfo.CurrentCulture);
 		}
 
 		private SpinnerBox LegBox(string prefix, int index)
