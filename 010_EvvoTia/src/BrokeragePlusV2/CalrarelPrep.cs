@@ -143,7 +143,7 @@ namespace EvvoTia.BrokeragePlusV2
                     // TrimEnd('.') keeps "AAPL as a long - gap up." from ending in two periods.
                     var text = n.Symbol.ToUpperInvariant() + " as " + side + (string.IsNullOrWhiteSpace(n.Why) ? "." : " - " + n.Why.Trim().TrimEnd('.') + ".");
                     if (!string.IsNullOrWhiteSpace(n.Watch))
-                        text += " Only if it " + n.Watch.Trim().TrimEnd('.') + ".";
+                        text += " Stand down if it " + n.Watch.Trim().TrimEnd('.') + ".";
                     lines.Add(new TimoShow.Line(TimoShow.Who.Analyst, text));
                 }
             }
