@@ -80,7 +80,7 @@ namespace EvvoTia.BrokeragePlusV2
                 };
                 // Only reports Closed when the popup closed by itself; Close clears _open first,
                 // so it does not report twice through here.
-                _fallback.Closed += delegate { if (_open) { _open = false; if (Closed != null) Closed(this, EventArgs.Empty); } };
+                _fallback.Closed += delegate(object s, EventArgs e) { ((WpfPopup)s).Child = null; if (_open) { _open = false; if (Closed != null) Closed(this, EventArgs.Empty); } };
                 _fallback.Opened += delegate { if (Opened != null) Opened(this, EventArgs.Empty); };
                 _fallback.IsOpen = true;
                 return;
@@ -180,7 +180,7 @@ namespace EvvoTia.BrokeragePlusV2
 
             // The popup path reports Closed from its own handler, so this returns before the event
             // is raised here.
-            if (_fallback != null) { _fallback.IsOpen = false; _fallback = null; return; }
+            if (_fallback != null) { _fallback.IsOpen = false; _fallback.Child = null; _fallback = null; return; }
 
             // The child is taken off the canvas so it can be parented again on the next open.
             if (_canvas != null) _canvas.Children.Clear();
