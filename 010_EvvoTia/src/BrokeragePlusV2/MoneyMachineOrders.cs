@@ -90,7 +90,7 @@ namespace EvvoTia.BrokeragePlusV2
                     note = "the reversed position's exit is order " + key + " - its fills will not be read as the new entry.";
                     return MoneyMachineOrders.FillVerdict.ExitOfReversal;
                 }
-                if (waiting.ReversalExitOrderKey == key) return MoneyMachineOrders.FillVerdict.ExitOfReversal;
+                if (waiting.ReversalExitOrderKey == key || waiting.ReversalExitOrderKey == order.LocalOrderId) return MoneyMachineOrders.FillVerdict.ExitOfReversal;
 
                 // A fill from a different order ends the settling state. That fill then goes on to
                 // be judged as a possible entry below.
