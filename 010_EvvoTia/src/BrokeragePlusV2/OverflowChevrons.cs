@@ -61,11 +61,14 @@ namespace EvvoTia.BrokeragePlusV2
             // made.
             if (!(scroll.Parent is Panel host)) return;
 
-            // Index and grid placement are read before removing, so the wrap takes the same slot
-            // and z-order.
+            // Index and placement (grid, dock and canvas) are read before removing, so the wrap
+            // takes the same slot and z-order.
             int at = host.Children.IndexOf(scroll);
             int row = Grid.GetRow(scroll), col = Grid.GetColumn(scroll);
             int rowSpan = Grid.GetRowSpan(scroll), colSpan = Grid.GetColumnSpan(scroll);
+            Dock dock = DockPanel.GetDock(scroll);
+            double left = Canvas.GetLeft(scroll), top = Canvas.GetTop(scroll);
+            double right = Canvas.GetRight(scroll), bottom = Canvas.GetBottom(scroll);
 
             // The scroller must leave its old parent before Wrap can add it to the new grid.
             host.Children.Remove(scroll);
@@ -74,6 +77,11 @@ namespace EvvoTia.BrokeragePlusV2
             Grid.SetColumn(wrap, col);
             Grid.SetRowSpan(wrap, rowSpan);
             Grid.SetColumnSpan(wrap, colSpan);
+            DockPanel.SetDock(wrap, dock);
+            Canvas.SetLeft(wrap, left);
+            Canvas.SetTop(wrap, top);
+            Canvas.SetRight(wrap, right);
+            Canvas.SetBottom(wrap, bottom);
             host.Children.Insert(at, wrap);
         }
 
