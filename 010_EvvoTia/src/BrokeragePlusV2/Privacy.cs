@@ -168,7 +168,7 @@ namespace EvvoTia.BrokeragePlusV2
                 // falls through to the checks below.
                 ex.ToString();
             }
-            if (match != null) return ShownName(match);
+            if (match != null) return match.Name == accountName ? ShownName(match) : ShownPrivacyName(match);
             // Verbatim text is returned only when no name is hidden at all, or when AccountLabels
             // finds no account number in it.
             if (_hiddenNames.Count == 0 || !AccountLabels.CarriesNumber(accountName)) return accountName;
