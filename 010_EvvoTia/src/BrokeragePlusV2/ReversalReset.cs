@@ -20,12 +20,12 @@ namespace EvvoTia.BrokeragePlusV2
             position.ShortPosition = !position.ShortPosition;
             position.EntryPrice = newEntryPrice;
             position.EntryPriceUpdated = false;
-            // High marks start at the new entry price while low marks start empty, so the new leg
+            // High and low marks start at the new entry price, so the new leg
             // measures its trail from entry.
             position.CurrentHigh = newEntryPrice;
             position.PreviousHigh = newEntryPrice;
-            position.CurrentLow = null;
-            position.PreviousLow = null;
+            position.CurrentLow = newEntryPrice;
+            position.PreviousLow = newEntryPrice;
             position.StopPrice = null;
             position.ForcedStopPrice = null;
             position.ForcedStopPriceUpdated = false;
