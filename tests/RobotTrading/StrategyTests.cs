@@ -108,5 +108,22 @@ namespace Tests.RobotTrading
             Assert.True(stillOpen);
             Assert.Empty(robot.UserStrategies);
         }
+
+        [Fact]
+        public void AnOldAlertWindowFromTheCloudKeepsItsEntryHours()
+        {
+            _session.OpenRobot();
+            XmlDocument item = new XmlDocument();
+            item.LoadXml("<ITEM><LAYOUT><WINDOW FORM_TYPE=\"ALERT_WINDOW\" CONFIG=\"form=0&amp;Sh_NHP=on\"><ODDSMAKER"
+                + " TXT_ENTRY_HOURS_START=\"1\" TXT_ENTRY_MINUTES_START=\"15\" TXT_ENTRY_HOURS_END=\"2\" /></WINDOW></LAYOUT></ITEM>");
+            // Brokerage Plus ver2's strategy store, which reads a cloud item's old alert windows.
+            Type store = typeof(Robot).Assembly.GetType("EvvoTia.BrokeragePlusV2.StrategyStore");
+            object v2 = Activator.CreateInstance(store, _session.Master, null, null);
+            TradingStrategy strategy = ((System.Collections.Generic.List<TradingStrategy>)store.GetMethod("FromCloudItem")
+                .Invoke(v2, new object[] { item.DocumentElement })).Single();
+            strategy.MainAlerts?.Stop();
+            Assert.Equal(75, strategy.StartTimeMinutesFromOpen);
+            Assert.Equal(120, strategy.EndTimeMinutesFromClose);
+        }
     }
 }

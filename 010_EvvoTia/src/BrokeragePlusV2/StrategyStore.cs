@@ -390,8 +390,8 @@ namespace EvvoTia.BrokeragePlusV2
                 return null;
             }
             strategy.Long = node3.Property("LONG", true);
-            strategy.StartTimeMinutesFromOpen = node3.Property("TXT_ENTRY_MINUTES_START", 0) + node3.Property("TXT_ENTRY_HOURS_START", 0);
-            strategy.EndTimeMinutesFromClose = node3.Property("TXT_ENTRY_MINUTES_END", 0) + node3.Property("TXT_ENTRY_HOURS_END", 0);
+            strategy.StartTimeMinutesFromOpen = node3.Property("TXT_ENTRY_MINUTES_START", 0) + node3.Property("TXT_ENTRY_HOURS_START", 0) * 60;
+            strategy.EndTimeMinutesFromClose = node3.Property("TXT_ENTRY_MINUTES_END", 0) + node3.Property("TXT_ENTRY_HOURS_END", 0) * 60;
             // take profit and time stop
             if (node3.Property("RDO_EXIT_TIME_FUTURE_CLOSE", false))                         //Exit at the end of the day
             {
