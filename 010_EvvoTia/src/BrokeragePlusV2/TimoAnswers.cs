@@ -181,7 +181,7 @@ public static class TimoAnswers
         + @"\bwhat (?:are|do) (?:you|we) trad(?:e|ing)\b", I);
     private static readonly Regex ReadyWords = new Regex(
         @"\bready to (?:trade|buy|short|go)\b|"
-        + @"\bwhat (?:would|will|are) you (?:going to )?(?:trade|buy|short)(?:ing)? (?:next|now|right now)\b|"
+        + @"\bwhat (?:would|will|are) you (?:going to )?(?:trading|(?:trade|buy|short)(?:ing)?) (?:next|now|right now)\b|"
         + @"\bwhat(?:'s| is) (?:next|on deck)\b|\bnext (?:trades?|buys?|shorts?)\b|"
         + @"\bwhat are you (?:looking at|watching) (?:right )?now\b", I);
     private static readonly Regex HowManyWords = new Regex(
