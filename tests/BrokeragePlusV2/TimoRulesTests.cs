@@ -235,6 +235,15 @@ namespace Tests.BrokeragePlusV2
         }
 
         [Fact]
+        public void AWatchNotesShareCountIsNotTakenForItsPrice()
+        {
+            TimoCoach.Parsed pullback = TimoCoach.Parse("Watch AAPL, buy 100 shares on a pullback");
+            Assert.Equal(TimoCoach.Kind.Watch, pullback.Kind);
+            Assert.Null(pullback.Limit);
+            Assert.Equal(12.5, TimoCoach.Parse("Watch AAPL, buy 100 shares at 12.50").Limit);
+        }
+
+        [Fact]
         public void AStartOnALiveAccountIsRefusedOutsideDevelopmentAndWithoutAStop()
         {
             bool development = CyleNia.TIProGUI.GuiEnvironment.DevelopmentMode;

@@ -513,7 +513,7 @@ namespace EvvoTia.BrokeragePlusV2
         /// An amount after one of these words is preferred over any other number; e.g. "buy at
         /// 12.5" gives 12.5.
         /// </summary>
-        private static readonly Regex AtPrice = new Regex(@"(?:limit|at|@|around|near|buy)\s*\$?\s*(\d+(?:\.\d+)?)", RegexOptions.Compiled | RegexOptions.IgnoreCase);
+        private static readonly Regex AtPrice = new Regex(@"(?:limit|at|@|around|near|buy)\s*\$?\s*(\d+(?:\.\d+)?)(?!\d|\.\d|\s*shares?\b)", RegexOptions.Compiled | RegexOptions.IgnoreCase);
         /// <summary>
         /// A whole number without a dollar sign is not read as a price, so that "3 shares" is not
         /// mistaken for one.
