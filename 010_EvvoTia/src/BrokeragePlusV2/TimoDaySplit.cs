@@ -74,6 +74,7 @@ namespace EvvoTia.BrokeragePlusV2
             // "all" when Timo's share is under a dollar; e.g. Account 120 and Before 119.5 gives
             // "all".
             var word = Math.Abs(s.Account - s.Before) < 1 ? "all" : "mostly";
+            if (word == "mostly" && (s.Account * s.Before <= 0 || Math.Abs(s.Account - s.Before) >= Math.Abs(s.Before))) return null;
             var parts = new List<string>();
             if (s.Overnight.Count > 0)
                 parts.Add("positions held overnight (" + string.Join(", ", s.Overnight.Select(n => n.Symbol)) + ")"
