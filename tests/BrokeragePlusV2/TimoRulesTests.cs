@@ -204,6 +204,15 @@ namespace Tests.BrokeragePlusV2
             Assert.False(CalrarelScaleOut.StretchedMaxLossReached(10, 9, 100, false, 100m, 50));
         }
 
+        [Fact]
+        public void AfterMiddayOnlyTheBigPullbacksAreBought()
+        {
+            var half = new TimoPullback.Read { Level = TimoPullback.Level.Retrace, Retrace = 0.6 };
+            Assert.True(TimoPlay.ClockAllows(TimoPlay.Clock.Midday, half, TimoPullback.Lane.Pullback));
+            Assert.False(TimoPlay.ClockAllows(TimoPlay.Clock.Afternoon, half, TimoPullback.Lane.Pullback));
+            Assert.True(TimoPlay.ClockAllows(TimoPlay.Clock.Afternoon, new TimoPullback.Read { Level = TimoPullback.Level.Vwap }, TimoPullback.Lane.Pullback));
+        }
+
         private static MoneyMachineSettingsClass Strategy(string direction, string config, int account = 7)
         {
             return new MoneyMachineSettingsClass { TradeDirection = direction, Config = config, UserAccountId = account, UseAlertsForEntry = true };

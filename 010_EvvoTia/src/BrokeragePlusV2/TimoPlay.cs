@@ -45,7 +45,9 @@ namespace EvvoTia.BrokeragePlusV2
                 return false;
             if (read.Level == TimoPullback.Level.Vwap || read.Level == TimoPullback.Level.Support)
                 return true;
-            // Outside the VWAP and support levels, a pullback must retrace at least half the move.
+            if (clock == TimoPlay.Clock.Afternoon)
+                return false;
+            // At midday, outside the VWAP and support levels, a pullback must retrace at least half the move.
             // A missing retrace counts as 0 and fails.
             return read.Retrace.GetValueOrDefault() >= 0.5;
         }
