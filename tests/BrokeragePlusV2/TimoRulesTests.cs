@@ -213,6 +213,21 @@ namespace Tests.BrokeragePlusV2
             Assert.True(TimoPlay.ClockAllows(TimoPlay.Clock.Afternoon, new TimoPullback.Read { Level = TimoPullback.Level.Vwap }, TimoPullback.Lane.Pullback));
         }
 
+        private static List<TimoBar> Base(params double[] lastLows)
+        {
+            // A run to 10, a pullback to 8, then a base whose last three lows are given.
+            var lows = new List<double> { 9, 9.1, 9.2, 9.3, 9.4, 9.5, 9.6, 9.7, 9.8, 9.9, 9.9, 9.5, 9, 8.6, 8.3, 8, 8.3, 8.4, 8.5 };
+            lows.AddRange(lastLows);
+            return lows.Select((l, i) => new TimoBar(i * 60, l + 0.05, 10 == i ? 10 : l + 0.1, l, l + 0.05, 1000)).ToList();
+        }
+
+        [Fact]
+        public void ABaseOfFallingLowsIsNotBought()
+        {
+            Assert.Equal(TimoPullback.State.Go, TimoPullback.BaseTurnRead("ABC", Base(8.35, 8.4, 8.45), 8.7, 10, 100000).State);
+            Assert.Equal(TimoPullback.State.None, TimoPullback.BaseTurnRead("ABC", Base(8.45, 8.4, 8.35), 8.7, 10, 100000).State);
+        }
+
         private static MoneyMachineSettingsClass Strategy(string direction, string config, int account = 7)
         {
             return new MoneyMachineSettingsClass { TradeDirection = direction, Config = config, UserAccountId = account, UseAlertsForEntry = true };

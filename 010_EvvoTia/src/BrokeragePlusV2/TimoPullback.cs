@@ -406,10 +406,9 @@ namespace EvvoTia.BrokeragePlusV2
             int lowTests = since.Count(b => b.L <= pullLow * 1.003);
             if (!belowBase && lowTests > 1)
                 return none(symbol + " is testing its low again: I wait for a higher low.");
-            // The last three closed bars may not undercut the base low, which already includes the
-            // live price.
+            // The last three closed bars may not make falling lows, each under the one before.
             var recent = bars.Skip(bars.Count - Math.Min(3, bars.Count)).ToList();
-            if (recent.Min(b => b.L) < baseLow) return none(symbol + "'s lows aren't rising yet.");
+            if (recent.Zip(recent.Skip(1), (a, b) => b.L < a.L).All(x => x)) return none(symbol + "'s lows aren't rising yet.");
             double lastHigh = bars.Skip(bars.Count - Math.Min(2, bars.Count)).Max(b => b.H);
             var vwap = VwapOf(bars);
             double stop = pullLow - Math.Max(0.01, pullLow * 0.001);
