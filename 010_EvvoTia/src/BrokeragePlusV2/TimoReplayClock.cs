@@ -41,7 +41,7 @@ namespace EvvoTia.BrokeragePlusV2
             // A repeat request for the current target while a glide is in flight returns here, so
             // that glide is not restarted. A request after the glide has settled restarts from the
             // presented moment, but with _from equal to _to nothing moves.
-            if (target == _to && !Moving(now)) return;
+            if (target == _to && Moving(now)) return;
             // The new glide starts from the moment shown right now, not from the old _from, so an
             // interruption does not jump.
             _from = presented; _to = target; _started = now;
