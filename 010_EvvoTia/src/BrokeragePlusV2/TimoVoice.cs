@@ -197,7 +197,7 @@ namespace EvvoTia.BrokeragePlusV2
                 Hello = "Good day. The Professor here. Shall we observe the market together?" },
             new Style { Persona = Persona.BoilerRoom, Name = "Boiler Room", Blurb = "Fast, loud, all gas",
                 Female = false, Cloud = "en-US-TonyNeural", Rate = 18, Pitch = 6, Loud = true,
-                Up = new[] { "BOOM!", "Let's GO!", "Money!" },
+                Up = new[] { "Boom!", "Let's go!", "Money!" },
                 Down = new[] { "Shake it off!", "Next!" },
                 Hello = "Boiler Room! Phones up, let's make some money!" }
         };
@@ -267,7 +267,7 @@ namespace EvvoTia.BrokeragePlusV2
         {
             string opener = Opener(style, text);
             // The opener is added before the sentence split, so it becomes its own sentence and
-            // takes its own tone. "BOOM!" reads as Up.
+            // takes its own tone. "Boom!" reads as Up.
             if (opener != null) text = opener + " " + text;   // character first, then the facts
 
             var sb = new System.Text.StringBuilder("<speak version=\"1.0\" xmlns=\"http://www.w3.org/2001/10/synthesis\" xml:lang=\"en-US\">");
