@@ -114,9 +114,10 @@ namespace EvvoTia {
             bytes = task.Result;
 
             // The Bitmap is created while the stream is open; GDI+ may read from that stream
-            // later, so the result needs care once the stream is closed.
+            // later, so a copy that does not depend on the stream is returned.
             using (var ms = new MemoryStream(bytes))
-                bitmap = new Bitmap(ms);
+            using (var image = new Bitmap(ms))
+                bitmap = new Bitmap(image);
 
             return bitmap;
         }
@@ -190,6 +191,9 @@ namespace EvvoTia {
         }
 
         public void AddPosition(string symbol, string companyName, string account, decimal entryPrice, decimal lastPrice, decimal shares, decimal exposure, decimal totalProfit, decimal todayProfit = 0.0M) {
+            ChartPosition pendingDelete;
+            if (AutoTradeExtensions.TryFind(_chartPositions, x => (x.Symbol == symbol && x.Account == account && x.Delete), out pendingDelete))
+                _chartPositions.Remove(pendingDelete);
             ChartPosition chartPosition;
             // A second add for the same symbol and account is not cached again, but the script
             // below still sends it to the page.
@@ -231,10 +235,10 @@ namespace EvvoTia {
                 return;
             }
 
-            // Strings are escaped with JsString; shares is written with the decimal's current
-            // culture format, unlike the other numbers.
+            // Strings are escaped with JsString; shares is written in the invariant culture
+            // format.
             String scriptToExec = String.Format("addPosition(\"{0}\",\"{1}\",\"{2}\",\"{3}\",\"{4}\",{5},\"{6}\",\"{7}\",\"{8}\");",
-                JsString(symbol), JsString(companyName), JsString(account), ServerFormats.ToJavascriptString((double) entryPrice), ServerFormats.ToJavascriptString((double) lastPrice), shares,
+                JsString(symbol), JsString(companyName), JsString(account), ServerFormats.ToJavascriptString((double) entryPrice), ServerFormats.ToJavascriptString((double) lastPrice), shares.ToString(System.Globalization.CultureInfo.InvariantCulture),
                 ServerFormats.ToJavascriptString((double) exposure), ServerFormats.ToJavascriptString((double) totalProfit), ServerFormats.ToJavascriptString((double) todayProfit));
             _webBrowser?.ExecuteScriptAsync(scriptToExec);
             // Later adds go straight to the page instead of waiting for addTimer.
@@ -304,7 +308,7 @@ namespace EvvoTia {
             if (AutoTradeExtensions.TryFindAll(_chartPositions, x => x.Update, out limSymbols)) {
                 foreach (ChartPosition ChartPosition in limSymbols) {
                     String scriptToExec = String.Format("updatePosition(\"{0}\",\"{1}\",\"{2}\",\"{3}\",{4},\"{5}\",\"{6}\",\"{7}\");",
-                        JsString(ChartPosition.Symbol), JsString(ChartPosition.Account), ServerFormats.ToJavascriptString((double) ChartPosition.EntryPrice), ServerFormats.ToJavascriptString((double) ChartPosition.LastPrice), ChartPosition.Shares,
+                        JsString(ChartPosition.Symbol), JsString(ChartPosition.Account), ServerFormats.ToJavascriptString((double) ChartPosition.EntryPrice), ServerFormats.ToJavascriptString((double) ChartPosition.LastPrice), ChartPosition.Shares.ToString(System.Globalization.CultureInfo.InvariantCulture),
                         ServerFormats.ToJavascriptString((double) ChartPosition.Exposure), ServerFormats.ToJavascriptString((double) ChartPosition.TotalProfit), ServerFormats.ToJavascriptString((double) ChartPosition.TodayProfit));
                     // The row is removed below even if the script was not sent because the control
                     // became hidden, so that update is dropped rather than retried.
@@ -426,6 +430,10 @@ namespace EvvoTia {
         }
 
         private void OnLoadingStateChanged(object sender, LoadingStateChangedEventArgs args) {
+            if (InvokeRequired) {
+                BeginInvoke((Action)(() => OnLoadingStateChanged(sender, args)));
+                return;
+            }
             try {
                 if (!args.IsLoading) {
                     // Runs on every finished load, including the reload after every cached row has

@@ -339,8 +339,9 @@ namespace EvvoTia
             responseData = cSharpTask.Result;
 
             using (System.IO.MemoryStream ms = new System.IO.MemoryStream(responseData))
+            using (Bitmap image = new Bitmap(ms))
             {
-                bmp = new Bitmap(ms);
+                bmp = new Bitmap(image);
             }
             return bmp;
         }
