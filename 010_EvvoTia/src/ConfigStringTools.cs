@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
 
@@ -64,9 +65,9 @@ namespace EvvoTia
                     minimumPriceString = config.Substring(posMinimumPrice + 10);
                 }
             }
-            // TryParse on null fails and sets 0. Parsing follows the current culture's number
+            // TryParse on null fails and sets 0. Parsing follows the invariant culture's number
             // format.
-            decimal.TryParse(minimumPriceString, out minimumPrice);
+            decimal.TryParse(minimumPriceString, NumberStyles.Number, CultureInfo.InvariantCulture, out minimumPrice);
             return minimumPrice;
         }
 
@@ -90,7 +91,7 @@ namespace EvvoTia
                     maximumPriceString = config.Substring(posMaximumPrice + 10);
                 }
             }
-            decimal.TryParse(maximumPriceString, out maximumPrice);
+            decimal.TryParse(maximumPriceString, NumberStyles.Number, CultureInfo.InvariantCulture, out maximumPrice);
             return maximumPrice;
         }
 
@@ -114,7 +115,7 @@ namespace EvvoTia
                     minimumVolumeTodayString = config.Substring(posMinimumVolumeToday + 7);
                 }
             }
-            decimal.TryParse(minimumVolumeTodayString, out minimumVolumeToday);
+            decimal.TryParse(minimumVolumeTodayString, NumberStyles.Number, CultureInfo.InvariantCulture, out minimumVolumeToday);
             return minimumVolumeToday;
         }
 
@@ -138,7 +139,7 @@ namespace EvvoTia
                     maximumSpreadString = config.Substring(posMaximumSpread + 11);
                 }
             }
-            decimal.TryParse(maximumSpreadString, out maximumSpread);
+            decimal.TryParse(maximumSpreadString, NumberStyles.Number, CultureInfo.InvariantCulture, out maximumSpread);
             return maximumSpread;
         }
 
@@ -157,13 +158,13 @@ namespace EvvoTia
                 {
                     // The pattern takes only unsigned digits with an optional fraction and
                     // replaces every match. The new value comes from decimal.ToString, which uses
-                    // the current culture and keeps the decimal's scale, so 1.50M is written as
+                    // the invariant culture and keeps the decimal's scale, so 1.50M is written as
                     // "1.50".
-                    updatedConfig = Regex.Replace(updatedConfig, @"&MinPrice=\d+(\.\d+)?", "&MinPrice=" + minPrice.ToString());
+                    updatedConfig = Regex.Replace(updatedConfig, @"&MinPrice=\d+(\.\d+)?", "&MinPrice=" + minPrice.ToString(CultureInfo.InvariantCulture));
                 }
                 else
                 {
-                    updatedConfig = updatedConfig + "&MinPrice=" + minPrice.ToString();
+                    updatedConfig = updatedConfig + "&MinPrice=" + minPrice.ToString(CultureInfo.InvariantCulture);
                 }
             }
             else
@@ -178,11 +179,11 @@ namespace EvvoTia
             {
                 if (updatedConfig.Contains("&MaxPrice="))
                 {
-                    updatedConfig = Regex.Replace(updatedConfig, @"&MaxPrice=\d+(\.\d+)?", "&MaxPrice=" + maxPrice.ToString());
+                    updatedConfig = Regex.Replace(updatedConfig, @"&MaxPrice=\d+(\.\d+)?", "&MaxPrice=" + maxPrice.ToString(CultureInfo.InvariantCulture));
                 }
                 else
                 {
-                    updatedConfig = updatedConfig + "&MaxPrice=" + maxPrice.ToString();
+                    updatedConfig = updatedConfig + "&MaxPrice=" + maxPrice.ToString(CultureInfo.InvariantCulture);
                 }
             }
             else
@@ -197,11 +198,11 @@ namespace EvvoTia
             {
                 if (updatedConfig.Contains("&MinTV="))
                 {
-                    updatedConfig = Regex.Replace(updatedConfig, @"&MinTV=\d+(\.\d+)?", "&MinTV=" + minVolumeToday.ToString());
+                    updatedConfig = Regex.Replace(updatedConfig, @"&MinTV=\d+(\.\d+)?", "&MinTV=" + minVolumeToday.ToString(CultureInfo.InvariantCulture));
                 }
                 else
                 {
-                    updatedConfig = updatedConfig + "&MinTV=" + minVolumeToday.ToString();
+                    updatedConfig = updatedConfig + "&MinTV=" + minVolumeToday.ToString(CultureInfo.InvariantCulture);
                 }
             }
             else
@@ -216,11 +217,11 @@ namespace EvvoTia
             {
                 if (updatedConfig.Contains("&MaxSpread="))
                 {
-                    updatedConfig = Regex.Replace(updatedConfig, @"&MaxSpread=\d+(\.\d+)?", "&MaxSpread=" + maxSpread.ToString());
+                    updatedConfig = Regex.Replace(updatedConfig, @"&MaxSpread=\d+(\.\d+)?", "&MaxSpread=" + maxSpread.ToString(CultureInfo.InvariantCulture));
                 }
                 else
                 {
-                    updatedConfig = updatedConfig + "&MaxSpread=" + maxSpread.ToString();
+                    updatedConfig = updatedConfig + "&MaxSpread=" + maxSpread.ToString(CultureInfo.InvariantCulture);
                 }
             }
             else

@@ -115,6 +115,22 @@ namespace Tests.MoneyMachineOpenMarket
             });
         }
 
+        [Fact]
+        public void TheConfigsPricesKeepTheirDotInEveryCulture()
+        {
+            System.Globalization.CultureInfo before = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = System.Globalization.CultureInfo.GetCultureInfo("de-DE");
+            try
+            {
+                Assert.Equal(1.5m, ConfigStringTools.GetConfigMinimumPrice("O=1&MinPrice=1.5&MaxPrice=20"));
+                Assert.Equal("O=1&MinPrice=2.25&MaxPrice=20.5", ConfigStringTools.UpdateConfigMinimumMaximumPrices("O=1&MinPrice=1.5&MaxPrice=20", 2.25m, 20.5m, 0, 0));
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = before;
+            }
+        }
+
         /// <summary>
         /// The settings form's "Manage Profiles" item opens the profiles form; a profile checked
         /// there and deleted is gone from the stand-in and from the settings form's list.
