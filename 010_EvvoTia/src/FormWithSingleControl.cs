@@ -86,7 +86,7 @@ namespace EvvoTia
                         messagesGrid.Restore(control);
                         messagesGrid.UsingPinnedCheckBox = true;
                         form.Pinned = messagesGrid.Pinned;
-                        form.AddControl(BrokerManagerWidget.Messages, messagesGrid);
+                        form.AddControl(BrokerManagerWidget.MoneyMachineMessages, messagesGrid);
                     }
                     else if (widgetType == BrokerManagerWidget.MoneyMachineTreemapChart)
                     {
