@@ -41,6 +41,28 @@ public class JournalCalendar : UserControl
     int _updateCount;
     // The last timestamp an update was applied.  If enough time has passed we can request an update again.  This will prevent too many updates from clogging up the UI.
     DateTime? _lastUpdateApplied = null;
+    // Runs a rebuild that was held back by the update throttle once the window has passed.
+    private readonly System.Windows.Forms.Timer _pendingUpdateTimer = new System.Windows.Forms.Timer();
+
+    public JournalCalendar()
+    {
+        _pendingUpdateTimer.Tick += PendingUpdateTimer_Tick;
+    }
+
+    private void PendingUpdateTimer_Tick(object sender, EventArgs e)
+    {
+        _pendingUpdateTimer.Stop();
+        CreateCalendar();
+    }
+
+    protected override void Dispose(bool disposing)
+    {
+        if (disposing)
+        {
+            _pendingUpdateTimer.Dispose();
+        }
+        base.Dispose(disposing);
+    }
 
     protected override void OnCreateControl()
     {
@@ -363,9 +385,11 @@ public class JournalCalendar : UserControl
         // Find the longest winning and losing streaks.
         int currentWinningStreak = 0;
         int currentLosingStreak = 0;
+        MostConsecutiveWinningDays = 0;
+        MostConsecutiveLosingDays = 0;
 
-        // A day with zero profit counts as a losing day. The maxima are never reset here, so
-        // across repeated assignments of TradeRecords they can only grow.
+        // A day with zero profit counts as a losing day. The maxima are reset here, so each
+        // assignment of TradeRecords starts afresh.
         foreach (var day in list)
         {
 
@@ -467,13 +491,14 @@ public class JournalCalendar : UserControl
         // Redraws are throttled: if the last full rebuild finished less than
         // _minUpdateFrequencySeconds (5 s) ago, the call returns without doing anything. Anything
         // that sets data and then calls this within that window (AddDays, UpdateDays, the
-        // IntradayProfits setter) leaves its change unshown until a later call lands outside the
-        // window.
+        // IntradayProfits setter) has its rebuild scheduled for when the window has passed.
         if (_lastUpdateApplied.HasValue)
         {
             var deltaSeconds = (DateTime.Now - _lastUpdateApplied.Value).TotalSeconds;
             if (deltaSeconds < _minUpdateFrequencySeconds)
             {
+                _pendingUpdateTimer.Interval = Math.Max(1, (int)Math.Ceiling((_minUpdateFrequencySeconds - deltaSeconds) * 1000));
+                _pendingUpdateTimer.Start();
                 return;
             }
         }
