@@ -109,7 +109,7 @@ namespace EvvoTia
                  */
                 if (body == null)
                 {
-                    RequestData(_requestedDate);
+                    this.BeginInvokeIfRequired((MethodInvoker)delegate { RequestData(_requestedDate); });
                     return;
                 }
 
@@ -119,6 +119,10 @@ namespace EvvoTia
                     string xmlString = Encoding.UTF8.GetString(bytes);
                     XmlDocument document = XmlHelper.Get(bytes);
                     XmlNode message = XmlHelper.Node(document, 0);
+                    _positionColumnInfos.Clear();
+                    _positionColumns.Clear();
+                    _executionColumnInfos.Clear();
+                    _executionColumns.Clear();
 
                     // Bind column data for the day
                     int positionColumnCount = XmlHelper.Property(message, "position_column_count", 0);
@@ -194,6 +198,8 @@ namespace EvvoTia
                     // UI thread.
                     this.BeginInvokeIfRequired((MethodInvoker)delegate
                     {
+                        _positionRowDatas.Clear();
+                        _executionRowDatas.Clear();
                         // Rows are numbered from 1. For WireName "symbol", row 2 reads attribute
                         // "pos_symbol2". A missing attribute yields an empty cell rather than
                         // skipping the row.
@@ -251,6 +257,7 @@ namespace EvvoTia
         {
             this.BeginInvokeIfRequired((MethodInvoker)delegate
             {
+                dataGridViewPositions.Columns.Clear();
                 foreach (var column in _positionColumns)
                 {
                     // Set the width between header and cells
@@ -266,6 +273,7 @@ namespace EvvoTia
         {
             this.BeginInvokeIfRequired((MethodInvoker)delegate
             {
+                dataGridViewExecutions.Columns.Clear();
                 foreach (var column in _executionColumns)
                 {
                     // Set the width between header and cells
