@@ -208,7 +208,7 @@ namespace EvvoTia.MoneyMachine
             if (LiveStartGuard.Refuse(strategy, account) is string noLoss)
                 return noLoss;
             if (!MmStartDialog.Ask(owner, Privacy.ShownPrivacyName(account) + " is ready when you are.", Opening(source, account, side),
-                new[] { WhenInWords(strategy), SizeInWords(strategy, shares), StopInWords(stopCode, stop) },
+                new[] { WhenInWords(strategy), SizeInWords(strategy, shares), StopInWords(strategy.CustomStopFilterCode, MoneyMachineStops.CapStopPercent(strategy.ForcedPriceDropBufferPercent, strategy.MaxStopPercent)) },
                 LiveStartGuard.NoStopWarning(strategy) +
                 "It places orders on this account on its own, with no further confirmation. You're in charge - start it, or leave it for later."))
                 return "cancelled";
@@ -296,7 +296,7 @@ namespace EvvoTia.MoneyMachine
             // One position reads "1 trade". Dollar sizes use the current culture's currency format
             // with no cents, for example 5000 becomes "$5,000" under en-US.
             return "Up to " + most + (1 == most ? " trade, " : " trades, ")
-                + (shares ? each.ToString("#,0") + " shares" : each.ToString("C0")) + " each";
+                + (MMPositionSizing.WholeShares == strategy?.PositionSizingMode ? each.ToString("#,0") + " shares" : each.ToString("C0")) + " each";
         }
 
         /// <summary>
