@@ -1109,7 +1109,8 @@ namespace EvvoTia.MoneyMachine
                 ". Your stop stays where you put it - TIGmo won't move it.", "TextMutedBrush");
             TextBox price = card.AddInput("New stop $:", "TextMutedBrush");
             if (stopNow.HasValue) price.Text = stopNow.Value.ToString("0.00##", inv);
-            card.Loaded += (s, e) => { price.Focus(); price.SelectAll(); };
+            card.Loaded += (s, e) => card.Dispatcher.BeginInvoke(new Action(() => { price.Focus(); price.SelectAll(); }),
+                System.Windows.Threading.DispatcherPriority.Input);
             double? picked = null;
             card.Choice("✓", "Set my stop", "TIGmo keeps it exactly there.", () => {
                 double value;
@@ -1161,7 +1162,8 @@ namespace EvvoTia.MoneyMachine
             // "LIVE", ignoring case and surrounding spaces, before Pick up or Start fresh can
             // proceed.
             Func<bool> typed = () => word == null || "LIVE" == (word.Text ?? "").Trim().ToUpperInvariant();
-            if (word != null) card.Loaded += (s, e) => word.Focus();
+            if (word != null) card.Loaded += (s, e) => card.Dispatcher.BeginInvoke(new Action(() => word.Focus()),
+                System.Windows.Threading.DispatcherPriority.Input);
             bool unwatchedHeld = !string.IsNullOrEmpty(unwatched);
             RestartChoice choice = RestartChoice.TakeOver;
             card.Choice("↻", "Pick up where I left off", "Start TIGmo again in " + account +
