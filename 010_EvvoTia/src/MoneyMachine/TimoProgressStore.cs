@@ -22,16 +22,22 @@ namespace EvvoTia.MoneyMachine
             {
                 if (_progress != null) return _progress;
 
+                bool unread = false;
                 try
                 {
                     string path = PathOf();
-                    if (File.Exists(path)) _progress = JsonConvert.DeserializeObject<TimoProgress>(File.ReadAllText(path));
+                    unread = File.Exists(path);
+                    if (unread) _progress = JsonConvert.DeserializeObject<TimoProgress>(File.ReadAllText(path));
+                    unread = unread && _progress == null;
                 }
                 catch (Exception ex) { ex.ToString(); }
 
+                // A progress file that exists but could not be read is left untouched and read again next time.
+                if (unread) return new TimoProgress();
+
                 if (_progress == null)
                 {
-                    // Seeding runs only when no progress file could be read, so it happens once.
+                    // Seeding runs only when there is no progress file, so it happens once.
                     _progress = new TimoProgress();
                     Seed(_progress);
                 }
