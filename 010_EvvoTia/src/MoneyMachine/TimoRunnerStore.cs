@@ -31,6 +31,17 @@ namespace EvvoTia.MoneyMachine
 
         public static TimoRunnerBook Book()
         {
+            // Readers get an empty book, not cached, while runners.json cannot be read.
+            try { return Stored(); }
+            catch (Exception ex) { ex.ToString(); return new TimoRunnerBook(); }
+        }
+
+        /// <summary>
+        /// The book as stored; throws while runners.json is there but cannot be read, so nothing
+        /// is written over it.
+        /// </summary>
+        private static TimoRunnerBook Stored()
+        {
             lock (Gate)
             {
                 // Loaded once per process; later calls see the cached copy, including edits made
@@ -40,11 +51,14 @@ namespace EvvoTia.MoneyMachine
                 {
                     string path = PathFor();
                     if (File.Exists(path))
+                    {
                         _book = JsonConvert.DeserializeObject<TimoRunnerBook>(File.ReadAllText(path));
+                        if (_book == null) throw new InvalidDataException("runners.json could not be read.");
+                    }
                 }
-                catch (Exception ex) { ex.ToString(); }
-                // A missing, unreadable or null-deserialising file yields an empty book rather
-                // than null, so callers never check.
+                catch (Exception ex) { ex.ToString(); _book = null; throw; }
+                // A missing file yields an empty book rather than null; an unreadable one throws and
+                // is not cached, so the next call reads it again.
                 return _book ?? (_book = new TimoRunnerBook());
             }
         }
@@ -58,7 +72,7 @@ namespace EvvoTia.MoneyMachine
             {
                 lock (Gate)
                 {
-                    TimoRunnerBook book = Book();
+                    TimoRunnerBook book = Stored();
                     bool changed = false;
                     // Snapshot with ToList so setting Liked cannot disturb the enumeration; null
                     // entries are skipped.
@@ -109,7 +123,7 @@ namespace EvvoTia.MoneyMachine
                 {
                     // Works on a copy of the list so a failed Add or write leaves the cached book
                     // as it was; the cache is swapped only after the file is written.
-                    TimoRunnerBook book = new TimoRunnerBook { Runners = new List<TimoRunnerBook.Runner>(Book().Runners) };
+                    TimoRunnerBook book = new TimoRunnerBook { Runners = new List<TimoRunnerBook.Runner>(Stored().Runners) };
                     // Checked before Add, since after Add the same day and symbol would always be
                     // found.
                     already = book.Runners.Any(x => x != null
