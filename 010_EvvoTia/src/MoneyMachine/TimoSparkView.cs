@@ -188,7 +188,7 @@ namespace EvvoTia.MoneyMachine
                 foreach (TimoTradeView.Mark m in _marks)
                 {
                     // Marks outside the curve's time range are not drawn.
-                    if (m.At < _times[0] || m.At > _times[_times.Count - 1]) continue;
+                    if (m.At < _times[0] || m.At > _times[_times.Count - 1] || (_reveal != null && m.At > _reveal.Value)) continue;
 
                     // Two coordinates: where it falls in the day, and where the total stood.
                     int idx = 0;
