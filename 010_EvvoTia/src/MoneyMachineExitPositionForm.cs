@@ -280,7 +280,9 @@ namespace EvvoTia {
 
                 // By now either _logoImage or _logoLoadFailed is normally set, so this redraw
                 // takes one of the first two branches.
-                DrawCompanyLogo(symbol);
+                MiscHelper.InvokeIfRequired(this, delegate {
+                    DrawCompanyLogo(symbol);
+                });
             });
         }
 
