@@ -225,9 +225,12 @@ namespace EvvoTia
 
             if (_moneyMachineSymbolPosition.UseTradeWave)
             {
-                // Requires a selected time frame. With nothing selected, SelectedItem is null and
-                // ToString throws.
-                _moneyMachineSymbolPosition.TradeWaveTimeFrame = comboBoxTradeWaveTimeFrame.SelectedItem.ToString();
+                // With nothing selected, SelectedItem is null and the position keeps its stored
+                // time frame.
+                if (comboBoxTradeWaveTimeFrame.SelectedItem != null)
+                {
+                    _moneyMachineSymbolPosition.TradeWaveTimeFrame = comboBoxTradeWaveTimeFrame.SelectedItem.ToString();
+                }
                 // Fixed values, not shown in this panel. They overwrite whatever the position held
                 // on every save in wave mode.
                 _moneyMachineSymbolPosition.TradeWaveCloudNumber = 2;
