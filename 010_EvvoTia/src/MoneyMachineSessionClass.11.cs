@@ -120,7 +120,7 @@ namespace EvvoTia
                             }
                         }
                     }
-                    else if (!openSymbolPosition.EntryPriceUpdated && HasOpenOrder(symbol, SessionUserAccountId, SessionBrokerInternalCode, openSymbolPosition.ShortPosition, Math.Abs(openSymbolPosition.Shares), TradeType.Market))
+                    else if (!openSymbolPosition.EntryPriceUpdated && HasOpenOrder(symbol, SessionUserAccountId, SessionBrokerInternalCode, !openSymbolPosition.ShortPosition, Math.Abs(openSymbolPosition.Shares), TradeType.Market))
                     {
                         CancelOpenOrder(openSymbolPosition.Symbol, !openSymbolPosition.ShortPosition, Math.Abs(openSymbolPosition.Shares));
                         openSymbolPosition.Open = false;
