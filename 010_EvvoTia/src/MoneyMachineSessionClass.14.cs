@@ -449,8 +449,8 @@ namespace EvvoTia
                 }
                 else
                 {
-                    // The back-off ends at midnight plus TimoBarsKeepSeconds counted as hours.
-                    _entryBackoff[entry.Symbol] = when.Date.AddHours(TimoBarsKeepSeconds);
+                    // The back-off ends at the next midnight, so it covers the rest of the day.
+                    _entryBackoff[entry.Symbol] = when.Date.AddDays(1);
                     if (_timoRefusedSaid.Add(entry.Symbol))
                     {
                         _journal.Write(_account, "TIGmo says: " + TimoBrokerSaid() +
