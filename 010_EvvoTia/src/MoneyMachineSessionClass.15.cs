@@ -190,6 +190,7 @@ namespace EvvoTia
             // so it is not tried again until tomorrow.
             if (_timoPersonsLoaded == DateTime.Today) return;
             _timoPersonsLoaded = DateTime.Today;
+            _timoFromPerson.Clear();
             try
             {
                 var path = TimoPersonsPath();
