@@ -63,10 +63,16 @@ namespace EvvoTia {
                             continue;
                     }
                     // This is reached only when AfterCancel gives none of the three handled steps.
-                    // The replacement limit is then placed at the signal price, and the next scans
-                    // move it to the quote.
+                    // The replacement limit is then placed at the current quote, or at the signal
+                    // price when no quote is available.
                     position.SmartCancelSent = false;
-                    PlaceEntryOrder(symbol, buy, shares, (double)position.SmartSignalPrice, true);
+                    decimal replacePrice = position.SmartSignalPrice;
+                    if (_window.TryGetQuote(symbol, out decimal rBid, out decimal rAsk, out decimal rLast, out decimal rTick)) {
+                        var replaceQuote = SmartQuote(symbol, buy, rBid, rAsk, rLast > 0M ? rLast : (decimal?)null, _moneyMachineSettings.EntryMaxSpreadDollars,
+                            _moneyMachineSettings.EntryMaxSpreadPercent, rTick);
+                        if (replaceQuote != null) replacePrice = replaceQuote.Price;
+                    }
+                    PlaceEntryOrder(symbol, buy, shares, (double)replacePrice, true);
                     continue;
                 }
 
