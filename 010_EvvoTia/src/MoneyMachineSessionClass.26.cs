@@ -92,12 +92,12 @@ namespace EvvoTia
                            // The halt check runs on a worker task, so this method returns before
                            // the entry decision is made. The symbol stays in
                            // _enteringSymbolPositions until that decision, and every branch below
-                           // except an exception or an empty halts list removes it again.
+                           // removes it again.
                            try
                            {
                               var halts = (await _account.MarketDataClient.GetHaltsResumesAsync(alertSymbol)).ToList();
                               // An empty halts list means no entry and no journal entry other than
-                              // the not-found line. The symbol is also never removed from
+                              // the not-found line. The symbol is also removed from
                               // _enteringSymbolPositions on this path.
                               if (halts.Count > 0)
                               {
@@ -147,11 +147,13 @@ namespace EvvoTia
                                     TILogger.Error(exc.Message, exc, "MoneyMachineSessionClass.ProcessAlertRows", _account.Broker.Name(), strategy);
                                     if (GuiEnvironment.DevelopmentMode)
                                         _journal.Write(_account, exc.ToString());
+                                    _enteringSymbolPositions.RemoveAll(x => x == alertSymbol);
                                  }
                               }
                               else
                               {
                                  _journal.Write(_account, $"Get halts/resumes not found in data array");
+                                 _enteringSymbolPositions.RemoveAll(x => x == alertSymbol);
                               }
                            }
                            catch (Exception ex)
@@ -159,6 +161,7 @@ namespace EvvoTia
                               TILogger.Error(ex.Message, ex, "MoneyMachineClass.ProcessAlertRows", _account.Broker.Name(), strategy);
                               if (GuiEnvironment.DevelopmentMode)
                                     _journal.Write(_account, ex.ToString());
+                              _enteringSymbolPositions.RemoveAll(x => x == alertSymbol);
                            }
                         });
                      }
@@ -391,9 +394,10 @@ namespace EvvoTia
 
                             if (_moneyMachineSettings.CheckForHalts)
                             {
-                              // Unlike the alert path, this symbol is not checked for first place
-                              // in the entering list. Concurrent requests for one symbol can
-                              // therefore both enter once the halt check returns.
+                              // A symbol still waiting on its halt check is skipped, so a second
+                              // request for it does not start another entry.
+                              if (_enteringSymbolPositions.Contains(symbol))
+                                 continue;
                               _enteringSymbolPositions.Add(symbol);
 
                               Task.Run(async () =>
@@ -435,11 +439,13 @@ namespace EvvoTia
                                           TILogger.Error(exc.Message, exc, "MoneyMachineSessionClass.ProcessRaceData", _account.Broker.Name(), _moneyMachineSettings);
                                           if (GuiEnvironment.DevelopmentMode)
                                                 _journal.Write(_account, exc.ToString());
+                                          _enteringSymbolPositions.RemoveAll(x => x == symbol);
                                        }
                                     }
                                     else
                                     {
                                        _journal.Write(_account, $"Get halts/resumes not found in data array");
+                                       _enteringSymbolPositions.RemoveAll(x => x == symbol);
                                     }
                                  }
                                  catch (Exception ex)
@@ -447,6 +453,7 @@ namespace EvvoTia
                                     TILogger.Error(ex.Message, ex, "MoneyMachineClass.ProcessRaceData", _account.Broker.Name(), _moneyMachineSettings);
                                     if (GuiEnvironment.DevelopmentMode)
                                           _journal.Write(_account, ex.ToString());
+                                    _enteringSymbolPositions.RemoveAll(x => x == symbol);
                                  }
                               });
                             }
