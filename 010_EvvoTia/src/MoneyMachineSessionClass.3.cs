@@ -392,9 +392,9 @@ namespace EvvoTia
                                 + " would place live orders against old prices, so it has not been"
                                 + " attached. Stop the replay, start the race live, and start the"
                                 + " session again.");
-                            // Nothing is attached in this case, and the session is not marked
-                            // running.
-                            return "not started";
+                            // Nothing is attached in this case. The session stays running
+                            // without a race, as when no race form can be found.
+                            return result;
                         }
                         _realTimeStockRaceForm = realTimeStockRaceForm;
                         _realTimeStockRaceForm.CanAttachToMoneyMachine = true;
