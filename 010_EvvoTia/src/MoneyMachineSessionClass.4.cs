@@ -138,6 +138,10 @@ namespace EvvoTia
                     {
                         StopTopList();
 
+                        foreach (var arm in _armed)
+                        {
+                            arm?.Source?.Stop();
+                        }
                         _armed.Clear();
 
                         StopTimoPickupTimer();
