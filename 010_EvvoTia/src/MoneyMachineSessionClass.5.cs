@@ -578,9 +578,9 @@ namespace EvvoTia
             if (scanFrozen || deaf.Count > 0) {
 
                 // Ask again for every open position's price.
-                foreach (MoneyMachineSymbolPositionClass p in open)
+                _host.Invoke(new Action(() => { foreach (MoneyMachineSymbolPositionClass p in open)
 
-                    TimoRetryFeed(p.Symbol);
+                    TimoRetryFeed(p.Symbol); }));
 
                 // The blind line is written once, on entering blindness; alarms repeat as AlarmDue
                 // allows.
