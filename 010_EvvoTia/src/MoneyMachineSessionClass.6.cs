@@ -101,9 +101,9 @@ namespace EvvoTia
                                                 _skippedAddingTradeWavePositions.Remove(position.Symbol);
                                             }
                                         }
-                                        // The pending mark is cleared only on a successful run, so
-                                        // a faulted or cancelled request leaves the symbol marked
-                                        // and it is never tried again in this session.
+                                        // The pending mark is cleared here and again after every
+                                        // outcome, so a faulted or cancelled request lets the
+                                        // symbol be tried again on a later sweep.
                                         if (_tryAddingTradeWavePositions.Contains(position.Symbol))
                                         {
                                             _tryAddingTradeWavePositions.Remove(position.Symbol);
@@ -122,6 +122,7 @@ namespace EvvoTia
                                 {
                                     _journal.Write(_account, $"Get{GlobalDataSettings.TradeWaveLabel}: Error: {task.Exception?.GetBaseException().Message}");
                                 }
+                                _tryAddingTradeWavePositions.Remove(position.Symbol);
                             });
                         }
                     }
