@@ -40,7 +40,7 @@ namespace EvvoTia
             // EntrySymbolPositions when TradeWave is off.
             int entryCount = 0;
             // Passed by ref into SkipThisExistingPosition. It is subtracted from entryCount at the
-            // bottom of every pass.
+            // bottom of every pass and then reset, so each skip is subtracted once.
             int skippedSymbolCount = 0;
             _journal.Write(_account, string.Format("Started Processing {0} rows for entries{1}.", sortedRows.Count, armed == null ? "" : " from " + armed.Name));
 
@@ -643,6 +643,7 @@ namespace EvvoTia
                 // passed-over names.
                 entryCount++;
                 entryCount -= skippedSymbolCount;
+                skippedSymbolCount = 0;
             }
 
             if (strategy.TimoPacing)

@@ -128,7 +128,7 @@ namespace EvvoTia
                                     // Only a position whose entry price was already recorded can
                                     // be turned into a manual exit; an entry that never confirmed
                                     // stays untouched here.
-                                    moneyMachineSymbolPosition.Open = 0 != position.Shares;
+                                    if (!timoTargetPendingZero) moneyMachineSymbolPosition.Open = 0 != position.Shares;
                                     moneyMachineSymbolPosition.ManualExit = !moneyMachineSymbolPosition.Open;
 
                                     if (moneyMachineSymbolPosition.ManualExit)
@@ -671,6 +671,7 @@ namespace EvvoTia
                     var sortedRaceData = _realTimeStockRaceForm.GetSortedRaceData();
                     NoteCustomStops(sortedRaceData);
                     var j = 0;
+                    var jCounted = 0;
 
                     int idx = 0;
 
@@ -745,7 +746,8 @@ namespace EvvoTia
                         // Each skipped existing position, counted in j by
                         // SkipThisExistingPosition, is subtracted so the rank limit counts only
                         // rows not already held.
-                        idx -= j;
+                        idx -= j - jCounted;
+                        jCounted = j;
                     }
                 }
                 else
