@@ -1262,23 +1262,20 @@ namespace EvvoTia
                 }
                 else if (_tradeType == TradeType.Market)
                 {
-                    // A market order is valued at the last trade. This reads _instrument without a
-                    // null check, unlike the other paths in this method.
-                    price = _instrument.Last;
+                    // A market order is valued at the last trade, or 0 when no instrument is set.
+                    price = _instrument != null ? _instrument.Last : 0;
                 }
                 else if (!string.IsNullOrWhiteSpace(txtPrice.Text))
                 {
                     decimal.TryParse(txtPrice.Text, out price);
                 }
 
-                int shares = 0;
+                decimal shares = 0;
 
                 if (!string.IsNullOrWhiteSpace(txtQuantity.Text))
                 {
-                    // The quantity is parsed as a whole number. Text holding a decimal point fails
-                    // to parse and leaves shares at 0, so fractional quantities pass both limits
-                    // here.
-                    int.TryParse(txtQuantity.Text, NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out shares);
+                    // The quantity may hold thousands separators and a decimal point.
+                    decimal.TryParse(txtQuantity.Text, NumberStyles.AllowThousands | NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture, out shares);
                 }
 
                 decimal value;
@@ -1810,7 +1807,7 @@ namespace EvvoTia
 
 
             // Cancel and reject notices match on both symbol and side. Submission notices below
-            // match on either symbol or side.
+            // match on both as well.
             if (tradeOrder.Status == TradeOrderStatus.Canceled && _symbol == symbol && Buy == buy)
             {
                 // The status word is put in front of the existing text, so repeated updates stack,
@@ -1825,7 +1822,7 @@ namespace EvvoTia
             {
                 if (_symbol != "")
                 {
-                    if (tradeOrder.Status == TradeOrderStatus.Submitted && (_symbol == symbol || Buy == buy))
+                    if (tradeOrder.Status == TradeOrderStatus.Submitted && (_symbol == symbol && Buy == buy))
                     {
                         string prefix = "BUYING ";
 
@@ -2403,6 +2400,11 @@ namespace EvvoTia
                 decimal.TryParse(txtQuantity.Text, NumberStyles.AllowThousands | NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture, out shares);
             }
 
+            if (OrderAccount != null && OrderAccount.FractionalTrading != null && OrderAccount.FractionalTrading.Enabled)
+                shares = Math.Round(shares, OrderAccount.FractionalTrading.Decimals, MidpointRounding.ToEven);
+            else
+                shares = (int)shares;
+
             // A failed parse sets the out value to 0, not -1. So -1 survives only when the box is
             // blank, and both cases end with _shares at 0.
             if (shares != -1)
@@ -2825,9 +2827,9 @@ namespace EvvoTia
             decimal shares = tradeExecution.Shares;
             bool buy = tradeExecution.IsBuy;
 
-            // The update is skipped only when there is no symbol, or when both the symbol and the
-            // side differ. A fill for another symbol on the same side still updates the label.
-            if (_symbol == "" || (_symbol != symbol && Buy != buy))
+            // The update is skipped when there is no symbol, or when either the symbol or the
+            // side differs.
+            if (_symbol == "" || (_symbol != symbol || Buy != buy))
                 return;
 
             string prefix = "BOUGHT ";

@@ -49,6 +49,15 @@ namespace Tests.RobotTrading
             Assert.True(order.Buy);
             Assert.Equal(300, order.Shares);
             Assert.Same(paper, order.Broker);
+
+            // The ticket sends the quantity rounded to the account's decimals (2 for paper), the one it validated.
+            RobotSession.Field<SymbolLookupCombo>(ticket, "_symbolLookup").SetSymbol("XOM", true, false);
+            RobotSession.Field<TextBox>(ticket, "txtQuantity").Text = "10.257";
+            RobotSession.Field<Button>(ticket, "btnBuy").PerformClick();
+            _session.Answer<YesNoForm>("Yes");
+            RobotSession.Field<Button>(ticket, "btnSend").PerformClick();
+            RobotSession.WaitFor(() => orders.Orders.Any(o => o.Symbol == "XOM"), "no second order from the ticket");
+            Assert.Equal(10.26m, orders.Orders.Single(o => o.Symbol == "XOM").Shares);
         }
 
         /// <summary>
