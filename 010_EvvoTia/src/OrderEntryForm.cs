@@ -126,6 +126,10 @@ namespace EvvoTia
             {
                 // Setting null here throws at the ListChanged line below, after the controls have
                 // already been given null.
+                if (_accounts != null)
+                {
+                    _accounts.ListChanged -= new System.ComponentModel.ListChangedEventHandler(_accounts_ListChanged);
+                }
                 _accounts = value;
 
                 // This must now be called on the UI thread
@@ -142,7 +146,7 @@ namespace EvvoTia
                 });
 
                 // Removing before adding keeps a single subscription when the same list is
-                // assigned more than once. A previously assigned list stays subscribed.
+                // assigned more than once. A previously assigned list is unsubscribed above.
                 _accounts.ListChanged -= new System.ComponentModel.ListChangedEventHandler(_accounts_ListChanged);
                 _accounts.ListChanged += new System.ComponentModel.ListChangedEventHandler(_accounts_ListChanged);
             }
@@ -411,6 +415,10 @@ namespace EvvoTia
             {
                 OrderEntry.ShowStatusChanged -= orderEntry_ShowStatusChanged;
                 OrderEntry.Cleanup();
+            }
+            if (_accounts != null)
+            {
+                _accounts.ListChanged -= new System.ComponentModel.ListChangedEventHandler(_accounts_ListChanged);
             }
         }
     }
