@@ -64,6 +64,10 @@ namespace EvvoTia
         private readonly List<string> _headings = new List<string>();
 
         private readonly Dictionary<int, List<RowData>> _fields = new Dictionary<int, List<RowData>>();
+
+        private readonly object _dataLock = new object();
+
+        private readonly List<Font> _layoutFonts = new List<Font>();
         // Use this to insert fields with blank fields to create structure.
         private readonly List<string> _breakPointSpace = new List<string>()
         {
@@ -108,6 +112,8 @@ namespace EvvoTia
             // Each update rebuilds headings and fields from scratch, so the message must always
             // carry the full configuration and never just a difference. This runs on the thread
             // that raised the event, and the GUI work is marshalled after.
+            lock (_dataLock)
+            {
             _headings.Clear();
             _fields.Clear();
 
@@ -157,6 +163,7 @@ namespace EvvoTia
                     _fields[heading] = list;
                 }
             }
+            }
 
 
             // The lists are filled before the marshal, and UpdateGui reads them later on the UI
@@ -168,15 +175,30 @@ namespace EvvoTia
 
         private void UpdateGui()
         {
-            // Controls are only removed here, not disposed, and each update makes new labels and
+            // The old controls and fonts are disposed here, and each update makes new labels and
             // fonts.
-            resumeFlowLayoutPanel.Controls.Clear();
+            DeepDisposeChildControls(resumeFlowLayoutPanel);
+            foreach (var oldFont in _layoutFonts)
+            {
+                oldFont.Dispose();
+            }
+            _layoutFonts.Clear();
             // label layout
             var fieldNum = 1;
             // The header size is cut to a whole number of points. For example, a 9pt font with
             // ratio 1.5 gives 13pt and not 13.5pt.
             var headerFont = new Font(this.Font.FontFamily, (int)(this.Font.Size * _headerSizeRatio), FontStyle.Bold);
-            foreach (var heading in _headings.ToList())
+            var fieldFont = new Font(this.Font, FontStyle.Regular);
+            _layoutFonts.Add(headerFont);
+            _layoutFonts.Add(fieldFont);
+            List<string> headings;
+            Dictionary<int, List<RowData>> fields;
+            lock (_dataLock)
+            {
+                headings = _headings.ToList();
+                fields = _fields.ToDictionary(kv => kv.Key, kv => kv.Value.ToList());
+            }
+            foreach (var heading in headings)
             {
                 Label headerLabel = new Label
                 {
@@ -196,7 +218,7 @@ namespace EvvoTia
                 // Fields are keyed by the one-based heading number sent by the server, so the Nth
                 // heading shows the fields whose "heading" value is N. A field with heading 0, or
                 // with a number above the heading count, is never shown.
-                if (_fields.TryGetValue(fieldNum, out List<RowData> _fieldsItem))
+                if (fields.TryGetValue(fieldNum, out List<RowData> _fieldsItem))
                 {
                     TableLayoutPanel fieldLayout = new TableLayoutPanel
                     {
@@ -209,7 +231,7 @@ namespace EvvoTia
                         Label fieldLabel = new Label
                         {
                             Text = item.GetAsString("display_name", ""),
-                            Font = new Font(this.Font, FontStyle.Regular),
+                            Font = fieldFont,
                             ForeColor = AiUtils.FontColor,
                             AutoSize = true,
                             Margin = new Padding(_fieldPadding),
@@ -573,6 +595,7 @@ namespace EvvoTia
             // 
             // pinnedToolStripMenuItem
             // 
+            this.pinnedToolStripMenuItem.CheckOnClick = true;
             this.pinnedToolStripMenuItem.Name = "pinnedToolStripMenuItem";
             this.pinnedToolStripMenuItem.Size = new Size(123, 24);
             this.pinnedToolStripMenuItem.Text = "Pinned";
