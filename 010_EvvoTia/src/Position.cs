@@ -1541,7 +1541,7 @@ namespace EvvoTia
                 else
                 {
                     robot.AddMessage(Broker, "Position.CloseNow for " + Symbol + " submitting order to close without stop orders, shares " + Shares.ToString(), "N/A");
-                    Broker.SubmitOrder(Account, Symbol, Shares < 0, TradeType.Market, Shares, null, null, null, null, null, null, null, null, source, "STK", "GTC");
+                    Broker.SubmitOrder(Account, Symbol, Shares < 0, TradeType.Market, Math.Abs(Shares), null, null, null, null, null, null, null, null, source, "STK", "GTC");
                 }
             }
         }

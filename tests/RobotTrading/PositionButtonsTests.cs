@@ -46,10 +46,12 @@ namespace Tests.RobotTrading
         /// The grid's Add Position item: the dialog (the classic form here, as Add Position v2 is
         /// WPF), then the Robot adds the position to the paper account.
         /// </summary>
-        private void AddPosition(string symbol, string shares, string price)
+        private void AddPosition(string symbol, string shares, string price, bool isShort = false)
         {
             _session.WhenShown<AddPositionCreateForm>(form =>
             {
+                if (isShort)
+                    ControlTree.All(form).OfType<RadioButton>().Single(r => r.Text == "Short").Checked = true;
                 TextBox[] boxes = ControlTree.All(form).OfType<TextBox>().ToArray();
                 boxes[0].Text = symbol;
                 boxes[1].Text = shares;
@@ -140,6 +142,22 @@ namespace Tests.RobotTrading
         {
             TradeOrder order = orders.Orders.Single(o => o.Symbol == symbol);
             return order.Buy + " " + order.OriginalShares.ToString("0");
+        }
+
+        /// <summary>Closing a short with no stop orders (the advanced exit's CloseNow) buys back its shares.</summary>
+        [Fact]
+        public void CloseNowBuysBackAShortWithoutStopOrders()
+        {
+            Open();
+            OrdersGrid orders = _session.OpenWidget<OrdersGrid>(BrokerManagerWidget.Orders);
+            AddPosition("AMD", "100", "", true);
+            WaitForShares("AMD", -100);
+
+            typeof(Position).GetMethod("CloseNow", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(Position("AMD"), new object[] { _session.Robot, CyleNia.TIProGUI.TradeOrderSource.ALERTS_TRADING });
+
+            RobotSession.WaitFor(() => orders.Orders.Any(o => o.Symbol == "AMD" && o.Buy), "no closing order");
+            Assert.Equal("True 100", Describe(orders, "AMD"));
+            WaitForShares("AMD", 0);
         }
 
         [Fact]
