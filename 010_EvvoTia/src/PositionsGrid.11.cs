@@ -149,7 +149,7 @@ namespace EvvoTia
         {
             // Create settings from the default profile.
             // If multiple defaults, the first is used.
-	        MoneyMachineProfile defaultMoneyMachineProfile = GlobalDataSettings.MoneyMachineProfilesRoot.Profiles.Find(x => x.IsDefault);
+	        MoneyMachineProfile defaultMoneyMachineProfile = GlobalDataSettings.MoneyMachineProfilesRoot?.Profiles.Find(x => x.IsDefault);
 
 	        if (defaultMoneyMachineProfile != null) 
             { 
