@@ -449,19 +449,19 @@ namespace EvvoTia
                                 if (positionProfitBars != null && positionProfitBars.Count() > 0)
                                 {
                                     profitFiltered += (double)positionProfitBars.First().Close;
-                                    // Dictionary.Add throws on a duplicate key, so two positions
-                                    // sharing a symbol in one minute would abort the backfill.
-                                    profitsDic.Add(pos.Symbol, (decimal)positionProfitBars.First().Close);
+                                    // Keyed by symbol, so a second position sharing a symbol in
+                                    // one minute overwrites the entry instead of throwing.
+                                    profitsDic[pos.Symbol] = (decimal)positionProfitBars.First().Close;
 
                                     if (pos.Shares > 0)
                                     {
                                         longProfitFiltered += (double)positionProfitBars.First().Close;
-                                        longProfitsDic.Add(pos.Symbol, (decimal)positionProfitBars.First().Close);
+                                        longProfitsDic[pos.Symbol] = (decimal)positionProfitBars.First().Close;
                                     }
                                     else
                                     {
                                         shortProfitFiltered += (double)positionProfitBars.First().Close;
-                                        shortProfitsDic.Add(pos.Symbol, (decimal)positionProfitBars.First().Close);
+                                        shortProfitsDic[pos.Symbol] = (decimal)positionProfitBars.First().Close;
                                     }
                                 }
 
