@@ -149,7 +149,8 @@ namespace EvvoTia
                     // having left-clicked earlier.
                     if (dataGridView1.SelectedRows.Count == 0 && e.RowIndex != -1)
                     {
-                        dataGridView1.CurrentCell = dataGridView1[e.ColumnIndex, e.RowIndex];
+                        if (e.ColumnIndex != -1)
+                            dataGridView1.CurrentCell = dataGridView1[e.ColumnIndex, e.RowIndex];
                         dataGridView1.Rows[e.RowIndex].Selected = true;
                     }
 
@@ -353,7 +354,7 @@ namespace EvvoTia
                     modifyTargetOrdersToolStripMenuItem.DropDownItems.Clear();
 
                     bool hasTargetOrder = false;
-                    if (position.TargetOrder != null)
+                    if (position != null && position.TargetOrder != null)
                     {
                         if (position.TargetOrder.Where(x => x.IsLive).ToList().Count > 0)
                         {
@@ -810,12 +811,13 @@ namespace EvvoTia
         {
             _remainPaused = true;
             TimeStopMenuItem mi = sender as TimeStopMenuItem;
-            // Unlike the stop and target handlers, this applies to every order in TimeStopOrder,
-            // without checking for null or IsLive.
+            // Like the stop and target handlers, this applies to every live order in TimeStopOrder.
             if (mi != null && mi.Position != null && mi.Position.TimeStopOrder.Count > 0)
             {
                 foreach (TradeOrder order in mi.Position.TimeStopOrder.ToList())
                 {
+                    if (order == null || !order.IsLive)
+                        continue;
                     if (mi.IsCancel)
                     {
                             order.Broker.CancelOrder(order, TradeOrderSource.UserInterface);
