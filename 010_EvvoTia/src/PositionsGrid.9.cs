@@ -181,7 +181,7 @@ namespace EvvoTia
             IEnumerable<TradeOrder>[] orderLists = { position.TimeStopOrder, position.StopLossOrder, position.TargetOrder };
             foreach (IEnumerable<TradeOrder> orders in orderLists)
             {
-                foreach (TradeOrder order in orders.ToList())
+                foreach (TradeOrder order in (orders ?? Enumerable.Empty<TradeOrder>()).ToList())
                 {
                     if (order.OcaGroup != null && !ocaGroups.Contains(order.OcaGroup))
                         ocaGroups.Add(order.OcaGroup);
