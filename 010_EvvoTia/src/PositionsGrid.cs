@@ -219,6 +219,11 @@ namespace EvvoTia
 
 			set
 			{
+				if (_positions != null)
+				{
+					_positions.ListChanged -= _positions_ListChanged;
+					_positions.BeforeRemove -= _positions_BeforeRemove;
+				}
 				_positions = value;
 			
 				// Unsubscribing before subscribing keeps one handler per list even when the same
