@@ -308,6 +308,11 @@ namespace EvvoTia
             _todaysProfitLastPointApplied = ServerFormats.Now;
           }
         }
+        else if (ServerFormats.Now.Date != _todaysProfitLastPointApplied.Date)
+        {
+          // A new day has started, so the next tick rebuilds the whole line.
+          _todaysProfitInitialized = false;
+        }
         else if (openPositionsCount > 0)
         {
           //Add a new point to the summary data line after 1 minute
@@ -402,6 +407,11 @@ namespace EvvoTia
             _chromiumProfitLossControl.UpdateLastProfitLossDetailDataPointOnLine(new ProfitLossDetailDataPoint { Symbol = _symbol, AccountName = _accountName, Time = ServerFormats.Now, Profit = todaysOpenPnL, Shown = false });
             _todaysProfitLastPointApplied = ServerFormats.Now;
           }
+        }
+        else if (ServerFormats.Now.Date != _todaysProfitLastPointApplied.Date)
+        {
+          // A new day has started, so the next tick rebuilds the whole line.
+          _todaysProfitInitialized = false;
         }
         else if (openPositionsCount > 0)
         {
@@ -548,9 +558,14 @@ namespace EvvoTia
 
       foreach (Position position in _positions.ToList())
       {
+        if (position == null)
+        {
+          continue;
+        }
+
         if (_profitLossType == ChromiumProfitLossControl.ProfitLossType.DETAIL && symbol != null && accountName != null)
         {
-          if (position.Symbol != symbol || position.Account.Name != accountName)
+          if (position.Symbol != symbol || position.Account == null || position.Account.Name != accountName)
           {
             continue;
           }
