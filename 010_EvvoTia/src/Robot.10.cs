@@ -63,8 +63,12 @@ namespace EvvoTia
 
 
                 // The position is listed as pending before the order goes out. The order uses
-                // Instrument.Symbol, so it needs a non-null Instrument, even though the checks
-                // above allow a null one.
+                // Instrument.Symbol, so a position without an Instrument, which the checks above
+                // allow, sends nothing.
+                if (position.Instrument == null) {
+                    AddMessage("Not sending order: " + symbol + "; no instrument", "Quick Button", true);
+                    return;
+                }
                 AddPositionToPendingActionsList(position);
                 position.Broker.SubmitOrder(position.Account, position.Instrument.Symbol, buy, TradeType.Market, 
                     numberOfShares, null, null, position.Strategy, null, null, null, null, null, source, secType, "GTC");
@@ -142,7 +146,7 @@ namespace EvvoTia
             if (quickButtonSetup.OrderQuantityUnits == "Dollars") {
                 if (price.HasValue && price > 0)
                     shares = Convert.ToInt32(Math.Floor(quickButtonSetup.OrderQuantity / price.Value));
-                else if (position.Instrument != null)
+                else if (position.Instrument != null && position.Last > 0)
                     shares = Convert.ToInt32(Math.Floor(quickButtonSetup.OrderQuantity / position.Last));
             }
             else if (quickButtonSetup.OrderQuantityUnits == "Shares")
@@ -339,7 +343,11 @@ namespace EvvoTia
                     position.Broker = position.Account.Broker;
 
                 // Bracketed orders are handed to the strategy as an alert and never go through
-                // SubmitOrder. This step needs a non-null strategy.
+                // SubmitOrder. This step, and the time stop below, need a non-null strategy.
+                if (strategy == null && (quickButtonSetup.StopLoss || quickButtonSetup.ProfitTarget || (timeStop.HasValue && !IsExistingPosition(symbol, position.Account)))) {
+                    AddMessage("Not sending order initiated from " + quickButtonSetup.ButtonName + " Quick Button for " + symbol + "; no strategy available", "Quick Button", true);
+                    return;
+                }
                 if (quickButtonSetup.StopLoss || quickButtonSetup.ProfitTarget) {
                     strategy.ProcessAlert(rowData);
                     return;
