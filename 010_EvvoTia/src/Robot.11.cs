@@ -285,7 +285,13 @@ namespace EvvoTia
                         return;
                     }
                     // With a stop loss or profit target the order goes only through the strategy's
-                    // alert path, so the direct SubmitOrder calls below are skipped.
+                    // alert path, so the direct SubmitOrder calls below are skipped. That path, and
+                    // the time stop below, need a strategy; without one nothing is sent.
+                    if (strategy == null && (quickButtonSetup.StopLoss || quickButtonSetup.ProfitTarget || (timeStopTimeT != null && !IsExistingPosition(symbol, account))))
+                    {
+                        AddMessage($"Not sending order initiated from {quickButtonSetup.ButtonName} Quick Button for {symbol}; no strategy available", "Quick Button", true);
+                        return;
+                    }
                     if (quickButtonSetup.StopLoss || quickButtonSetup.ProfitTarget)
                     {
                         strategy.ProcessAlert(quickRowData);
