@@ -613,11 +613,16 @@ namespace EvvoTia
 
 			if (account != null && account.Broker != null)
 			{
-				// The strategy is dereferenced here without a null check, so a bracket submit
-				// needs AssignStrategyToOrder to have returned a strategy. This path also skips
+				// A bracket submit needs AssignStrategyToOrder to have returned a strategy; without
+				// one nothing is sent and a message is shown. This path also skips
 				// _tradeLock.
 				if (orderEntryControl.StopLossTradeStopLossType != TradeStopLossType.None || orderEntryControl.TargetOrderTradeStopLossType != TradeStopLossType.None)
 				{
+					if (strategy == null)
+					{
+						AddMessage("[Order Entry] No strategy is assigned for " + orderEntryControl.Symbol + ", so the order with stop-loss or target was not sent.", "Order Entry Submit");
+						return;
+					}
 					strategy.ProcessAlert(rowdata);
 				}
 				else
