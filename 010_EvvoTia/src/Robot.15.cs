@@ -462,7 +462,7 @@ namespace EvvoTia
                     childControl.Left = 0;
                     ((WindowDocumentDock)windowdocumentdock).Controls.Add(childControl);
 
-                    if (((TITabPageWithSingleControl)childControl).TheControl != null && ((TITabPageWithSingleControl)childControl).TheControl is MoneyMachineTreemapControl)
+                    if (dockPanel.Panes.Count > 0 && ((TITabPageWithSingleControl)childControl).TheControl != null && ((TITabPageWithSingleControl)childControl).TheControl is MoneyMachineTreemapControl)
                     {
                         // A treemap opens below the first pane and takes half of its space. This
                         // needs at least one pane to exist.
@@ -596,11 +596,11 @@ namespace EvvoTia
                 System.Text.Encoding encoding = new System.Text.ASCIIEncoding();
                 dockPanel.SaveAsXml(ms, encoding);
 
-                using (StreamReader reader = new StreamReader(ms))
+                using (StreamReader reader = new StreamReader(new MemoryStream(ms.ToArray())))
                 {
                     // Rewind after SaveAsXml so that the reader starts at the beginning of the
                     // stream.
-                    ms.Position = 0;
+                    reader.BaseStream.Position = 0;
                     reader.DiscardBufferedData();
                     xmlLayout = reader.ReadToEnd();
                 }
