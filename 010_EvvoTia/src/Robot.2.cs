@@ -498,10 +498,13 @@ namespace EvvoTia
                     }
                 }
 
-                // Returns without sending anything and without marking the data as received,
-                // because every symbol is already complete.
+                // Returns without sending anything and marks the data as received, because every
+                // symbol is already complete.
                 if (symbolList.Length == 0)
                 {
+                    ReceivedHistoricalData = true;
+                    HistoricalBarDataComplete();
+                    UpdatePositionsProfitCharts();
                     return;
                 }
 
