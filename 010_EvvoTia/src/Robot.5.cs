@@ -182,9 +182,9 @@ namespace EvvoTia {
             disconnect.Font = labelFont;
             _brokerPanel.Controls.Add(disconnect, 2, 0);
 
-            // Label.Font does not copy the font, so disposing labelFont here leaves the three
-            // labels holding a disposed font.
-            labelFont.Dispose();
+            // Label.Font does not copy the font, so labelFont is disposed only when the panel
+            // holding the three labels is disposed.
+            _brokerPanel.Disposed += (s, e) => labelFont.Dispose();
         }
         private void AddBrokerToMenu(IBroker broker) {
             BrokerToolStripItem toolStripBroker = new BrokerToolStripItem(broker);
