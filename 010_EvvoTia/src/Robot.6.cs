@@ -456,10 +456,10 @@ namespace EvvoTia
                     }
                 }
 
-                // Shares traded are counted only for executions not already in the list. An
-                // execution queued while disconnected is never added to that list, so it can be
-                // counted again when it repeats.
-                if (!_executions.Contains(tradeExecution))
+                // Shares traded are counted only for executions not already in the list or in
+                // the broker's queue of executions received while disconnected.
+                if (!_executions.Contains(tradeExecution)
+                    && !(_executionsQueuedForGui.ContainsKey(broker) && _executionsQueuedForGui[broker].Contains(tradeExecution)))
                 {
                     UpdateSharesTraded(tradeExecution);
                 }
@@ -482,7 +482,10 @@ namespace EvvoTia
                     {
                         _executionsQueuedForGui.Add(broker, new BindingListWithRemoving<TradeExecution>());
                     }
-                    _executionsQueuedForGui[broker].Add(tradeExecution);
+                    if (!_executionsQueuedForGui[broker].Contains(tradeExecution))
+                    {
+                        _executionsQueuedForGui[broker].Add(tradeExecution);
+                    }
                 }
 
                 // This ensures the grid for holdings isn't overwritten by start of the day executions and ordering for the grid is correct
