@@ -118,9 +118,9 @@ namespace EvvoTia
             Instrument instrument = GetInstrument(symbol, secType);
             Position pos = new Position() { Instrument = instrument, Account = account };
             // If the instrument is already known but this account is not, the new Position is
-            // returned without being stored. Only an instrument seen for the first time gets its
+            // stored under that instrument. An instrument seen for the first time gets its
             // map created with this account.
-            if (_positionsByInstrument.ContainsKey(instrument)) { if (_positionsByInstrument[instrument].ContainsKey(account)) { pos = _positionsByInstrument[instrument][account]; } }
+            if (_positionsByInstrument.ContainsKey(instrument)) { if (_positionsByInstrument[instrument].ContainsKey(account)) { pos = _positionsByInstrument[instrument][account]; } else { _positionsByInstrument[instrument].Add(account, pos); } }
             else
             {
                 Dictionary<Account, Position> dictionaryDataByAccount = new Dictionary<Account, Position>() { { account, pos } };
@@ -432,9 +432,9 @@ namespace EvvoTia
                             {
                                 while (_logToDiskQueue.Count > 0)
                                 {
-                                    // Messages are read with Peek and only dequeued after they are
-                                    // written. A message that fails to write stays at the head of
-                                    // the queue.
+                                    // Messages are read with Peek and dequeued after they are
+                                    // written. A message that fails to write is dequeued without
+                                    // being written.
                                     RobotMessage message = _logToDiskQueue.Peek();
                                     try
                                     {
@@ -447,7 +447,7 @@ namespace EvvoTia
                                         _logToDiskQueue.Dequeue();
                                     }
                                     catch
-                                    { }
+                                    { _logToDiskQueue.Dequeue(); }
                                 }
 
                                 // Money machine messages go to the same daily file after the robot
@@ -461,7 +461,7 @@ namespace EvvoTia
                                         _logMoneyMachineToDiskQueue.Dequeue();
                                     }
                                     catch
-                                    { }
+                                    { _logMoneyMachineToDiskQueue.Dequeue(); }
                                 }
                             }
                         }

@@ -239,5 +239,15 @@ namespace Tests.Brokers
 
             Assert.True(RobotBrokerFixture.WaitFor(() => ticks.Contains("NVDA")));
         }
+
+        [Fact]
+        public void ASecondAccountKeepsItsPositionInASymbolAnotherAccountHolds()
+        {
+            Account first = new Account { Name = "First" };
+            Account second = new Account { Name = "Second" };
+            _fixture.Robot.GetPosition("GOOG", _paper, first, "STK");
+            Position kept = _fixture.Robot.GetPosition("GOOG", _paper, second, "STK");
+            Assert.Same(kept, _fixture.Robot.GetPosition("GOOG", _paper, second, "STK"));
+        }
     }
 }
