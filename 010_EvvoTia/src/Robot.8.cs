@@ -284,6 +284,11 @@ namespace EvvoTia
                 }
             }
 
+            if (strategy == null)
+            {
+                return;
+            }
+
             // Account for various broker or account mappings.
             IBroker broker = null;
             if (strategy != null && strategy.Broker != null)
@@ -793,9 +798,9 @@ namespace EvvoTia
                 {
                     newExecutions.Add(t);
                 }
-                // This clears the queues for all brokers, not only this one, unlike the messages
-                // and positions branches below, which clear only this broker's queue.
-                _executionsQueuedForGui.Clear();
+                // This clears only this broker's queue, like the messages and positions branches
+                // below.
+                _executionsQueuedForGui[broker].Clear();
 
                 // The merged list is built off the UI thread and swapped into the bound collection
                 // on the UI thread, so bound grids see one clear followed by the adds.
@@ -823,7 +828,7 @@ namespace EvvoTia
                 {
                     newOrders.Add(t);
                 }
-                _ordersQueuedForGui.Clear();
+                _ordersQueuedForGui[broker].Clear();
 
                 this.InvokeIfRequired(() =>
                 {
