@@ -330,7 +330,7 @@ namespace EvvoTia
 
         private static bool ExecutionFromExitOrders(OcaGroup ocaGroup, List<TradeOrder> exitOrders)
         {
-            return exitOrders.Any(x => x.OcaGroup == ocaGroup);
+            return ocaGroup != null && exitOrders.Any(x => x.OcaGroup == ocaGroup);
         }
     }
 }
