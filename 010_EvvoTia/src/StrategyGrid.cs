@@ -1213,9 +1213,11 @@ namespace EvvoTia
 
             originalStrategy.StopLossType = newStrategy.StopLossType;
             originalStrategy.StopLossOffset = newStrategy.StopLossOffset;
+            originalStrategy.StopLossFilter = newStrategy.StopLossFilter;
 
             originalStrategy.TargetType = newStrategy.TargetType;
             originalStrategy.TargetOffset = newStrategy.TargetOffset;
+            originalStrategy.TargetFilter = newStrategy.TargetFilter;
 
             originalStrategy.TrailingStopType = newStrategy.TrailingStopType;
             originalStrategy.TrailingStopOffset = newStrategy.TrailingStopOffset;
@@ -1256,10 +1258,10 @@ namespace EvvoTia
 
             strategy.Long = XmlHelper.Property(oddsmaker, "LONG", true);
 
-            // Minute and hour fields are added together as read, with no conversion of the hour
-            // field.
-            strategy.StartTimeMinutesFromOpen = XmlHelper.Property(oddsmaker, "TXT_ENTRY_MINUTES_START", 0) + XmlHelper.Property(oddsmaker, "TXT_ENTRY_HOURS_START", 0);
-            strategy.EndTimeMinutesFromClose = XmlHelper.Property(oddsmaker, "TXT_ENTRY_MINUTES_END", 0) + XmlHelper.Property(oddsmaker, "TXT_ENTRY_HOURS_END", 0);
+            // Minute and hour fields are added together, with the hour field converted to
+            // minutes.
+            strategy.StartTimeMinutesFromOpen = XmlHelper.Property(oddsmaker, "TXT_ENTRY_MINUTES_START", 0) + XmlHelper.Property(oddsmaker, "TXT_ENTRY_HOURS_START", 0) * 60;
+            strategy.EndTimeMinutesFromClose = XmlHelper.Property(oddsmaker, "TXT_ENTRY_MINUTES_END", 0) + XmlHelper.Property(oddsmaker, "TXT_ENTRY_HOURS_END", 0) * 60;
 
             if (XmlHelper.Property(oddsmaker, "RDO_EXIT_TIME_FUTURE_CLOSE", false))
             {

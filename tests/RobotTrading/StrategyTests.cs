@@ -125,5 +125,22 @@ namespace Tests.RobotTrading
             Assert.Equal(75, strategy.StartTimeMinutesFromOpen);
             Assert.Equal(120, strategy.EndTimeMinutesFromClose);
         }
+
+        /// <summary>An imported alert window's entry window counts its hours field as 60 minutes each.</summary>
+        [Fact]
+        public void AnImportedAlertWindowsEntryHoursAreCountedInMinutes()
+        {
+            _session.OpenRobot();
+            StrategyGrid grid = _session.OpenWidget<StrategyGrid>(BrokerManagerWidget.Strategies);
+            XmlDocument layout = new XmlDocument();
+            layout.LoadXml("<WINDOW FORM_TYPE=\"ALERT_WINDOW\" CONFIG=\"Sh_NHP=on&amp;WN=Highs\">" +
+                "<ODDSMAKER TXT_ENTRY_MINUTES_START=\"15\" TXT_ENTRY_HOURS_START=\"1\" TXT_ENTRY_MINUTES_END=\"0\" TXT_ENTRY_HOURS_END=\"2\" /></WINDOW>");
+
+            TradingStrategy strategy = (TradingStrategy)typeof(StrategyGrid).GetMethod("ConvertAlertsToTradingStrategy", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                .Invoke(grid, new object[] { layout.DocumentElement });
+            strategy.MainAlerts.Stop();
+            Assert.Equal(75, strategy.StartTimeMinutesFromOpen);
+            Assert.Equal(120, strategy.EndTimeMinutesFromClose);
+        }
     }
 }

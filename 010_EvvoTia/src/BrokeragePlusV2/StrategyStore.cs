@@ -355,8 +355,10 @@ namespace EvvoTia.BrokeragePlusV2
             originalStrategy.TimeStopDuration = newStrategy.TimeStopDuration;
             originalStrategy.StopLossType = newStrategy.StopLossType;
             originalStrategy.StopLossOffset = newStrategy.StopLossOffset;
+            originalStrategy.StopLossFilter = newStrategy.StopLossFilter;
             originalStrategy.TargetType = newStrategy.TargetType;
             originalStrategy.TargetOffset = newStrategy.TargetOffset;
+            originalStrategy.TargetFilter = newStrategy.TargetFilter;
             originalStrategy.TrailingStopType = newStrategy.TrailingStopType;
             originalStrategy.TrailingStopOffset = newStrategy.TrailingStopOffset;
             // exit conditions
