@@ -246,6 +246,10 @@ namespace EvvoTia
         private void buttonSubmit_Click(object sender, EventArgs e)
         {
             Account a = comboBoxAccount.SelectedValue as Account;
+            if (a == null)
+            {
+                return;
+            }
             TradeType t = comboBoxTradeType.SelectedValue as TradeType;
             bool b = comboBoxBuySell.Text == "Buy";
             // The cast drops any fraction, so 100.7 shares are sent as 100.
