@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Linq;
 using System.Xml;
 using CyleNia.MiscSupport;
 using CyleNia.TIProData;
@@ -246,12 +247,11 @@ namespace EvvoTia
         }
 
         /// <summary>
-        /// Hashes on Symbol while equality uses LocalOrderId; equal orders must therefore also
-        /// share a symbol for hash lookups to find them. Symbol must be non-null.
+        /// Hashes on LocalOrderId, matching equality; a null id hashes like an empty one.
         /// </summary>
         public override int GetHashCode()
         {
-            return Symbol.GetHashCode();
+            return (LocalOrderId ?? "").GetHashCode();
         }
 
         public override string ToString()
@@ -294,9 +294,10 @@ namespace EvvoTia
                 GoodAfterTime = parsed;
             }
 
-            // TRADETYPE is written by Save but not read back; every restored order comes back as a
+            // TRADETYPE is read back as written by Save; a missing or unreadable value restores a
             // market order.
-            TradeType = TradeType.Market;
+            string savedType = XmlHelper.Property(description, "TRADETYPE", "");
+            TradeType = new[] { TradeType.Limit, TradeType.Stop, TradeType.StopLimit, TradeType.TrailingStop, TradeType.Unknown }.FirstOrDefault(t => t.Value == savedType) ?? TradeType.Market;
             // A restored account carries only its name; other account details must be resolved
             // elsewhere.
             if (XmlHelper.Property(description, "ACCOUNT", "") != "")

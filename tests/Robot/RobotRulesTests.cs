@@ -4,6 +4,7 @@ using System.IO;
 using System.Reflection;
 using System.Runtime.Remoting.Messaging;
 using System.Runtime.Remoting.Proxies;
+using System.Xml;
 using CyleNia.MiscSupport;
 using CyleNia.TIProData.Configuration;
 using CyleNia.TIProGUI;
@@ -269,6 +270,29 @@ namespace Tests.RobotCore
             position.Created = now.AddMinutes(-20);
             new ReduceRiskExit(position).Evaluate();
             Assert.Empty(early.Modified);
+        }
+
+        [Fact]
+        public void APartialSellBooksItsGainOnceInTheStrategysProfit()
+        {
+            TradingStrategy strategy = Strategy(true);
+            Instrument aapl = new Instrument("AAPL", "STK") { Last = 11 };
+            strategy.AddExecution(new TradeExecution { Instrument = aapl, IsBuy = true, Shares = 100, Price = 10 });
+            strategy.AddExecution(new TradeExecution { Instrument = aapl, IsBuy = false, Shares = 40, Price = 12 });
+            // 40 sold at 2 over the cost of 10, and 60 still held at 1 over it.
+            Assert.Equal(80m, strategy.ClosedProfit);
+            Assert.Equal(60m, strategy.OpenProfit);
+        }
+
+        [Fact]
+        public void ASavedLimitOrderIsRestoredAsALimitOrder()
+        {
+            XmlDocument document = new XmlDocument();
+            XmlElement node = (XmlElement)document.AppendChild(document.CreateElement("ORDER"));
+            new TradeOrder { Instrument = new Instrument("AAPL", "STK"), Shares = 100, TradeType = TradeType.Limit }.Save(node);
+            TradeOrder restored = new TradeOrder();
+            restored.Restore(node);
+            Assert.Same(TradeType.Limit, restored.TradeType);
         }
     }
 }
