@@ -658,7 +658,7 @@ namespace EvvoTia
         /// <summary>
         /// Bookkeeping per instrument uses signed values. Buys add shares and sells subtract them.
         /// The cash balance moves opposite to shares times price. For example, buy 100 at 10, then
-        /// sell 40 at 12: the open balance goes from -1000 to -520, the holding from 100 to 60, and
+        /// sell 40 at 12: the open balance goes from -1000 to -600, the holding from 100 to 60, and
         /// the closed balance gains 480 - (-40 * -10) = 80.
         /// </summary>
         public void AddExecution(TradeExecution execution)
@@ -682,7 +682,9 @@ namespace EvvoTia
                 if ((prevHolding < 0 && _holdings[symbol] > prevHolding) || (prevHolding > 0 && _holdings[symbol] < prevHolding)) //position has gotten smaller
                 {
                     decimal avgPrice = prevOpenBalance / prevHolding;
-                    _balancesClosed[symbol] += balanceIncrement - (shareIncrement * avgPrice);
+                    decimal realised = balanceIncrement - (shareIncrement * avgPrice);
+                    _balancesClosed[symbol] += realised;
+                    _balancesOpen[symbol] -= realised;
                 }
 
                 // Once flat, the open balance is cleared so that the residual cash from the
@@ -793,8 +795,8 @@ namespace EvvoTia
                 decimal openBalance = _balancesOpen[symbol];
 
                 // Open profit is the marked-to-last value of the holding plus its open cash
-                // balance. For example, 60 shares with Last 11 and an open balance of -520 gives
-                // 660 - 520 = 140.
+                // balance. For example, 60 shares with Last 11 and an open balance of -600 gives
+                // 660 - 600 = 60.
                 decimal sellValue = symbol.Last * holding;
 
                 // With no last price yet, the sale value is set to minus the open balance, so this
@@ -964,6 +966,13 @@ namespace EvvoTia
             catch (Exception ex)
             {
                 var m= ex.StackTrace;
+                GuiEnvironment.LogMessage("[TradingStrategy] Error processing history alerts from strategy " + this._name + ": " + ex.Message);
+                if (!_historyComplete)
+                {
+                    _historyQueue.Clear();
+                    _historyComplete = true;
+                    StartStreamingAlerts();
+                }
             }
         }
 
@@ -1132,6 +1141,7 @@ namespace EvvoTia
                     {
                         _startTime = dt;
                     }
+                _startTimeMinutesFromOpen = (int)(_startTime - GuiEnvironment.GetMarketOpenLocalTime()).TotalMinutes;
             }
             else
             {
@@ -1167,6 +1177,7 @@ namespace EvvoTia
                 {
                     _endTime = dt;
                 }
+                _endTimeMinutesFromClose = (int)(GuiEnvironment.GetMarketCloseLocalTime() - _endTime).TotalMinutes;
                 
             }
             else
@@ -1266,6 +1277,9 @@ namespace EvvoTia
 
             StartTime = strategy.StartTime;
             EndTime = strategy.EndTime;
+            _startTimeMinutesFromOpen = strategy.StartTimeMinutesFromOpen;
+            _endTimeMinutesFromClose = strategy.EndTimeMinutesFromClose;
+            _timeInForce = strategy.TimeInForce;
             _useCustomRoute = strategy.UseCustomRoute;
             _route = strategy.Route;
             _contra = strategy.Contra;
@@ -1403,8 +1417,8 @@ namespace EvvoTia
                 XmlHelper.SetProperty(strategyNode, "LONG", _long);
                 XmlHelper.SetProperty(strategyNode, "CFD_ENABLED", _cfdEnabled);
 
-                // Alert configs are written only for oddsmaker users, which matches the condition
-                // used when loading them.
+                // Alert configs are written only for oddsmaker users; loading also takes them when
+                // no authorizations are known yet.
                 if (GuiEnvironment.Authorizations.ContainsKey("oddsmaker") && GuiEnvironment.Authorizations["oddsmaker"] == true)
                 {
                     if (_mainAlerts != null)
