@@ -2,8 +2,9 @@ using System;
 using System.IO;
 using System.Windows.Forms;
 
-// MainForm.13.cs is kept out of the build: it repeats members of other pieces (FrameRect of
-// MainForm.2, CloseWindows of MainForm.7, and named twins of the lambdas in the MainForm
+// MainForm.ConstructorCallbackTwins.cs is kept out of the build: it repeats members of other
+// pieces (FrameRect of MainForm.GlobalSettingsAndIndexPanels.cs, CloseWindows of
+// MainForm.WindowsMenuAndClosing.cs, and named twins of the lambdas in the MainForm
 // constructor). These are its members that no other piece holds, copied here unchanged.
 namespace EldeLio {
     public partial class MainForm {

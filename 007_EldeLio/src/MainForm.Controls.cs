@@ -5,7 +5,7 @@ using CyleNia.TIProGUI;
 namespace EldeLio
 {
     /// <summary>
-    /// The controls that InitializeComponent (MainForm.12.cs) builds.
+    /// The controls that InitializeComponent (MainForm.Designer.cs) builds.
     /// </summary>
     public partial class MainForm
     {
