@@ -7,7 +7,7 @@ using System.Windows.Input;
 namespace EvvoTia.BrokeragePlusV2
 {
     /// <summary>
-    /// The handlers the markup hooks (BrokeragePlusV2View.13.xaml.cs) whose bodies were in the
+    /// The handlers the markup hooks (BrokeragePlusV2View.Connector.cs) whose bodies were in the
     /// lost piece: theme and ticket choices, the orders view, the limit-out dialog's submit and
     /// keys, and the saved window menu.
     /// </summary>

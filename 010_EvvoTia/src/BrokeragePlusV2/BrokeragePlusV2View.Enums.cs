@@ -1,25 +1,25 @@
-// BrokeragePlusV2View.17.cs and .18.cs are kept out of the build: they hold compiler closure classes
+// BrokeragePlusV2View.ClosureScopes.cs and .ClosureContexts.cs are kept out of the build: they hold compiler closure classes
 // (*Scope, *Context, ahk) that nothing creates, of an earlier form of elements the built pieces
 // make with lambdas and local functions. Where each one's logic runs:
-//   RapidBarScope, LimitOutScope: .14 BuildExtraRapidBar, with .RapidBar's RapidBtn, ExtraRapidVerbs,
+//   RapidBarScope, LimitOutScope: .ExtraBarAndFilters BuildExtraRapidBar, with .RapidBar's RapidBtn, ExtraRapidVerbs,
 //     AskExtraFlatten, AskExtraStop, SelectExtraByType and ReconcileOverflowToggle.
-//   MoneyMachineStopMenuScope, StopItemScope: .14 ShowStopChoiceFor (.StrategyRows StopSelectedSessions).
-//   PositionTypeMenuScope, TypeChipScope, TypeSegmentContext: .14 AppendExtraTypeFilter (TypeCheck),
+//   MoneyMachineStopMenuScope, StopItemScope: .ExtraBarAndFilters ShowStopChoiceFor (.StrategyRows StopSelectedSessions).
+//   PositionTypeMenuScope, TypeChipScope, TypeSegmentContext: .ExtraBarAndFilters AppendExtraTypeFilter (TypeCheck),
 //     .RapidBar TypeFilterChanged.
 //   StatusPillScope, StatusPillModeScope, StatusSegmentContext: .Extra AppendExtraStatusPill
 //     (.ClosedSection BuildStatusPill).
 //   PositionsHeaderContext: the same two, and .Extra UpdateExtraStrategyVisibility for the fit.
-//   ClosedColumnsScope: .7.xaml BuildExtraClosedColumns; its reorder handler calls
+//   ClosedColumnsScope: .ClosedColumns BuildExtraClosedColumns; its reorder handler calls
 //     SavePositionsClosedColumnOrder. Its AmountWithPercentColumn is MakeRatioColumn there (Cost and
-//     Value, the percent in the tooltip), so .8.xaml AmountWithPercentCell is not called.
+//     Value, the percent in the tooltip), so .ExtraPositionsAndDockDrag AmountWithPercentCell is not called.
 //   ExtraPositionsColumnsContext: .OpenColumns BuildExtraPositionsColumns; no built column uses its
 //     change-heat converters (ChangeHeatBrushConverter, ChangeHeatForegroundConverter).
-//   PrivacyGridScope, PrivacyAccountScope: .9.xaml PrivacyPopup_Opened (AddAt, RefreshNames, the
+//   PrivacyGridScope, PrivacyAccountScope: .SummaryAndPrivacy PrivacyPopup_Opened (AddAt, RefreshNames, the
 //     toggles through .Small SetNameHidden, SetHidden, SetChartHidden).
 //   HeroMenuScope, HeroAccountScope, HeroScaleScope, AccountBarEdgeScope: .Left HeroMenu_Click; its
 //     "Market momentum" check does ShowMomentumCard's work itself (setting, save, RebuildHeroBar), and
 //     "Hide account bar" goes through .Small SetAccountBarShown to HeroSwitch_Click.
-//   AmountEntryScope: .2 MmAmountBox and MmAmountValue.
+//   AmountEntryScope: .LiveStart MmAmountBox and MmAmountValue.
 //   MoneyMachineSettingsScope, NumberRowScope, CheckRowScope: .FineTune MmVisFineTune.
 //   FocusChartScope, ahk, CandleSizeChoiceContext, OverlayToggleContext: View2 BuildFocusChartPane.
 //   FocusMenuContext, FocusMenuRowContext, FocusMenuToggleContext: .PaneMenuActions AppendFocusChartActions.
@@ -27,12 +27,12 @@
 //   StrategyMenuContext, StrategyMenuRowContext, StrategyActionsContext: .Strategies ShowStrategyMenu.
 //   MoneyMachineRowMenuContext, MoneyMachineRowMenuItemContext: .MoneyMachine ShowStopChoice.
 //   MoneyMachineMenuContext, MoneyMachineMenuItemContext: .MoneyMachine ShowMoneyMachineMenu.
-//   AccountMenuContext, AccountMenuRowContext: .7 OrdersAccountChip_Click (.Menus AddAccountMenuItem).
-//   ActionMenuContext, ActionMenuRowContext: the pane menus' rows (.6.xaml BuildGroupActionsButton's menu,
-//     .8 ShowPoppedMenu's ActionRow).
-//   PanelWindowMenuContext, PanelWindowMenuRowContext, PanelWindowDockTargetContext: .8 ShowPoppedMenu.
-// Below are the nested types of .18 that the other pieces use, copied here; DockZone gains the None
-// that .14 and .RapidBar use.
+//   AccountMenuContext, AccountMenuRowContext: .FiltersAndAssignStrategy OrdersAccountChip_Click (.Menus AddAccountMenuItem).
+//   ActionMenuContext, ActionMenuRowContext: the pane menus' rows (.AccountsAndPaneMenus BuildGroupActionsButton's menu,
+//     .PoppedPanes ShowPoppedMenu's ActionRow).
+//   PanelWindowMenuContext, PanelWindowMenuRowContext, PanelWindowDockTargetContext: .PoppedPanes ShowPoppedMenu.
+// Below are the nested types of .ClosureContexts that the other pieces use, copied here; DockZone gains the None
+// that .ExtraBarAndFilters and .RapidBar use.
 namespace EvvoTia.BrokeragePlusV2
 {
     public partial class BrokeragePlusV2View
