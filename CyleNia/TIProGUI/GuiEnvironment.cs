@@ -16,7 +16,8 @@ namespace CyleNia.TIProGUI
     /// windows and extensions read it.
     ///
     /// This file holds the members that several parts use. Members that only one part uses
-    /// are in GuiEnvironment.NNN.cs, named after that part.
+    /// are in GuiEnvironment.LimitedModeAndMenus.cs (004), GuiEnvironment.MainProgramOptions.cs
+    /// (007) and GuiEnvironment.ExtraMenusAndHelpers.cs (010).
     /// </summary>
     public static partial class GuiEnvironment
     {
