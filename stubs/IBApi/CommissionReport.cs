@@ -1,4 +1,4 @@
-// Stand-in for the broker workstation's client API (IBApi), written from the calls of 012_BrokerInterfaceIB.
+// Stand-in for the broker workstation's client API (IBApi), written from the calls of BrokerInterfaceIB.
 
 namespace IBApi
 {

@@ -1,4 +1,4 @@
-// Stand-in for the broker workstation's client API (IBApi), written from the calls of 012_BrokerInterfaceIB.
+// Stand-in for the broker workstation's client API (IBApi), written from the calls of BrokerInterfaceIB.
 // There is no socket: the workstation is simulated in this process (Workstation), one for each port.
 
 using System;

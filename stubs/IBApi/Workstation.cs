@@ -1,4 +1,4 @@
-// Stand-in for the broker workstation's client API (IBApi), written from the calls of 012_BrokerInterfaceIB.
+// Stand-in for the broker workstation's client API (IBApi), written from the calls of BrokerInterfaceIB.
 // This is the workstation itself, simulated in this process: a plain stand-in, not a market.
 
 using System;
