@@ -40,14 +40,14 @@ namespace EvvoTia {
                 try {
                     // The set is shared with other threads. The check and the add must happen
                     // under one lock, or the message could be written twice.
-                    System.Threading.Monitor.Enter((object)obj, ref lockTaken);
+                    System.Threading.Monitor.Enter(obj, ref lockTaken);
                     if (_timoClosedEntrySaid.Add(text)) {
                         _journal.Write(_account, (symbol + " not entered - TIGmo is closing for the day."));
                     }
                 }
                 finally {
                     if (lockTaken) {
-                        System.Threading.Monitor.Exit((object)obj);
+                        System.Threading.Monitor.Exit(obj);
                     }
                 }
                 return;
@@ -65,12 +65,12 @@ namespace EvvoTia {
                 HashSet<string> reversingNow = _timoReversingNow;
                 bool lockTaken2 = false;
                 try {
-                    System.Threading.Monitor.Enter((object)reversingNow, ref lockTaken2);
+                    System.Threading.Monitor.Enter(reversingNow, ref lockTaken2);
                     _timoReversingNow.Remove(symbol);
                 }
                 finally {
                     if (lockTaken2) {
-                        System.Threading.Monitor.Exit((object)reversingNow);
+                        System.Threading.Monitor.Exit(reversingNow);
                     }
                 }
             }
@@ -134,14 +134,14 @@ namespace EvvoTia {
                     obj = _timoReversingNow;
                     bool lockTaken3 = false;
                     try {
-                        System.Threading.Monitor.Enter((object)obj, ref lockTaken3);
+                        System.Threading.Monitor.Enter(obj, ref lockTaken3);
                         // This mark is consumed once, when the record is filled in. Remove returns
                         // true only if the symbol was marked, and that value becomes TimoReversed.
                         _timoReversingNow.Add(symbol);
                     }
                     finally {
                         if (lockTaken3) {
-                            System.Threading.Monitor.Exit((object)obj);
+                            System.Threading.Monitor.Exit(obj);
                         }
                     }
                 }
@@ -200,12 +200,12 @@ namespace EvvoTia {
                         List<CalrarelTrade> timoBankedTrades = _timoBankedTrades;
                         bool lockTaken4 = false;
                         try {
-                            System.Threading.Monitor.Enter((object)timoBankedTrades, ref lockTaken4);
+                            System.Threading.Monitor.Enter(timoBankedTrades, ref lockTaken4);
                             _timoBankedTrades.Add(TimoTradeOf(moneyMachineSymbolPositionClass));
                         }
                         finally {
                             if (lockTaken4) {
-                                System.Threading.Monitor.Exit((object)timoBankedTrades);
+                                System.Threading.Monitor.Exit(timoBankedTrades);
                             }
                         }
                     }
@@ -218,13 +218,13 @@ namespace EvvoTia {
                             Dictionary<string, int> timoComebacks = _timoComebacks;
                             bool lockTaken5 = false;
                             try {
-                                System.Threading.Monitor.Enter((object)timoComebacks, ref lockTaken5);
+                                System.Threading.Monitor.Enter(timoComebacks, ref lockTaken5);
                                 int v;
                                 _timoComebacks[symbol] = ((_timoComebacks.TryGetValue(symbol, out v) ? v : 0) + 1);
                             }
                             finally {
                                 if (lockTaken5) {
-                                    System.Threading.Monitor.Exit((object)timoComebacks);
+                                    System.Threading.Monitor.Exit(timoComebacks);
                                 }
                             }
                             // The "back in line" note is skipped when pacing is on. The exit price
@@ -292,14 +292,14 @@ namespace EvvoTia {
                     obj = _timoReversingNow;
                     bool lockTaken6 = false;
                     try {
-                        System.Threading.Monitor.Enter((object)obj, ref lockTaken6);
+                        System.Threading.Monitor.Enter(obj, ref lockTaken6);
                         // Reading and clearing the mark in one step means only the next entry for
                         // this symbol counts as reversed.
                         moneyMachineSymbolPositionClass.TimoReversed = _timoReversingNow.Remove(symbol);
                     }
                     finally {
                         if (lockTaken6) {
-                            System.Threading.Monitor.Exit((object)obj);
+                            System.Threading.Monitor.Exit(obj);
                         }
                     }
                     moneyMachineSymbolPositionClass.TimoTopCall = topCall;

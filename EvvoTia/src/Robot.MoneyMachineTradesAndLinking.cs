@@ -26,20 +26,20 @@ namespace EvvoTia
             if (orderEntryControl.StopPrice.HasValue)
                 stopPrice = new decimal?(orderEntryControl.StopPrice.Value);
             RowData rowData = new RowData();
-            rowData.Data.Add((object)"SYMBOL", (object)orderEntryControl.Symbol);
+            rowData.Data.Add("SYMBOL", orderEntryControl.Symbol);
             // The direction is written as the string "1" for a buy and "0" for a sell.
-            rowData.Data.Add((object)"TradeDirection", (object)(orderEntryControl.Buy ? "1" : "0"));
-            rowData.Data["TRADE_SOURCE"] = (object)"order_entry";
-            rowData.Data.Add((object)"MANUALLY_INITIATED", (object)"1");
+            rowData.Data.Add("TradeDirection", orderEntryControl.Buy ? "1" : "0");
+            rowData.Data["TRADE_SOURCE"] = "order_entry";
+            rowData.Data.Add("MANUALLY_INITIATED", "1");
             if (orderEntryControl.Price.HasValue)
-                rowData.Data.Add((object)"EntryLimitPrice", (object)orderEntryControl.Price);
+                rowData.Data.Add("EntryLimitPrice", orderEntryControl.Price);
             if (stopPrice.HasValue)
-                rowData.Data.Add((object)"EntryStopPrice", (object)stopPrice);
-            rowData.Data.Add((object)"GoodForSeconds", (object)orderEntryControl.LimitGoodForSeconds);
+                rowData.Data.Add("EntryStopPrice", stopPrice);
+            rowData.Data.Add("GoodForSeconds", orderEntryControl.LimitGoodForSeconds);
             if (orderEntryControl.Shares.HasValue)
-                rowData.Data.Add((object)"TotalShares", (object)orderEntryControl.Shares.Value);
+                rowData.Data.Add("TotalShares", orderEntryControl.Shares.Value);
             if (orderEntryControl.TimeStop.HasValue)
-                rowData.Data.Add((object)"TimeStopTimeT", (object)ServerFormats.ToTimeT(new DateTime?(orderEntryControl.TimeStop.Value)));
+                rowData.Data.Add("TimeStopTimeT", ServerFormats.ToTimeT(new DateTime?(orderEntryControl.TimeStop.Value)));
             return rowData;
         }
 
@@ -52,19 +52,19 @@ namespace EvvoTia
             if (orderEntryControl.StopPrice.HasValue)
                 stopPrice = new decimal?(orderEntryControl.StopPrice.Value);
             RowData rowData = new RowData();
-            rowData.Data.Add((object)"SYMBOL", (object)orderEntryControl.Symbol);
-            rowData.Data.Add((object)"TradeDirection", (object)(orderEntryControl.Buy ? "1" : "0"));
-            rowData.Data["TRADE_SOURCE"] = (object)"order_entry";
-            rowData.Data.Add((object)"MANUALLY_INITIATED", (object)"1");
+            rowData.Data.Add("SYMBOL", orderEntryControl.Symbol);
+            rowData.Data.Add("TradeDirection", orderEntryControl.Buy ? "1" : "0");
+            rowData.Data["TRADE_SOURCE"] = "order_entry";
+            rowData.Data.Add("MANUALLY_INITIATED", "1");
             if (orderEntryControl.Price.HasValue)
-                rowData.Data.Add((object)"EntryLimitPrice", (object)orderEntryControl.Price);
+                rowData.Data.Add("EntryLimitPrice", orderEntryControl.Price);
             if (stopPrice.HasValue)
-                rowData.Data.Add((object)"EntryStopPrice", (object)stopPrice);
-            rowData.Data.Add((object)"GoodForSeconds", (object)orderEntryControl.LimitGoodForSeconds);
+                rowData.Data.Add("EntryStopPrice", stopPrice);
+            rowData.Data.Add("GoodForSeconds", orderEntryControl.LimitGoodForSeconds);
             if (orderEntryControl.Shares.HasValue)
-                rowData.Data.Add((object)"TotalShares", (object)orderEntryControl.Shares.Value);
+                rowData.Data.Add("TotalShares", orderEntryControl.Shares.Value);
             if (orderEntryControl.TimeStop.HasValue)
-                rowData.Data.Add((object)"TimeStopTimeT", (object)ServerFormats.ToTimeT(new DateTime?(orderEntryControl.TimeStop.Value)));
+                rowData.Data.Add("TimeStopTimeT", ServerFormats.ToTimeT(new DateTime?(orderEntryControl.TimeStop.Value)));
             return rowData;
         }
 
@@ -206,7 +206,7 @@ namespace EvvoTia
             // one at a time.
             lock (_tradeLock)
             {
-                AddMessage("[Money Machine] Sending trade initiated from auto trading for " + symbol + ", buy=" + buy.ToString() + ", tradetype=" + (object)tradeType + ", shares=" + shares.ToString() + (!limitPrice.HasValue ? "" : ", limit=" + limitPrice.ToString()) + (entry != null && entry.OutsideRth ? ", pre/post" : ""), "Auto Trading", true);
+                AddMessage("[Money Machine] Sending trade initiated from auto trading for " + symbol + ", buy=" + buy.ToString() + ", tradetype=" + tradeType + ", shares=" + shares.ToString() + (!limitPrice.HasValue ? "" : ", limit=" + limitPrice.ToString()) + (entry != null && entry.OutsideRth ? ", pre/post" : ""), "Auto Trading", true);
                 account.Broker.SubmitOrder(account, symbol, buy, tradeType, shares, limitPrice, new decimal?(), strategy, new DateTime?(), new int?(), (OcaGroup)null, goodUntil, (List<TradeOrder>)null, TradeOrderSource.MoneyMachine, secType, timeInForce);
             }
         }
@@ -369,7 +369,7 @@ namespace EvvoTia
             {
                 if (rows.Count <= 0)
                     return;
-                double asDouble = rows[0].GetAsDouble((object)"c_SmartStopD", -1.0);
+                double asDouble = rows[0].GetAsDouble("c_SmartStopD", -1.0);
                 // A missing value or one of zero or below leaves the earlier SmartStop in place.
                 if (asDouble <= 0.0)
                     return;

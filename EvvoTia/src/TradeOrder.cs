@@ -320,7 +320,7 @@ namespace EvvoTia
             XmlHelper.SetProperty(parent, "BUY", Buy);
             if (GoodAfterTime != null)
             {
-                XmlHelper.SetProperty(parent, "GOODAFTERTIME", (object)GoodAfterTime);
+                XmlHelper.SetProperty(parent, "GOODAFTERTIME", GoodAfterTime);
             }
             if (Account != null)
             {
@@ -329,7 +329,7 @@ namespace EvvoTia
             XmlHelper.SetProperty(parent, "TRADETYPE", TradeType);
             if (IsEntryOrder != null)
             {
-                XmlHelper.SetProperty(parent, "ISENTRYORDER", (object)IsEntryOrder);
+                XmlHelper.SetProperty(parent, "ISENTRYORDER", IsEntryOrder);
             }
             XmlHelper.SetProperty(parent, "ORDERID", OrderId);
             XmlHelper.SetProperty(parent, "BROKERORDERID", BrokerOrderId);

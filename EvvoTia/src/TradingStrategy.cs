@@ -1544,7 +1544,7 @@ namespace EvvoTia
         /// </summary>
         public void ProcessAlert(RowData rowData)
         {
-            if (rowData.GetAsString((object)CommonAlertFields.HISTORICAL, "") == "1")
+            if (rowData.GetAsString(CommonAlertFields.HISTORICAL, "") == "1")
             {
                 return;
             }

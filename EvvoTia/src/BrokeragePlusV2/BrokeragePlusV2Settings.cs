@@ -1320,7 +1320,7 @@ namespace EvvoTia.BrokeragePlusV2
                     // and is caught, which leaves that one setting at its current value.
                     var type = Properties[key].PropertyType;
                     this[key] = type == typeof(string)
-                        ? (object)raw
+                        ? raw
                         : Convert.ChangeType(raw, type, CultureInfo.InvariantCulture);
                 }
                 catch (Exception) { /* unknown type / bad value — keep this setting */ }
@@ -1392,7 +1392,7 @@ namespace EvvoTia.BrokeragePlusV2
                     // missing keys keep their current values.
                     var type = Properties[key].PropertyType;
                     this[key] = type == typeof(string)
-                        ? (object)raw
+                        ? raw
                         : Convert.ChangeType(raw, type, CultureInfo.InvariantCulture);
                 }
                 catch (Exception) { /* unknown type / bad value — keep this setting */ }

@@ -139,9 +139,9 @@ namespace EvvoTia.BrokeragePlusV2
             // Striped mode uses the alternate-row brush; plain mode sets the alternate rows to the
             // normal background, so banding disappears without turning alternation off.
             var resource = _rowShadingStriped ? "AltRowBrush" : "BgBrush";
-            accountsGrid.SetResourceReference(DataGrid.AlternatingRowBackgroundProperty, (object)resource);
+            accountsGrid.SetResourceReference(DataGrid.AlternatingRowBackgroundProperty, resource);
             foreach (var pane in _extraPositionsPanes.Values)
-                pane.Grid.SetResourceReference(DataGrid.AlternatingRowBackgroundProperty, (object)resource);
+                pane.Grid.SetResourceReference(DataGrid.AlternatingRowBackgroundProperty, resource);
         }
 
         /// <summary>Rebuilds the order cards from the shared order book, newest first, restricted to the
@@ -268,7 +268,7 @@ namespace EvvoTia.BrokeragePlusV2
                 ordersTypeFilterCombo.Items.Add(TypeLabelFor(type));
             // Keeps the earlier choice only if it's still offered, else returns to "All types";
             // clearing the items fires the selection handler, which may rebuild before this line.
-            ordersTypeFilterCombo.SelectedItem = previous != null && ordersTypeFilterCombo.Items.Contains(previous) ? previous : (object)"All types";
+            ordersTypeFilterCombo.SelectedItem = previous != null && ordersTypeFilterCombo.Items.Contains(previous) ? previous : "All types";
         }
 
         /// <summary>(Re)fills the Status dropdown with the five friendly values, keeping the choice.</summary>
@@ -279,7 +279,7 @@ namespace EvvoTia.BrokeragePlusV2
             ordersStatusFilterCombo.Items.Add("All statuses");
             foreach (var status in new[] { "Working", "Partial", "Filled", "Canceled", "Rejected" })
                 ordersStatusFilterCombo.Items.Add(status);
-            ordersStatusFilterCombo.SelectedItem = previous != null && ordersStatusFilterCombo.Items.Contains(previous) ? previous : (object)"All statuses";
+            ordersStatusFilterCombo.SelectedItem = previous != null && ordersStatusFilterCombo.Items.Contains(previous) ? previous : "All statuses";
         }
 
         private void OrdersTypeFilterCombo_SelectionChanged(object sender, SelectionChangedEventArgs e)
@@ -469,7 +469,7 @@ namespace EvvoTia.BrokeragePlusV2
             executionsSideFilterCombo.Items.Add("All sides");
             executionsSideFilterCombo.Items.Add("Buy");
             executionsSideFilterCombo.Items.Add("Sell");
-            executionsSideFilterCombo.SelectedItem = (previous != null && executionsSideFilterCombo.Items.Contains(previous)) ? previous : (object)"All sides";
+            executionsSideFilterCombo.SelectedItem = (previous != null && executionsSideFilterCombo.Items.Contains(previous)) ? previous : "All sides";
         }
 
         private void ExecutionsSideFilterCombo_SelectionChanged(object sender, SelectionChangedEventArgs e)
