@@ -1328,7 +1328,7 @@ namespace AIStrategyWindow
             if (_dockPanelMode)
             {
                 // In dock panel mode, the window title is mirrored to the hosting parent form.
-                Form parent = (Form)(object)this.Parent;
+                Form parent = (Form)this.Parent;
                 if (parent != null)
                 {
                     parent.Text = this.Text;

@@ -120,7 +120,7 @@ namespace CyleNia.TIProGUI
                 ComboBox voice = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Width = 240 };
                 voice.Items.Add("(default)");
                 voice.Items.AddRange(voices.Cast<object>().ToArray());
-                voice.SelectedItem = voices.Contains(Voice) ? (object)Voice : "(default)";
+                voice.SelectedItem = voices.Contains(Voice) ? Voice : "(default)";
                 TrackBar rate = new TrackBar { Minimum = -10, Maximum = 10, Value = Math.Max(-10, Math.Min(10, Rate)), Width = 240 };
                 TrackBar volume = new TrackBar { Minimum = 0, Maximum = 100, TickFrequency = 10, Value = Math.Max(0, Math.Min(100, Volume)), Width = 240 };
                 Button test = new Button { Text = "Test", AutoSize = true };

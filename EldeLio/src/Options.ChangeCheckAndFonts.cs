@@ -199,9 +199,9 @@ namespace EldeLio
                 return true;
             // Quick-button setups are compared as JSON text, so the stored string must be produced
             // by the same serializer settings or every comparison reports a change.
-            if (this._userConfig.BPlusActiveButtons != JsonConvert.SerializeObject((object)GuiEnvironment.BPlusActiveButtons))
+            if (this._userConfig.BPlusActiveButtons != JsonConvert.SerializeObject(GuiEnvironment.BPlusActiveButtons))
                 return true;
-            if (this._userConfig.BPlusCustomButtons != JsonConvert.SerializeObject((object)GuiEnvironment.BPlusCustomButtons))
+            if (this._userConfig.BPlusCustomButtons != JsonConvert.SerializeObject(GuiEnvironment.BPlusCustomButtons))
                 return true;
             if (_userConfig.CSVLogger != checkBoxCSVLogger.Checked)
                 return true;
