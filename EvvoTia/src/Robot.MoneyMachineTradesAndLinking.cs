@@ -24,7 +24,7 @@ namespace EvvoTia
         {
             decimal? stopPrice = new decimal?();
             if (orderEntryControl.StopPrice.HasValue)
-                stopPrice = new decimal?(orderEntryControl.StopPrice.Value);
+                stopPrice = orderEntryControl.StopPrice.Value;
             RowData rowData = new RowData();
             rowData.Data.Add("SYMBOL", orderEntryControl.Symbol);
             // The direction is written as the string "1" for a buy and "0" for a sell.
@@ -50,7 +50,7 @@ namespace EvvoTia
         {
             decimal? stopPrice = new decimal?();
             if (orderEntryControl.StopPrice.HasValue)
-                stopPrice = new decimal?(orderEntryControl.StopPrice.Value);
+                stopPrice = orderEntryControl.StopPrice.Value;
             RowData rowData = new RowData();
             rowData.Data.Add("SYMBOL", orderEntryControl.Symbol);
             rowData.Data.Add("TradeDirection", orderEntryControl.Buy ? "1" : "0");
@@ -96,12 +96,12 @@ namespace EvvoTia
                     if (entry.ReachPercent > Decimal.Zero)
                     {
                         bool buySide = buy;
-                        bid = new decimal?(instrument.Bid);
-                        ask = new decimal?(instrument.Ask);
+                        bid = instrument.Bid;
+                        ask = instrument.Ask;
                         noLast = new decimal?();
                         // A last price of zero or below is passed as null, so the pricing code
                         // does not treat an untraded or unknown last as a real price.
-                        decimal? last = (lastPrice > Decimal.Zero) ? new decimal?(lastPrice) : noLast;
+                        decimal? last = (lastPrice > Decimal.Zero) ? lastPrice : noLast;
                         double? minMove = instrument.MinMove;
                         // A missing MinMove falls back to a one-cent tick.
                         decimal tickSize = (decimal)(minMove ?? 0.01);
@@ -110,10 +110,10 @@ namespace EvvoTia
                     else if (!entry.Passive)
                     {
                         bool buySide = buy;
-                        bid = new decimal?(instrument.Bid);
-                        ask = new decimal?(instrument.Ask);
+                        bid = instrument.Bid;
+                        ask = instrument.Ask;
                         noLast = new decimal?();
-                        decimal? last = (lastPrice > Decimal.Zero) ? new decimal?(lastPrice) : noLast;
+                        decimal? last = (lastPrice > Decimal.Zero) ? lastPrice : noLast;
                         decimal maxSpreadDollars = entry.MaxSpreadDollars;
                         decimal maxSpreadPercent = entry.MaxSpreadPercent;
                         double? minMove = instrument.MinMove;
@@ -123,10 +123,10 @@ namespace EvvoTia
                     else
                     {
                         bool buySide = buy;
-                        bid = new decimal?(instrument.Bid);
-                        ask = new decimal?(instrument.Ask);
+                        bid = instrument.Bid;
+                        ask = instrument.Ask;
                         noLast = new decimal?();
-                        decimal? last = (lastPrice > Decimal.Zero) ? new decimal?(lastPrice) : noLast;
+                        decimal? last = (lastPrice > Decimal.Zero) ? lastPrice : noLast;
                         double? minMove = instrument.MinMove;
                         decimal tickSize = (decimal)(minMove ?? 0.01);
                         quote = SmartEntryPricing.Passive(buySide, bid, ask, last, tickSize);
@@ -137,7 +137,7 @@ namespace EvvoTia
                     // down abandons the order.
                     if (smartQuote != null && smartQuote.Price > Decimal.Zero)
                     {
-                        limitPrice = new decimal?(smartQuote.Price);
+                        limitPrice = smartQuote.Price;
                         tradeType = TradeType.Limit;
                     }
                 }
@@ -154,7 +154,7 @@ namespace EvvoTia
                     {
                         double? minMove = instrument.MinMove;
                         double labelRoundDollars = minMove ?? 0.01;
-                        limitPrice = new decimal?(BrokerManager.RoundToNearest(labelPrice, labelRoundDollars));
+                        limitPrice = BrokerManager.RoundToNearest(labelPrice, labelRoundDollars);
                         tradeType = TradeType.Limit;
                     }
                 }
@@ -177,7 +177,7 @@ namespace EvvoTia
             // 35 seconds from the server's current time. Market entries never get a good-until
             // time.
             if (entry != null && entry.ActiveSeconds > 0 && limitPrice.HasValue)
-                goodUntil = new DateTime?(ServerFormats.Now.AddSeconds((double)(entry.ActiveSeconds + BrokerBackstopSlackSeconds)));
+                goodUntil = ServerFormats.Now.AddSeconds((double)(entry.ActiveSeconds + BrokerBackstopSlackSeconds));
             // The strategy comes from any open position in the symbol, whatever the account. Only
             // when no such position exists does it fall back to the manual long or manual short
             // strategy, chosen by direction.
@@ -190,7 +190,7 @@ namespace EvvoTia
                 Instrument instrument = GetInstrument(strategy.LastSymbol, secType);
                 if (instrument.Last > Decimal.Zero)
                     strategy.LastSignalPrice = instrument.Last;
-                strategy.LastSignalTime = new DateTime?(ServerFormats.Now);
+                strategy.LastSignalTime = ServerFormats.Now;
                 strategy.Account = account;
                 strategy.TimeInForce = timeInForce;
                 strategy.TradeEntryType = limitPrice.HasValue ? TradeEntryType.Limit : TradeEntryType.Market;
@@ -373,7 +373,7 @@ namespace EvvoTia
                 // A missing value or one of zero or below leaves the earlier SmartStop in place.
                 if (asDouble <= 0.0)
                     return;
-                instrument.SmartStop = new double?(asDouble);
+                instrument.SmartStop = asDouble;
             }
             else
             {
