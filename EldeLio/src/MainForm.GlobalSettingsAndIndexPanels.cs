@@ -240,8 +240,7 @@ namespace EldeLio
 
         private void LoadIndexPanels(string symbol)
         {
-            var enumbers = menuStrip1.Items;
-            foreach (var item in enumbers)
+            foreach (var item in menuStrip1.Items)
             {
                 ToolStripControlHost itemControl = item as ToolStripControlHost;
                 IndexPanel indexPanel = itemControl == null ? null : itemControl.Control as IndexPanel;

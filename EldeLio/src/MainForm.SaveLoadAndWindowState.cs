@@ -607,8 +607,7 @@ namespace EldeLio
         private void createShortcut(string shortcutFileName, string shortcutTargetPath, string shortcutDescription)
         {
             IWshRuntimeLibrary.WshShellClass wshShell = new IWshRuntimeLibrary.WshShellClass();
-            string shortcutAddress = shortcutFileName;
-            IWshRuntimeLibrary.IWshShortcut Shortcut = (IWshRuntimeLibrary.IWshShortcut)wshShell.CreateShortcut(shortcutAddress);
+            IWshRuntimeLibrary.IWshShortcut Shortcut = (IWshRuntimeLibrary.IWshShortcut)wshShell.CreateShortcut(shortcutFileName);
             Shortcut.TargetPath = shortcutTargetPath;
             Shortcut.Description = shortcutDescription;
             Shortcut.Save();

@@ -518,8 +518,7 @@ namespace EldeLio
 		[System.Security.Permissions.PermissionSet(System.Security.Permissions.SecurityAction.Demand, Name="FullTrust")]
         protected override void WndProc(ref Message m)
         {
-            int msg = m.Msg;
-            if (msg == WM_QUERYENDSESSION)
+            if (m.Msg == WM_QUERYENDSESSION)
             {
                 // Set before Close so the closing path skips saving while Windows is ending the
                 // session; base processing still runs afterwards so the message gets its normal

@@ -20,8 +20,7 @@ namespace EldeLio
             // ignored.
             if (((Label)sender).Tag != null && ((Label)sender).Tag is QuickButtonSetup customQuickButtonSetup)
             {
-                QuickButtonSetup quickButton = customQuickButtonSetup;
-                QuickButtonSetup duplicateQuickButton = quickButton.Copy();
+                QuickButtonSetup duplicateQuickButton = customQuickButtonSetup.Copy();
                 // The entry is edited on the copy with DefaultButton cleared, so it is stored as a
                 // custom button rather than a default one.
                 duplicateQuickButton.DefaultButton = false;

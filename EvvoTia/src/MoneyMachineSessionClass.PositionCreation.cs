@@ -93,8 +93,7 @@ namespace EvvoTia {
                     // The day move from the open is only looked up when live reversal is on.
                     // Otherwise SideFor gets null.
                     if (!flag2) {
-                        double? num2 = null;
-                        dayMove = num2;
+                        dayMove = null;
                     }
                     else {
                         dayMove = TimoDayMoveFromOpen(symbol, lastPrice);

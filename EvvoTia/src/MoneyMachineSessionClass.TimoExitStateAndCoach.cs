@@ -85,8 +85,7 @@ namespace EvvoTia
                 // and the caller gets the mismatch text in place of the pick-up line.
                 if (!EvvoTia.BrokeragePlusV2.TimoExitState.Matches(rec, adopted.Symbol, brokerShares))
                 {
-                    var mm = EvvoTia.BrokeragePlusV2.TimoExitState.MismatchLine(rec, brokerShares);
-                    return mm;
+                    return EvvoTia.BrokeragePlusV2.TimoExitState.MismatchLine(rec, brokerShares);
                 }
 
                 EvvoTia.BrokeragePlusV2.TimoExitState.Apply(rec, adopted);

@@ -524,8 +524,7 @@ namespace EvvoTia
             {
                 if (!openForm.ShowNewOrderEntryControl)
                 {
-                    OrderEntry orderEntry = openForm.OrderEntry;
-                    orderEntryControls.Add((IAcceptSymbolLinking)orderEntry);
+                    orderEntryControls.Add((IAcceptSymbolLinking)openForm.OrderEntry);
                 }
             }
             return orderEntryControls;

@@ -398,8 +398,7 @@ namespace EvvoTia
 
         private bool StrategyMatchesFilter(TradingStrategy strategy)
         {
-            bool match = true;
-            return match;
+            return true;
         }
 
         private void newTradingStrategyToolStripMenuItem_Click(object sender, EventArgs e)

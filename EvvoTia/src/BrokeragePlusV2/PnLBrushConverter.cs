@@ -13,8 +13,7 @@ namespace EvvoTia.BrokeragePlusV2
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
             double d = MoneyConverter.ToDouble(value);
-            ThemePalette palette = ThemePalette.Current;
-            return palette[d > 0 ? "GainBrush" : d < 0 ? "LossBrush" : "FlatBrush"];
+            return ThemePalette.Current[d > 0 ? "GainBrush" : d < 0 ? "LossBrush" : "FlatBrush"];
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)

@@ -260,8 +260,7 @@ namespace EvvoTia.BrokeragePlusV2
                 // the same shape SaveAsTemplate writes.
                 XmlNode node = document.Node("STRATEGY_DEFINITION").Node("TRADING_STRATEGY");
                 // A template file that lacks that node gives null rather than an exception.
-                TradingStrategy strategy = node == null ? null : new TradingStrategy(_connectionMaster, node) { TradingEnabled = false };
-                return strategy;
+                return node == null ? null : new TradingStrategy(_connectionMaster, node) { TradingEnabled = false };
             }
             catch (Exception e)
             {

@@ -83,13 +83,11 @@ namespace EvvoTia.MoneyMachine
         {
             if (Hd)
             {
-                string name = style?.Cloud ?? TimoVoice.Styles[0].Cloud;
-                return name;
+                return style?.Cloud ?? TimoVoice.Styles[0].Cloud;
             }
             var catalogue = _local.GetInstalledVoices()
                 .Where(v => v.Enabled).Select(v => v.VoiceInfo.Name);
-            string pick = TimoVoice.PickVoice(catalogue, style);
-            return pick;
+            return TimoVoice.PickVoice(catalogue, style);
         }
         // What was chosen is remembered, so the next request and the
         // local fallback both use it.
