@@ -281,7 +281,7 @@ namespace EvvoTia.BrokeragePlusV2
         /// outward onto the tick.
         /// </summary>
         public static decimal? MarketableLimit(bool isBuy, decimal? bid, decimal? ask,
-            decimal? last, double throughPercent = 0.5)
+            decimal? last, double throughPercent = FillNowThroughPercent)
         {
             decimal? reference = isBuy ? ask : bid;
             // The bid or ask is used only when positive; otherwise the last price; with neither,

@@ -186,8 +186,8 @@ namespace EvvoTia.BrokeragePlusV2
 			for (int i = 1; i <= 3; i++)
 			{
 				if (i == leg || gains[i - 1] <= 0m) continue;
-				if (i < leg) min = Math.Max(min, gains[i - 1] + 0.25m);
-				else { max = Math.Min(max, gains[i - 1] - 0.25m); break; }
+				if (i < leg) min = Math.Max(min, gains[i - 1] + LegGap);
+				else { max = Math.Min(max, gains[i - 1] - LegGap); break; }
 			}
 			// When the neighbours are under half a point apart, the floor wins so the leg stays
 			// above the earlier one. Leg 2 between 3 and 3.25 gets min 3.25 and max 3.0, so 3.25.
@@ -211,7 +211,7 @@ namespace EvvoTia.BrokeragePlusV2
 				if (i == leg - 1 || gains[i] <= 0m) continue;
 				others += sizes[i];
 			}
-			return Math.Max(5m, 95m - others);
+			return Math.Max(5m, LegsMaxTotalSell - others);
 		}
 
 		private static decimal Clamp(decimal value, decimal min, decimal max)

@@ -175,7 +175,7 @@ public static class TimoSpread
     public static bool LiveSpreadOk(double? spreadDollars) => !spreadDollars.HasValue || spreadDollars.Value <= 0.03 + 1e-9;
 
     /// <summary>Live: spread too wide = over 5¢.</summary>
-    public static bool LiveTooWide(double? spreadDollars) => spreadDollars.HasValue && spreadDollars.Value > 0.05 + 1e-9;
+    public static bool LiveTooWide(double? spreadDollars) => spreadDollars.HasValue && spreadDollars.Value > LiveSkipSpreadDollars + 1e-9;
 
     /// <summary>
     /// The wording says 5 cents, matching LiveTooWide; keep both in step if the ceiling changes.
@@ -184,7 +184,7 @@ public static class TimoSpread
         => "I'm skipping " + (isShort ? "shorting " : "buying ") + symbol + " - the spread is over 5 cents.";
 
     /// <summary>Big names: a spread up to 25¢ is accepted, or an unknown one.</summary>
-    public static bool BigCapSpreadOk(double? spreadDollars) => !spreadDollars.HasValue || spreadDollars.Value <= 0.25 + 1e-9;
+    public static bool BigCapSpreadOk(double? spreadDollars) => !spreadDollars.HasValue || spreadDollars.Value <= BigCapSpreadDollars + 1e-9;
 
     /// <summary>
     /// The wording says 25 cents, matching BigCapSpreadOk.

@@ -11,7 +11,7 @@ namespace EvvoTia.BrokeragePlusV2
     /// </summary>
     public static class TimoThirds
     {
-        public static readonly double[] Percents = { 6.0, 9.0, 12.0 };
+        public static readonly double[] Percents = { FirstPercent, SecondPercent, ThirdPercent };
         public static readonly double[] SellPercents = { 15.0, 20.0, 25.0 };
 
         public const double FirstPercent = 6.0;
