@@ -61,7 +61,7 @@ namespace AIStrategyWindow
                     AutoSize = false,
                     Margin = new Padding(0, 0, 0, 3),
                     Padding = Padding.Empty,
-                    Size = new Size(_strategiesCheckedListBox.Width, _strategiesCheckedListBox.Height + 6)
+                    Size = new Size(_strategiesCheckedListBox.Width, _strategiesCheckedListBox.Height + CHECKBOX_HEIGHT_ADJUSTMENT)
                 };
 
                 var hostitem = new ToolStripControlHost(_strategiesCheckedListBox);
@@ -103,7 +103,7 @@ namespace AIStrategyWindow
                     AutoSize = false,
                     Margin = new Padding(0, 0, 0, 3),
                     Padding = Padding.Empty,
-                    Size = new Size(_filtersCheckedListBox.Width, _filtersCheckedListBox.Height + 6)
+                    Size = new Size(_filtersCheckedListBox.Width, _filtersCheckedListBox.Height + CHECKBOX_HEIGHT_ADJUSTMENT)
                 };
 
                 var hostitem = new ToolStripControlHost(_filtersCheckedListBox);

@@ -145,7 +145,7 @@ namespace EvvoTia
             // ignored request does not move the timestamp. For example, calls at 0, 30 and 60 ms:
             // the 0 ms call is accepted, the 30 ms call is dropped, and the 60 ms call is
             // accepted.
-            if ((now - _lastCacheInvalidateRequest).TotalMilliseconds < 50)
+            if ((now - _lastCacheInvalidateRequest).TotalMilliseconds < CACHE_INVALIDATE_DEBOUNCE_MS)
             {
                 RobotPerfLog.Log(this, "Performance Fix 17 - InvalidateAlertRowDataCache DEBOUNCED (skipped)");
                 return;

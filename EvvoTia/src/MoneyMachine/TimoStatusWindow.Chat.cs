@@ -325,7 +325,7 @@ namespace EvvoTia.MoneyMachine
                     settings = TimoFullAuto.MomentumPlan(TimoStyle.Excitement);
                     settings.TimoHedge = BrokeragePlusV2Settings.Instance.TimoBothSides;
                 }
-                facts.Rules = TimoAnswers.Rules.From(settings, AskMinutesBeforeClose, 6);
+                facts.Rules = TimoAnswers.Rules.From(settings, AskMinutesBeforeClose, CloseOutMinutesBeforeClose);
                 try { facts.Rules.Swing = session != null && session.TimoSwingOn; } catch (Exception boom) { boom.ToString(); }
                 facts.Mode = _mode;
                 try
