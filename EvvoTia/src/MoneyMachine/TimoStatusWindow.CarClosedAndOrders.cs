@@ -460,7 +460,7 @@ namespace EvvoTia.MoneyMachine
         {
             var panel = new StackPanel { Margin = new Thickness(0, 0, 0, 8) };
 
-            var head = new TextBlock { Text = title, FontSize = FreshWaitSeconds,
+            var head = new TextBlock { Text = title, FontSize = 10,
                 FontWeight = FontWeights.SemiBold, Margin = new Thickness(0, 0, 0, 3) };
             head.SetResourceReference(TextBlock.ForegroundProperty, "TextMutedBrush");
             panel.Children.Add(head);

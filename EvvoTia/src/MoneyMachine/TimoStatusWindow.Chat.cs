@@ -117,7 +117,7 @@ namespace EvvoTia.MoneyMachine
             DockPanel.SetDock(coach, Dock.Right);
             row.Children.Add(coach);
 
-            var what = new Button { Content = "What happened?", Padding = new Thickness(FreshWaitSeconds, 4, FreshWaitSeconds, 4), Margin = new Thickness(6, 0, 0, 0) };
+            var what = new Button { Content = "What happened?", Padding = new Thickness(10, 4, 10, 4), Margin = new Thickness(6, 0, 0, 0) };
             what.SetResourceReference(FrameworkElement.StyleProperty, "Mc.Button");
             what.Click += (s, e) => Ask("What happened?");
             DockPanel.SetDock(what, Dock.Right);
@@ -348,7 +348,7 @@ namespace EvvoTia.MoneyMachine
             var bubble = new Border
             {
                 CornerRadius = new CornerRadius(8),
-                Padding = new Thickness(FreshWaitSeconds, 6, FreshWaitSeconds, 6),
+                Padding = new Thickness(10, 6, 10, 6),
                 Margin = new Thickness(fromCustomer ? 60 : 0, 0, fromCustomer ? 0 : 30, 6),
                 HorizontalAlignment = fromCustomer ? System.Windows.HorizontalAlignment.Right : System.Windows.HorizontalAlignment.Left,
             };
@@ -384,7 +384,7 @@ namespace EvvoTia.MoneyMachine
 
         static FrameworkElement ModeBadge(MmEntryMode mode)
         {
-            var badge = new Border { CornerRadius = new CornerRadius(6), Padding = new Thickness(8, 3, FreshWaitSeconds, 3), Margin = new Thickness(12, 2, 0, 0), VerticalAlignment = System.Windows.VerticalAlignment.Center };
+            var badge = new Border { CornerRadius = new CornerRadius(6), Padding = new Thickness(8, 3, 10, 3), Margin = new Thickness(12, 2, 0, 0), VerticalAlignment = System.Windows.VerticalAlignment.Center };
             badge.SetResourceReference(Border.BackgroundProperty, "SurfaceBrush");
             var row = new StackPanel { Orientation = Orientation.Horizontal };
             row.Children.Add(new BrokeragePlusV2View.MmSkiSign(mode) { Width = 14, Height = 14, Margin = new Thickness(0, 0, 7, 0), VerticalAlignment = System.Windows.VerticalAlignment.Center });
@@ -392,7 +392,7 @@ namespace EvvoTia.MoneyMachine
             var title = new TextBlock { Text = TimoFullAuto.ModeTitle(mode), FontSize = 11.5, FontWeight = FontWeights.Bold };
             title.SetResourceReference(TextBlock.ForegroundProperty, "TextBrush");
             words.Children.Add(title);
-            words.Children.Add(Muted(TimoFullAuto.ModeShort(mode), FreshWaitSeconds));
+            words.Children.Add(Muted(TimoFullAuto.ModeShort(mode), 10));
             row.Children.Add(words);
             badge.Child = row;
             badge.ToolTip = TimoFullAuto.ModePromise(mode);
