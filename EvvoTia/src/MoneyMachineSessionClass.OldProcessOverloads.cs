@@ -574,7 +574,7 @@ namespace EvvoTia
                               _protectiveStopsCount++;
 
                               // track total Trade duration
-                              _totalTradeDurationSeconds += (GuiEnvironment.MinutesBetweenDates(openSymbolPosition.EntryTime, openSymbolPosition.ExitTime.Value) * TimoCancelWaitSeconds);
+                              _totalTradeDurationSeconds += (GuiEnvironment.MinutesBetweenDates(openSymbolPosition.EntryTime, openSymbolPosition.ExitTime.Value) * 60.0);
 
                               if (openSymbolPosition.ShortPosition)
                               {
@@ -740,7 +740,7 @@ namespace EvvoTia
 
                               _trailingStopsCount++;
                               // track total Trade duration
-                              _totalTradeDurationSeconds += (GuiEnvironment.MinutesBetweenDates(openSymbolPosition.EntryTime, openSymbolPosition.ExitTime.Value) * TimoCancelWaitSeconds);
+                              _totalTradeDurationSeconds += (GuiEnvironment.MinutesBetweenDates(openSymbolPosition.EntryTime, openSymbolPosition.ExitTime.Value) * 60.0);
 
                               // track final exit for trade wave positions
                               if (openSymbolPosition.ShortPosition)
@@ -928,7 +928,7 @@ namespace EvvoTia
 
                                  _trailingStopsCount++;
 
-                                 _totalTradeDurationSeconds += (GuiEnvironment.MinutesBetweenDates(openSymbolPosition.EntryTime, openSymbolPosition.ExitTime.Value) * TimoCancelWaitSeconds);
+                                 _totalTradeDurationSeconds += (GuiEnvironment.MinutesBetweenDates(openSymbolPosition.EntryTime, openSymbolPosition.ExitTime.Value) * 60.0);
 
                                  if (openSymbolPosition.ShortPosition)
                                  {

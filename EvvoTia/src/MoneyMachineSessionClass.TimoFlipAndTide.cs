@@ -571,7 +571,7 @@ namespace EvvoTia
                 // order goes out.
                 positionSell.Open = false;
                 positionSell.TimoOpportunityExit = true;
-                _totalTradeDurationSeconds += GuiEnvironment.MinutesBetweenDates(positionSell.EntryTime, positionSell.ExitTime) * TimoCancelWaitSeconds;
+                _totalTradeDurationSeconds += GuiEnvironment.MinutesBetweenDates(positionSell.EntryTime, positionSell.ExitTime) * 60.0;
             }
         }
 

@@ -471,9 +471,9 @@ namespace EvvoTia
             p.ExitTime = market;
             p.Open = false;
             p.TimoOpportunityExit = true;
-            // Adds the trade's length. MinutesBetweenDates is multiplied by TimoCancelWaitSeconds
-            // to give the seconds figure.
-            _totalTradeDurationSeconds += GuiEnvironment.MinutesBetweenDates(p.EntryTime, p.ExitTime) * TimoCancelWaitSeconds;
+            // Adds the trade's length. MinutesBetweenDates is multiplied by 60 to give the seconds
+            // figure.
+            _totalTradeDurationSeconds += GuiEnvironment.MinutesBetweenDates(p.EntryTime, p.ExitTime) * 60.0;
             // Queues re-entry on the opposite side, timestamped now, so the flip expires 5 minutes
             // later.
             _timoNotWorkingFlips[p.Symbol] = new KeyValuePair<bool, DateTime>(!p.ShortPosition, market);

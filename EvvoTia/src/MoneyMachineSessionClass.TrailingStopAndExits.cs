@@ -370,7 +370,7 @@ namespace EvvoTia
 					position.ExitPrice = lastPrice ?? position.EntryPrice;
 					position.ExitTime = GuiEnvironment.GetNowInMarketTimeZone();
 					position.Open = false;
-					_totalTradeDurationSeconds += GuiEnvironment.MinutesBetweenDates(position.EntryTime, position.ExitTime) * TimoCancelWaitSeconds;
+					_totalTradeDurationSeconds += GuiEnvironment.MinutesBetweenDates(position.EntryTime, position.ExitTime) * 60.0;
 				}
 				catch (Exception ex)
 				{
