@@ -20,9 +20,9 @@ namespace EvvoTia {
         /// </summary>
         private void CreateSymbolPosition(string symbol, int rank, decimal shares, double lastPrice, bool useTradeWave, MoneyMachineSettingsClass strategy = null, bool? shortSide = null, bool topCall = false) {
             strategy = (strategy ?? _moneyMachineSettings);
-            bool flag = false;
-            string text;
-            HashSet<string> obj;
+            bool bargainHit = false;
+            string closedKey;
+            HashSet<string> lockedSet;
             if (TimoFloor.EntriesClosed(IsTimoSession, TimoClosing, CyleNia.TIProGUI.GuiEnvironment.IsMarketOpenNow(), TimoMinutesSinceOpen())) {
                 _enteringSymbolPositions.RemoveAll((string x) => {
                     return (x == symbol);
@@ -34,20 +34,20 @@ namespace EvvoTia {
                 // The key is the date plus the symbol, so the "closing for the day" line is
                 // written at most once per symbol per day. HashSet.Add returns false for a key
                 // already present.
-                text = (today.ToString("yyyy-MM-dd") + ("|" + symbol));
-                obj = _timoClosedEntrySaid;
+                closedKey = (today.ToString("yyyy-MM-dd") + ("|" + symbol));
+                lockedSet = _timoClosedEntrySaid;
                 bool lockTaken = false;
                 try {
                     // The set is shared with other threads. The check and the add must happen
                     // under one lock, or the message could be written twice.
-                    System.Threading.Monitor.Enter(obj, ref lockTaken);
-                    if (_timoClosedEntrySaid.Add(text)) {
+                    System.Threading.Monitor.Enter(lockedSet, ref lockTaken);
+                    if (_timoClosedEntrySaid.Add(closedKey)) {
                         _journal.Write(_account, (symbol + " not entered - TIGmo is closing for the day."));
                     }
                 }
                 finally {
                     if (lockTaken) {
-                        System.Threading.Monitor.Exit(obj);
+                        System.Threading.Monitor.Exit(lockedSet);
                     }
                 }
                 return;
@@ -98,10 +98,10 @@ namespace EvvoTia {
                     else {
                         dayMove = TimoDayMoveFromOpen(symbol, lastPrice);
                     }
-                    bool? flag3 = TimoReverse.SideFor(createShortPositions2, newIsLong, newPrice, halted, reverseLive, symbol2, dayMove);
+                    bool? reverseShort = TimoReverse.SideFor(createShortPositions2, newIsLong, newPrice, halted, reverseLive, symbol2, dayMove);
                     // A null side from SideFor means no entry at this price. The backup path gets
                     // the symbol instead.
-                    if (!flag3.HasValue) {
+                    if (!reverseShort.HasValue) {
                         _enteringSymbolPositions.RemoveAll((string x) => {
                             return (x == symbol);
                         });
@@ -111,7 +111,7 @@ namespace EvvoTia {
                         TimoReverseOnBackup(symbol, strategy);
                         return;
                     }
-                    if (flag3.Value && !createShortPositions) {
+                    if (reverseShort.Value && !createShortPositions) {
                         // A reversal into a short, when shorting is not this session's default,
                         // enters at half size rounded down. 7 shares become 3, and 1 share becomes
                         // 0, which cancels the entry below.
@@ -128,19 +128,19 @@ namespace EvvoTia {
                     }
                     // From here on the reversal's side replaces the side picked earlier, and the
                     // symbol is dropped from the extended set.
-                    createShortPositions = flag3.Value;
+                    createShortPositions = reverseShort.Value;
                     _timoExtended.Remove(symbol);
-                    obj = _timoReversingNow;
+                    lockedSet = _timoReversingNow;
                     bool lockTaken3 = false;
                     try {
-                        System.Threading.Monitor.Enter(obj, ref lockTaken3);
+                        System.Threading.Monitor.Enter(lockedSet, ref lockTaken3);
                         // This mark is consumed once, when the record is filled in. Remove returns
                         // true only if the symbol was marked, and that value becomes TimoReversed.
                         _timoReversingNow.Add(symbol);
                     }
                     finally {
                         if (lockTaken3) {
-                            System.Threading.Monitor.Exit(obj);
+                            System.Threading.Monitor.Exit(lockedSet);
                         }
                     }
                 }
@@ -176,7 +176,7 @@ namespace EvvoTia {
                 if (TimoChaseHolds(strategy, symbol, lastPrice, createShortPositions, reverse)) {
                     // A held chase also drops the symbol's bargain hit, so that hit is not used
                     // again on a later try.
-                    _timoBargainHit.TryRemove(symbol, out flag);
+                    _timoBargainHit.TryRemove(symbol, out bargainHit);
                     _enteringSymbolPositions.RemoveAll((string x) => {
                         return (x == symbol);
                     });
@@ -288,17 +288,17 @@ namespace EvvoTia {
                     moneyMachineSymbolPositionClass.NeverReverse = false;
                     moneyMachineSymbolPositionClass.ProtectiveStopExit = false;
                     moneyMachineSymbolPositionClass.ProtectiveStopReversedCount = 0;
-                    obj = _timoReversingNow;
+                    lockedSet = _timoReversingNow;
                     bool lockTaken6 = false;
                     try {
-                        System.Threading.Monitor.Enter(obj, ref lockTaken6);
+                        System.Threading.Monitor.Enter(lockedSet, ref lockTaken6);
                         // Reading and clearing the mark in one step means only the next entry for
                         // this symbol counts as reversed.
                         moneyMachineSymbolPositionClass.TimoReversed = _timoReversingNow.Remove(symbol);
                     }
                     finally {
                         if (lockTaken6) {
-                            System.Threading.Monitor.Exit(obj);
+                            System.Threading.Monitor.Exit(lockedSet);
                         }
                     }
                     moneyMachineSymbolPositionClass.TimoTopCall = topCall;
@@ -414,9 +414,9 @@ namespace EvvoTia {
                         // strategy's PositionSize. Sizing or day-move data that is missing is
                         // passed as null. A null reply means there is nothing to explain, and
                         // nothing is written.
-                        string text2 = TimoTide.WhySmaller(symbol, (decimal)strategy.PositionSize, s?.Item1, s?.Item4, s?.Item2, s?.Item3, _timoDayMove.TryGetValue(symbol, out var v) ? ((double?)v) : null, shares, lastPrice);
-                        if (text2 != null) {
-                            _journal.Write(_account, ("TIGmo says: " + text2));
+                        string whySmaller = TimoTide.WhySmaller(symbol, (decimal)strategy.PositionSize, s?.Item1, s?.Item4, s?.Item2, s?.Item3, _timoDayMove.TryGetValue(symbol, out var v) ? ((double?)v) : null, shares, lastPrice);
+                        if (whySmaller != null) {
+                            _journal.Write(_account, ("TIGmo says: " + whySmaller));
                         }
                     }
                 }
