@@ -21,7 +21,7 @@ namespace Tests.Brokers
             IRobotHelper helper = Assert.Single(new ExtensionHelper(null, "*CandleTrader.DLL", "GetBrokerExtensions").GetExtensions<IRobotHelper>());
             List<RowData> signals = new List<RowData>();
             helper.TradeSignal += signals.Add;
-            TIDataPoint candle = new TIDataPoint { Time = DateTime.Today, Open = 10, High = 11, Low = 9, Close = 10.5, Volume = 1000 };
+            TIDataPoint candle = new TIDataPoint { Symbol = "AAPL", Time = DateTime.Today, Open = 10, High = 11, Low = 9, Close = 10.5, Volume = 1000 };
             List<TIDataPoint> candles = new List<TIDataPoint> { candle };
 
             List<ICandleDataHandler> handlers = helper.CandleDataHandlers();
@@ -34,6 +34,10 @@ namespace Tests.Brokers
             Assert.Single(signals);
             handlers[1].HandleCandleData(candle, candles);
             Assert.Equal(2, signals.Count);
+            // Each signal carries the candle's symbol and close, and whether it is the long or the short choice.
+            Assert.Equal(new[] { "AAPL", "AAPL" }, signals.Select(s => s.GetAsString("SYMBOL", "")));
+            Assert.Equal(new[] { 10.5, 10.5 }, signals.Select(s => s.GetAsDouble("PRICE", 0D)));
+            Assert.Equal(new bool?[] { true, false }, signals.Select(s => s.GetAsBool("IsLong")));
         }
     }
 }
