@@ -475,6 +475,9 @@ namespace EldeLio {
                 } catch {
                 }
             }
+            // Read before the unsubscribe below, so that a cancelled close subscribes again only
+            // when the indices were subscribed.
+            bool indicesSubscribed = IndexManager.IsSubscribed;
             if (_iManager != null) {
                 _iManager.UnsubscribeToUpdates();
                 _iManager.receiveIndexEvent -= IndexManager_ReceiveIndexEvent;
@@ -514,10 +517,19 @@ namespace EldeLio {
                             } else if (answer == DialogResult.Cancel) {
                                 SupportUploadLogger.Log("MainForm.MainForm_FormClosing — user cancelled close");
                                 // A cancel undoes the close: the guard is cleared and the backup
-                                // timer restarted, since both were changed above.
+                                // and holiday timers, the symbol list handler and the indices are
+                                // started again, since all were changed above.
                                 e.Cancel = true;
                                 formClosingNow = false;
                                 _backupTimer?.Start();
+                                StartHolidayTimer();
+                                if (GuiEnvironment.symbolListForm != null)
+                                    GuiEnvironment.symbolListForm.OnSymbolListFormCloseMinimized += SymbolListFormClosedMinimized;
+                                if (_iManager != null) {
+                                    _iManager.receiveIndexEvent += IndexManager_ReceiveIndexEvent;
+                                    if (indicesSubscribed)
+                                        _iManager.SubscribeToUpdates();
+                                }
                                 return;
                             }
                         } else {
