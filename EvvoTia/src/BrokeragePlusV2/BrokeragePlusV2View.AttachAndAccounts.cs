@@ -213,9 +213,9 @@ namespace EvvoTia.BrokeragePlusV2
 
 		private void Orders_ListChanged(object sender, ListChangedEventArgs e)
 		{
+			if (!Dispatcher.CheckAccess()) { Dispatcher.Invoke((Action)(() => Orders_ListChanged(sender, e))); return; }
 			// A brand-new symbol starts watching here
 			if (TickerVerbose || TickerCustom) SyncAccountSymbolLists();
-			if (!Dispatcher.CheckAccess()) { Dispatcher.Invoke((Action)(() => Orders_ListChanged(sender, e))); return; }
 			if (IsStructuralChange(e.ListChangedType)) RebuildOrders();
 			// Not gated on the structural-change filter - a rejection can arrive as an item replace.
 			AnnounceOrderRejections();
