@@ -73,9 +73,9 @@ namespace EvvoTia
 
         public decimal Spread
         {
-            // Bid minus ask, so the result is zero or negative whenever bid is at or below ask;
-            // with bid 10.00 and ask 10.05 this returns -0.05.
-            get { return _bid - _ask; }
+            // Ask minus bid, so the result is zero or positive whenever bid is at or below ask;
+            // with bid 10.00 and ask 10.05 this returns 0.05.
+            get { return _ask - _bid; }
         }
 
         public int Shares

@@ -294,5 +294,11 @@ namespace Tests.RobotCore
             restored.Restore(node);
             Assert.Same(TradeType.Limit, restored.TradeType);
         }
+
+        [Fact]
+        public void ASignalsSpreadIsTheAskLessTheBid()
+        {
+            Assert.Equal(0.05m, new Signal { Bid = 10.00m, Ask = 10.05m }.Spread);
+        }
     }
 }
