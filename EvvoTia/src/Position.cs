@@ -201,8 +201,9 @@ namespace EvvoTia
         {
             get
             {
-                // While a position is open the unrealized value alone is returned and the realized
-                // value is ignored; realized profit is used only when flat.
+                // While a position is open the realized value is added to the unrealized value, so a
+                // partial close's profit stays in the total; when flat the realized value alone is
+                // returned.
                 var realized = RealizedProfit; // is some cashflow that may not be included in unrealized profit
                 var unrealized = UnrealizedProfit;
 
@@ -212,7 +213,7 @@ namespace EvvoTia
                 }
                 else
                 {
-                    return unrealized.GetValueOrDefault();
+                    return realized + unrealized.GetValueOrDefault();
                 }
             }
         }

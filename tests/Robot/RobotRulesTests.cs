@@ -296,6 +296,14 @@ namespace Tests.RobotCore
         }
 
         [Fact]
+        public void AnOpenPositionsTotalProfitHoldsWhatAPartialCloseRealized()
+        {
+            // 40 of 100 sold 2 over the cost books 80; the 60 held 1 over it show 60 open.
+            Position position = new Position { Shares = 60, RealizedProfit = 80, UnrealizedProfit = 60 };
+            Assert.Equal(140m, position.TotalProfit);
+        }
+
+        [Fact]
         public void ASignalsSpreadIsTheAskLessTheBid()
         {
             Assert.Equal(0.05m, new Signal { Bid = 10.00m, Ask = 10.05m }.Spread);
