@@ -213,13 +213,13 @@ namespace EvvoTia
 
         /// <summary>
         /// Cancels the first order that matches every one of symbol, account, type, side and share
-        /// count. If that first match is already filled or canceled, nothing is cancelled, even
-        /// when a later match is still open.
+        /// count and is neither filled nor canceled, so an earlier match that is already done does
+        /// not hide a later one that is still open.
         /// </summary>
         public void MoneyMachine_CancelOpenOrder(string symbol, Account account, TradeType tradeType, bool buy, decimal shares)
         {
-            TradeOrder tradeOrder = this._orders.FirstOrDefault<TradeOrder>((Func<TradeOrder, bool>)(x => x.Symbol == symbol && x.Account == account && x.TradeType == tradeType && x.Buy == buy && x.Shares == shares));
-            if (tradeOrder == null || tradeOrder.Broker == null || tradeOrder.Status == TradeOrderStatus.Filled || tradeOrder.Status == TradeOrderStatus.Canceled)
+            TradeOrder tradeOrder = this._orders.FirstOrDefault<TradeOrder>((Func<TradeOrder, bool>)(x => x.Symbol == symbol && x.Account == account && x.TradeType == tradeType && x.Buy == buy && x.Shares == shares && x.Status != TradeOrderStatus.Filled && x.Status != TradeOrderStatus.Canceled));
+            if (tradeOrder == null || tradeOrder.Broker == null)
                 return;
             tradeOrder.Broker.CancelOrder(tradeOrder, TradeOrderSource.Robot);
         }

@@ -92,5 +92,32 @@ namespace Tests.RobotTrading
                 "the alert was not turned down");
             Assert.Empty(orders.Orders);
         }
+
+        /// <summary>
+        /// The Money Machine's cancel (by symbol, account, type, side and shares) cancels the like
+        /// order still working when an earlier like order is already cancelled.
+        /// </summary>
+        [Fact]
+        public void TheMoneyMachinesCancelReachesALikeOrderWorkingBehindACancelledOne()
+        {
+            Robot robot = _session.OpenRobot();
+            IBroker paper = _session.ConnectPaper();
+            OrdersGrid orders = _session.OpenWidget<OrdersGrid>(BrokerManagerWidget.Orders);
+            Account account = robot.GetSimulatedAccount;
+            // Two like buy limits far under the market stay working; the first is then cancelled.
+            paper.SubmitOrder(account, "AAPL", true, TradeType.Limit, 100, 1.00m);
+            RobotSession.WaitFor(() => orders.Orders.Count(o => o.Symbol == "AAPL") == 1, "no first order");
+            TradeOrder first = orders.Orders.Single(o => o.Symbol == "AAPL");
+            paper.SubmitOrder(account, "AAPL", true, TradeType.Limit, 100, 1.00m);
+            RobotSession.WaitFor(() => orders.Orders.Count(o => o.Symbol == "AAPL") == 2, "no second order");
+            TradeOrder second = orders.Orders.Single(o => o.Symbol == "AAPL" && o != first);
+            paper.CancelOrder(first, TradeOrderSource.Robot);
+            RobotSession.WaitFor(() => first.Status == TradeOrderStatus.Canceled, "the first order was not cancelled");
+            Assert.NotEqual(TradeOrderStatus.Canceled, second.Status);
+
+            robot.MoneyMachine_CancelOpenOrder("AAPL", account, TradeType.Limit, true, 100);
+
+            RobotSession.WaitFor(() => second.Status == TradeOrderStatus.Canceled, "the working order was not cancelled");
+        }
     }
 }
