@@ -130,14 +130,14 @@ namespace EvvoTia
 
             decimal? limitPrice = null;
 
-            // The limit price is offset from the stop price: below it for a buy and above it for a
-            // sell. For example, a buy stop at 10.00 with offset 0.05 gives a limit of 9.95. With
+            // The limit price is offset from the stop price: above it for a buy and below it for a
+            // sell. For example, a buy stop at 10.00 with offset 0.05 gives a limit of 10.05. With
             // a zero offset, no limit price is set.
             if (quickButtonSetup.OrderType == "Stop Limit" && price.HasValue && price > 0 && quickButtonSetup.OrderLimitPriceOffset != 0) {
                 if (buy)
-                    limitPrice = price.Value - quickButtonSetup.OrderLimitPriceOffset;
-                else
                     limitPrice = price.Value + quickButtonSetup.OrderLimitPriceOffset;
+                else
+                    limitPrice = price.Value - quickButtonSetup.OrderLimitPriceOffset;
             }
 
             int shares = 0;

@@ -67,13 +67,13 @@ namespace EvvoTia
                 if (quickButtonSetup.OrderType == "Stop Limit")
                 {
                     // The limit is offset from the trigger toward the less favorable side.
-                    // Example: a buy at 10.00 with offset 0.05 gives 9.95, and a sell gives 10.05.
+                    // Example: a buy at 10.00 with offset 0.05 gives 10.05, and a sell gives 9.95.
                     if (price != null && price > 0 && quickButtonSetup.OrderLimitPriceOffset != 0)
                     {
                         if (buy)
-                            stopPrice = price.Value - quickButtonSetup.OrderLimitPriceOffset;
-                        else
                             stopPrice = price.Value + quickButtonSetup.OrderLimitPriceOffset;
+                        else
+                            stopPrice = price.Value - quickButtonSetup.OrderLimitPriceOffset;
                     }
                 }
                 int shares = 0;

@@ -217,5 +217,63 @@ namespace Tests.RobotTrading
             Assert.Equal(100, order.Shares);
             Assert.Equal(13.40m, order.LimitPrice);
         }
+
+        /// <summary>
+        /// A stop-limit quick button sets its limit the offset past the stop on the side's less
+        /// favourable price, where the triggered order can still fill: above the stop for a buy,
+        /// below it for a sell. Both the new-position button and the position's button do so.
+        /// </summary>
+        [Fact]
+        public void AStopLimitQuickButtonSetsItsLimitPastTheStopOnTheLessFavourableSide()
+        {
+            Open();
+            OrdersGrid orders = _session.OpenWidget<OrdersGrid>(BrokerManagerWidget.Orders);
+            AddPosition("F", "400", "12.00");
+            WaitForShares("F", 400);
+
+            CyleNia.TIProGUI.QuickButtonSetup buy = new CyleNia.TIProGUI.QuickButtonSetup
+            {
+                ButtonName = "Breakout",
+                OrderSide = "Buy",
+                OrderType = "Stop Limit",
+                OrderQuantity = 100,
+                OrderQuantityUnits = "Shares",
+                OrderDefaultPrice = "Prompt",
+                OrderLimitPriceOffset = 0.05m,
+            };
+            AnswerPrice(13.40m);
+            Grid("positionsGrid_CreatePositionQuickButton", "GE", _session.Robot.GetSimulatedAccount, buy, CyleNia.TIProGUI.TradeOrderSource.SOURCE_UNKNOWN);
+            CyleNia.TIProGUI.QuickButtonSetup sell = new CyleNia.TIProGUI.QuickButtonSetup
+            {
+                ButtonName = "Stop out",
+                OrderSide = "Sell",
+                OrderType = "Stop Limit",
+                OrderQuantity = 1,
+                OrderQuantityUnits = "Position",
+                OrderDefaultPrice = "Prompt",
+                OrderLimitPriceOffset = 0.05m,
+            };
+            AnswerPrice(11.50m);
+            Grid("positionsGrid_ModifyPositionQuickButton", Position("F"), sell, CyleNia.TIProGUI.TradeOrderSource.SOURCE_UNKNOWN);
+
+            RobotSession.WaitFor(() => orders.Orders.Count(o => o.TradeType == TradeType.StopLimit) == 2, "no stop-limit orders");
+            TradeOrder ge = orders.Orders.Single(o => o.Symbol == "GE" && o.TradeType == TradeType.StopLimit);
+            Assert.True(ge.Buy);
+            Assert.Equal(13.40m, ge.StopPrice);
+            Assert.Equal(13.45m, ge.LimitPrice);
+            TradeOrder f = orders.Orders.Single(o => o.Symbol == "F" && o.TradeType == TradeType.StopLimit);
+            Assert.False(f.Buy);
+            Assert.Equal(11.50m, f.StopPrice);
+            Assert.Equal(11.45m, f.LimitPrice);
+        }
+
+        private void AnswerPrice(decimal price)
+        {
+            _session.WhenShown<OrderPriceForm>(form =>
+            {
+                ControlTree.All(form).OfType<NumericUpDown>().Single().Value = price;
+                ControlTree.All(form).OfType<Button>().First(b => b.Text == "OK").PerformClick();
+            });
+        }
     }
 }
