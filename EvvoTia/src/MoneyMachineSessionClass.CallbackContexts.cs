@@ -127,7 +127,7 @@ namespace EvvoTia{
 										}
 									});
 								}
-								else if (csy.openSymbolPosition.EntryPriceUpdated || !csy.cso.HasOpenOrder(tradeWaveResponse.Symbol, csy.cso.SessionUserAccountId, csy.cso.SessionBrokerInternalCode, csy.openSymbolPosition.ShortPosition, Math.Abs(csy.openSymbolPosition.Shares), TradeType.Market))
+								else if (csy.openSymbolPosition.EntryPriceUpdated || !csy.cso.HasOpenOrder(tradeWaveResponse.Symbol, csy.cso.SessionUserAccountId, csy.cso.SessionBrokerInternalCode, !csy.openSymbolPosition.ShortPosition, Math.Abs(csy.openSymbolPosition.Shares), TradeType.Market))
 								{
 								}
 								else

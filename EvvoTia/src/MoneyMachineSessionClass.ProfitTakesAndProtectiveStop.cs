@@ -437,7 +437,7 @@ namespace EvvoTia
                     // The full exit waits while an opposite-side market order for the whole
                     // position is already open, an exit mark exists, or the symbol is halted.
                     if (stopHit && openSymbolPosition.EntryPriceUpdated
-                        && !HasOpenOrder(symbol, SessionUserAccountId, SessionBrokerInternalCode, !openSymbolPosition.ShortPosition,
+                        && !HasOpenOrder(symbol, SessionUserAccountId, SessionBrokerInternalCode, openSymbolPosition.ShortPosition,
                             Math.Abs(openSymbolPosition.Shares), TradeType.Market)
                         && _exitingPositions.Find(x => x != null && x.Symbol == symbol) == null
                         && !_haltedSymbols.Contains(symbol)
@@ -469,7 +469,7 @@ namespace EvvoTia
                     // With no entry price yet, a stop hit on a still-open entry order cancels that
                     // order instead of selling.
                     if (stopHit && !openSymbolPosition.EntryPriceUpdated && HasOpenOrder(
-                        symbol, SessionUserAccountId, SessionBrokerInternalCode, openSymbolPosition.ShortPosition,
+                        symbol, SessionUserAccountId, SessionBrokerInternalCode, !openSymbolPosition.ShortPosition,
                         Math.Abs(openSymbolPosition.Shares), TradeType.Market))
                     {
                         // No fill price known yet while the entry order is still open: cancel it and drop the position.

@@ -82,7 +82,7 @@ namespace EvvoTia
                 {
                     // An exit goes out only for a filled entry (updated price) with no matching
                     // market exit order already working, which prevents a duplicate exit.
-                    if (TimoStopOnly(symbol) != true && openSymbolPosition.EntryPriceUpdated && !HasOpenOrder(symbol, SessionUserAccountId, SessionBrokerInternalCode, !openSymbolPosition.ShortPosition, Math.Abs(openSymbolPosition.Shares), TradeType.Market))
+                    if (TimoStopOnly(symbol) != true && openSymbolPosition.EntryPriceUpdated && !HasOpenOrder(symbol, SessionUserAccountId, SessionBrokerInternalCode, openSymbolPosition.ShortPosition, Math.Abs(openSymbolPosition.Shares), TradeType.Market))
                     {
                         // A symbol already waiting on the halt lookup is skipped so that a second
                         // call cannot prompt again.

@@ -524,7 +524,7 @@ namespace EvvoTia
                 if (price == null || posit.EntryPrice <= 0 || _haltedSymbols.Contains(posit.Symbol)
                     || _exitingPositions.Find(x => x != null && x.Symbol == posit.Symbol) != null
                     || _profitTakesInFlight.ContainsKey(posit.Symbol)
-                    || HasOpenOrder(posit.Symbol, SessionUserAccountId, SessionBrokerInternalCode, !posit.ShortPosition, Math.Abs(posit.Shares), TradeType.Market))
+                    || HasOpenOrder(posit.Symbol, SessionUserAccountId, SessionBrokerInternalCode, posit.ShortPosition, Math.Abs(posit.Shares), TradeType.Market))
                 {
                     continue;
                 }

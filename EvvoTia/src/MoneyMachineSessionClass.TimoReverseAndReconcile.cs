@@ -428,7 +428,7 @@ namespace EvvoTia
 
                 if (_haltedSymbols.Contains(p.Symbol) || _exitingPositions.Find(x => x != null && x.Symbol == p.Symbol) != null ||
                     _profitTakesInFlight.ContainsKey(p.Symbol) ||
-                    HasOpenOrder(p.Symbol, SessionUserAccountId, SessionBrokerInternalCode, !p.ShortPosition, Math.Abs(p.Shares), TradeType.Market))
+                    HasOpenOrder(p.Symbol, SessionUserAccountId, SessionBrokerInternalCode, p.ShortPosition, Math.Abs(p.Shares), TradeType.Market))
                 {
                     continue;
                 }

@@ -196,7 +196,7 @@ namespace EvvoTia
 
 					// Stop hit before the entry order filled, so the unfilled entry order is
 					// cancelled instead of selling.
-					if (updateStop && !openSymbolPosition.EntryPriceUpdated && HasOpenOrder(openSymbolPosition.Symbol, SessionUserAccountId, SessionBrokerInternalCode, openSymbolPosition.ShortPosition, Math.Abs(openSymbolPosition.Shares), TradeType.Market))
+					if (updateStop && !openSymbolPosition.EntryPriceUpdated && HasOpenOrder(openSymbolPosition.Symbol, SessionUserAccountId, SessionBrokerInternalCode, !openSymbolPosition.ShortPosition, Math.Abs(openSymbolPosition.Shares), TradeType.Market))
 					{ // API ONLY
 						// __________ Cancel the buy order as the stop was triggered.
 						CancelOpenOrder( openSymbolPosition.Symbol, !openSymbolPosition.ShortPosition, Math.Abs( openSymbolPosition.Shares ) );
@@ -286,7 +286,7 @@ namespace EvvoTia
 						raceRunning = raceIndex >= _moneyMachineSettings.EntrySymbolPositions || -1 == raceIndex;
 
 						// Race running and position not pending
-						if (raceRunning && openSymbolPosition.EntryPriceUpdated && !HasOpenOrder(openSymbolPosition.Symbol, SessionUserAccountId, SessionBrokerInternalCode, !openSymbolPosition.ShortPosition, Math.Abs(openSymbolPosition.Shares), TradeType.Market) && !_exitingPositions.Any(x => x.Symbol.Equals(openSymbolPosition.Symbol)) && !_haltedSymbols.Contains(symbol))
+						if (raceRunning && openSymbolPosition.EntryPriceUpdated && !HasOpenOrder(openSymbolPosition.Symbol, SessionUserAccountId, SessionBrokerInternalCode, openSymbolPosition.ShortPosition, Math.Abs(openSymbolPosition.Shares), TradeType.Market) && !_exitingPositions.Any(x => x.Symbol.Equals(openSymbolPosition.Symbol)) && !_haltedSymbols.Contains(symbol))
 						{
 							// Race no longer running as not in race data limited by user setting EntrySymbolPositions
 
@@ -301,7 +301,7 @@ namespace EvvoTia
 
 						// Entry not yet filled and the symbol has fallen out of the race, so the
 						// pending entry order is cancelled and the position dropped.
-						if (raceRunning && !openSymbolPosition.EntryPriceUpdated && HasOpenOrder(openSymbolPosition.Symbol, SessionUserAccountId, SessionBrokerInternalCode, openSymbolPosition.ShortPosition, Math.Abs(openSymbolPosition.Shares), TradeType.Market))
+						if (raceRunning && !openSymbolPosition.EntryPriceUpdated && HasOpenOrder(openSymbolPosition.Symbol, SessionUserAccountId, SessionBrokerInternalCode, !openSymbolPosition.ShortPosition, Math.Abs(openSymbolPosition.Shares), TradeType.Market))
 						{ // API ONLY
 							// _____ Race running and order not filled so cancel order as not having been filled.
 							CancelOpenOrder( openSymbolPosition.Symbol, !openSymbolPosition.ShortPosition, Math.Abs( openSymbolPosition.Shares ) );
@@ -333,7 +333,7 @@ namespace EvvoTia
 			_exitingPositions.RemoveAll(x => null != x && x.Symbol == symbol && x.TestedExit && (DateTime.Now - x.Time).TotalSeconds >= TimoGuardQuietSeconds);
 			bool exitInFlight = _exitingPositions.Any(x => null != x && x.Symbol == symbol);
 			// A pending opposite-side market order counts as an exit already in flight.
-			if (!exitInFlight && HasOpenOrder(symbol, SessionUserAccountId, SessionBrokerInternalCode, !position.ShortPosition, Math.Abs(position.Shares), TradeType.Market))
+			if (!exitInFlight && HasOpenOrder(symbol, SessionUserAccountId, SessionBrokerInternalCode, position.ShortPosition, Math.Abs(position.Shares), TradeType.Market))
 				exitInFlight = true;
 			var lastPrice = GetTopListServiceSymbolLastPrice(symbol);
 			DateTime now = GuiEnvironment.GetNowInMarketTimeZone();
