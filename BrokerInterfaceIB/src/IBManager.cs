@@ -1160,6 +1160,14 @@ namespace BrokerInterfaceIB
 
         private void SubmitOrders(Instrument instrument, List<TradeOrder> orders, TradingStrategy strategy)
         {
+            // When building the entry failed, nothing is sent or counted, and the instrument is
+            // freed for a new entry.
+            if (orders.Count == 0)
+            {
+                strategy.OrdersBeingSent.Remove(instrument);
+                return;
+            }
+
             // Queued strategies leave even the last order untransmitted, so the whole group stays
             // unsent in TWS. Otherwise the last order releases every order placed before it.
             var transmitEachOrder = !strategy.QueueOrders;

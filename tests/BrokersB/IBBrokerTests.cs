@@ -178,6 +178,31 @@ namespace Tests.BrokersB
             }
         }
 
+        /// <summary>
+        /// The strategy trades the "Default" account while no default account was set, so the
+        /// entry cannot be built once the workstation has told the tick size.
+        /// </summary>
+        [Fact]
+        public void EntryThatCannotBeBuiltSendsNothingAndFreesTheSymbol()
+        {
+            var broker = Connect(TwsConnectionType.TwsPaperTrading, 19);
+            var account = Assert.Single(_host.Accounts);
+            var strategy = new TradingStrategy((CyleNia.TIProData.Interfaces.IConnectionMaster)null) { Name = "IBNoDefault", Long = true, TradeEntryType = TradeEntryType.Market, Account = new Account { Name = "Default" } };
+            var instrument = new Instrument("IBNOACCT", "STK");
+            strategy.OrdersBeingSent.Add(instrument);
+            var row = new RowData();
+            row.Data["SYMBOL"] = "IBNOACCT";
+            row.Data["Price"] = 20.0;
+            row.Data["TotalShares"] = 10.0;
+
+            broker.SubmitOrders(account, instrument, row, strategy);
+
+            Assert.True(BrokerHost.WaitFor(() => !strategy.OrdersBeingSent.Contains(instrument), TimeSpan.FromSeconds(10)));
+            Assert.Empty(_host.CreatedOrders);
+            Assert.Equal(0, strategy.TradesSoFarToday);
+            Assert.DoesNotContain(_host.Messages, m => m.StartsWith("error event exception"));
+        }
+
         [Fact]
         public void LiveAccountOrdersAreRefusedInATestBuild()
         {
