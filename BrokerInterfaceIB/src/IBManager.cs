@@ -312,9 +312,9 @@ namespace BrokerInterfaceIB
                     // Every exit order is tied to this entry through ParentId, so TWS holds it
                     // until the parent fills.
                     ibOrder.ParentId = order.OrderId;
-                    tradeOrder.OrderId = ibOrder.OrderId.ToString();
-                    tradeOrder.LocalOrderId = ibOrder.OrderId.ToString();
-                    tradeOrder.BrokerOrderId = ibOrder.OrderId.ToString();
+                    exitOrder.OrderId = ibOrder.OrderId.ToString();
+                    exitOrder.LocalOrderId = ibOrder.OrderId.ToString();
+                    exitOrder.BrokerOrderId = ibOrder.OrderId.ToString();
                     ibOrders.Add(ibOrder);
 
                     exitOrder.Broker = this;

@@ -178,6 +178,23 @@ namespace Tests.BrokersB
             }
         }
 
+        [Fact]
+        public void BracketEntryKeepsItsOwnIdAndIsReportedFilled()
+        {
+            var broker = Connect(TwsConnectionType.TwsPaperTrading, 18);
+            var account = Assert.Single(_host.Accounts);
+            // A sell stop at a dollar waits under the filled buy (simulated prices are 10 dollars and up).
+            var stop = new TradeOrder { Account = account, Instrument = _host.GetInstrument("IBBRACKET"), Buy = false, TradeType = TradeType.Stop, StopPrice = 1m, Shares = 20 };
+
+            broker.SubmitOrder(account, "IBBRACKET", true, TradeType.Market, 20, exitOrders: new List<TradeOrder> { stop }, source: TradeOrderSource.button);
+
+            var entry = Assert.Single(_host.CreatedOrders, o => o != stop);
+            Assert.NotNull(stop.OrderId);
+            Assert.NotEqual(stop.OrderId, entry.OrderId);
+            Assert.True(BrokerHost.WaitFor(() => _host.OrderUpdates.Any(u => u.Order == entry && u.Status == TradeOrderStatus.Filled), TimeSpan.FromSeconds(10)));
+            Assert.True(entry.Buy);
+        }
+
         /// <summary>
         /// The strategy trades the "Default" account while no default account was set, so the
         /// entry cannot be built once the workstation has told the tick size.
