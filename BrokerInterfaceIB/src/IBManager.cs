@@ -2274,7 +2274,10 @@ namespace BrokerInterfaceIB
                         tradeOrder.RowData = GetAlertRowData(tradeOrder.Instrument, tradeOrder.Account, tradeOrder.OrderReference);
                     }
 
-                    tradeOrder.Position.Strategy = tradeOrder.TradingStrategy;
+                    if (tradeOrder.Position != null)
+                    {
+                        tradeOrder.Position.Strategy = tradeOrder.TradingStrategy;
+                    }
 
                     if (tradeOrder.Position != null && tradeOrder.Position.RowData == null && tradeOrder.RowData != null)
                     {

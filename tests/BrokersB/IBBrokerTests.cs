@@ -221,6 +221,22 @@ namespace Tests.BrokersB
         }
 
         [Fact]
+        public void OrderStatusWithoutAHostPositionIsStillReported()
+        {
+            var broker = (IBroker)Assert.Single(IBManager.GetBrokerExtensions(null));
+            _host.Attach(broker);
+            // The trading host has closed, so no position can be found for the order.
+            RobotUtils.Current = null;
+            var wrapper = (IBApi.EWrapper)broker;
+            var order = new IBApi.Order { OrderId = 7, Action = "BUY", OrderType = "LMT", LmtPrice = 10, TotalQuantity = 5, Account = "DU1", Tif = "GTC" };
+
+            wrapper.openOrder(7, new IBApi.Contract { Symbol = "IBNOPOS", SecType = "STK" }, order, new IBApi.OrderState { Status = "Submitted" });
+            wrapper.orderStatus(7, "Filled", 5, 0, 10, 1, 0, 10, 0, "", 0);
+
+            Assert.Contains(_host.OrderUpdates, u => u.Order.Symbol == "IBNOPOS" && u.Status == TradeOrderStatus.Filled);
+        }
+
+        [Fact]
         public void LiveAccountOrdersAreRefusedInATestBuild()
         {
             var broker = Connect(TwsConnectionType.TwsProduction, 16);
