@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
+using System.Reflection;
 using System.Text.RegularExpressions;
 using System.Web;
 using System.Xml;
@@ -10,6 +11,7 @@ using BrokerInterfaceMibeVio.Api;
 using CyleNia.TIProGUI;
 using EvvoTia;
 using MibeVioServer;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace Tests.BrokersB
@@ -28,13 +30,15 @@ namespace Tests.BrokersB
 
         private readonly List<XmlNode> _globalSettings = GuiEnvironment.GlobalSettings;
         private readonly Market _market = new Market(TimeSpan.FromMilliseconds(200));
+        private readonly Brokerage _brokerage;
         private readonly MibeVioService _service;
         private readonly BrokerHost _host = new BrokerHost(User);
         private readonly IBroker _sandbox;
 
         public MibeVioBrokerTests()
         {
-            _service = new MibeVioService(new SignInDesk(new Dictionary<string, string> { { Key, Secret } }, new Dictionary<string, string> { { User, "trader" } }), new Brokerage(_market));
+            _brokerage = new Brokerage(_market);
+            _service = new MibeVioService(new SignInDesk(new Dictionary<string, string> { { Key, Secret } }, new Dictionary<string, string> { { User, "trader" } }), _brokerage);
             _service.Start(0);
             var address = "http://127.0.0.1:" + _service.Port;
             var document = new XmlDocument();
@@ -102,6 +106,20 @@ namespace Tests.BrokersB
             var account = Assert.Single(_host.Accounts);
             Assert.Same(_sandbox, account.Broker);
             return account;
+        }
+
+        /// <summary>An order the user placed at the broker in an earlier session.</summary>
+        private HeldOrder PlacedEarlier(string symbol, string action, string priceType, int quantity, decimal? stopPrice = null)
+        {
+            var account = _brokerage.Account(User);
+            var detail = JObject.FromObject(new
+            {
+                priceType,
+                orderTerm = priceType == "MARKET" ? "GOOD_FOR_DAY" : "GOOD_UNTIL_CANCEL",
+                stopPrice,
+                Instrument = new[] { new { Product = new { symbol }, orderAction = action, quantity } }
+            });
+            return _brokerage.Place(account, _brokerage.Preview(account, detail), null, detail);
         }
 
         [Fact]
@@ -185,6 +203,25 @@ namespace Tests.BrokersB
             Assert.True(BrokerHost.WaitFor(() => order.Status == TradeOrderStatus.Rejected, TimeSpan.FromSeconds(5)));
             Assert.Contains("buying power", order.ErrorReason);
             Assert.Empty(_host.Executions);
+        }
+
+        [Fact]
+        public void ExitOfAnEarlierPositionOnAnUnwatchedSymbolCancelsItsRestingStop()
+        {
+            // Bought and protected by a stop in an earlier session; no chart watches the symbol now.
+            PlacedEarlier("MVEXIT", "BUY", "MARKET", 10);
+            var stop = PlacedEarlier("MVEXIT", "SELL", "STOP", 10, 1m);
+            var account = Connect();
+            var api = (MibeVioApi)typeof(MibeVioManager).GetField("_api", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(_sandbox);
+
+            api.ExitPosition(new OrderWrapper
+            {
+                Method = "New", AccountId = account.Name, Symbol = "MVEXIT", OrderType = "EQ", OrderAction = "SELL",
+                PriceType = "MARKET", OrderedQuantity = 10, OrderTerm = "GOOD_FOR_DAY", PlacedTime = DateTime.Now, UpdatedTime = DateTime.Now
+            });
+
+            Assert.True(BrokerHost.WaitFor(() => _brokerage.Account(User).Held("MVEXIT") == 0, TimeSpan.FromSeconds(30)));
+            Assert.Equal("CANCELLED", stop.Status);
         }
 
         [Fact]

@@ -1655,7 +1655,9 @@ namespace BrokerInterfaceMibeVio.Api
 
                 logit( LogType.Info , getApiLogHeader( "Sending Cancel Order " + orderId + " Request") );
                 // The gate is closed before the request, so a quote-triggered order for the symbol
-                // waits for the cancel to settle.
+                // waits for the cancel to settle. A symbol never subscribed, such as one held from
+                // an earlier session, gets its entry first.
+                SubscribeMarketData( symbol );
                 _activeSymbols[symbol].manualResetEvent.Reset();
                 var response = SendRequest<CancelOrderResponseWrapper>( _session , HttpMethod.Put , "/v1/accounts/" + account.IdKey + "/orders/cancel" , "application/json" , "application/json" , content );
                 var result = new Response<string>( response.Status , response.ErrorMessage );
