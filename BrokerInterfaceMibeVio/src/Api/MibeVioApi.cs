@@ -2973,9 +2973,13 @@ namespace BrokerInterfaceMibeVio.Api
                 }
 
                 // The whole set is rewritten each time. An order not in memory is dropped from
-                // disk.
-                Properties.Settings.Default.localOrders = JsonConvert.SerializeObject( localOrders , new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore } );
-                Properties.Settings.Default.Save();
+                // disk. The write is held under NextOrderId's lock, so the two saves of the
+                // settings file cannot collide and fail an order being placed.
+                lock ( _orderIdLocker )
+                {
+                    Properties.Settings.Default.localOrders = JsonConvert.SerializeObject( localOrders , new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore } );
+                    Properties.Settings.Default.Save();
+                }
             }
             catch ( Exception e )
             {
