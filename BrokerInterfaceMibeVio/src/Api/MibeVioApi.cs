@@ -142,7 +142,7 @@ namespace BrokerInterfaceMibeVio.Api
         private object _orderIdLocker = new object();
         private object _sessionLocker = new object();
         private BlockingCollection<QuoteData> _bcqQuotes = new BlockingCollection<QuoteData>( new ConcurrentQueue<QuoteData>() );
-        private Dictionary<string , Symbol> _activeSymbols = new Dictionary<string , Symbol>();
+        private ConcurrentDictionary<string , Symbol> _activeSymbols = new ConcurrentDictionary<string , Symbol>();
 
         // The orders being canceled right now, per order id. A second request for an id listed
         // here yields to the request that is already in flight.
@@ -854,7 +854,7 @@ namespace BrokerInterfaceMibeVio.Api
                 }
                 else if ( !symbol.Contains( "/" ) )
                 {
-                    _activeSymbols.Add( symbol , new Symbol( symbol ) );
+                    _activeSymbols.TryAdd( symbol , new Symbol( symbol ) );
                     return true;
                 }
                 return true;
@@ -870,7 +870,7 @@ namespace BrokerInterfaceMibeVio.Api
         {
             try
             {
-                _activeSymbols.Remove( symbol );
+                _activeSymbols.TryRemove( symbol , out _ );
                 return true;
             }
             catch ( Exception e )
