@@ -988,10 +988,10 @@ namespace BrokerInterfaceAlpaca
 						position.Broker = this;
 						position.Account = account;
 						position.Instrument = host?.GetInstrument(brokerPosition.symbol);
-						// Shares and realized profit are added onto whatever the host's position
-						// already holds, while bought, sold and cost are overwritten.
-						position.Shares += brokerPosition.shares;
-						position.RealizedProfit += brokerPosition.realized_profit_loss.Value;
+						// Shares, realized profit, bought, sold and cost are the broker's, set over
+						// whatever the host's position still holds from before a reconnect.
+						position.Shares = brokerPosition.shares;
+						position.RealizedProfit = brokerPosition.realized_profit_loss.Value;
 						position.SharesBought = brokerPosition.shares_bought.GetValueOrDefault();
 						position.SharesSold = brokerPosition.shares_sold.GetValueOrDefault();
 						position.AverageCost = brokerPosition.average_open_price.Value;

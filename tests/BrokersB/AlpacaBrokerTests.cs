@@ -142,6 +142,27 @@ namespace Tests.BrokersB
         }
 
         [Fact]
+        public void AReconnectLeavesTheHeldPositionAsTheBrokerHasIt()
+        {
+            var account = ConnectPaper();
+            var replayed = _host.Executions.Count;
+            _paper.SubmitOrder(account, "MSFT", true, TradeType.Market, 10, source: TradeOrderSource.button);
+            Assert.True(BrokerHost.WaitFor(() => _host.Executions.Count > replayed, TimeSpan.FromSeconds(10)));
+            var position = _host.GetPosition("MSFT", _paper, account);
+            var (shares, realized) = (position.Shares, position.RealizedProfit);
+
+            // The host keeps its position objects over the reconnect, as the Robot does while
+            // another broker stays connected.
+            _paper.Disconnect();
+            _paper.Connect();
+            Assert.True(BrokerHost.WaitFor(() => _paper.IsConnected() && _host.PositionsEndCount > 1, TimeSpan.FromSeconds(20)));
+
+            Assert.Same(position, _host.GetPosition("MSFT", _paper, account));
+            Assert.Equal(shares, position.Shares);
+            Assert.Equal(realized, position.RealizedProfit);
+        }
+
+        [Fact]
         public void LiveOrdersAreRefusedInATestBuild()
         {
             _live.SubmitOrder(new Account { Name = "live", Broker = _live }, "MSFT", true, TradeType.Market, 10, source: TradeOrderSource.button);
