@@ -60,7 +60,7 @@ namespace BrokerInterfaceAlpaca
 					return false;
 				}
 				// Local orders are the ones whose broker id holds an "L".
-				return _orders.Any(o => o.BrokerOrderId.Contains("L"));
+				lock (_orderListLocker) return _orders.Any(o => o.BrokerOrderId.Contains("L"));
 			}
 			catch (Exception ex)
 			{
@@ -139,6 +139,11 @@ namespace BrokerInterfaceAlpaca
 		private readonly string ENVIRONMENT_NAME;
 		private readonly bool PAPER_TRADING;
 		private object _orderActionLocker = new object();
+		// Guards the order list and OCA groups, which the stream threads and the host's thread (the
+		// portfolio load) both change. It is held for the list access alone, never while events
+		// are raised: a stream thread that holds _orderActionLocker may be waiting on the host's
+		// thread.
+		private object _orderListLocker = new object();
 		private BrokerClient _client;
 		private bool _connected;
 		private bool _connecting;
@@ -298,9 +303,9 @@ namespace BrokerInterfaceAlpaca
                 });
 
                 _connected = false;
-				_orders.Clear();
+				lock (_orderListLocker) _orders.Clear();
 				_executions.Clear();
-                _ocaGroups.Clear();
+                lock (_orderListLocker) _ocaGroups.Clear();
 
                 Disconnected?.Invoke(this);
 
@@ -885,7 +890,7 @@ namespace BrokerInterfaceAlpaca
 			
 			RobotUtils.AttachOrderToPosition(order.Position, order);
 
-            _orders.Add(order);
+            lock (_orderListLocker) _orders.Add(order);
             // A new order raises both Created and Updated, so views that only listen for updates
             // still show it.
             OrderCreated?.Invoke(this, order);
@@ -960,7 +965,8 @@ namespace BrokerInterfaceAlpaca
 									FillTime = ServerFormats.FromUtc(brokerOrder.executedWhen.Value)
 								};
 
-								var order = _orders.FirstOrDefault(o => o.OrderId == brokerOrder.brokerOrderId);
+								TradeOrder order;
+								lock (_orderListLocker) order = _orders.FirstOrDefault(o => o.OrderId == brokerOrder.brokerOrderId);
 
 								ExecutionReported?.Invoke(this, execution, order);
 							}
@@ -1039,9 +1045,12 @@ namespace BrokerInterfaceAlpaca
 		{
 			try
 			{
-				if (!_ocaGroups.ContainsKey(name))
-					_ocaGroups.Add(name, new OcaGroup(name));
-				return _ocaGroups[name];
+				lock (_orderListLocker)
+				{
+					if (!_ocaGroups.ContainsKey(name))
+						_ocaGroups.Add(name, new OcaGroup(name));
+					return _ocaGroups[name];
+				}
 			}
 			catch (Exception ex)
 			{
@@ -1053,7 +1062,8 @@ namespace BrokerInterfaceAlpaca
 		private TradingStrategy GetStrategyIfPossible(Instrument instrument, Account account)
 		{
 			TradingStrategy ret = null;
-			var ords = _orders.Where(x => x.Instrument != null && x.Instrument.Symbol == instrument.Symbol && x.Account == account).ToList();
+			List<TradeOrder> ords;
+			lock (_orderListLocker) ords = _orders.Where(x => x.Instrument != null && x.Instrument.Symbol == instrument.Symbol && x.Account == account).ToList();
 			if (ords.Count() > 0)
 			{
 				// The newest order for the instrument and account decides which strategy a fill is
@@ -1079,13 +1089,13 @@ namespace BrokerInterfaceAlpaca
 					var host = RobotUtils.Current;
 					var account = host.GetAccount(orderMessage.Order.brokerAccountIdentifier);
 
-					thisOrder = _orders?.FirstOrDefault(o => o.OrderId == orderMessage.Order.brokerOrderId);
+					lock (_orderListLocker) thisOrder = _orders?.FirstOrDefault(o => o.OrderId == orderMessage.Order.brokerOrderId);
 					// A locally created order is first tracked under its local id; once the broker
 					// reports the real id, the stored entry is re-keyed so later messages that
 					// carry only the broker id still find it.
 					if (thisOrder == null && orderMessage.Order.convertFromLocal)
 					{
-						thisOrder = _orders?.FirstOrDefault(o => o.OrderId == orderMessage.Order.localOrderId);
+						lock (_orderListLocker) thisOrder = _orders?.FirstOrDefault(o => o.OrderId == orderMessage.Order.localOrderId);
 						if (thisOrder != null)
 						{
 							thisOrder.OrderId = orderMessage.Order.brokerOrderId;
@@ -1165,7 +1175,7 @@ namespace BrokerInterfaceAlpaca
 								// Cancelled, expired and replaced orders leave the working list
 								// after listeners see the final status, so later lookups by id no
 								// longer match them.
-								_orders.Remove(thisOrder);
+								lock (_orderListLocker) _orders.Remove(thisOrder);
 							}
 
 							break;
