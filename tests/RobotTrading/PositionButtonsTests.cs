@@ -204,11 +204,7 @@ namespace Tests.RobotTrading
                 OrderQuantityUnits = "1/4 Pos.",
                 OrderDefaultPrice = "Prompt",
             };
-            _session.WhenShown<OrderPriceForm>(form =>
-            {
-                ControlTree.All(form).OfType<NumericUpDown>().Single().Value = 13.40m;
-                ControlTree.All(form).OfType<Button>().First(b => b.Text == "OK").PerformClick();
-            });
+            AnswerPrice(13.40m);
             Grid("positionsGrid_ModifyPositionQuickButton", Position("F"), target, CyleNia.TIProGUI.TradeOrderSource.SOURCE_UNKNOWN);
 
             RobotSession.WaitFor(() => orders.Orders.Any(o => o.Symbol == "F" && o.TradeType == TradeType.Limit), "no quick button order");
