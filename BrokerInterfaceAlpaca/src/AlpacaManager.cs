@@ -272,12 +272,12 @@ namespace BrokerInterfaceAlpaca
 									System.Diagnostics.Process.Start(_client.AccountSignupUrl);
 							});
 						}
-
-						// Connecting is cleared only after streaming opens; if the streaming call
-						// fails these flags stay set, and later Connect calls return at once.
-						_connecting = false;
-						_client.Connecting = false;
 					}
+
+					// Connecting is cleared whether or not streaming opens, so a later Connect
+					// can try again.
+					_connecting = false;
+					_client.Connecting = false;
 				});
 			}
 			catch (Exception ex)

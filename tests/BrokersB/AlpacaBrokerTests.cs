@@ -163,6 +163,21 @@ namespace Tests.BrokersB
         }
 
         [Fact]
+        public void AConnectWhoseStreamingFailedCanBeTriedAgain()
+        {
+            // With a path in the endpoint the sign-in still reaches the service (REST calls go
+            // from its root) but the streaming socket's address keeps the path, which the
+            // service does not serve, so streaming fails to open.
+            var endpoint = GuiEnvironment.GlobalSettings[0].SelectSingleNode("BROKER_SERVICES/SERVICE_ENDPOINT");
+            var served = endpoint.InnerText;
+            endpoint.InnerText = served + "/elsewhere";
+            _paper.Connect();
+
+            endpoint.InnerText = served;
+            Assert.True(BrokerHost.WaitFor(() => { _paper.Connect(); return _paper.IsConnected() && _host.PositionsEndCount > 0; }, TimeSpan.FromSeconds(20)));
+        }
+
+        [Fact]
         public void LiveOrdersAreRefusedInATestBuild()
         {
             _live.SubmitOrder(new Account { Name = "live", Broker = _live }, "MSFT", true, TradeType.Market, 10, source: TradeOrderSource.button);
