@@ -621,11 +621,11 @@ namespace BrokerInterfaceIB
                     tzi = TimeZoneConverter.TZConvert.GetTimeZoneInfo(zz);
                     if (tzi.StandardName.Equals("UTC"))
                     {
-                        // UTC times are converted directly from UTC. Other zones go through the
-                        // zone conversion below.
+                        // UTC times are converted directly from UTC. Other zones are converted
+                        // from the named zone.
                         return TimeZoneInfo.ConvertTimeFromUtc(result, ServerFormats.CurrentTimeZone);
                     }
-                    return TimeZoneInfo.ConvertTime(TimeZoneInfo.ConvertTime(result, tzi), ServerFormats.CurrentTimeZone);
+                    return TimeZoneInfo.ConvertTime(result, tzi, ServerFormats.CurrentTimeZone);
                 }
                 catch
                 {

@@ -237,6 +237,19 @@ namespace Tests.BrokersB
         }
 
         [Fact]
+        public void AnOrdersTimesInANamedZoneAreReadInThatZone()
+        {
+            var broker = (IBroker)Assert.Single(IBManager.GetBrokerExtensions(null));
+            _host.Attach(broker);
+            var order = new IBApi.Order { OrderId = 8, Action = "BUY", OrderType = "LMT", LmtPrice = 10, TotalQuantity = 5, Account = "DU1", Tif = "GTD", GoodTillDate = "20261218 15:00:00 America/Chicago" };
+
+            ((IBApi.EWrapper)broker).openOrder(8, new IBApi.Contract { Symbol = "IBZONE", SecType = "STK" }, order, new IBApi.OrderState { Status = "Submitted" });
+
+            // Three in the afternoon in Chicago is four in New York, the server's zone.
+            Assert.Equal(new DateTime(2026, 12, 18, 16, 0, 0), _host.OrderUpdates.Last(u => u.Order.Symbol == "IBZONE").Order.GoodUntilTime);
+        }
+
+        [Fact]
         public void LiveAccountOrdersAreRefusedInATestBuild()
         {
             var broker = Connect(TwsConnectionType.TwsProduction, 16);
