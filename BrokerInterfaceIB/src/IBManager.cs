@@ -947,8 +947,10 @@ namespace BrokerInterfaceIB
         }
 
         /// <summary>
-        /// This returns true only when the user changed the connection type or client id while
-        /// already connected, meaning a reconnect is needed. Changed values are saved either way.
+        /// From a connect, this returns true when the user confirms, meaning a connect is needed.
+        /// From the settings, it returns true only when the user changed the connection type or
+        /// client id while already connected, meaning a reconnect is needed. Changed values are
+        /// saved either way.
         /// </summary>
         private bool GetConnectionDetailsFromUser(bool settingsRequest)
         {
@@ -976,7 +978,7 @@ namespace BrokerInterfaceIB
                 {
                     SaveSettings();
                 }
-                return behaviorChanged && _isConnected;
+                return !settingsRequest || (behaviorChanged && _isConnected);
             }
             return false;
         }

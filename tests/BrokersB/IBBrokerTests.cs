@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Windows.Forms;
 using System.Xml;
 using BrokerInterfaceIB;
 using CyleNia.MiscSupport;
@@ -247,6 +248,30 @@ namespace Tests.BrokersB
 
             // Three in the afternoon in Chicago is four in New York, the server's zone.
             Assert.Equal(new DateTime(2026, 12, 18, 16, 0, 0), _host.OrderUpdates.Last(u => u.Order.Symbol == "IBZONE").Order.GoodUntilTime);
+        }
+
+        [Fact]
+        public void AConnectWithUnusableSavedSettingsConnectsAsTheDialogIsFilled()
+        {
+            var broker = (IBroker)Assert.Single(IBManager.GetBrokerExtensions(null));
+            SaveSetting("ibLoginType", "");
+            SaveSetting("ibClientId", "");
+            _host.Attach(broker);
+            var timer = new Timer { Interval = 50 };
+            timer.Tick += (s, e) =>
+            {
+                var form = Application.OpenForms.OfType<ConnectForm>().FirstOrDefault(f => f.Visible);
+                if (form == null)
+                    return;
+                timer.Stop();
+                ControlTree.All(form).OfType<RadioButton>().Single(r => r.Text == "Trader Workstation - paper trading").Checked = true;
+                ControlTree.All(form).OfType<NumericUpDown>().Single().Value = 22;
+                ControlTree.All(form).OfType<Button>().Single(b => b.Text == "Connect").PerformClick();
+            };
+            timer.Start();
+
+            Assert.True(broker.Connect());
+            Assert.True(BrokerHost.WaitFor(() => broker.IsConnected() && _host.Accounts.Count > 0, TimeSpan.FromSeconds(20)));
         }
 
         [Fact]
