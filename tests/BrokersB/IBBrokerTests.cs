@@ -257,20 +257,22 @@ namespace Tests.BrokersB
             SaveSetting("ibLoginType", "");
             SaveSetting("ibClientId", "");
             _host.Attach(broker);
-            var timer = new Timer { Interval = 50 };
-            timer.Tick += (s, e) =>
+            using (var timer = new Timer { Interval = 50 })
             {
-                var form = Application.OpenForms.OfType<ConnectForm>().FirstOrDefault(f => f.Visible);
-                if (form == null)
-                    return;
-                timer.Stop();
-                ControlTree.All(form).OfType<RadioButton>().Single(r => r.Text == "Trader Workstation - paper trading").Checked = true;
-                ControlTree.All(form).OfType<NumericUpDown>().Single().Value = 22;
-                ControlTree.All(form).OfType<Button>().Single(b => b.Text == "Connect").PerformClick();
-            };
-            timer.Start();
+                timer.Tick += (s, e) =>
+                {
+                    var form = Application.OpenForms.OfType<ConnectForm>().FirstOrDefault(f => f.Visible);
+                    if (form == null)
+                        return;
+                    timer.Stop();
+                    ControlTree.All(form).OfType<RadioButton>().Single(r => r.Text == "Trader Workstation - paper trading").Checked = true;
+                    ControlTree.All(form).OfType<NumericUpDown>().Single().Value = 22;
+                    ControlTree.All(form).OfType<Button>().Single(b => b.Text == "Connect").PerformClick();
+                };
+                timer.Start();
 
-            Assert.True(broker.Connect());
+                Assert.True(broker.Connect());
+            }
             Assert.True(BrokerHost.WaitFor(() => broker.IsConnected() && _host.Accounts.Count > 0, TimeSpan.FromSeconds(20)));
         }
 
